@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "FilterPipe_Name", menuName = "New Item/New Machine/New FilterPipe")]
+public class FilterPipeBase : ItemTransferBase
+{
+    public int slotsPerFilter;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "Sapling_NAME", menuName = "New Item/New Sapling")]
+public class SaplingBase : BlockBase
+{
+    public TreeBase tree;
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+// WorkBench
+public class WorkBench : MonoBehaviour, IInteractable
+{
+	public WorkBench()
+	{
+	}
+
+	public void Init(PlayerController controller)
+	{
+		this.controllerRef = controller;
+	}
+
+	public bool Interact(ItemBase item)
+	{
+		controllerRef.OpenInventoryFromBench();
+		return false;
+	}
+
+	private void OnDisable()
+	{
+		// The component removes itself when disabled.
+		Destroy(this);
+	}
+
+	private PlayerController controllerRef;
+}
