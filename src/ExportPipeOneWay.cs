@@ -53,19 +53,19 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             // Event keys are the layer number, then Vector3.ToString of the cell, then "Added".
             // The key must match, character for character, the one raised when a block is placed
             // there. Otherwise the neighbour is never re-checked.
-            EventManager.StartListening((gameObject.layer + 1) + (transform.position + new Vector3(0, 0)) + "Added", SetupBlockAtPullLocationBack);
+            EventManager.StartListening((gameObject.layer + 1) + (transform.position + new Vector3(0, 0)).ToString() + "Added", SetupBlockAtPullLocationBack);
         }
         if (gameObject.layer > 25)
         {
             SetupBlockAtPullLocationFront();
-            EventManager.StartListening((gameObject.layer - 1) + (transform.position + new Vector3(0, 0)) + "Added", SetupBlockAtPullLocationFront);
+            EventManager.StartListening((gameObject.layer - 1) + (transform.position + new Vector3(0, 0)).ToString() + "Added", SetupBlockAtPullLocationFront);
         }
 
         // These keep each side's pull link current when a block is later placed next to this one.
-        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(0, 1)) + "Added", SetupBlockAtPullLocationUp);
-        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(0, -1)) + "Added", SetupBlockAtPullLocationDown);
-        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(-1, 0)) + "Added", SetupBlockAtPullLocationLeft);
-        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(1, 0)) + "Added", SetupBlockAtPullLocationRight);
+        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(0, 1)).ToString() + "Added", SetupBlockAtPullLocationUp);
+        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(0, -1)).ToString() + "Added", SetupBlockAtPullLocationDown);
+        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(-1, 0)).ToString() + "Added", SetupBlockAtPullLocationLeft);
+        EventManager.StartListening(gameObject.layer + (transform.position + new Vector3(1, 0)).ToString() + "Added", SetupBlockAtPullLocationRight);
     }
 
 

@@ -347,7 +347,7 @@ public class InventoryScript : MonoBehaviour {
     /// means a tool starts at its full durability. Returns the new item object only when a new
     /// stack is created, and null when an existing stack grows or the unit is dropped.
     /// </summary>
-    public GameObject AddItem(int itemNumber, int slotNum, float metaData)
+    public GameObject AddItem(int itemNumber, int slotNum = -1, float metaData = -1)
     {
         // Get item
         ItemBase itemToAdd = DataManager.instance.GetItemByID(itemNumber);

@@ -1,6 +1,6 @@
 using UnityEngine;
-public enum ItemTypes {Currency, Food, Ore, Block, Plant, Machine, ItemTransfer, Container, Generator, Electric, Food4, Item, Tool, Sapling, Decorative, Resolution };
-public enum ToolType {None, Hammer, Axe, Pickaxe, Shovel, Drill, Sword, Tongs };
+public enum ItemTypes {NULL, Currency, Food, Ore, Block, Plant, Machine, ItemTransfer, Container, Generator, Electric, Food4, Item, Tool, Sapling, Decorative, Resolution, CONSUMABLE, WEAPONS };
+public enum ToolType {None, Hammer, Axe, Pickaxe, Shovel, Drill, Sword, Tongs, BUCKET };
 
 
 

@@ -272,7 +272,7 @@ public class PlayerController : MonoBehaviour
                     }
                 }
 
-                if (currentItem.itemType == ItemTypes.FOOD)
+                if (currentItem.itemType == ItemTypes.Food)
                 {
                     if (!PinchZoom.zooming)
                     {
@@ -403,7 +403,7 @@ public class PlayerController : MonoBehaviour
 
     public void DamageCurrentTool()
     {
-        if (currentItem.itemType == ItemTypes.TOOLS || currentItem.itemType == ItemTypes.WEAPONS)
+        if (currentItem.itemType == ItemTypes.Tool || currentItem.itemType == ItemTypes.WEAPONS)
         {
             // metaData holds the remaining uses. When one more use would leave 0 or less, the tool
             // is consumed rather than stored at zero. For example, 1 use left gives 0, so the slot
@@ -528,7 +528,7 @@ public class PlayerController : MonoBehaviour
         {
             currentItemText.text = string.Empty;
         }
-        else if (currentItem.itemType == ItemTypes.TOOLS && (currentItem as ToolBase).toolType != ToolType.BUCKET || currentItem.itemType == ItemTypes.WEAPONS)
+        else if (currentItem.itemType == ItemTypes.Tool && (currentItem as ToolBase).toolType != ToolType.BUCKET || currentItem.itemType == ItemTypes.WEAPONS)
         {
             ToolBase currentTool = currentItem as ToolBase;
 
@@ -554,7 +554,7 @@ public class PlayerController : MonoBehaviour
             toolSpriteRend.sprite = currentItem.itemSprite;
             currentItemImage.sprite = currentItem.itemSprite;
 
-            if (currentItem.itemType == ItemTypes.TOOLS || currentItem.itemType == ItemTypes.WEAPONS)
+            if (currentItem.itemType == ItemTypes.Tool || currentItem.itemType == ItemTypes.WEAPONS)
             {
                 toolSpriteRend.transform.localScale = new Vector3(1, 1, 1);
             }

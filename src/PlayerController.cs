@@ -1045,7 +1045,7 @@ public class Player : MonoBehaviour
     public bool Attack(ItemBase itemInHand)
     {
         float playerDamage = 0;
-        if (itemInHand.itemType == ItemTypes.WEAPONS || itemInHand.itemType == ItemTypes.TOOLS)
+        if (itemInHand.itemType == ItemTypes.WEAPONS || itemInHand.itemType == ItemTypes.Tool)
         {
             //Get tool out
             ToolBase toolInHand = itemInHand as ToolBase;

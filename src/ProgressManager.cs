@@ -234,7 +234,7 @@ public class ProgressManager : MonoBehaviour
 
         // Tool tiers are matched by substring in the item name, and the first match wins in the
         // order Diamond, Stone, Iron.
-        if (item.itemType == ItemTypes.TOOLS)
+        if (item.itemType == ItemTypes.Tool)
         {
             if (item.itemName.Contains("Diamond"))
             {
@@ -270,7 +270,7 @@ public class ProgressManager : MonoBehaviour
             EventManager.TriggerEventWithStringFloat("Tracking", itemKey, 1);
         }
 
-        if (item.itemType == ItemTypes.PLANTS)
+        if (item.itemType == ItemTypes.Plant)
         {
             if (item.itemID == 211 || item.itemID == 215 || item.itemID == 217)
             {

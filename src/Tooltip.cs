@@ -87,7 +87,7 @@ public class Tooltip : MonoBehaviour
         {
             data = "<b>" + item.itemName + "</b>\n\n<color=#000000>" + item.description + "</color>";
         }
-        else if (item.itemType == ItemTypes.TOOLS || item.itemType == ItemTypes.WEAPONS)
+        else if (item.itemType == ItemTypes.Tool || item.itemType == ItemTypes.WEAPONS)
         {
             // Assumes every tool or weapon item is a ToolBase; otherwise the cast gives null and
             // reading durability throws.
