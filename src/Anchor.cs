@@ -1,5 +1,4 @@
 using BayatGames.SaveGameFree;
-using BayatGames.SaveGameFree.Examples;
 using UnityEngine;
 public class Anchor : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using BayatGames.SaveGameFree.Examples;
 using System.Collections.Generic;
 using UnityEngine;
 

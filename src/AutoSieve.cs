@@ -1,4 +1,3 @@
-using BayatGames.SaveGameFree.Examples;
 using UnityEngine;
 
 [System.Serializable]

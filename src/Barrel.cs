@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PowerTools;
 using UnityEngine;
 using UnityEngine.Events;
 

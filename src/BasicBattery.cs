@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BayatGames.SaveGameFree;
 using BayatGames.SaveGameFree.Types;
-using DG.Tweening;
 
 /// <summary>
 /// Battery that opens a panel showing stored and maximum charge.

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BayatGames.SaveGameFree;
 using BayatGames.SaveGameFree.Types;
-using DG.Tweening;
 
 /// <summary>
 /// Power block that stores energy and, on a timer, pushes a share of it to neighbouring electrical

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using BayatGames.SaveGameFree.Examples;
 using BayatGames.SaveGameFree.Types;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using BayatGames.SaveGameFree;
 using BayatGames.SaveGameFree.Types;
-using DG.Tweening;
 
 /// <summary>
 /// Grows through four sprite stages (0 to 3) on timers; every state change is mirrored into the

@@ -1,5 +1,4 @@
 using BayatGames.SaveGameFree;
-using BayatGames.SaveGameFree.Serializers;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using BayatGames.SaveGameFree;
-using BayatGames.SaveGameFree.Examples;
-using BayatGames.SaveGameFree.Serializers;
 /// <summary>
 /// Produces power per tick while the sky above is open during the day; shows the alternate sprite
 /// while generating and the base sprite otherwise.

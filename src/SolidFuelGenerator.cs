@@ -2,10 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 using BayatGames.SaveGameFree;
-using BayatGames.SaveGameFree.Examples;
-using BayatGames.SaveGameFree.Serializers;
 /// <summary>
 /// Burns the item in input slot 0 for its burn time, adding power each tick while burning, and
 /// mirrors slots and burn state into the saved block dictionary keyed by layer minus 25 and

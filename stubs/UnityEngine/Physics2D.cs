@@ -1,0 +1,286 @@
+// Stand-in for Unity's 2D physics: colliders as boxes (the cell's box scaled by the transform), Physics2D queries, Rigidbody2D motion and trigger callbacks.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum CapsuleDirection2D { Vertical, Horizontal }
+    public enum ForceMode2D { Force, Impulse }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger;
+        public Vector2 offset;
+        internal virtual Vector2 LocalSize => Vector2.one;
+
+        public Rigidbody2D attachedRigidbody => GetComponent<Rigidbody2D>();
+        public Bounds bounds
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                Vector2 size = LocalSize;
+                return new Bounds(transform.TransformPoint(offset), new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0));
+            }
+        }
+        internal bool Live => !m_Destroyed && enabled && m_GameObject.activeInHierarchy;
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size = Vector2.one;
+        internal override Vector2 LocalSize => size;
+    }
+
+    // Shaped as the cell's box (Unity would trace the sprite).
+    public class PolygonCollider2D : Collider2D { }
+
+    public sealed class Rigidbody2D : Component
+    {
+        public Vector2 velocity;
+        public float gravityScale = 1f;
+        public float mass = 1f;
+        public bool isKinematic;
+        [NonSerialized] Vector2 m_Force;
+        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
+        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
+        public void AddForce(Vector2 force, ForceMode2D mode)
+        {
+            if (mode == ForceMode2D.Impulse) velocity += force / mass;
+            else m_Force += force;
+        }
+
+        internal void Step(float dt)
+        {
+            if (isKinematic) { m_Force = Vector2.zero; transform.position += (Vector3)(velocity * dt); return; }
+            velocity += (Physics2D.gravity * gravityScale + m_Force / mass) * dt;
+            m_Force = Vector2.zero;
+            Vector2 move = velocity * dt;
+            if (move.x != 0 && Physics2D.MoveAxis(this, move.x, 0)) velocity.x = 0;
+            if (move.y != 0 && Physics2D.MoveAxis(this, move.y, 1)) velocity.y = 0;
+        }
+    }
+
+    public struct RaycastHit2D
+    {
+        public Collider2D collider { get; internal set; }
+        public Vector2 point { get; internal set; }
+        public Vector2 normal { get; internal set; }
+        public float distance { get; internal set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
+    }
+
+    public static class Physics2D
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+        public static Vector2 gravity = new Vector2(0, -9.81f);
+        /// <summary>A ray or overlap starting inside a collider reports it (at distance 0).</summary>
+        public static bool queriesStartInColliders = true;
+        public static bool queriesHitTriggers = true;
+
+        static readonly List<Collider2D> s_Colliders = new List<Collider2D>();
+        static readonly List<Rigidbody2D> s_Bodies = new List<Rigidbody2D>();
+        static readonly HashSet<(Collider2D, Collider2D)> s_Contacts = new HashSet<(Collider2D, Collider2D)>();
+        static readonly int[] s_Ignore = new int[32];
+        const float Skin = 1e-4f;
+
+        internal static void Added(Component c)
+        {
+            if (c is Collider2D col) s_Colliders.Add(col);
+            else if (c is Rigidbody2D rb) s_Bodies.Add(rb);
+        }
+
+        internal static void Reset()
+        {
+            s_Colliders.Clear();
+            s_Bodies.Clear();
+            s_Contacts.Clear();
+            Array.Clear(s_Ignore, 0, 32);
+            gravity = new Vector2(0, -9.81f);
+            queriesStartInColliders = true;
+            queriesHitTriggers = true;
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) { s_Ignore[layer1] |= 1 << layer2; s_Ignore[layer2] |= 1 << layer1; }
+            else { s_Ignore[layer1] &= ~(1 << layer2); s_Ignore[layer2] &= ~(1 << layer1); }
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (s_Ignore[layer1] & (1 << layer2)) != 0;
+
+        static IEnumerable<Collider2D> Candidates(int layerMask)
+        {
+            s_Colliders.RemoveAll(c => c.m_Destroyed);
+            foreach (Collider2D c in s_Colliders.ToArray())
+                if (c.Live && (layerMask & (1 << c.m_GameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger))
+                    yield return c;
+        }
+
+        // ---- queries ----
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, Mathf.Infinity, DefaultRaycastLayers);
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => Raycast(origin, direction, distance, DefaultRaycastLayers);
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        {
+            RaycastHit2D[] hits = RaycastAll(origin, direction, distance, layerMask);
+            return hits.Length > 0 ? hits[0] : default;
+        }
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) => RaycastAll(origin, direction, Mathf.Infinity, DefaultRaycastLayers);
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) => RaycastAll(origin, direction, distance, DefaultRaycastLayers);
+        /// <summary>All hits, nearest first.</summary>
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        {
+            var hits = new List<RaycastHit2D>();
+            Vector2 dir = direction.normalized;
+            if (dir == Vector2.zero) return hits.ToArray();
+            foreach (Collider2D c in Candidates(layerMask))
+            {
+                Bounds b = c.bounds;
+                if (Inside(b, origin))
+                {
+                    if (queriesStartInColliders) hits.Add(new RaycastHit2D { collider = c, point = origin, normal = -dir, distance = 0 });
+                    continue;
+                }
+                float tmin = 0, tmax = float.PositiveInfinity;
+                Vector2 n = Vector2.zero;
+                if (!Slab(origin.x, dir.x, b.min.x, b.max.x, ref tmin, ref tmax, ref n, new Vector2(-Math.Sign(dir.x), 0))) continue;
+                if (!Slab(origin.y, dir.y, b.min.y, b.max.y, ref tmin, ref tmax, ref n, new Vector2(0, -Math.Sign(dir.y)))) continue;
+                if (tmin <= distance) hits.Add(new RaycastHit2D { collider = c, point = origin + dir * tmin, normal = n, distance = tmin });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit2D[] hits = RaycastAll(origin, direction, distance, layerMask);
+            int n = Math.Min(hits.Length, results.Length);
+            Array.Copy(hits, results, n);
+            return n;
+        }
+
+        static bool Slab(float o, float d, float min, float max, ref float tmin, ref float tmax, ref Vector2 n, Vector2 normal)
+        {
+            if (d == 0) return o >= min && o <= max;
+            float t1 = ((d > 0 ? min : max) - o) / d, t2 = ((d > 0 ? max : min) - o) / d;
+            if (t1 > tmin) { tmin = t1; n = normal; }
+            if (t2 < tmax) tmax = t2;
+            return tmin <= tmax;
+        }
+
+        static bool Inside(Bounds b, Vector2 p) => p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y;
+
+        public static Collider2D OverlapCircle(Vector2 point, float radius) => OverlapCircle(point, radius, DefaultRaycastLayers);
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) => OverlapCircleAll(point, radius, layerMask).FirstOrDefault();
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => OverlapCircleAll(point, radius, DefaultRaycastLayers);
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
+        {
+            var list = new List<Collider2D>();
+            foreach (Collider2D c in Candidates(layerMask))
+            {
+                Bounds b = c.bounds;
+                if (!queriesStartInColliders && Inside(b, point)) continue;
+                float dx = Math.Max(b.min.x - point.x, Math.Max(0, point.x - b.max.x));
+                float dy = Math.Max(b.min.y - point.y, Math.Max(0, point.y - b.max.y));
+                if (dx * dx + dy * dy <= radius * radius) list.Add(c);
+            }
+            return list.ToArray();
+        }
+
+        // The capsule is taken as its bounding box.
+        public static int OverlapCapsuleNonAlloc(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers)
+        {
+            int n = 0;
+            var box = new Bounds(point, size);
+            foreach (Collider2D c in Candidates(layerMask))
+            {
+                if (n >= results.Length) break;
+                if (Overlap(box, c.bounds, 0f)) results[n++] = c;
+            }
+            return n;
+        }
+
+        static bool Overlap(Bounds a, Bounds b, float skin) =>
+            a.min.x < b.max.x - skin && b.min.x < a.max.x - skin && a.min.y < b.max.y - skin && b.min.y < a.max.y - skin
+            || skin == 0f && a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y;
+
+        // ---- simulation ----
+
+        static bool Collides(Collider2D a, Collider2D b) =>
+            a.m_GameObject != b.m_GameObject && !GetIgnoreLayerCollision(a.m_GameObject.layer, b.m_GameObject.layer);
+
+        // Moves the body along one axis; stops it at the first solid collider. True if it was stopped.
+        internal static bool MoveAxis(Rigidbody2D rb, float delta, int axis)
+        {
+            Transform t = rb.transform;
+            Vector3 p = t.position;
+            if (axis == 0) p.x += delta; else p.y += delta;
+            t.position = p;
+            bool stopped = false;
+            foreach (Collider2D own in rb.GetComponents<Collider2D>())
+            {
+                if (!own.Live || own.isTrigger) continue;
+                foreach (Collider2D other in s_Colliders)
+                {
+                    if (!other.Live || other.isTrigger || !Collides(own, other)) continue;
+                    Bounds a = own.bounds, b = other.bounds;
+                    if (!Overlap(a, b, Skin)) continue;
+                    p = t.position;
+                    if (axis == 0) p.x += delta > 0 ? b.min.x - a.max.x : b.max.x - a.min.x;
+                    else p.y += delta > 0 ? b.min.y - a.max.y : b.max.y - a.min.y;
+                    t.position = p;
+                    stopped = true;
+                }
+            }
+            return stopped;
+        }
+
+        // One physics step: bodies move, then OnTriggerEnter2D / Stay / Exit go to both sides of each trigger contact.
+        internal static void Step(float dt)
+        {
+            s_Bodies.RemoveAll(b => b.m_Destroyed);
+            s_Colliders.RemoveAll(c => c.m_Destroyed);
+            if (dt > 0)
+                foreach (Rigidbody2D rb in s_Bodies.ToArray())
+                    if (!rb.m_Destroyed && rb.m_GameObject.activeInHierarchy) rb.Step(dt);
+
+            var now = new HashSet<(Collider2D, Collider2D)>();
+            foreach (Rigidbody2D rb in s_Bodies)
+            {
+                if (rb.m_Destroyed || !rb.m_GameObject.activeInHierarchy) continue;
+                foreach (Collider2D own in rb.GetComponents<Collider2D>())
+                {
+                    if (!own.Live) continue;
+                    foreach (Collider2D other in s_Colliders)
+                    {
+                        if (!other.Live || !(own.isTrigger || other.isTrigger) || !Collides(own, other)) continue;
+                        if (!Overlap(own.bounds, other.bounds, 0f)) continue;
+                        now.Add(own.GetInstanceID() < other.GetInstanceID() ? (own, other) : (other, own));
+                    }
+                }
+            }
+            foreach (var pair in now)
+            {
+                string msg = s_Contacts.Contains(pair) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
+                Send(pair.Item1, pair.Item2, msg);
+                Send(pair.Item2, pair.Item1, msg);
+            }
+            foreach (var pair in s_Contacts)
+            {
+                if (now.Contains(pair)) continue;
+                Send(pair.Item1, pair.Item2, "OnTriggerExit2D");
+                Send(pair.Item2, pair.Item1, "OnTriggerExit2D");
+            }
+            s_Contacts.Clear();
+            s_Contacts.UnionWith(now);
+        }
+
+        static void Send(Collider2D to, Collider2D other, string message)
+        {
+            if (to.m_Destroyed || other.m_Destroyed || !to.m_GameObject.activeInHierarchy) return;
+            foreach (Component c in to.m_GameObject.m_Components.ToArray())
+                if (c is MonoBehaviour mb && mb.enabled && !mb.m_Destroyed) Engine.SendMessage(mb, message, other);
+        }
+    }
+}

@@ -1,0 +1,215 @@
+// Stand-in for Unity UI (UnityEngine.UI, UnityEngine.Events, RectTransform, CanvasGroup): components hold state; GraphicRaycaster finds graphics under a screen point.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    /// <summary>UI positions are screen pixels: a RectTransform's world position is its pivot on the screen.
+    /// anchoredPosition is the local position; rect comes from sizeDelta, the anchors and the parent's rect.</summary>
+    public sealed class RectTransform : Transform
+    {
+        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta = new Vector2(100, 100);
+
+        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        public Rect rect
+        {
+            get
+            {
+                Vector2 parentSize = parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
+                Vector2 size = new Vector2(parentSize.x * (anchorMax.x - anchorMin.x) + sizeDelta.x, parentSize.y * (anchorMax.y - anchorMin.y) + sizeDelta.y);
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
+        internal Rect ScreenRect
+        {
+            get
+            {
+                Rect r = rect;
+                Vector3 p = position, s = lossyScale;
+                float x0 = p.x + r.x * s.x, x1 = p.x + r.xMax * s.x, y0 = p.y + r.y * s.y, y1 = p.y + r.yMax * s.y;
+                return new Rect(Math.Min(x0, x1), Math.Min(y0, y1), Math.Abs(x1 - x0), Math.Abs(y1 - y0));
+            }
+        }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    /// <summary>A call wired in the editor (Resources data): a method on a component of the target object, with an optional argument.</summary>
+    [Serializable]
+    public class PersistentCall
+    {
+        public Object target;
+        public string component;
+        public string method;
+        public object arg;
+
+        internal void Invoke()
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go == null) return;
+            object receiver = component == "GameObject" ? go : (object)go.GetComponent(Engine.FindType(component) ?? typeof(void));
+            if (receiver == null) return;
+            foreach (MethodInfo m in receiver.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
+            {
+                ParameterInfo[] ps = m.GetParameters();
+                if (m.Name != method || ps.Length != (arg == null ? 0 : 1)) continue;
+                Engine.Call(receiver, m, arg == null ? null : Convert.ChangeType(arg, ps[0].ParameterType));
+                return;
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        public List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+        [NonSerialized] internal List<Delegate> m_Calls = new List<Delegate>();
+        protected void AddCall(Delegate call) => m_Calls.Add(call);
+        protected void RemoveCall(Delegate call) => m_Calls.RemoveAll(c => c.Equals(call));
+        public void RemoveAllListeners() => m_Calls.Clear();
+        // Persistent calls first, then runtime listeners as they were when the event was invoked.
+        protected void InvokeAll(params object[] args)
+        {
+            foreach (PersistentCall p in m_PersistentCalls.ToArray()) p.Invoke();
+            foreach (Delegate d in m_Calls.ToArray()) d.DynamicInvoke(args);
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => AddCall(call);
+        public void RemoveListener(UnityAction call) => RemoveCall(call);
+        public void Invoke() => InvokeAll();
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
+        public void Invoke(T0 arg0) => InvokeAll(arg0);
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
+        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(arg0, arg1);
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public abstract class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+        public bool preserveAspect;
+        public void SetNativeSize()
+        {
+            if (sprite != null && rectTransform != null && sprite.rect.width > 0) rectTransform.sizeDelta = sprite.rect.size;
+        }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public string text = "";
+        public int fontSize = 14;
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+        public Graphic targetGraphic;
+        // The editor points targetGraphic at the object's own Image when the component is added.
+        public Image image { get => targetGraphic as Image ?? GetComponent<Image>(); set => targetGraphic = value; }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : Events.UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+    }
+
+    public class Slider : Selectable
+    {
+        float m_Value;
+        public float minValue;
+        public float maxValue = 1f;
+        public bool wholeNumbers;
+        public float value
+        {
+            get => m_Value;
+            set { float v = Mathf.Clamp(value, minValue, maxValue); m_Value = wholeNumbers ? Mathf.Round(v) : v; }
+        }
+    }
+
+    public class Shadow : UIBehaviour
+    {
+        public Color effectColor = new Color(0, 0, 0, 0.5f);
+        public Vector2 effectDistance = new Vector2(1, -1);
+    }
+
+    public class Outline : Shadow { }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content;
+        public bool horizontal = true, vertical = true;
+        public float verticalNormalizedPosition;
+        public float horizontalNormalizedPosition;
+    }
+
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        /// <summary>The graphics under this raycaster whose screen rect holds the point, topmost (last drawn) first;
+        /// graphics under a CanvasGroup with blocksRaycasts off are skipped.</summary>
+        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var found = new List<Graphic>();
+            foreach (Graphic g in GetComponentsInChildren<Graphic>())
+            {
+                if (!g.enabled || !g.raycastTarget || !(g.transform is RectTransform rt) || !rt.ScreenRect.Contains(eventData.position)) continue;
+                if (Blocked(g.transform)) continue;
+                found.Add(g);
+            }
+            for (int i = found.Count - 1; i >= 0; i--)
+                resultAppendList.Add(new RaycastResult { gameObject = found[i].gameObject, module = this, index = found.Count - 1 - i });
+        }
+        static bool Blocked(Transform t)
+        {
+            for (; t != null; t = t.parent)
+                foreach (CanvasGroup cg in t.GetComponents<CanvasGroup>())
+                    if (cg.enabled && !cg.blocksRaycasts) return true;
+            return false;
+        }
+    }
+}
