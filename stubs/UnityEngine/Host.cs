@@ -13,6 +13,7 @@ namespace UnityEngine
         static readonly List<Object> s_PendingDestroy = new List<Object>();
         static readonly List<Scheduled> s_Invokes = new List<Scheduled>();
         static readonly List<Routine> s_Routines = new List<Routine>();
+        static readonly List<MonoBehaviour> s_StartQueue = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
         static bool s_AnyDestroyed;
         static long s_Seq;
@@ -56,6 +57,7 @@ namespace UnityEngine
             s_PendingDestroy.Clear();
             s_Invokes.Clear();
             s_Routines.Clear();
+            s_StartQueue.Clear();
             Time.Reset();
             Input.Reset();
             Physics2D.Reset();
@@ -113,7 +115,7 @@ namespace UnityEngine
         static void Activate(Component c)
         {
             if (!(c is MonoBehaviour mb) || mb.m_Destroyed) return;
-            if (!mb.m_Awoken) { mb.m_Awoken = true; SendMessage(mb, "Awake"); }
+            if (!mb.m_Awoken) { mb.m_Awoken = true; s_StartQueue.Add(mb); SendMessage(mb, "Awake"); }
             if (mb.enabled && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy) SendMessage(mb, "OnEnable");
         }
 
@@ -270,24 +272,17 @@ namespace UnityEngine
             }
         }
 
+        // Start, once, before a script's first Update (scripts awoken while Starts run get theirs in the same pass).
         static void RunStarts()
         {
-            bool any = true;
-            while (any)
+            for (int i = 0; i < s_StartQueue.Count; i++)
             {
-                any = false;
-                foreach (GameObject go in s_Objects.ToArray())
-                {
-                    if (go.m_Destroyed || !go.activeInHierarchy) continue;
-                    foreach (Component c in go.m_Components.ToArray())
-                        if (c is MonoBehaviour mb && !mb.m_Started && mb.enabled && mb.m_Awoken && !mb.m_Destroyed && go.activeInHierarchy)
-                        {
-                            mb.m_Started = true;
-                            any = true;
-                            SendMessage(mb, "Start");
-                        }
-                }
+                MonoBehaviour mb = s_StartQueue[i];
+                if (mb.m_Destroyed || mb.m_Started || !mb.enabled || !mb.m_GameObject.activeInHierarchy) continue;
+                mb.m_Started = true;
+                SendMessage(mb, "Start");
             }
+            s_StartQueue.RemoveAll(mb => mb.m_Destroyed || mb.m_Started);
         }
 
         // ---- Invoke ----
