@@ -14,11 +14,13 @@ namespace UnityEngine
         static readonly List<Scheduled> s_Invokes = new List<Scheduled>();
         static readonly List<Routine> s_Routines = new List<Routine>();
         static readonly List<MonoBehaviour> s_StartQueue = new List<MonoBehaviour>();
+        static readonly List<MonoBehaviour> s_Updaters = new List<MonoBehaviour>();
+        static readonly string[] s_FrameMessages = { "FixedUpdate", "Update", "LateUpdate", "OnGUI" };
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
         static bool s_AnyDestroyed;
         static long s_Seq;
 
-        class Scheduled { public MonoBehaviour target; public string name; public double due; public float rate; public int minFrame; public long seq; }
+        class Scheduled { public MonoBehaviour target; public string name; public double due; public float rate; public int minFrame; public long seq; public bool removed; }
         class Routine { public MonoBehaviour owner; public IEnumerator e; public double until; public int minFrame; }
 
         // ---- host API ----
@@ -58,6 +60,7 @@ namespace UnityEngine
             s_Invokes.Clear();
             s_Routines.Clear();
             s_StartQueue.Clear();
+            s_Updaters.Clear();
             Time.Reset();
             Input.Reset();
             Physics2D.Reset();
@@ -115,7 +118,13 @@ namespace UnityEngine
         static void Activate(Component c)
         {
             if (!(c is MonoBehaviour mb) || mb.m_Destroyed) return;
-            if (!mb.m_Awoken) { mb.m_Awoken = true; s_StartQueue.Add(mb); SendMessage(mb, "Awake"); }
+            if (!mb.m_Awoken)
+            {
+                mb.m_Awoken = true;
+                s_StartQueue.Add(mb);
+                if (s_FrameMessages.Any(m => FindMethod(mb.GetType(), m) != null)) s_Updaters.Add(mb);
+                SendMessage(mb, "Awake");
+            }
             if (mb.enabled && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy) SendMessage(mb, "OnEnable");
         }
 
@@ -169,6 +178,7 @@ namespace UnityEngine
             {
                 s_Objects.RemoveAll(g => g.m_Destroyed);
                 s_Invokes.RemoveAll(s => s.target.m_Destroyed);
+                s_Updaters.RemoveAll(mb => mb.m_Destroyed);
                 s_AnyDestroyed = false;
             }
         }
@@ -263,12 +273,11 @@ namespace UnityEngine
 
         static void Broadcast(string message)
         {
-            foreach (GameObject go in s_Objects.ToArray())
+            int n = s_Updaters.Count;
+            for (int i = 0; i < n; i++)
             {
-                if (go.m_Destroyed || !go.activeInHierarchy) continue;
-                foreach (Component c in go.m_Components.ToArray())
-                    if (c is MonoBehaviour mb && mb.enabled && !mb.m_Destroyed && mb.m_Started && go.activeInHierarchy)
-                        SendMessage(mb, message);
+                MonoBehaviour mb = s_Updaters[i];
+                if (mb.m_Started && mb.enabled && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy) SendMessage(mb, message);
             }
         }
 
@@ -304,24 +313,23 @@ namespace UnityEngine
         }
 
         internal static void CancelInvoke(MonoBehaviour mb, string name) =>
-            s_Invokes.RemoveAll(s => s.target == (object)mb && (name == null || s.name == name));
+            s_Invokes.RemoveAll(s => s.target == (object)mb && (name == null || s.name == name) && (s.removed = true));
 
         internal static bool IsInvoking(MonoBehaviour mb, string name) =>
             s_Invokes.Any(s => s.target == (object)mb && s.name == name);
 
+        // The calls due this frame, in due-time order; a repeating call runs at most once a frame.
         static void RunInvokes()
         {
             if (Time.timeScale == 0f) return;
-            while (true)
+            var due = s_Invokes.Where(s => s.due <= Time.s_Time + 1e-6 && s.minFrame <= Time.frameCount)
+                               .OrderBy(s => s.due).ThenBy(s => s.seq).ToList();
+            foreach (Scheduled next in due)
             {
-                Scheduled next = null;
-                foreach (Scheduled s in s_Invokes)
-                    if (s.due <= Time.s_Time + 1e-6 && s.minFrame <= Time.frameCount && (next == null || s.due < next.due || (s.due == next.due && s.seq < next.seq)))
-                        next = s;
-                if (next == null) return;
-                if (next.target.m_Destroyed) { s_Invokes.Remove(next); continue; }
+                if (next.removed) continue;
+                if (next.target.m_Destroyed) { next.removed = true; s_Invokes.Remove(next); continue; }
                 if (next.rate >= 0f) { next.due += next.rate; next.minFrame = Time.frameCount + 1; }
-                else s_Invokes.Remove(next);
+                else { next.removed = true; s_Invokes.Remove(next); }
                 Call(next.target, FindInvokable(next.target, next.name), null);
             }
         }

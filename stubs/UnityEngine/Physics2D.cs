@@ -113,10 +113,12 @@ namespace UnityEngine
 
         static IEnumerable<Collider2D> Candidates(int layerMask)
         {
-            s_Colliders.RemoveAll(c => c.m_Destroyed);
-            foreach (Collider2D c in s_Colliders.ToArray())
+            for (int i = 0; i < s_Colliders.Count; i++)
+            {
+                Collider2D c = s_Colliders[i];
                 if (c.Live && (layerMask & (1 << c.m_GameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger))
                     yield return c;
+            }
         }
 
         // ---- queries ----
