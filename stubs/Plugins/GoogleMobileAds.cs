@@ -52,6 +52,5 @@ namespace GoogleMobileAds.Api
         public void RaiseAdFailedToLoad(string message) => OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = message });
         public void RaiseAdRewarded(Reward reward) => OnAdRewarded?.Invoke(this, reward);
         public void RaiseAdClosed() { m_Loaded = false; OnAdClosed?.Invoke(this, EventArgs.Empty); }
-        public void RaiseAdLeavingApplication() => OnAdLeavingApplication?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -344,8 +344,6 @@ namespace UnityEngine
             return new Coroutine();
         }
 
-        internal static void StopCoroutines(MonoBehaviour mb) => s_Routines.RemoveAll(r => r.owner == (object)mb);
-
         static void Step(Routine r)
         {
             bool more;

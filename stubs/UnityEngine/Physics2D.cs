@@ -6,7 +6,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum CapsuleDirection2D { Vertical, Horizontal }
-    public enum ForceMode2D { Force, Impulse }
 
     public class Collider2D : Behaviour
     {
@@ -14,7 +13,6 @@ namespace UnityEngine
         public Vector2 offset;
         internal virtual Vector2 LocalSize => Vector2.one;
 
-        public Rigidbody2D attachedRigidbody => GetComponent<Rigidbody2D>();
         public Bounds bounds
         {
             get
@@ -40,21 +38,12 @@ namespace UnityEngine
     {
         public Vector2 velocity;
         public float gravityScale = 1f;
-        public float mass = 1f;
-        public bool isKinematic;
         [NonSerialized] Vector2 m_Force;
-        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
-        public void AddForce(Vector2 force, ForceMode2D mode)
-        {
-            if (mode == ForceMode2D.Impulse) velocity += force / mass;
-            else m_Force += force;
-        }
+        public void AddForce(Vector2 force) => m_Force += force;
 
         internal void Step(float dt)
         {
-            if (isKinematic) { m_Force = Vector2.zero; transform.position += (Vector3)(velocity * dt); return; }
-            velocity += (Physics2D.gravity * gravityScale + m_Force / mass) * dt;
+            velocity += (Physics2D.gravity * gravityScale + m_Force) * dt;
             m_Force = Vector2.zero;
             Vector2 move = velocity * dt;
             if (move.x != 0 && Physics2D.MoveAxis(this, move.x, 0)) velocity.x = 0;
@@ -69,7 +58,6 @@ namespace UnityEngine
         public Vector2 normal { get; internal set; }
         public float distance { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 

@@ -39,7 +39,6 @@ namespace UnityEngine
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
         }
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color v) ? v : default;
     }
@@ -49,7 +48,6 @@ namespace UnityEngine
         internal Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         internal Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color v) ? v : default;
         public void Clear() { m_Floats.Clear(); m_Colors.Clear(); }
@@ -102,7 +100,6 @@ namespace UnityEngine
         Material m_Material;
         [NonSerialized] bool m_Instanced;
         [NonSerialized] MaterialPropertyBlock m_Block;
-        public Material sharedMaterial { get => m_Material; set { m_Material = value; m_Instanced = false; } }
         // Like Unity: the first read makes this renderer's own copy of the shared material.
         public Material material
         {
@@ -132,7 +129,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
     }
 
     public sealed class ParticleSystemRenderer : Renderer { }
@@ -146,9 +142,7 @@ namespace UnityEngine
 
         public bool isPlaying => m_Playing;
         public void Play() => m_Playing = true;
-        public void Play(bool withChildren) => m_Playing = true;
         public void Stop() => m_Playing = false;
-        public void Stop(bool withChildren) => m_Playing = false;
         public void Clear() { }
         public MainModule main => new MainModule(this);
         public CollisionModule collision => new CollisionModule(this);
@@ -192,8 +186,6 @@ namespace UnityEngine
         public bool isPlaying => m_Playing;
         public void Play() => m_Playing = true;
         public void Stop() => m_Playing = false;
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public sealed class Light : Behaviour
@@ -205,10 +197,7 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal string m_Name;
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public bool IsName(string name) => m_Name == name;
     }
 
     /// <summary>Keeps the state Play sets and its time; calls a state's animation-event functions
@@ -244,14 +233,11 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             float len = m_State != null && m_State.length > 0 ? m_State.length : 1f;
-            return new AnimatorStateInfo { m_Name = m_StateName, normalizedTime = m_Time / len, length = len };
+            return new AnimatorStateInfo { normalizedTime = m_Time / len };
         }
         public void SetBool(string name, bool value) => m_Params[name] = value;
         public bool GetBool(string name) => m_Params.TryGetValue(name, out object v) && v is bool b && b;
         public void SetFloat(string name, float value) => m_Params[name] = value;
-        public float GetFloat(string name) => m_Params.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public void SetInteger(string name, int value) => m_Params[name] = value;
-        public void SetTrigger(string name) => m_Params[name] = true;
 
         internal static void StepAll(float dt)
         {
@@ -283,7 +269,6 @@ namespace UnityEngine
         public bool orthographic = true;
         public float orthographicSize = 5f;
         public int cullingMask = -1;
-        public Color backgroundColor = Color.black;
         public float nearClipPlane = 0.3f;
 
         /// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
@@ -305,12 +290,6 @@ namespace UnityEngine
             Vector3 p = transform.position;
             float h = orthographicSize * 2f, w = h * aspect;
             return new Vector3(p.x + (position.x / Screen.width - 0.5f) * w, p.y + (position.y / Screen.height - 0.5f) * h, p.z + position.z);
-        }
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 p = transform.position;
-            float h = orthographicSize * 2f, w = h * aspect;
-            return new Vector3(((position.x - p.x) / w + 0.5f) * Screen.width, ((position.y - p.y) / h + 0.5f) * Screen.height, position.z - p.z);
         }
         public Ray ScreenPointToRay(Vector3 position) => new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane)), Vector3.forward);
     }

@@ -10,11 +10,8 @@ namespace UnityEngine
     {
         internal static double s_Time, s_Unscaled;
         public static float time => (float)s_Time;
-        public static float unscaledTime => (float)s_Unscaled;
-        public static float realtimeSinceStartup => (float)s_Unscaled;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -32,7 +29,6 @@ namespace UnityEngine
             s_Time = s_Unscaled = 0;
             deltaTime = unscaledDeltaTime = 0;
             timeScale = 1f;
-            fixedDeltaTime = 0.02f;
             frameCount = 0;
         }
     }
@@ -65,7 +61,6 @@ namespace UnityEngine
         public static void LogError(object message) => Console.Error.WriteLine(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
     /// <summary>Kept in PlayerPrefs.json under Application.persistentDataPath, written on every change.</summary>
@@ -90,25 +85,14 @@ namespace UnityEngine
         public static bool HasKey(string key) => Data.ContainsKey(key);
         public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out JToken v) && v.Type == JTokenType.Integer ? (int)v : defaultValue;
         public static void SetInt(string key, int value) => Set(key, value);
-        public static float GetFloat(string key, float defaultValue = 0f) => Data.TryGetValue(key, out JToken v) && v.Type == JTokenType.Float ? (float)v : defaultValue;
-        public static void SetFloat(string key, float value) => Set(key, (double)value);
-        public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out JToken v) && v.Type == JTokenType.String ? (string)v : defaultValue;
-        public static void SetString(string key, string value) => Set(key, value);
-        public static void DeleteKey(string key) { Data.Remove(key); Save(); }
-        public static void DeleteAll() { Data.RemoveAll(); Save(); }
         public static void Save() => File.WriteAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), Data.ToString());
         internal static void Reset() => s_Data = null;
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode
@@ -129,19 +113,13 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>(), s_KeysPrev = new HashSet<KeyCode>();
 
         public static int touchCount => s_Touches.Length;
-        public static Touch[] touches => (Touch[])s_Touches.Clone();
         public static Touch GetTouch(int index) => s_Touches[index];
-        public static Vector3 mousePosition { get; private set; }
-        public static bool GetMouseButton(int button) => s_Mouse[button];
+        public static Touch[] touches => (Touch[])s_Touches.Clone();
         public static bool GetMouseButtonDown(int button) => s_Mouse[button] && !s_MousePrev[button];
-        public static bool GetMouseButtonUp(int button) => !s_Mouse[button] && s_MousePrev[button];
-        public static bool GetKey(KeyCode key) => s_Keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Keys.Contains(key) && !s_KeysPrev.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !s_Keys.Contains(key) && s_KeysPrev.Contains(key);
 
         public static void SetTouches(params Touch[] touches) => s_Touches = touches ?? new Touch[0];
         public static void SetMouseButton(int button, bool down) => s_Mouse[button] = down;
-        public static void SetMousePosition(Vector3 position) => mousePosition = position;
         public static void SetKey(KeyCode key, bool down) { if (down) s_Keys.Add(key); else s_Keys.Remove(key); }
 
         internal static void EndFrame()
@@ -157,7 +135,6 @@ namespace UnityEngine
             Array.Clear(s_MousePrev, 0, 3);
             s_Keys.Clear();
             s_KeysPrev.Clear();
-            mousePosition = Vector3.zero;
         }
     }
 

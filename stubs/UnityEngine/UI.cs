@@ -77,43 +77,17 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public abstract class UnityEventBase
+    public class UnityEvent
     {
         public List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-        [NonSerialized] internal List<Delegate> m_Calls = new List<Delegate>();
-        protected void AddCall(Delegate call) => m_Calls.Add(call);
-        protected void RemoveCall(Delegate call) => m_Calls.RemoveAll(c => c.Equals(call));
-        public void RemoveAllListeners() => m_Calls.Clear();
-        // Persistent calls first, then runtime listeners as they were when the event was invoked.
-        protected void InvokeAll(params object[] args)
+        [NonSerialized] List<UnityAction> m_Calls = new List<UnityAction>();
+        public void AddListener(UnityAction call) => m_Calls.Add(call);
+        // Persistent calls first, then the runtime listeners as they were when the event was invoked.
+        public void Invoke()
         {
             foreach (PersistentCall p in m_PersistentCalls.ToArray()) p.Invoke();
-            foreach (Delegate d in m_Calls.ToArray()) d.DynamicInvoke(args);
+            foreach (UnityAction a in m_Calls.ToArray()) a();
         }
-    }
-
-    [Serializable]
-    public class UnityEvent : UnityEventBase
-    {
-        public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
-        public void Invoke() => InvokeAll();
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
-        public void Invoke(T0 arg0) => InvokeAll(arg0);
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(arg0, arg1);
     }
 }
 
@@ -131,8 +105,6 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
-        public bool preserveAspect;
         public void SetNativeSize()
         {
             if (sprite != null && rectTransform != null && sprite.rect.width > 0) rectTransform.sizeDelta = sprite.rect.size;
@@ -164,28 +136,18 @@ namespace UnityEngine.UI
         float m_Value;
         public float minValue;
         public float maxValue = 1f;
-        public bool wholeNumbers;
         public float value
         {
             get => m_Value;
-            set { float v = Mathf.Clamp(value, minValue, maxValue); m_Value = wholeNumbers ? Mathf.Round(v) : v; }
+            set => m_Value = Mathf.Clamp(value, minValue, maxValue);
         }
     }
 
-    public class Shadow : UIBehaviour
-    {
-        public Color effectColor = new Color(0, 0, 0, 0.5f);
-        public Vector2 effectDistance = new Vector2(1, -1);
-    }
-
-    public class Outline : Shadow { }
+    public class Outline : UIBehaviour { }
 
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public bool horizontal = true, vertical = true;
-        public float verticalNormalizedPosition;
-        public float horizontalNormalizedPosition;
     }
 
     public class GraphicRaycaster : BaseRaycaster
@@ -202,7 +164,7 @@ namespace UnityEngine.UI
                 found.Add(g);
             }
             for (int i = found.Count - 1; i >= 0; i--)
-                resultAppendList.Add(new RaycastResult { gameObject = found[i].gameObject, module = this, index = found.Count - 1 - i });
+                resultAppendList.Add(new RaycastResult { gameObject = found[i].gameObject, module = this });
         }
         static bool Blocked(Transform t)
         {
