@@ -3,8 +3,9 @@ using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>
-/// Named events. Listeners are kept as delegates, so a listener may add or remove listeners while
-/// an event is dispatched; the dispatch in progress still calls the listeners it started with.
+/// Named events, as UnityEvents hold them: a listener added twice is called twice, and stopping removes
+/// every copy. Listeners are kept as delegates, so a listener may add or remove listeners while an
+/// event is dispatched; the dispatch in progress still calls the listeners it started with.
 /// </summary>
 public static class EventManager
 {
@@ -23,7 +24,7 @@ public static class EventManager
     {
         if (events.TryGetValue(eventName, out UnityAction thisEvent))
         {
-            events[eventName] = thisEvent - listener;
+            events[eventName] = (UnityAction)System.Delegate.RemoveAll(thisEvent, listener);
         }
     }
 

@@ -22,13 +22,15 @@ public class EventManagerTests
     [Fact]
     public void ListenerMayStopListeningDuringDispatch()
     {
+        // Registered twice, as Barrel and Crucible do; stopping removes both.
+        EventManager.StartListening("EventManagerTests.BlocksFilled", SelfRemoving);
         EventManager.StartListening("EventManagerTests.BlocksFilled", SelfRemoving);
         EventManager.StartListening("EventManagerTests.BlocksFilled", Other);
 
         EventManager.TriggerEvent("EventManagerTests.BlocksFilled");
         EventManager.TriggerEvent("EventManagerTests.BlocksFilled");
 
-        Assert.Equal(1, selfRemoving);
+        Assert.Equal(2, selfRemoving);
         Assert.Equal(2, other);
     }
 
