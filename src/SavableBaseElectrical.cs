@@ -1,0 +1,7 @@
+/// <summary>
+/// A generator's or electrical block's saved power.
+/// </summary>
+public class SavableBaseElectrical
+{
+    public float totalPower;
+}
