@@ -667,6 +667,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
             GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
             GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
             GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].facingDirect = storedItems[i].sourceDirection;
         }
         if (uiOpen)
         {
@@ -721,6 +722,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
             GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
             GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
             GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].facingDirect = storedItems[i].sourceDirection;
         }
         StartTicking();
     }
