@@ -100,12 +100,6 @@ namespace BayatGames.SaveGameFree.Serializers
     }
 }
 
-namespace BayatGames.SaveGameFree.Examples
-{
-    // The game's files import this namespace; nothing in it is used.
-    internal static class Unused { }
-}
-
 namespace BayatGames.SaveGameFree.Types
 {
     [Serializable]
