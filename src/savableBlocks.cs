@@ -26,6 +26,9 @@ public class savableBlocks
     public Dictionary<Vector3, int>[] intBlockDictionary = Layers<int>();
     public Dictionary<Vector3, Dictionary<FacingDirect, List<int>>>[] filterPipeDictionary = Layers<Dictionary<FacingDirect, List<int>>>();
 
+    /// <summary>WorldManager's map of the item name of the block at each position.</summary>
+    public Dictionary<Vector3, string>[] basicBlockArray = Layers<string>();
+
     /// <summary>Trees by tree id (not per layer).</summary>
     public Dictionary<int, SavableTree> treeDictionary = new Dictionary<int, SavableTree>();
 
