@@ -26,6 +26,7 @@ public class WorldManager : MonoBehaviour
     private Dictionary<Vector2, GameObject>[] tiles = { new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>() };
     private PlayerController playerController;
     private List<int> treesToBeRemoved = new List<int>();
+    private List<GameObject> largeBlocksToFill = new List<GameObject>();
 
     private void Awake()
     {
@@ -138,8 +139,9 @@ public class WorldManager : MonoBehaviour
 
     /// <summary>
     /// Places a complete block: set up by its behaviour's Init (InitFromFile when fromFile), kept in
-    /// the save, and only then announced. A large block (Bed, Door) also fills the cell of its
-    /// child 0 and raises "BlocksFilled".
+    /// the save, and only then announced. A new large block (Bed, Door) is set up by its placer,
+    /// which decides its facing, so the cell of its filler, child 0, is filled on the next frame,
+    /// then "BlocksFilled" is raised.
     /// </summary>
     public GameObject SpawnTile(Vector2 pos, ItemBase item, int layer, bool fromFile = false)
     {
@@ -148,12 +150,25 @@ public class WorldManager : MonoBehaviour
         AddTile(pos, (BlockBase)item, tile, layer);
         if (tile.GetComponent<IInteractableInit>() != null)
         {
-            Vector2 fillerPos = tile.transform.GetChild(0).position;
-            tiles[layer - 25][fillerPos] = tile;
-            TileAdded(fillerPos, layer);
-            EventManager.TriggerEvent("BlocksFilled");
+            largeBlocksToFill.Add(tile);
+            if (largeBlocksToFill.Count == 1)
+            {
+                Invoke("FillLargeBlocks", 0);
+            }
         }
         return tile;
+    }
+
+    private void FillLargeBlocks()
+    {
+        foreach (GameObject largeBlock in largeBlocksToFill)
+        {
+            Vector2 fillerPos = largeBlock.transform.GetChild(0).position;
+            tiles[largeBlock.layer - 25][fillerPos] = largeBlock;
+            TileAdded(fillerPos, largeBlock.layer);
+        }
+        largeBlocksToFill.Clear();
+        EventManager.TriggerEvent("BlocksFilled");
     }
 
     /// <summary>
@@ -278,7 +293,6 @@ public class WorldManager : MonoBehaviour
         else if (tile.GetComponent<IInteractableInit>() != null)
         {
             if (fromFile) tile.GetComponent<IInteractableInit>().InitFromFile(tile, (BlockBase)item);
-            else tile.GetComponent<IInteractableInit>().Init(playerController.gameObject, tile, layer, (BlockBase)item);
         }
         else if (tile.GetComponent<Hatch>() != null)
         {
