@@ -21,7 +21,7 @@ public class WorldManager : MonoBehaviour
     public ParticleSystem saplingPS;
     public InventoryScript playerInventory;
 
-    public Dictionary<Vector2, string>[] basicBlockArray;
+    public Dictionary<Vector3, string>[] basicBlockArray;
     public Dictionary<Vector2, RenderFloat>[] RendererArray = { new Dictionary<Vector2, RenderFloat>(), new Dictionary<Vector2, RenderFloat>(), new Dictionary<Vector2, RenderFloat>(), new Dictionary<Vector2, RenderFloat>(), new Dictionary<Vector2, RenderFloat>() };
     private Dictionary<Vector2, GameObject>[] tiles = { new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>(), new Dictionary<Vector2, GameObject>() };
     private PlayerController playerController;
@@ -46,7 +46,7 @@ public class WorldManager : MonoBehaviour
         }
         for (int i = 0; i < basicBlockArray.Length; i++)
         {
-            foreach (KeyValuePair<Vector2, string> tile in new List<KeyValuePair<Vector2, string>>(basicBlockArray[i]))
+            foreach (KeyValuePair<Vector3, string> tile in new List<KeyValuePair<Vector3, string>>(basicBlockArray[i]))
             {
                 SpawnTile(tile.Key, DataManager.instance.GetItemByName(tile.Value), i + 25, true);
             }
