@@ -1,0 +1,55 @@
+using UnityEngine;
+
+/// <summary>
+/// A spawned creature: it loses health when hit and, at none, drops its loot and tells its
+/// manager it is gone.
+/// </summary>
+public class BaseMob : MonoBehaviour
+{
+    public int height;
+    public SpriteRenderer[] bodyRenderers;
+    public bool isDead;
+
+    [SerializeField] private float health = 5f;
+    [SerializeField] private float knockbackForce = 500f;
+    [SerializeField] private MobDropBase mobDrops;
+
+    private int id;
+    private MobManager manager;
+
+    public void Init(GameObject player, int id, MobManager manager, bool isDay)
+    {
+        this.id = id;
+        this.manager = manager;
+    }
+
+    public void TakeDamage(float damage, Vector3 sourcePos, bool knockback)
+    {
+        if (isDead)
+        {
+            return;
+        }
+        health -= damage;
+        if (knockback)
+        {
+            Vector2 direction = (transform.position - sourcePos).normalized;
+            GetComponent<Rigidbody2D>().AddForce(new Vector2(direction.x, .2f) * knockbackForce);
+        }
+        if (health <= 0)
+        {
+            isDead = true;
+            ItemBase drop = RandomObjectSelector.instance.GetRandomItemFromDropChances(mobDrops.dropChanceItems, 0);
+            if (drop != null && drop.itemID != -1)
+            {
+                WorldManager.instance.SpawnDropObject(drop, -1, 1, transform.position);
+            }
+            CleanUp();
+        }
+    }
+
+    public void CleanUp()
+    {
+        manager.MobDestroyed(id);
+        Destroy(gameObject);
+    }
+}
