@@ -67,12 +67,8 @@ public class BlockInteraction : MonoBehaviour
             }
             else if (item is BlockBase)
             {
-                GameObject placed = WorldManager.instance.SpawnTile(cell, item, layer);
-                IInteractableInit init = placed.GetComponent<IInteractableInit>();
-                if (init != null)
-                {
-                    init.Init(gameObject, placed, layer, (BlockBase)item);
-                }
+                // SpawnTile sets the block up, a Bed or Door facing the way the player faces.
+                WorldManager.instance.SpawnTile(cell, item, layer);
                 ProgressManager.instance.ItemPlaced(item);
                 return item.itemID;
             }
