@@ -67,8 +67,12 @@ public class BlockInteraction : MonoBehaviour
             }
             else if (item is BlockBase)
             {
-                // SpawnTile sets the block up, a Bed or Door facing the way the player faces.
-                WorldManager.instance.SpawnTile(cell, item, layer);
+                GameObject placed = WorldManager.instance.SpawnTile(cell, item, layer);
+                IInteractableInit init = placed.GetComponent<IInteractableInit>();
+                if (init != null)
+                {
+                    init.Init(gameObject, placed, layer, (BlockBase)item);
+                }
                 ProgressManager.instance.ItemPlaced(item);
                 return item.itemID;
             }
