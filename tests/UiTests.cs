@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// The player's hand and the screen's views, driven through the scene prefab as a player would:
+// touches at screen points, pointer events on the UI as the event system delivers them.
+[Collection("Engine")]
+public class UiTests : IDisposable
+{
+    readonly string dataPath = Path.Combine(Path.GetTempPath(), "UiTests");
+    readonly PlayerController player;
+    readonly InventoryScript main;
+    readonly InventoryScript toolbar;
+    readonly GameObject canvas;
+
+    public UiTests()
+    {
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+        Engine.Reset();
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Managers"));
+        GameObject scene = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scene"));
+        player = scene.GetComponentInChildren<PlayerController>();
+        main = player.InventoryRef;
+        toolbar = player.ToolBarInv;
+        canvas = GameObject.Find("Canvas");
+        Engine.Frame();
+    }
+
+    public void Dispose() => Engine.Reset();
+
+    static ItemBase Item(int id) => DataManager.instance.GetItemByID(id);
+
+    // A floor of stone from x = -6 to 6 at y = 0, the player standing on it.
+    void Floor()
+    {
+        for (int x = -6; x <= 6; x++) WorldManager.instance.SpawnTile(new Vector2(x, 0), Item(0), 26);
+        player.transform.position = new Vector3(0, 1.5f, 0);
+        Engine.Run(0.5f);
+    }
+
+    static Vector2 Screen(Vector2 world) => Camera.main.WorldToScreenPoint(world);
+
+    // Holds a finger on a screen point for the given time, then lifts it.
+    static void Touch(Vector2 screen, float seconds)
+    {
+        Input.SetTouches(new Touch { position = screen, phase = TouchPhase.Began });
+        Engine.Run(seconds);
+        Input.SetTouches();
+        Engine.Frame();
+    }
+
+    GameObject Ui(string path) => canvas.transform.Find(path).gameObject;
+
+    static PointerEventData Pointer(GameObject dragged, Vector2 position) =>
+        new PointerEventData(EventSystem.current) { pointerDrag = dragged, position = position };
+
+    // Press on an icon, drag it, release it over a slot: pointer up, drop on the slot, end drag.
+    static void Drag(ItemData icon, GameObject slot)
+    {
+        PointerEventData e = Pointer(icon.gameObject, slot.transform.position);
+        icon.OnPointerDown(e);
+        icon.OnDrag(e);
+        icon.OnPointerUp(e);
+        slot.GetComponent<Slot>().OnDrop(e);
+        icon.OnEndDrag(e);
+        Engine.Frame();
+    }
+
+    void OpenInventory()
+    {
+        Ui("Hud/InventoryButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Engine.Frame();
+    }
+
+    [Fact]
+    public void TapPlacesTheHeldBlockAndHoldingBreaksIt()
+    {
+        Floor();
+        toolbar.AddItem(0, 0, -1);
+        toolbar.AddItem(0, 0, -1);
+        player.ChangeSelectedSlot(0);
+        Vector2 cell = new Vector2(2, 1);
+
+        Touch(Screen(cell), 0.1f);
+        GameObject block = WorldManager.instance.GetObjectFromPosition(cell, 26);
+        Assert.Equal("Stone", block.name);
+        Assert.Equal(1, toolbar.itemDatas[0].Amount);
+
+        Touch(Screen(cell), 2.5f);
+        Assert.Null(WorldManager.instance.GetObjectFromPosition(cell, 26));
+        Assert.True(block == null);
+    }
+
+    [Fact]
+    public void DraggingAnIconMovesTheStackToAnotherSlot()
+    {
+        OpenInventory();
+        ItemData icon = main.slots[0].transform.GetChild(0).GetComponent<ItemData>();
+
+        Drag(icon, main.slots[5]);
+
+        Assert.Equal(-1, main.items[0].itemID);
+        Assert.Equal(53, main.items[5].itemID);
+        Assert.Same(icon, main.slots[5].transform.GetChild(0).GetComponent<ItemData>());
+        Assert.Equal(3, main.itemDatas[5].Amount);
+    }
+
+    [Fact]
+    public void TheSplitPanelHalvesAStack()
+    {
+        OpenInventory();
+        main.AddMultipleItems(53, 0, 1);
+        InventoryScript split = Ui("Inventory/Split").GetComponent<InventoryScript>();
+
+        Drag(main.slots[0].transform.GetChild(0).GetComponent<ItemData>(), split.slots[1]);
+        Engine.Run(0.2f);
+
+        Assert.Equal(2, split.itemDatas[1].Amount);
+        Assert.Equal(2, split.itemDatas[2].Amount);
+    }
+
+    [Fact]
+    public void CraftingARecipePutsItsProductInTheOutputSlot()
+    {
+        main.AddMultipleItems(4, -1, 1);
+        OpenInventory();
+        InventoryScript crafting = Ui("Inventory/Crafting/RecipeList").GetComponent<InventoryScript>();
+        RecipeData planks = crafting.slots[0].transform.GetChild(0).GetComponent<RecipeData>();
+        Assert.Equal("Oak Planks", planks.recipe.finalItem.item.itemName);
+
+        planks.OnPointerDown(Pointer(null, crafting.slots[0].transform.position));
+        Ui("Inventory/Crafting/CraftButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+        InventoryScript output = Ui("Inventory/Crafting/Output").GetComponent<InventoryScript>();
+        Assert.Equal("Oak Planks", output.items[0].itemName);
+        Assert.Equal(4, output.itemDatas[0].Amount);
+        Assert.Equal(-1, main.FindItemSlot(4));
+    }
+
+    [Fact]
+    public void TappingAMachineOpensItsWindowAndAnItemDroppedInGoesIn()
+    {
+        Floor();
+        Vector2 cell = new Vector2(2, 1);
+        WorldManager.instance.SpawnTile(cell, Item(13), 26);
+        main.AddMultipleItems(4, 10, 2);
+
+        Touch(Screen(cell), 0.06f);
+        Assert.True(player.isInventoryOpen());
+        InventoryScript window = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
+        Assert.NotNull(window);
+
+        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[0]);
+
+        InventoryData input = GameManager.instance.savedList.savableBlocks.baseMachineDictionary[1][(Vector3)cell].inputItems[0];
+        Assert.Equal(4, input.itemID);
+        Assert.Equal(2, input.quantity);
+        Assert.Equal(-1, main.items[10].itemID);
+    }
+
+    [Fact]
+    public void TheOnScreenButtonsWalkAndJump()
+    {
+        Floor();
+        float x = player.transform.position.x, y = player.transform.position.y;
+
+        Touch(Ui("Hud/RightButton").transform.position, 0.5f);
+        Assert.True(player.transform.position.x > x + 1);
+
+        Touch(Ui("Hud/JumpButton").transform.position, 0.1f);
+        Assert.True(player.transform.position.y > y + 0.5f);
+    }
+}
