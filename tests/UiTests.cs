@@ -38,6 +38,7 @@ public class UiTests : IDisposable
     {
         for (int x = -6; x <= 6; x++) WorldManager.instance.SpawnTile(new Vector2(x, 0), Item(0), 26);
         player.transform.position = new Vector3(0, 1.5f, 0);
+        Camera.main.transform.position = new Vector3(0, 1.5f, -10);
         Engine.Run(0.5f);
     }
 
