@@ -21,6 +21,7 @@ public class EffectsManager : MonoBehaviour
         audioSource.clip = soundEffects[clip];
         audioSource.volume = volume;
         audioSource.pitch = pitch;
+        audioSource.loop = loop;
         audioSource.Play();
     }
 }
