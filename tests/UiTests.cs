@@ -4,9 +4,11 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
+// The engine is one static world, so no two tests may run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // The player's hand and the screen's views, driven through the scene prefab as a player would:
 // touches at screen points, pointer events on the UI as the event system delivers them.
-[Collection("Engine")]
 public class UiTests : IDisposable
 {
     readonly string dataPath = Path.Combine(Path.GetTempPath(), "UiTests");
