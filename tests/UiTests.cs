@@ -44,12 +44,18 @@ public class UiTests : IDisposable
         Engine.Run(0.5f);
     }
 
-    static Vector2 Screen(Vector2 world) => Camera.main.WorldToScreenPoint(world);
+    static Vector2 Screen(Vector2 world)
+    {
+        Camera cam = Camera.main;
+        Vector3 c = cam.transform.position;
+        float h = cam.orthographicSize * 2f;
+        return new Vector2(((world.x - c.x) / (h * cam.aspect) + 0.5f) * UnityEngine.Screen.width, ((world.y - c.y) / h + 0.5f) * UnityEngine.Screen.height);
+    }
 
     // Holds a finger on a screen point for the given time, then lifts it.
     static void Touch(Vector2 screen, float seconds)
     {
-        Input.SetTouches(new Touch { position = screen, phase = TouchPhase.Began });
+        Input.SetTouches(new Touch { position = screen });
         Engine.Run(seconds);
         Input.SetTouches();
         Engine.Frame();
@@ -58,7 +64,7 @@ public class UiTests : IDisposable
     GameObject Ui(string path) => canvas.transform.Find(path).gameObject;
 
     static PointerEventData Pointer(GameObject dragged, Vector2 position) =>
-        new PointerEventData(EventSystem.current) { pointerDrag = dragged, position = position };
+        new PointerEventData(null) { pointerDrag = dragged, position = position };
 
     // Press on an icon, drag it, release it over a slot: pointer up, drop on the slot, end drag.
     static void Drag(ItemData icon, GameObject slot)
