@@ -79,11 +79,12 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// "Quitting" sets the blocks' shutdown flags so tearing them down keeps their saved entries;
-    /// the save is written before anything is torn down.
+    /// "SaveGame" has the player and the tutorial write their state, then the save is written,
+    /// before anything is torn down.
     /// </summary>
     private void OnApplicationQuit()
     {
         EventManager.TriggerEvent("Quitting");
-        SaveAll();
+        EventManager.TriggerEvent("SaveGame");
     }
 }

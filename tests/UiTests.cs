@@ -1,88 +1,11 @@
-using System;
-using System.IO;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
-
-// The engine is one static world, so no two tests may run at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // The player's hand and the screen's views, driven through the scene prefab as a player would:
 // touches at screen points, pointer events on the UI as the event system delivers them.
-public class UiTests : IDisposable
+public class UiTests : GameTest
 {
-    readonly string dataPath = Path.Combine(Path.GetTempPath(), "UiTests");
-    readonly PlayerController player;
-    readonly InventoryScript main;
-    readonly InventoryScript toolbar;
-    readonly GameObject canvas;
-
-    public UiTests()
-    {
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-        Engine.Reset();
-        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Managers"));
-        GameObject scene = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scene"));
-        player = scene.GetComponentInChildren<PlayerController>();
-        main = player.InventoryRef;
-        toolbar = player.ToolBarInv;
-        canvas = GameObject.Find("Canvas");
-        Engine.Frame();
-    }
-
-    public void Dispose() => Engine.Reset();
-
-    static ItemBase Item(int id) => DataManager.instance.GetItemByID(id);
-
-    // A floor of stone from x = -6 to 6 at y = 0, the player standing on it.
-    void Floor()
-    {
-        for (int x = -6; x <= 6; x++) WorldManager.instance.SpawnTile(new Vector2(x, 0), Item(0), 26);
-        player.transform.position = new Vector3(0, 1.5f, 0);
-        Camera.main.transform.position = new Vector3(0, 1.5f, -10);
-        Engine.Run(0.5f);
-    }
-
-    static Vector2 Screen(Vector2 world)
-    {
-        Camera cam = Camera.main;
-        Vector3 c = cam.transform.position;
-        float h = cam.orthographicSize * 2f;
-        return new Vector2(((world.x - c.x) / (h * cam.aspect) + 0.5f) * UnityEngine.Screen.width, ((world.y - c.y) / h + 0.5f) * UnityEngine.Screen.height);
-    }
-
-    // Holds a finger on a screen point for the given time, then lifts it.
-    static void Touch(Vector2 screen, float seconds)
-    {
-        Input.SetTouches(new Touch { position = screen });
-        Engine.Run(seconds);
-        Input.SetTouches();
-        Engine.Frame();
-    }
-
-    GameObject Ui(string path) => canvas.transform.Find(path).gameObject;
-
-    static PointerEventData Pointer(GameObject dragged, Vector2 position) =>
-        new PointerEventData(null) { pointerDrag = dragged, position = position };
-
-    // Press on an icon, drag it, release it over a slot: pointer up, drop on the slot, end drag.
-    static void Drag(ItemData icon, GameObject slot)
-    {
-        PointerEventData e = Pointer(icon.gameObject, slot.transform.position);
-        icon.OnPointerDown(e);
-        icon.OnDrag(e);
-        icon.OnPointerUp(e);
-        slot.GetComponent<Slot>().OnDrop(e);
-        icon.OnEndDrag(e);
-        Engine.Frame();
-    }
-
-    void OpenInventory()
-    {
-        Ui("Hud/InventoryButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        Engine.Frame();
-    }
+    void OpenInventory() => Press("Hud/InventoryButton");
 
     [Fact]
     public void TapPlacesTheHeldBlockAndHoldingBreaksIt()

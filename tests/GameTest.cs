@@ -1,0 +1,106 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// The engine is one static world, so no two tests may run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A game started as the start program starts it: the Managers and Scene prefabs in a fresh world,
+// with a save folder of the test class's own. Restart() quits (which saves) and starts again.
+public abstract class GameTest : IDisposable
+{
+    protected PlayerController player;
+    protected InventoryScript main;
+    protected InventoryScript toolbar;
+    protected GameObject canvas;
+
+    protected GameTest()
+    {
+        string dataPath = Path.Combine(Path.GetTempPath(), "GameTests", GetType().Name);
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+        Begin();
+    }
+
+    public void Dispose() => Engine.Reset();
+
+    void Begin()
+    {
+        Engine.Reset();
+        // Static listeners of the objects just gone, as a new process wouldn't have them.
+        foreach (FieldInfo f in typeof(EventManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+            ((IDictionary)f.GetValue(null)).Clear();
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Managers"));
+        GameObject scene = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scene"));
+        player = scene.GetComponentInChildren<PlayerController>();
+        main = player.InventoryRef;
+        toolbar = player.ToolBarInv;
+        canvas = GameObject.Find("Canvas");
+        Engine.Frame();
+    }
+
+    protected void Restart()
+    {
+        Application.Quit();
+        Begin();
+    }
+
+    protected static ItemBase Item(int id) => DataManager.instance.GetItemByID(id);
+
+    protected static GameObject Block(Vector2 cell, int layer = 26) => WorldManager.instance.GetObjectFromPosition(cell, layer);
+
+    protected static GameObject Place(Vector2 cell, int itemID, int layer = 26) => WorldManager.instance.SpawnTile(cell, Item(itemID), layer);
+
+    // A floor of stone from x = -6 to 6 at y = 0, the player standing on it.
+    protected void Floor()
+    {
+        for (int x = -6; x <= 6; x++) Place(new Vector2(x, 0), 0);
+        player.transform.position = new Vector3(0, 1.5f, 0);
+        Camera.main.transform.position = new Vector3(0, 1.5f, -10);
+        Engine.Run(0.5f);
+    }
+
+    protected static Vector2 Screen(Vector2 world)
+    {
+        Camera cam = Camera.main;
+        Vector3 c = cam.transform.position;
+        float h = cam.orthographicSize * 2f;
+        return new Vector2(((world.x - c.x) / (h * cam.aspect) + 0.5f) * UnityEngine.Screen.width, ((world.y - c.y) / h + 0.5f) * UnityEngine.Screen.height);
+    }
+
+    // Holds a finger on a screen point for the given time, then lifts it.
+    protected static void Touch(Vector2 screen, float seconds)
+    {
+        Input.SetTouches(new Touch { position = screen });
+        Engine.Run(seconds);
+        Input.SetTouches();
+        Engine.Frame();
+    }
+
+    protected GameObject Ui(string path) => canvas.transform.Find(path).gameObject;
+
+    protected static PointerEventData Pointer(GameObject dragged, Vector2 position) =>
+        new PointerEventData(null) { pointerDrag = dragged, position = position };
+
+    // Press on an icon, drag it, release it over a slot: pointer up, drop on the slot, end drag.
+    protected static void Drag(ItemData icon, GameObject slot)
+    {
+        PointerEventData e = Pointer(icon.gameObject, slot.transform.position);
+        icon.OnPointerDown(e);
+        icon.OnDrag(e);
+        icon.OnPointerUp(e);
+        slot.GetComponent<Slot>().OnDrop(e);
+        icon.OnEndDrag(e);
+        Engine.Frame();
+    }
+
+    protected void Press(string button)
+    {
+        Ui(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Engine.Frame();
+    }
+}
