@@ -1,51 +1,207 @@
 using UnityEngine;
 using Xunit;
 
-// The machines' jobs on the game's own block prefabs, items and recipes: slots filled by dragging
-// from the bag into the machine's window, as the player does.
-public class MachineTests : GameTest
+// Helpers for the machine and power tests: a block's window opened as a tap opens it, slots filled
+// by dragging a stack from the bag, as the player does.
+public abstract class MachineTest : GameTest
 {
-    InventoryScript Open(Vector2 cell)
+    protected static bool Use(Vector2 cell, int itemID = 0) => Block(cell).GetComponent<IInteractable>().Interact(Item(itemID));
+
+    protected static InventoryScript Open(Vector2 cell)
     {
-        Block(cell).GetComponent<IInteractable>().Interact(null);
-        return UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
+        Use(cell);
+        return Block(cell).GetComponent<IAltUI>().GetInventoryScript();
     }
 
-    void Put(InventoryScript window, int slot, int itemID, int amount)
+    protected void Put(InventoryScript window, int slot, int itemID, int amount)
     {
         main.AddMultipleItems(itemID, 10, amount);
         Engine.Frame();
         Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[slot]);
     }
 
-    static int Count(GameObject machine, int itemID)
+    protected static int Output(Vector2 cell, int itemID)
     {
         int n = 0;
-        foreach (ItemAndAmount stack in machine.GetComponent<IIntemOutput>().GetItems())
+        foreach (ItemAndAmount stack in Block(cell).GetComponent<IIntemOutput>().GetItems())
             if (stack.item.itemID == itemID) n += stack.amount;
         return n;
     }
 
+    // How many of an item the player holds (toolbar and bag).
+    protected int Held(int itemID)
+    {
+        int n = 0;
+        foreach (InventoryScript inv in new[] { toolbar, main })
+            for (int i = 0; i < inv.items.Count; i++)
+                if (inv.items[i].itemID == itemID) n += inv.itemDatas[i].Amount;
+        return n;
+    }
+
+    // The player walks over the drops a block ejected, half a cell above it.
+    protected void PickUp(Vector2 cell)
+    {
+        player.transform.position = cell + new Vector2(0, 0.5f);
+        Engine.Run(0.1f);
+    }
+}
+
+// The machines' jobs on the game's own block prefabs, items and recipes.
+public class MachineTests : MachineTest
+{
     [Fact]
     public void AFuelledFurnaceSmeltsWhileItsFuelBurnsAndHeatsTheCrucibleAbove()
     {
-        GameObject furnace = Place(new Vector2(0, 1), 13);
+        Vector2 furnace = new Vector2(0, 1);
+        Place(furnace, 13);
         Crucible crucible = Place(new Vector2(0, 2), 22).GetComponent<Crucible>();
         Assert.True(crucible.Interact(Item(0)));
         Engine.Run(1);
         Assert.Equal(0, crucible.liquidAmount);
 
-        InventoryScript window = Open(new Vector2(0, 1));
+        InventoryScript window = Open(furnace);
         Put(window, 0, 75, 2);
         Put(window, 1, 4, 1); // an oak log burns for 15 s; smelting takes 10 s
         Engine.Run(9.5f);
-        Assert.Equal(0, Count(furnace, 12));
+        Assert.Equal(0, Output(furnace, 12));
         Assert.Equal(250, crucible.liquidAmount);
 
         Engine.Run(1);
-        Assert.Equal(1, Count(furnace, 12));
+        Assert.Equal(1, Output(furnace, 12));
         Engine.Run(10);
-        Assert.Equal(1, Count(furnace, 12));
+        Assert.Equal(1, Output(furnace, 12));
         Assert.Equal(75, window.items[0].itemID);
+    }
+
+    [Fact]
+    public void TheAutoCrafterMakesTheRecipeOnItsBlueprint()
+    {
+        Vector2 crafter = new Vector2(0, 1);
+        Place(crafter, 32);
+        Place(new Vector2(1, 1), 45);
+        InventoryScript window = Open(crafter);
+        main.AddMultipleItems(5, 11, 1);
+        Engine.Frame();
+        Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.transform.GetChild(3).gameObject);
+        Put(window, 0, 4, 2);
+
+        Engine.Run(7);
+        Assert.Equal(4, Output(crafter, 5));
+        Engine.Run(5);
+        Assert.Equal(8, Output(crafter, 5));
+        Assert.Equal(-1, window.items[0].itemID);
+    }
+
+    [Fact]
+    public void TheAutoSieveSievesGravelIntoDust()
+    {
+        Vector2 sieve = new Vector2(0, 1);
+        Place(sieve, 34);
+        Place(new Vector2(-1, 1), 45);
+        Put(Open(sieve), 0, 3, 1);
+
+        Engine.Run(7);
+        Assert.True(Output(sieve, 35) + Output(sieve, 18) + Output(sieve, 226) > 0);
+        Assert.Equal(-1, Block(sieve).GetComponent<BaseMachine>().inventoryScript.items[0].itemID);
+    }
+
+    [Fact]
+    public void TheBlockBreakerBreaksTheBlockItFaces()
+    {
+        player.transform.position = new Vector3(6, 1);
+        Vector2 breaker = new Vector2(3, 1), target = new Vector2(4, 1);
+        Place(target, 0);
+        Place(breaker, 36);
+        Place(new Vector2(3, 2), 45);
+
+        Engine.Run(4.5f);
+        Assert.Null(Block(target));
+        Assert.Equal(1, Output(breaker, 0));
+
+        Place(target, 1);
+        Engine.Run(3.5f);
+        Assert.Null(Block(target));
+        Assert.Equal(1, Output(breaker, 1));
+    }
+
+    [Fact]
+    public void TheOreWasherWashesGravelWithWaterFromABucket()
+    {
+        Vector2 washer = new Vector2(0, 1);
+        Place(washer, 38);
+        InventoryScript window = Open(washer);
+        Put(window, 0, 3, 2);
+        Engine.Run(6);
+        Assert.Equal(0, Output(washer, 18) + Output(washer, 226));
+
+        Put(window, 1, 107, 1);
+        Engine.Run(5.5f);
+        Assert.Equal(37, window.items[1].itemID);
+        Assert.Equal(1, Output(washer, 18) + Output(washer, 226));
+        Engine.Run(5);
+        Assert.Equal(2, Output(washer, 18) + Output(washer, 226));
+    }
+
+    [Fact]
+    public void ACrucibleOverATorchMeltsStoneIntoLavaThatFillsABucket()
+    {
+        Place(new Vector2(0, 1), 53);
+        Vector2 cell = new Vector2(0, 2);
+        Crucible crucible = Place(cell, 22).GetComponent<Crucible>();
+        for (int i = 0; i < 4; i++)
+        {
+            Assert.True(Use(cell, 0));
+            Engine.Frame();
+        }
+        Engine.Run(19.5f);
+        Assert.Equal(500, crucible.liquidAmount);
+        Engine.Run(20);
+        Assert.Equal(1000, crucible.liquidAmount);
+
+        main.AddMultipleItems(37, 10, 1);
+        Use(cell, 37);
+        Assert.Equal(0, crucible.liquidAmount);
+        Assert.Equal(0, Held(37));
+        Assert.Equal(1, Held(106));
+    }
+
+    [Fact]
+    public void ABarrelCompostsIntoDirtAndTurnsRainWaterAndDustIntoClay()
+    {
+        WeatherManager.instance.chanceOfRain = 0; // it rains when the test says so
+        Vector2 cell = new Vector2(0, 1);
+        Place(cell, 21);
+        for (int i = 0; i < 10; i++) Assert.True(Use(cell, 6));
+        Assert.False(Use(cell, 6));
+        Engine.Run(29);
+        Use(cell, 6);
+        PickUp(cell);
+        Assert.Equal(0, Held(1));
+        Engine.Run(2);
+        Use(cell, 6);
+        PickUp(cell);
+        Assert.Equal(1, Held(1));
+
+        WeatherManager.instance.StartRaining();
+        Engine.Run(61);
+        Assert.True(Use(cell, 35));
+        Engine.Run(1.5f);
+        Use(cell, 35);
+        PickUp(cell);
+        Assert.Equal(1, Held(39));
+    }
+
+    [Fact]
+    public void TheHandSieveDropsWhatItSievesAfterThirteenShakes()
+    {
+        Vector2 cell = new Vector2(0, 1);
+        Place(cell, 23);
+        Assert.True(Use(cell, 3));
+        for (int i = 0; i < 12; i++) Assert.False(Use(cell, 3));
+        PickUp(cell);
+        Assert.Equal(0, Held(35) + Held(18) + Held(226));
+        Use(cell, 3);
+        PickUp(cell);
+        Assert.True(Held(35) + Held(18) + Held(226) > 0);
     }
 }
