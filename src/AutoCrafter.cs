@@ -14,6 +14,7 @@ public class AutoCrafter : PoweredMachine
     public override void Init(MachineBase machineBase, PlayerController contRef)
     {
         base.Init(machineBase, contRef);
+        GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - 25][transform.position] = -1;
     }
 
     public override void InitFromFile(MachineBase machineBase, PlayerController contRef)

@@ -93,6 +93,7 @@ public class Barrel : MonoBehaviour, IInteractable
         finishedComposting = tempBarrel.finishedComposting;
         waterAmount = tempBarrel.waterAmount;
         compostingTime = tempBarrel.compostingTime;
+        containsClay = tempBarrel.containsClay;
         if (compostAmount > 0)
         {
             if (compostAmount >= compostAtAmount)

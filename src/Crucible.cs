@@ -173,12 +173,14 @@ public class Crucible : MonoBehaviour, IInteractable
         itemsAdded= temp.itemsAdded;
         isConverting = temp.isConverting;
         usedItem = DataManager.instance.GetItemByID(temp.itemID);
+        itemListNumber = recipe.recipeItems.FindIndex(r => r.item == usedItem);
         liquidCounter = temp.liquidCounter;
         tempLiquidAmount = temp.tempLiquidAmount;
         predictedLiquidAmount = temp.predictedLiquidAmount;
 
-        //make this check again later as the Awake()s must run before being called.
-        Invoke("CheckHeatSource", 0);
+        // Checked now, so a resumed conversion ticks at the rate of a heat source already below;
+        // one loaded later is found through its Added event.
+        CheckHeatSource();
         animator.Play("CrucibleFill", 0, predictedLiquidAmount / maxLiquidAmount);
 
         if (temp.itemID != -1)

@@ -204,4 +204,55 @@ public class MachineTests : MachineTest
         PickUp(cell);
         Assert.True(Held(35) + Held(18) + Held(226) > 0);
     }
+
+    [Fact]
+    public void MachinesComeBackFromASaveInTheStateTheyWereIn()
+    {
+        Vector2 crafter = new Vector2(-6, 1), furnace = new Vector2(-4, 1), crucible = new Vector2(0, 2),
+            barrel = new Vector2(2, 1), sieve = new Vector2(4, 1), washer = new Vector2(6, 1), battery = new Vector2(9, 1);
+        Place(crafter, 32); // first in the save: every block after it loads after it
+        Place(furnace, 13);
+        InventoryScript window = Open(furnace);
+        Put(window, 0, 75, 1);
+        Put(window, 1, 4, 1);
+        Place(new Vector2(0, 1), 53);
+        Place(crucible, 22);
+        Use(crucible, 3); // gravel melts at 20 a second over a torch
+        Place(barrel, 21);
+        main.AddMultipleItems(107, 12, 1);
+        Use(barrel, 107);
+        Use(barrel, 35);
+        Place(sieve, 23);
+        for (int i = 0; i < 12; i++) Use(sieve, 3);
+        Place(washer, 38);
+        Put(Open(washer), 1, 107, 1);
+        Place(new Vector2(8, 1), 42);
+        Place(battery, 44);
+        for (int i = 0; i < 3; i++) Use(new Vector2(8, 1));
+        Engine.Run(4.5f);
+        Assert.Equal(100, Block(crucible).GetComponent<Crucible>().liquidAmount);
+
+        Restart();
+        Assert.True(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Use(barrel, 35);
+        PickUp(barrel);
+        Assert.Equal(1, Held(39));
+        Engine.Run(1.4f);
+        Assert.Equal(140, Block(crucible).GetComponent<Crucible>().liquidAmount);
+        Engine.Run(3.5f);
+        Assert.Equal(0, Output(furnace, 12));
+        Engine.Run(1);
+        Assert.Equal(1, Output(furnace, 12));
+        Assert.Equal(30, Block(battery).GetComponent<IElectrical>().CurrentEnergy());
+
+        Use(sieve, 3);
+        PickUp(sieve);
+        Assert.Equal(0, Held(35) + Held(18) + Held(226));
+        Use(sieve, 3);
+        PickUp(sieve);
+        Assert.True(Held(35) + Held(18) + Held(226) > 0);
+        Block(washer).GetComponent<IItemInput>().AddItem(Item(3), FacingDirect.NULL);
+        Engine.Run(5.5f);
+        Assert.Equal(1, Output(washer, 18) + Output(washer, 226));
+    }
 }
