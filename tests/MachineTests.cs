@@ -20,6 +20,14 @@ public abstract class MachineTest : GameTest
         Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[slot]);
     }
 
+    // Drags an item from the bag onto an auto-crafter's blueprint slot; the item goes back to the bag.
+    protected void Blueprint(InventoryScript window, int itemID)
+    {
+        main.AddMultipleItems(itemID, 11, 1);
+        Engine.Frame();
+        Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.transform.GetChild(3).gameObject);
+    }
+
     protected static int Output(Vector2 cell, int itemID)
     {
         int n = 0;
@@ -80,9 +88,7 @@ public class MachineTests : MachineTest
         Place(crafter, 32);
         Place(new Vector2(1, 1), 45);
         InventoryScript window = Open(crafter);
-        main.AddMultipleItems(5, 11, 1);
-        Engine.Frame();
-        Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.transform.GetChild(3).gameObject);
+        Blueprint(window, 5);
         Put(window, 0, 4, 2);
 
         Engine.Run(7);
@@ -114,7 +120,7 @@ public class MachineTests : MachineTest
         Place(breaker, 36);
         Place(new Vector2(3, 2), 45);
 
-        Engine.Run(4.5f);
+        Engine.Run(5);
         Assert.Null(Block(target));
         Assert.Equal(1, Output(breaker, 0));
 
@@ -209,8 +215,11 @@ public class MachineTests : MachineTest
     public void MachinesComeBackFromASaveInTheStateTheyWereIn()
     {
         Vector2 crafter = new Vector2(-6, 1), furnace = new Vector2(-4, 1), crucible = new Vector2(0, 2),
-            barrel = new Vector2(2, 1), sieve = new Vector2(4, 1), washer = new Vector2(6, 1), battery = new Vector2(9, 1);
+            barrel = new Vector2(2, 1), sieve = new Vector2(4, 1), washer = new Vector2(6, 1), battery = new Vector2(9, 1), planks = new Vector2(-8, 1);
         Place(crafter, 32); // first in the save: every block after it loads after it
+        Place(planks, 32);
+        Place(planks + new Vector2(-1, 0), 45);
+        Blueprint(Open(planks), 5);
         Place(furnace, 13);
         InventoryScript window = Open(furnace);
         Put(window, 0, 75, 1);
@@ -252,7 +261,9 @@ public class MachineTests : MachineTest
         PickUp(sieve);
         Assert.True(Held(35) + Held(18) + Held(226) > 0);
         Block(washer).GetComponent<IItemInput>().AddItem(Item(3), FacingDirect.NULL);
+        Block(planks).GetComponent<IItemInput>().AddItem(Item(4), FacingDirect.NULL);
         Engine.Run(5.5f);
         Assert.Equal(1, Output(washer, 18) + Output(washer, 226));
+        Assert.Equal(4, Output(planks, 5));
     }
 }

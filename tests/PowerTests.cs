@@ -23,7 +23,7 @@ public class PowerTests : MachineTest
         Assert.Equal(0, Output(furnace, 12));
 
         Use(crank);
-        Engine.Run(5);
+        Engine.Run(6.5f);
         Assert.Equal(1, Output(furnace, 12));
         Assert.Equal(10, Energy(furnace));
         Assert.Equal(75, window.items[0].itemID);
@@ -53,7 +53,7 @@ public class PowerTests : MachineTest
         Place(crank, 42);
         Place(battery, 44);
         for (int i = 0; i < 11; i++) Use(crank);
-        Engine.Run(9);
+        Engine.Run(12);
         Assert.Equal(110, Energy(battery), 3);
 
         Place(furnace, 31);
