@@ -125,7 +125,8 @@ namespace UnityEngine
         {
             var hits = new List<RaycastHit2D>();
             Vector2 dir = direction.normalized;
-            if (dir == Vector2.zero) return hits.ToArray();
+            // A ray with no direction reports the colliders at its origin (a point pick).
+            if (dir == Vector2.zero) return Candidates(layerMask).Where(c => Inside(c.bounds, origin)).Select(c => new RaycastHit2D { collider = c, point = origin }).ToArray();
             foreach (Collider2D c in Candidates(layerMask))
             {
                 Bounds b = c.bounds;

@@ -1,0 +1,125 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The player's body and hand, driven through the scene prefab as a player would: the on-screen
+// buttons, touches on the world and presses on the toolbar.
+public class PlayerTests : GameTest
+{
+    void Hold(string button, float seconds) => Touch(Ui(button).transform.position, seconds);
+
+    [Fact]
+    public void CrouchingKeepsTheWalkFromGoingOverAnEdge()
+    {
+        Floor();
+        player.transform.position = new Vector3(5, 1.5f, 0);
+
+        Hold("Hud/CrouchButton", 0.1f);
+        Hold("Hud/RightButton", 2f);
+
+        Assert.True(player.transform.position.x > 6);
+        Assert.Equal(1.5f, player.transform.position.y, 3);
+    }
+
+    [Fact]
+    public void HoldingJumpClimbsALadder()
+    {
+        Floor();
+        for (int y = 1; y <= 4; y++) Place(new Vector2(2, y), 29);
+        player.transform.position = new Vector3(2, 1.5f, 0);
+
+        Hold("Hud/JumpButton", 3f);
+
+        Assert.True(player.transform.position.y > 3.5f);
+    }
+
+    [Fact]
+    public void HoldingJumpSwimsUpThroughWater()
+    {
+        Floor();
+        for (int y = 1; y <= 5; y++)
+        {
+            Place(new Vector2(-1, y), 0);
+            Place(new Vector2(0, y), 55);
+            Place(new Vector2(1, y), 0);
+        }
+
+        Hold("Hud/JumpButton", 4f);
+
+        Assert.True(player.transform.position.y > 3.5f);
+    }
+
+    [Fact]
+    public void WalkingIntoAOneBlockStepJumpsOntoIt()
+    {
+        Floor();
+        Place(new Vector2(2, 1), 0);
+
+        Hold("Hud/RightButton", 1f);
+
+        Assert.True(player.transform.position.x > 2.5f);
+    }
+
+    [Fact]
+    public void PressingAToolbarItemPutsItInHand()
+    {
+        toolbar.AddItem(24, 3);
+        toolbar.AddItem(24, 3);
+        Engine.Frame();
+
+        toolbar.slots[3].transform.GetChild(0).GetComponent<ItemData>().OnPointerDown(Pointer(null, toolbar.slots[3].transform.position));
+        Engine.Frame();
+
+        Assert.Same(Item(24).itemSprite, Ui("Hud/CurrentItem").GetComponent<Image>().sprite);
+        Assert.Equal("2", Ui("Hud/CurrentItem/Text").GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void PauseStopsTheGameUntilResumed()
+    {
+        Floor();
+        float x = player.transform.position.x;
+
+        Press("Hud/PauseButton");
+        Hold("Hud/RightButton", 0.5f);
+        Assert.True(Ui("PausePanel").activeSelf);
+        Assert.Equal(x, player.transform.position.x);
+
+        Press("PausePanel/ResumeButton");
+        Hold("Hud/RightButton", 0.5f);
+        Assert.False(Ui("PausePanel").activeSelf);
+        Assert.True(player.transform.position.x > x + 1);
+    }
+
+    [Fact]
+    public void TappingAMobHitsItAndTheWornOutToolIsReplacedFromTheBag()
+    {
+        Floor();
+        toolbar.AddItem(16, 0, 1);
+        main.AddItem(16, 5);
+        player.ChangeSelectedSlot(0);
+        GameObject mob = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Mobs/Mob"), new Vector3(1.5f, 1.5f, 0), Quaternion.identity);
+        mob.GetComponent<BaseMob>().Init(player.gameObject, 0, WorldManager.instance.GetComponent<MobManager>(), true);
+        Engine.Run(0.2f);
+
+        Touch(Screen(mob.transform.position), 0.04f);
+
+        Assert.True(mob == null);
+        Assert.Equal(16, toolbar.items[0].itemID);
+        Assert.Equal(((ToolBase)Item(16)).durability, toolbar.itemDatas[0].metaData);
+        Assert.Equal(-1, main.items[5].itemID);
+    }
+
+    [Fact]
+    public void WalkingOverADropPicksItUp()
+    {
+        Floor();
+        WorldManager.instance.SpawnDropObject(Item(4), -1, 2, new Vector2(3, 1));
+
+        Hold("Hud/RightButton", 1f);
+
+        Assert.Equal(4, toolbar.items[0].itemID);
+        Assert.Equal(2, toolbar.itemDatas[0].Amount);
+        Assert.Equal(2, ProgressManager.instance.statTracker["Items Picked Up"]);
+    }
+}
