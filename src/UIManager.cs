@@ -17,6 +17,7 @@ public class UIManager : MonoBehaviour
     [SerializeField] private GameObject inventoryPanel;
     [SerializeField] private GameObject craftingPanel;
     [SerializeField] private GameObject pausePanel;
+    [SerializeField] private GameObject deathPanel;
     [SerializeField] private GameObject layerPanel;
     [SerializeField] private Text messageText;
     [SerializeField] private float messageTime = 3f;
@@ -27,6 +28,13 @@ public class UIManager : MonoBehaviour
     {
         uiHolder = windowHolder;
         EventManager.StartListeningWithString("SendMessage", ShowMessage);
+        EventManager.StartListening("PlayerDead", ShowDeathPanel);
+    }
+
+    // Its button respawns the player.
+    private void ShowDeathPanel()
+    {
+        deathPanel.SetActive(true);
     }
 
     public bool ToggleInventory()

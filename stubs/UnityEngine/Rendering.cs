@@ -19,7 +19,8 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture;
+        // A sprite is always cut from a texture.
+        public Texture2D texture = new Texture2D(1, 1);
         public Rect rect;
     }
 

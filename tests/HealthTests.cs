@@ -1,0 +1,131 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The player's health and hunger, read from the hearts on the HUD.
+public class HealthTests : GameTest
+{
+    Player body => player.GetComponent<Player>();
+
+    float Hearts()
+    {
+        HealthManager health = canvas.GetComponent<HealthManager>();
+        return health.hearts.Sum(h => h.sprite == health.fullHeart ? 1 : h.sprite == health.halfHeart ? 0.5f : 0);
+    }
+
+    // Holds a finger on the open sky, where the held item is used.
+    void HoldOnTheSky(float seconds) => Touch(Screen(new Vector2(3, 5)), seconds);
+
+    [Fact]
+    public void EatingAnAppleFillsTheStomach()
+    {
+        Floor();
+        toolbar.AddItem(24, 0);
+        player.ChangeSelectedSlot(0);
+        body.UseHunger(4);
+
+        HoldOnTheSky(3.2f);
+
+        Assert.Equal(8, body.CurrentPlayerHunger, 3);
+        Assert.Equal(-1, toolbar.items[0].itemID);
+    }
+
+    [Fact]
+    public void UsingARainCharmMakesItRain()
+    {
+        Floor();
+        toolbar.AddItem(153, 0);
+        player.ChangeSelectedSlot(0);
+
+        HoldOnTheSky(3.2f);
+
+        Assert.True(WeatherManager.instance.raining);
+        Assert.Equal(-1, toolbar.items[0].itemID);
+    }
+
+    [Fact]
+    public void AFallOfMoreThanFiveBlocksHurts()
+    {
+        Floor();
+        player.transform.position = new Vector3(0, 5.5f, 0);
+        Engine.Run(1f);
+        Assert.Equal(10, Hearts());
+
+        player.transform.position = new Vector3(0, 9.5f, 0);
+        Engine.Run(1f);
+        Assert.Equal(6, Hearts());
+    }
+
+    [Fact]
+    public void LavaBurns()
+    {
+        Floor();
+        Place(new Vector2(3, 1), 56);
+        player.transform.position = new Vector3(3, 1.5f, 0);
+
+        Engine.Run(1f);
+
+        Assert.Equal(8, Hearts());
+    }
+
+    [Fact]
+    public void TheVoidHurts()
+    {
+        Place(new Vector2(0, -120), 0);
+        player.transform.position = new Vector3(0, -118.5f, 0);
+
+        Engine.Run(1.2f);
+
+        Assert.Equal(7, Hearts());
+    }
+
+    [Fact]
+    public void StarvingHurtsDownToHalfAHeart()
+    {
+        Floor();
+        body.UseHunger(10);
+
+        Engine.Run(45f);
+
+        Assert.Equal(1, Hearts());
+        Assert.False(body.isDead);
+    }
+
+    [Fact]
+    public void AFullStomachHeals()
+    {
+        Floor();
+        body.TakeDamage(4, player.transform.position);
+        Assert.Equal(6, Hearts());
+
+        Engine.Run(33f);
+
+        Assert.Equal(10, Hearts());
+        Assert.True(body.CurrentPlayerHunger < 10);
+    }
+
+    [Fact]
+    public void DyingRespawnsAtTheStartPointThenAtTheBedSleptIn()
+    {
+        Floor();
+        body.TakeDamage(10, player.transform.position);
+        Assert.True(Ui("DeathPanel").activeSelf);
+        Press("DeathPanel/RespawnButton");
+        Assert.True(Vector3.Distance(new Vector3(0.5f, 13, 0), player.transform.position) < 0.1f);
+        Assert.Equal(10, Hearts());
+        Assert.Equal(-1, main.items[0].itemID);
+        Engine.Run(3f);
+
+        toolbar.AddItem(100, 0);
+        player.ChangeSelectedSlot(0);
+        Touch(Screen(new Vector2(2, 1)), 0.1f);
+        WeatherManager.instance.SetTime(22);
+        Touch(Screen(new Vector2(2, 1)), 0.1f);
+        Engine.Run(2.5f);
+        body.TakeDamage(10, player.transform.position);
+        Press("DeathPanel/RespawnButton");
+
+        Assert.True(Vector3.Distance(new Vector3(2, 2, 0), player.transform.position) < 0.1f);
+        Assert.False(Ui("DeathPanel").activeSelf);
+    }
+}
