@@ -121,13 +121,12 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         EventManager.StartListening(gameObject.layer.ToString() + (transform.position + new Vector3(-1, 0)) + "Added", SetupInputs);
         EventManager.StartListening(gameObject.layer.ToString() + (transform.position + new Vector3(1, 0)) + "Added", SetupInputs);
 
-        // Only one vertical neighbour is watched: layers above 25 listen to the layer below,
-        // layers below 25 to the layer above, and layer 25 itself watches neither.
+        // The layers in front and behind are watched too, where they exist (layers 25 to 29).
         if (gameObject.layer > 25)
         {
             EventManager.StartListening((gameObject.layer - 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupInputs);
         }
-        if (gameObject.layer < 25)
+        if (gameObject.layer < 29)
         {
             EventManager.StartListening((gameObject.layer + 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupInputs);
         }

@@ -30,10 +30,9 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
 
     private void SetupPulls()
     {
-        // Fills the first five FacingDirect values with empty entries so later indexing by
-        // direction does not throw. Any direction outside these five would raise
-        // KeyNotFoundException in the pull methods.
-        for (int i = 0; i < 5; i++)
+        // Fills the six FacingDirect sides with empty entries so later indexing by
+        // direction does not throw.
+        for (int i = 0; i < 6; i++)
         {
             isPullTicking.Add((FacingDirect)i, false);
 

@@ -68,7 +68,7 @@ public class SolarPanel : BaseGenerator
                         blockerLayer = hits[i].collider.gameObject.layer;
                         // Listens for an event named from the blocker's layer and position, so the
                         // check runs again when that event fires.
-                        EventManager.StartListening(blockerLayer.ToString() + blockerPos + "Added", CheckIfShouldProcess);
+                        EventManager.StartListening(blockerLayer.ToString() + blockerPos + "Removed", CheckIfShouldProcess);
                         return false;
                     }
                 }
