@@ -24,7 +24,7 @@ public class LightController : MonoBehaviour
     /// </summary>
     public Dictionary<Vector2, LightingData>[] lvs = { new Dictionary<Vector2, LightingData>(), new Dictionary<Vector2, LightingData>(), new Dictionary<Vector2, LightingData>(), new Dictionary<Vector2, LightingData>(), new Dictionary<Vector2, LightingData>(), new Dictionary<Vector2, LightingData>(), new Dictionary<Vector2, LightingData>() };
     Dictionary<Vector2, float>[] lightSources = { new Dictionary<Vector2, float>(), new Dictionary<Vector2, float>(), new Dictionary<Vector2, float>(), new Dictionary<Vector2, float>(), new Dictionary<Vector2, float>(), new Dictionary<Vector2, float>(), new Dictionary<Vector2, float>() };
-    Dictionary<Transform, IEnumerable<Renderer>> bodiesToBeLit = new Dictionary<Transform, IEnumerable<Renderer>>();
+    Dictionary<Transform, SpriteRenderer[]> bodiesToBeLit = new Dictionary<Transform, SpriteRenderer[]>();
     public float baseLightLevel = 1;
     public float bottomMaxPub;
     float rawLightLevel = 1;
@@ -210,7 +210,7 @@ public class LightController : MonoBehaviour
         rawLightLevel = lightLevel;
     }
 
-    public void AddBodyToBeLit(Transform body, IEnumerable<Renderer> renderers)
+    public void AddBodyToBeLit(Transform body, SpriteRenderer[] renderers)
     {
         bodiesToBeLit[body] = renderers;
     }
@@ -272,7 +272,7 @@ public class LightController : MonoBehaviour
             }
             if (i == 1)
             {
-                foreach (KeyValuePair<Transform, IEnumerable<Renderer>> body in bodiesToBeLit)
+                foreach (KeyValuePair<Transform, SpriteRenderer[]> body in bodiesToBeLit)
                 {
                     int level;
                     levels.TryGetValue(new Vector2(Mathf.Round(body.Key.position.x), Mathf.Round(body.Key.position.y)), out level);
