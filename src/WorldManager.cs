@@ -232,6 +232,7 @@ public class WorldManager : MonoBehaviour
         GameObject tile = Instantiate(prefab, new Vector3(pos.x, pos.y, 0), Quaternion.identity);
         tile.name = item.itemName;
         SetLayer(tile, layer);
+        // A Door has no sprite of its own: its halves are children that it registers itself.
         SpriteRenderer rend = tile.GetComponent<SpriteRenderer>();
         if (rend != null)
         {
