@@ -351,6 +351,7 @@ public class ProgressManager : MonoBehaviour
 
     private void CompletedChapter(int chapterNum)
     {
+        chapterCompleted[chapters[chapterNum].chapterTitle] = true;
         if (setupComplete)
         {
             EffectsManager.instance.PlayNewSoundEffect(6, 0.8f, 1, false, playerInventory.playerControllerRef.gameObject.transform.position);
@@ -369,7 +370,6 @@ public class ProgressManager : MonoBehaviour
         }
 
         GameManager.UnlockAchievement(chapters[chapterNum].achievementName);
-        chapterCompleted[chapters[chapterNum].chapterTitle] = true;
 
         // Completing chapter 0 or 1 enables the layer UI. Chapter 1 also starts the mob spawner.
         if (chapterNum == 0 || chapterNum == 1)

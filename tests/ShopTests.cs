@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using GoogleMobileAds.Api;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The rewarded-ad offer and the skin shop, through the scene's buttons. The ad service stand-in
+// never has an ad, and the store never takes money: only the tests' own calls stand in for them.
+public class ShopTests : GameTest
+{
+    HashSet<int> Offered() => AdsManager.instance.itemsToDisplay.Select(o => o.item.itemID).ToHashSet();
+
+    // Opens the picker and taps its first reward.
+    ItemAndAmount PickReward()
+    {
+        Press("Hud/AdButton");
+        AdData reward = Ui("Ads/RewardSelection/Grid").transform.GetChild(0).GetChild(0).GetComponent<AdData>();
+        reward.OnPointerDown(Pointer(null, reward.transform.position));
+        return reward.item;
+    }
+
+    // What the bag and the toolbar hold of an item: they fill as one.
+    int Held(int id) => main.itemDatas.Concat(toolbar.itemDatas).Where(d => d != null && d.item.itemID == id).Sum(d => d.Amount);
+
+    string Message => Ui("Hud/Message").GetComponent<Text>().text;
+
+    [Fact]
+    public void TheOfferFollowsTheChaptersAndAsksForANewAdWhileNoneLoads()
+    {
+        Assert.Subset(new HashSet<int> { 4, 12, 53 }, Offered());
+        foreach (string objective in new[] { "Craft Oak Planks", "Craft Workbench", "Craft Stone Pickaxe" })
+            ProgressManager.instance.ObjectiveComplete(objective);
+        Assert.Subset(new HashSet<int> { 12, 39, 75 }, Offered());
+
+        ItemAndAmount reward = PickReward();
+        Assert.Equal("Watch a video to earn " + reward.amount + " <color=#FDDC0E>" + reward.item.itemName + "</color>", Ui("Ads/RewardSelection/RewardText").GetComponent<Text>().text);
+        Press("Ads/RewardSelection/ConfirmButton");
+        Assert.False(Ui("Ads/RewardSelection").activeSelf);
+        Assert.Equal("Ad is stil loading...", Message);
+
+        PickReward();
+        Press("Ads/RewardSelection/ConfirmButton");
+        Assert.Equal("Requesting new ad in 60 seconds...", Message);
+        Engine.Run(61f, 0.1f);
+        Assert.Equal("Requested new ad...", Message);
+    }
+
+    [Fact]
+    public void AWatchedAdPaysTheChosenReward()
+    {
+        RewardBasedVideoAd.Instance.RaiseAdLoaded();
+        ItemAndAmount reward = PickReward();
+        int held = Held(reward.item.itemID);
+        Press("Ads/RewardSelection/ConfirmButton");
+        Assert.Equal(held, Held(reward.item.itemID));
+
+        RewardBasedVideoAd.Instance.RaiseAdRewarded(new Reward());
+        RewardBasedVideoAd.Instance.RaiseAdClosed();
+        Engine.Frame();
+        Assert.Equal(held + reward.amount, Held(reward.item.itemID));
+    }
+}
