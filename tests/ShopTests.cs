@@ -60,4 +60,29 @@ public class ShopTests : GameTest
         Engine.Frame();
         Assert.Equal(held + reward.amount, Held(reward.item.itemID));
     }
+
+    [Fact]
+    public void TheSkinShopListsTheSkinsSellsNoneUnpaidAndMarksAnOwnedOne()
+    {
+        // The store is up, and this phone kept a purchase from before: the test's own doing.
+        Purchaser.instance = new Purchaser { initialized = true };
+        PlayerPrefs.SetInt("skin_farmer", 1);
+        Restart();
+        Press("Hud/ShopButton");
+        Transform skins = Ui("Shop/ShopPanel/Skins").transform;
+        Assert.Equal(2, skins.childCount);
+        SkinDisplayer miner = skins.Find("Miner").GetComponent<SkinDisplayer>(), farmer = skins.Find("Farmer").GetComponent<SkinDisplayer>();
+        Assert.True(farmer.ownedGO.activeSelf);
+        Assert.False(farmer.skinSelectButton.interactable);
+
+        miner.skinSelectButton.onClick.Invoke();
+        Assert.True(miner.skinBackgroundSelect.enabled);
+        Assert.True(Ui("Shop/ShopPanel/PurchaseButton").GetComponent<Button>().interactable);
+        Press("Shop/ShopPanel/PurchaseButton");
+        EventManager.TriggerEvent("ItemPurchased");
+        Assert.False(miner.skinBackgroundSelect.enabled);
+        Assert.False(miner.ownedGO.activeSelf);
+        Assert.True(miner.skinSelectButton.interactable);
+        Purchaser.instance = new Purchaser();
+    }
 }
