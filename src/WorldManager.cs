@@ -204,6 +204,11 @@ public class WorldManager : MonoBehaviour
         }
         basicBlockArray[layer - 25].Remove(pos);
         RendererArray[layer - 25].Remove(pos);
+        if (VFXManager.instance.LayerDispRendererArray[layer - 25].TryGetValue(pos, out SpriteRenderer marker))
+        {
+            Destroy(marker.gameObject);
+        }
+        VFXManager.instance.RemoveRendFromDict(layer - 25, pos);
         LightController.instance.RemoveBlock(pos, layer);
         EventManager.TriggerEvent(layer.ToString() + new Vector3(pos.x, pos.y, 0) + "Removed");
         EventManager.TriggerEventWithParameter("TileRemoved", pos, layer);
@@ -240,6 +245,11 @@ public class WorldManager : MonoBehaviour
             rend.sortingOrder = layer * -1;
             RendererArray[layer - 25][pos] = new RenderFloat(rend, blockBase.transparency);
         }
+        // The cell's marker for the layer display, hidden until the display shows its layer.
+        SpriteRenderer layerMarker = new GameObject("LayerDisplay").AddComponent<SpriteRenderer>();
+        layerMarker.transform.position = tile.transform.position;
+        layerMarker.enabled = false;
+        VFXManager.instance.SetupLayerDisplay(layerMarker, layer - 25, pos);
         if (blockBase.colliderType != ColliderType.None && tile.GetComponent<Collider2D>() == null)
         {
             tile.AddComponent<PolygonCollider2D>().isTrigger = blockBase.isTrigger;

@@ -39,6 +39,7 @@ namespace UnityEngine
             RunInvokes();
             RunRoutines();
             Broadcast("LateUpdate");
+            GUI.labels.Clear();
             Broadcast("OnGUI");
             ProcessDestroys();
             Input.EndFrame();

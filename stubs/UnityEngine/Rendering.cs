@@ -41,6 +41,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => m_Floats[name] = value;
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color v) ? v : default;
+        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
     }
 
     public sealed class MaterialPropertyBlock

@@ -165,9 +165,11 @@ namespace UnityEngine
         public GUIStyleState normal { get; set; } = new GUIStyleState();
     }
 
+    /// <summary>Draws nothing: keeps the text of each label drawn in the last OnGUI pass.</summary>
     public static class GUI
     {
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static readonly List<string> labels = new List<string>();
+        public static void Label(Rect position, string text) => labels.Add(text);
+        public static void Label(Rect position, string text, GUIStyle style) => labels.Add(text);
     }
 }
