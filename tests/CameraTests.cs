@@ -25,13 +25,13 @@ public class CameraTests : GameTest
     public void PickingALayerFadesTheOthersAndTheLayerDisplayMarksItsBlocks()
     {
         Vector2 cell = new Vector2(3, 2);
-        Material back = Place(cell, 0, 26).GetComponent<SpriteRenderer>().material, front = Place(cell, 0, 27).GetComponent<SpriteRenderer>().material;
+        Material other = Place(cell, 0, 26).GetComponent<SpriteRenderer>().material, picked = Place(cell, 0, 27).GetComponent<SpriteRenderer>().material;
 
         Press("LayerPanel/Layers/Layer2");
-        Assert.Equal(0.98f, front.GetFloat("_Transparency"), 4);
-        Assert.Equal(0.4f, back.GetFloat("_Transparency"), 4);
+        Assert.Equal(0.98f, picked.GetFloat("_Transparency"), 4);
+        Assert.Equal(0.4f, other.GetFloat("_Transparency"), 4);
         Press("LayerPanel/Transparency");
-        Assert.Equal(1f, back.GetFloat("_Transparency"));
+        Assert.Equal(1f, other.GetFloat("_Transparency"));
 
         var markers = VFXManager.instance.LayerDispRendererArray;
         Assert.False(markers[1][cell].enabled || markers[2][cell].enabled);
