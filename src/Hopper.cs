@@ -286,6 +286,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                         foundItem = true;
                         // Pulled items are recorded as arriving from UP, which is the pull source.
                         AddItem(pullItems[i].item, FacingDirect.UP);
+                        ItemAddedToSelf();
                         break;
                     }
                 }
@@ -451,13 +452,12 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
     }
     public void ItemAddedToSelf()
     {
-        // Any registered puller makes this hopper restart its own pulling, once per puller; the
-        // key is passed on but not used.
+        // Each registered puller is told the side it registered under, so it restarts pulling.
         foreach (KeyValuePair<FacingDirect, IItemPuller> kvp in itemPullers)
         {
             if (kvp.Value != null)
             {
-                ItemAdded(kvp.Key);
+                kvp.Value.ItemAdded(kvp.Key);
             }
         }
     }

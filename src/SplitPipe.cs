@@ -95,9 +95,9 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         while (transferred < transferRate && oneReset)
         {
             oneReset = false;
-            // Two goes per pass, and LastUsedWas1 flips after each, so both sides get a turn even
-            // when one side accepts nothing.
-            for (int transferedFrom = 0; transferedFrom < 2; transferedFrom ++)
+            // Up to two goes per pass, and LastUsedWas1 flips after each, so both sides get a turn
+            // even when one side accepts nothing; a pass ends once transferRate items have moved.
+            for (int transferedFrom = 0; transferedFrom < 2 && transferred < transferRate; transferedFrom ++)
             {
                 if (!LastUsedWas1)
                 {
