@@ -723,6 +723,7 @@ public class LiquidManagerDalletra : MonoBehaviour
             foreach (KeyValuePair<Vector2, bool> entry in lavaBlocksToReplace[layer])
             {            
                 RemoveLavaTile(entry.Key, layer);
+                lavaBlocksToRemove[layer].Remove(entry.Key);
                 // The flag records whether the lava cell was a source when water reached it.
                 // Source lava becomes one item and flowing lava another; only the flowing case is
                 // counted for tracking.

@@ -1,0 +1,45 @@
+using UnityEngine;
+using Xunit;
+
+// Water and lava placed as blocks on the stone floor (y = 0, x from -6 to 6) and left to the
+// liquid manager's own ticks.
+public class LiquidTests : GameTest
+{
+    const int Stone = 0, WaterBlock = 55, LavaBlock = 56;
+
+    static string Name(float x, float y) => Block(new Vector2(x, y))?.name;
+
+    [Fact]
+    public void WaterDrainsFromTheFloorBeyondAHoleBrokenUnderIt()
+    {
+        Floor();
+        Place(new Vector2(2, -1), Stone);
+        Place(new Vector2(0, 1), WaterBlock);
+        Engine.Run(10);
+        Assert.Equal("WaterBlock", Name(5, 1));
+
+        Touch(Screen(new Vector2(2, 0)), 2.5f);
+        Engine.Run(8);
+        Assert.Equal("WaterBlock", Name(2, 0));
+        Assert.Null(Name(3, 1));
+        Assert.Null(Name(5, 1));
+        Assert.Equal("WaterBlock", Name(-5, 1));
+    }
+
+    [Fact]
+    public void WaterTurnsFlowingLavaToStoneAndItsSourceToObsidianAndTheLavaItFedDrains()
+    {
+        Floor();
+        Place(new Vector2(3, 1), LavaBlock);
+        Place(new Vector2(-3, 1), WaterBlock);
+        Engine.Run(10);
+        Assert.Equal("Stone", Name(1, 1));
+        Assert.Equal("LavaBlock", Name(6, 1));
+        Assert.Equal("LavaBlock", Name(7, -1));
+
+        Place(new Vector2(3, 2), WaterBlock);
+        Engine.Run(10);
+        Assert.Equal("Obsidian", Name(3, 1));
+        Assert.Null(Name(7, -1));
+    }
+}
