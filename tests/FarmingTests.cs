@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+using BayatGames.SaveGameFree.Types;
+using UnityEngine;
+using Xunit;
+
+// Crops and trees through the game's own prefabs and data, handled by touch as a player would.
+public class FarmingTests : GameTest
+{
+    void Hold(int itemID)
+    {
+        toolbar.AddItem(itemID, 0, -1);
+        player.ChangeSelectedSlot(0);
+    }
+
+    // What the player carries of an item, toolbar and bag.
+    int Count(int itemID)
+    {
+        int count = 0;
+        foreach (InventoryScript inventory in new[] { toolbar, main })
+            for (int i = 0; i < inventory.items.Count; i++)
+                if (inventory.items[i].itemID == itemID) count += inventory.itemDatas[i].Amount;
+        return count;
+    }
+
+    [Fact]
+    public void ACropGrowsByDayFasterInTheRainAndWithFertiliserAndDropsItsHarvest()
+    {
+        Floor();
+        WeatherManager.instance.chanceOfRain = 0;
+        Vector2 cell = new Vector2(2, 2);
+        GameObject soil = Place(new Vector2(2, 1), 1);
+        GameObject plant = Place(cell, 211);
+        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][(Vector3)cell];
+
+        // Noon: rain waters the soil and halves the two minutes a stage takes.
+        WeatherManager.instance.StartRaining();
+        Assert.Same(WorldManager.instance.dirtSprites[1], soil.GetComponent<SpriteRenderer>().sprite);
+        Engine.Run(59, 0.1f);
+        Assert.Equal(0, saved.stage);
+        Engine.Run(2, 0.1f);
+        Assert.Equal(1, saved.stage);
+        // The night (20:00 to 6:00) holds the next stage back.
+        Engine.Run(64, 0.1f);
+        Assert.Equal(1, saved.stage);
+
+        // Six fertilisers make a stage.
+        for (int i = 0; i < 12; i++)
+        {
+            Hold(50);
+            Touch(Screen(cell), 0.06f);
+        }
+        Assert.Equal(3, saved.stage);
+        Assert.Equal("Wheat SeedsGrown", plant.name);
+
+        Touch(Screen(cell), 1f);
+        Assert.True(plant == null);
+        Assert.Same(WorldManager.instance.dirtSprites[2], soil.GetComponent<SpriteRenderer>().sprite);
+        player.transform.position = new Vector3(2, 2.5f, 0);
+        Engine.Run(0.5f);
+        Assert.Equal(1, Count(214));
+    }
+
+    // Plants a sapling on the floor, taps it and lets it grow; the tree's saved record.
+    SavableTree GrowTree()
+    {
+        Floor();
+        Vector2 cell = new Vector2(3, 1);
+        Place(cell, 8);
+        Touch(Screen(cell), 0.06f);
+        Assert.True(WorldManager.instance.saplingPS.isPlaying);
+        Engine.Run(60, 0.1f);
+        Assert.Equal("Oak Log", Block(cell).name);
+        return GameManager.instance.savedList.savableBlocks.treeDictionary[0];
+    }
+
+    // Fells the tree at the top log of its trunk, lets the leaves decay and walks through them.
+    void Fell(SavableTree tree, List<Vector2> leaves)
+    {
+        Touch(Screen(tree.rootLogPos), 2.5f);
+        Engine.Run(10, 0.1f);
+        foreach (Vector2 pos in leaves)
+        {
+            Assert.Null(Block(pos));
+            player.transform.position = pos;
+            Engine.Run(0.06f);
+        }
+        Assert.False(GameManager.instance.savedList.savableBlocks.treeDictionary.ContainsKey(0));
+    }
+
+    [Fact]
+    public void ASaplingGrowsIntoATreeWhoseLeavesDropFruitAndSaplingsOnceItIsFelled()
+    {
+        Random.InitState(2);
+        SavableTree tree = GrowTree();
+        List<Vector2> leaves = new List<Vector2>();
+        int apples = 0, saplings = 0;
+        foreach (Vector2Save pos in tree.leafPositions)
+        {
+            leaves.Add(pos);
+            ItemBase drop = Block(pos).GetComponent<Leaf>().itemToSpawn;
+            if (drop == Item(24)) apples++;
+            if (drop == Item(8)) saplings++;
+        }
+        Assert.True(apples > 0 && saplings > 0);
+
+        Fell(tree, leaves);
+        Assert.Equal(apples, Count(24));
+        Assert.Equal(saplings, Count(8));
+    }
+
+    [Fact]
+    public void ASilkWormInfestsLeavesThatDropSilk()
+    {
+        Random.InitState(2);
+        SavableTree tree = GrowTree();
+        List<Vector2> leaves = new List<Vector2>();
+        foreach (Vector2Save pos in tree.leafPositions) leaves.Add(pos);
+        Vector2 leaf = leaves[leaves.Count - 1];
+
+        Hold(33);
+        Touch(Screen(leaf), 0.06f);
+        Assert.Equal(0, Count(33));
+        Assert.Contains(true, tree.infectedLeaves);
+        Engine.Run(26, 0.1f);
+        Assert.Equal("Infested Oak Leaf", Block(leaf).name);
+        // It has spread to one neighbour.
+        Assert.Equal(2, leaves.FindAll(pos => Block(pos).GetComponent<Leaf>().isInfected).Count);
+
+        Fell(tree, leaves);
+        Assert.True(Count(9) > 0);
+    }
+}
