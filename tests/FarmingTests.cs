@@ -60,6 +60,27 @@ public class FarmingTests : GameTest
         Assert.Equal(1, Count(214));
     }
 
+    [Fact]
+    public void ACropKeepsItsGrowthThroughASave()
+    {
+        Floor();
+        WeatherManager.instance.chanceOfRain = 0;
+        Vector2 cell = new Vector2(2, 2);
+        Place(new Vector2(2, 1), 1);
+        Place(cell, 211);
+        Engine.Run(30, 0.1f);
+
+        // 30 s of the stage's 120 s grew before the save: 40 s more until sunset at 20:00, the
+        // night until 6:00 (50 s), then the last 50 s.
+        Restart();
+        WeatherManager.instance.chanceOfRain = 0;
+        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][(Vector3)cell];
+        Engine.Run(139, 0.1f);
+        Assert.Equal(0, saved.stage);
+        Engine.Run(3, 0.1f);
+        Assert.Equal(1, saved.stage);
+    }
+
     // Plants a sapling on the floor, taps it and lets it grow; the tree's saved record.
     SavableTree GrowTree()
     {

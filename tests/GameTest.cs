@@ -31,9 +31,10 @@ public abstract class GameTest : IDisposable
     void Begin()
     {
         Engine.Reset();
-        // Static listeners of the objects just gone, as a new process wouldn't have them.
+        // Statics left by the objects just gone (listeners, the rain's strength), as a new process wouldn't have them.
         foreach (FieldInfo f in typeof(EventManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
             ((IDictionary)f.GetValue(null)).Clear();
+        WeatherManager.rainIntensity = 0;
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Managers"));
         GameObject scene = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scene"));
         player = scene.GetComponentInChildren<PlayerController>();
