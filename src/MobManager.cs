@@ -29,6 +29,7 @@ public class MobManager : MonoBehaviour
         // The light level used as the spawn threshold is read once at start, so later changes to
         // baseLightLevel do not affect spawning.
         spawnLightLevel = (int)LightController.instance.baseLightLevel;
+        lightController = LightController.instance;
     }
 
     public void StartSpawner()
