@@ -79,8 +79,8 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// "Quitting" sets the blocks' shutdown flags so tearing them down keeps their saved entries;
-    /// "SaveGame" has the player and the tutorial write their state, then the save is written,
-    /// before anything is torn down.
+    /// "SaveGame" has the player write its state, then the save is written (the tutorial writes
+    /// its own on "SaveObjects"), before anything is torn down.
     /// </summary>
     private void OnApplicationQuit()
     {

@@ -17,7 +17,7 @@ public class TutorialManager : MonoBehaviour
     {
         instance = this;
         // Registered in Awake so the save handler is in place before any Start runs.
-        EventManager.StartListening("SaveGame", SaveTutorial);
+        EventManager.StartListening("SaveObjects", SaveTutorial);
     }
 
     void Start()

@@ -8,6 +8,13 @@ public class ProgressTests : GameTest
 {
     static ProgressManager Progress => ProgressManager.instance;
 
+    public ProgressTests()
+    {
+        Social.reportedAchievements.Clear();
+        Social.reportedScores.Clear();
+        ScreenShotSystem.instance.shared.Clear();
+    }
+
     static void Craft(params int[] ids)
     {
         foreach (int id in ids) Progress.ItemCrafted(Item(id));
@@ -37,5 +44,71 @@ public class ProgressTests : GameTest
         long time = Progress.savedTimes["Industry"];
         Assert.InRange(time, 2000, 2100);
         Assert.Contains(new KeyValuePair<string, long>("Industry", time), Social.reportedScores);
+    }
+
+    [Fact]
+    public void TheGuideHandsOutACompletedChaptersRewardOnceAndSharesIt()
+    {
+        Craft(5, 17, 11);
+        Press("Hud/InventoryButton");
+        Press("Inventory/Tabs/GuideTab");
+        GuideUI guide = UIManager.uiHolder.GetComponentInChildren<GuideUI>();
+        Transform chapter = guide.chaptersParent.GetChild(0);
+        Assert.Equal(3, chapter.childCount);
+        Assert.True(chapter.GetChild(0).Find("Tick").gameObject.activeSelf);
+        Assert.Equal("0/4", guide.chapterButtons[1].transform.GetChild(1).GetComponent<UnityEngine.UI.Text>().text);
+
+        guide.transform.Find("RewardPanel/ClaimButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        guide.transform.Find("RewardScreen/CollectButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        guide.transform.Find("RewardScreen/ShareButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(7, main.itemDatas[0].Amount);
+        Assert.True(Progress.chaptersRewarded["Getting Started"]);
+        Assert.Equal("Getting Started", ScreenShotSystem.instance.shared[^1]);
+        Assert.False(guide.transform.Find("RewardPanel").gameObject.activeSelf);
+
+        // The next chapter's reward is shown, but not claimable before its objectives are done.
+        guide.chapterButtons[1].onClick.Invoke();
+        Assert.True(guide.transform.Find("RewardPanel").gameObject.activeSelf);
+        Assert.False(guide.transform.Find("RewardPanel/ClaimButton").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheAchievementsListTicksWhatIsDoneAndSharesIt()
+    {
+        Craft(5, 17, 11);
+        EventManager.TriggerEventWithStringFloat("Tracking", "ChopTree", 1);
+        Press("Hud/PauseButton");
+        Press("PausePanel/AchievementsButton");
+        Press("PausePanel/AchievementsButton");
+
+        Transform list = Ui("Achievements/List").transform;
+        Assert.Equal(3, list.childCount);
+        Assert.Equal("Chop the first tree", list.GetChild(2).Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.False(list.GetChild(1).Find("Tick").gameObject.activeSelf);
+        Assert.False(list.GetChild(1).Find("Share").gameObject.activeSelf);
+        list.GetChild(0).Find("Share").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        list.GetChild(2).Find("Share").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(new[] { "Getting Started", "Chop the first tree" }, ScreenShotSystem.instance.shared);
+    }
+
+    [Fact]
+    public void ChoppingTheFirstTreeCountsOnceAndTheGuideArrowStaysHidden()
+    {
+        Vector2[] logs = TutorialManager.instance.logVecs;
+        foreach (Vector2 log in logs) Place(log, 4);
+        Press("Hud/GuideArrow");
+        Assert.False(Ui("Hud/GuideArrow").activeSelf);
+
+        foreach (Vector2 log in logs)
+        {
+            Object.Destroy(Block(log));
+            WorldManager.instance.RemoveTile(log, 26);
+        }
+        Assert.Equal(1f, Progress.statTracker["ChopTree"]);
+        Assert.Equal(new[] { "ChopTree" }, Social.reportedAchievements);
+
+        Restart();
+        Assert.Equal(4, TutorialManager.instance.treeChopped);
+        Assert.False(Ui("Hud/GuideArrow").activeSelf);
     }
 }
