@@ -111,4 +111,23 @@ public class ProgressTests : GameTest
         Assert.Equal(4, TutorialManager.instance.treeChopped);
         Assert.False(Ui("Hud/GuideArrow").activeSelf);
     }
+
+    [Fact]
+    public void OnceChapterOneIsDoneMobsSpawnOnDarkGroundAwayFromThePlayer()
+    {
+        Floor();
+        for (int x = 7; x <= 12; x++) Place(new Vector2(x, 0), 0);
+        Place(new Vector2(10, 1), 53);
+        WeatherManager.instance.SetTime(0);
+        Engine.Run(10);
+        Transform mobs = player.transform.parent.Find("Mobs");
+        Assert.Equal(0, mobs.childCount);
+
+        Craft(5, 17, 11, 13, 40, 43);
+        Progress.ItemOutput(Item(12));
+        Engine.Run(5.1f);
+        Assert.Equal(1, mobs.childCount);
+        // The ground at 10 and 11 is lit by the torch standing at 10.
+        Assert.Equal(12, mobs.GetChild(0).position.x);
+    }
 }
