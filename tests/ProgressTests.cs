@@ -94,7 +94,8 @@ public class ProgressTests : GameTest
     [Fact]
     public void ChoppingTheFirstTreeCountsOnceAndTheGuideArrowStaysHidden()
     {
-        Vector2[] logs = TutorialManager.instance.logVecs;
+        // The first tree's trunk, as the tutorial's data places it.
+        Vector2[] logs = { new Vector2(3, 1), new Vector2(3, 2), new Vector2(3, 3), new Vector2(3, 4) };
         foreach (Vector2 log in logs) Place(log, 4);
         Press("Hud/GuideArrow");
         Assert.False(Ui("Hud/GuideArrow").activeSelf);
