@@ -92,18 +92,20 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void TappingAMobHitsItAndTheWornOutToolIsReplacedFromTheBag()
+    public void HoldingAFingerOnAMobHitsItWithTheToolWhichWearsOutAndASpareTakesItsPlace()
     {
         Floor();
-        toolbar.AddItem(16, 0, 1);
+        toolbar.AddItem(16, 0, 2);
         main.AddItem(16, 5);
         player.ChangeSelectedSlot(0);
-        GameObject mob = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Mobs/Mob"), new Vector3(1.5f, 1.5f, 0), Quaternion.identity);
-        mob.GetComponent<BaseMob>().Init(player.gameObject, 0, WorldManager.instance.GetComponent<MobManager>(), true);
+        MobManager mobs = player.transform.parent.Find("Mobs").GetComponent<MobManager>();
+        GameObject mob = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Mobs/Mob"), new Vector3(1.5f, 1.5f, 0), Quaternion.identity, mobs.transform);
+        mob.GetComponent<BaseMob>().Init(player.gameObject, 0, mobs, true);
         Engine.Run(0.2f);
 
-        Touch(Screen(mob.transform.position), 0.04f);
+        Touch(Screen(mob.transform.position), 0.2f);
 
+        // Two hits of the axe's 3 take the mob's 5 health and the axe's last 2 uses.
         Assert.True(mob == null);
         Assert.Equal(16, toolbar.items[0].itemID);
         Assert.Equal(((ToolBase)Item(16)).durability, toolbar.itemDatas[0].metaData);
