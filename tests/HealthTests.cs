@@ -104,28 +104,22 @@ public class HealthTests : GameTest
         Assert.True(body.CurrentPlayerHunger < 10);
     }
 
+    // Respawning at a bed slept in is in BuildingTests.
     [Fact]
-    public void DyingRespawnsAtTheStartPointThenAtTheBedSleptIn()
+    public void DyingEmptiesTheBagsAndTheDeathPanelRespawnsAtTheStartPoint()
     {
         Floor();
+        toolbar.AddItem(4, 0);
+
         body.TakeDamage(10, player.transform.position);
         Assert.True(Ui("DeathPanel").activeSelf);
+        Assert.False(player.enabled);
+
         Press("DeathPanel/RespawnButton");
         Assert.True(Vector3.Distance(new Vector3(0.5f, 13, 0), player.transform.position) < 0.1f);
         Assert.Equal(10, Hearts());
         Assert.Equal(-1, main.items[0].itemID);
-        Engine.Run(3f);
-
-        toolbar.AddItem(100, 0);
-        player.ChangeSelectedSlot(0);
-        Touch(Screen(new Vector2(2, 1)), 0.1f);
-        WeatherManager.instance.SetTime(22);
-        Touch(Screen(new Vector2(2, 1)), 0.1f);
-        Engine.Run(2.5f);
-        body.TakeDamage(10, player.transform.position);
-        Press("DeathPanel/RespawnButton");
-
-        Assert.True(Vector3.Distance(new Vector3(2, 2, 0), player.transform.position) < 0.1f);
+        Assert.Equal(-1, toolbar.items[0].itemID);
         Assert.False(Ui("DeathPanel").activeSelf);
     }
 }
