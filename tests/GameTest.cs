@@ -31,7 +31,7 @@ public abstract class GameTest : IDisposable
     void Begin()
     {
         Engine.Reset();
-        // Statics of the objects just gone (listeners, the rain), as a new process wouldn't have them.
+        // Statics left by the objects just gone (listeners, the rain's strength), as a new process wouldn't have them.
         foreach (FieldInfo f in typeof(EventManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
             ((IDictionary)f.GetValue(null)).Clear();
         WeatherManager.rainIntensity = 0;

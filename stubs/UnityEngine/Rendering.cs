@@ -19,7 +19,8 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture;
+        // A sprite is always cut from a texture.
+        public Texture2D texture = new Texture2D(1, 1);
         public Rect rect;
     }
 
@@ -41,6 +42,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => m_Floats[name] = value;
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color v) ? v : default;
+        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
     }
 
     public sealed class MaterialPropertyBlock
