@@ -441,13 +441,6 @@ public class InventoryScript : MonoBehaviour {
                 itemObj.transform.position = slots[slotNum].transform.position;
                 itemObj.GetComponent<Image>().sprite = itemToAdd.itemSprite;
                 ResizeRect(itemObj);
-                if (!settingUp)
-                {
-                    if (inventoryType == InventoryType.MAIN || inventoryType == InventoryType.TOOLBAR)
-                    {
-                        ProgressManager.instance.ItemPickedup(itemToAdd);
-                    }
-                }
                 return itemObj;
             }
             else if (items[slotNum].itemID == itemNumber)

@@ -110,6 +110,8 @@ public class PlayerTests : GameTest
         Assert.Equal(16, toolbar.items[0].itemID);
         Assert.Equal(((ToolBase)Item(16)).durability, toolbar.itemDatas[0].metaData);
         Assert.Equal(-1, main.items[5].itemID);
+        // One pick-up counted for each axe put into a slot: the two given and the spare moved in.
+        Assert.Equal(3, ProgressManager.instance.statTracker["Items Picked Up"]);
     }
 
     [Fact]
