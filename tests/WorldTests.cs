@@ -127,4 +127,24 @@ public class WorldTests : GameTest
         Engine.Frame();
         Assert.Null(Block(new Vector2(7, 1)));
     }
+
+    [Fact]
+    public void AMobFallingIntoTheVoidIsCleanedAwaySoAnotherCanSpawnThere()
+    {
+        Floor();
+        WeatherManager.instance.SetTime(0);
+        Engine.Run(5);
+        MobManager mobs = player.transform.parent.Find("Mobs").GetComponent<MobManager>();
+        Vector2 ground = new Vector2(20, 0);
+        Place(ground, 0);
+        mobs.SpawnMobs();
+        Assert.Equal(1, mobs.transform.childCount);
+
+        Break(ground);
+        Engine.Run(4);
+        Assert.Equal(0, mobs.transform.childCount);
+        Place(ground, 0);
+        mobs.SpawnMobs();
+        Assert.Equal(1, mobs.transform.childCount);
+    }
 }
