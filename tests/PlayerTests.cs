@@ -75,6 +75,17 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
+    public void TheLastItemButtonPutsTheLastFilledToolbarSlotInHand()
+    {
+        toolbar.AddItem(4, 2);
+        toolbar.AddItem(24, 5);
+
+        Press("Hud/LastItemButton");
+
+        Assert.Same(Item(24).itemSprite, Ui("Hud/CurrentItem").GetComponent<Image>().sprite);
+    }
+
+    [Fact]
     public void PauseStopsTheGameUntilResumed()
     {
         Floor();

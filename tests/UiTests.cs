@@ -27,6 +27,21 @@ public class UiTests : GameTest
     }
 
     [Fact]
+    public void APickedLayerIsTheOneATapPlacesOn()
+    {
+        Floor();
+        toolbar.AddItem(0, 0, -1);
+        player.ChangeSelectedSlot(0);
+        Vector2 cell = new Vector2(2, 1);
+
+        Press("LayerPanel/Layers/Layer2");
+        Touch(Screen(cell), 0.1f);
+
+        Assert.Null(WorldManager.instance.GetObjectFromPosition(cell, 26));
+        Assert.Equal("Stone", WorldManager.instance.GetObjectFromPosition(cell, 27).name);
+    }
+
+    [Fact]
     public void DraggingAnIconMovesTheStackToAnotherSlot()
     {
         OpenInventory();
