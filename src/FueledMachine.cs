@@ -61,7 +61,7 @@ public class FueledMachine : InputAndOutputMachine {
             Invoke("FuelBurnedUp", remainingBurn);
             // Backdates the start so Time.time - burnStartTime measures elapsed burn in this
             // session; this can go negative early in a session, which UpdateUI offsets.
-            burnStartTime = Time.time - remainingBurn;                                    
+            burnStartTime = Time.time - (burnLength - remainingBurn);                                    
             // The backdated start is written back so a later save resumes from the right point.
             GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25][transform.position].burnStartTime = burnStartTime;
             

@@ -60,6 +60,8 @@ public class Slot : MonoBehaviour, IDropHandler
                     // Child 0 of the icon is its amount label.
                     itemInSlot.transform.GetChild(0).GetComponent<Text>().text = itemInSlot.Amount.ToString();
                     Destroy(eventData.pointerDrag.gameObject);
+                    // No end of drag for the merged icon: it would put itself back in its old slot.
+                    eventData.pointerDrag = null;
                     droppedItem.invScript.InventoryUpdated();
                     inv.InventoryUpdated();
                 }

@@ -86,7 +86,8 @@ public abstract class GameTest : IDisposable
     protected static PointerEventData Pointer(GameObject dragged, Vector2 position) =>
         new PointerEventData(null) { pointerDrag = dragged, position = position };
 
-    // Press on an icon, drag it, release it over a slot: pointer up, drop on the slot, end drag.
+    // Press on an icon, drag it, release it over a slot: pointer up, drop on the slot, end drag
+    // (which the event system skips when the drop cleared pointerDrag).
     protected static void Drag(ItemData icon, GameObject slot)
     {
         PointerEventData e = Pointer(icon.gameObject, slot.transform.position);
@@ -94,7 +95,7 @@ public abstract class GameTest : IDisposable
         icon.OnDrag(e);
         icon.OnPointerUp(e);
         slot.GetComponent<Slot>().OnDrop(e);
-        icon.OnEndDrag(e);
+        if (e.pointerDrag != null) icon.OnEndDrag(e);
         Engine.Frame();
     }
 

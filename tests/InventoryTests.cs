@@ -1,0 +1,143 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The inventory's windows as a player uses them: the bag, the blocks that open a window of their
+// own (bin, chest, workbench), the tooltip and the character window.
+public class InventoryTests : GameTest
+{
+    static ItemData Icon(InventoryScript inv, int slot) => inv.slots[slot].transform.GetChild(0).GetComponent<ItemData>();
+
+    // Stacks of the item lying in the world around the player.
+    int Dropped(int itemID) => Physics2D.OverlapCircleAll(player.transform.position, 2f).Count(c => c.GetComponent<DropObject>() && c.transform.parent.GetComponent<SpriteRenderer>().sprite == Item(itemID).itemSprite);
+
+    // Taps a block beside the player, which opens its window.
+    InventoryScript OpenBlock(int itemID)
+    {
+        Floor();
+        Vector2 cell = new Vector2(2, 1);
+        Place(cell, itemID);
+        Touch(Screen(cell), 0.06f);
+        return UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
+    }
+
+    [Fact]
+    public void TheInventoryOpensAndClosingItThrowsTheCraftOutputOut()
+    {
+        Press("Hud/InventoryButton");
+        Assert.True(Ui("Inventory").activeSelf);
+        Assert.True(player.isInventoryOpen());
+        InventoryScript output = Ui("Inventory/Crafting/Output").GetComponent<InventoryScript>();
+        output.AddMultipleItems(5, 0, 4);
+
+        Press("Inventory/CloseButton");
+
+        Assert.False(Ui("Inventory").activeSelf);
+        Assert.False(player.isInventoryOpen());
+        Assert.Equal(-1, output.items[0].itemID);
+        Assert.Equal(1, Dropped(5));
+    }
+
+    [Fact]
+    public void DraggingOntoTheToolbarStacksAndOntoAnotherItemThrowsThatOut()
+    {
+        main.AddMultipleItems(5, 3, 4);
+        main.AddMultipleItems(0, 4, 2);
+        toolbar.AddMultipleItems(5, 0, 2);
+        Press("Hud/InventoryButton");
+
+        Drag(Icon(main, 3), toolbar.slots[0]);
+        Assert.Equal(6, toolbar.itemDatas[0].Amount);
+        Assert.Equal(-1, main.items[3].itemID);
+
+        Drag(Icon(main, 4), toolbar.slots[0]);
+        Assert.Equal(0, toolbar.items[0].itemID);
+        Assert.Equal(2, Icon(toolbar, 0).Amount);
+        Assert.Equal(1, Dropped(5));
+    }
+
+    [Fact]
+    public void ABinDeletesWhatIsDroppedIntoIt()
+    {
+        main.AddMultipleItems(5, 3, 4);
+        InventoryScript bin = OpenBlock(20);
+
+        Drag(Icon(main, 3), bin.slots[0]);
+
+        Assert.Equal(-1, main.items[3].itemID);
+        Assert.Equal(-1, bin.items[0].itemID);
+        Assert.Equal(0, bin.slots[0].transform.childCount);
+    }
+
+    [Fact]
+    public void AChestKeepsWhatIsStoredInIt()
+    {
+        main.AddMultipleItems(5, 3, 4);
+        InventoryScript chest = OpenBlock(19);
+        Drag(Icon(main, 3), chest.slots[2]);
+        Press("Inventory/CloseButton");
+        Assert.False(player.isInventoryOpen());
+
+        Touch(Screen(new Vector2(2, 1)), 0.06f);
+
+        chest = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
+        Assert.Equal(5, chest.items[2].itemID);
+        Assert.Equal(4, Icon(chest, 2).Amount);
+    }
+
+    [Fact]
+    public void AWorkbenchOffersItsOwnRecipes()
+    {
+        main.AddMultipleItems(12, 3, 2);
+        InventoryScript crafting = Ui("Inventory/Crafting/RecipeList").GetComponent<InventoryScript>();
+        OpenBlock(17);
+        Press("Inventory/Crafting/Tabs/Tab1");
+
+        RecipeData wrench = crafting.slots.Select(s => s.transform.GetChild(0).GetComponent<RecipeData>()).First(r => r.recipe.finalItem.item.itemID == 134);
+        wrench.OnPointerDown(Pointer(null, wrench.transform.position));
+        Press("Inventory/Crafting/CraftButton");
+
+        InventoryScript output = Ui("Inventory/Crafting/Output").GetComponent<InventoryScript>();
+        Assert.Equal(134, output.items[0].itemID);
+        Assert.Equal(-1, main.items[3].itemID);
+    }
+
+    [Fact]
+    public void TheTooltipGoesToTheRecipeOfAnIngredient()
+    {
+        Press("Hud/InventoryButton");
+        Press("Inventory/Crafting/Tabs/Tab0");
+        InventoryScript crafting = Ui("Inventory/Crafting/RecipeList").GetComponent<InventoryScript>();
+        RecipeData torch = crafting.slots.Select(s => s.transform.GetChild(0).GetComponent<RecipeData>()).First(r => r.recipe.finalItem.item.itemID == 53);
+        torch.OnPointerDown(Pointer(null, torch.transform.position));
+
+        Press("Inventory/Crafting/Ingredients/Ingredient0");
+        Assert.True(Ui("Tooltip/GoToCrafting").activeSelf);
+        Press("Tooltip/GoToCrafting");
+
+        Assert.Equal(10, crafting.selectedRecipe.finalItem.item.itemID);
+    }
+
+    [Fact]
+    public void TheCharacterWindowWearsArmourAndShowsStats()
+    {
+        main.AddMultipleItems(57, 3, 1);
+        Floor();
+        Touch(Ui("Hud/JumpButton").transform.position, 0.02f);
+        Engine.Run(125f, 0.1f);
+        Press("Hud/InventoryButton");
+        Press("Inventory/Tabs/CharacterTab");
+
+        GameObject window = UIManager.uiHolder.transform.GetChild(0).gameObject;
+        Text[] stats = window.transform.GetChild(1).GetChild(0).GetComponentsInChildren<Text>();
+        Assert.Equal("Time Played: <b><color=#FFD904>0h 2m</color></b>", stats[0].text);
+        Assert.Contains(stats, t => t.text == "Jump: <b><color=#FFD904>1</color></b>");
+
+        InventoryScript equipment = window.GetComponentInChildren<InventoryScript>();
+        Drag(Icon(main, 3), equipment.slots[0]);
+
+        Assert.Same(Item(57).itemSprite, GameObject.Find("Armour0").GetComponent<SpriteRenderer>().sprite);
+        Assert.Equal(57, GameManager.instance.savedList.playerSave.charWindowSave.items[0].itemID);
+    }
+}

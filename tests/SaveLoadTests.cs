@@ -1,0 +1,70 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Quitting saves the game and the next start loads it: what the player built, carried and was
+// doing comes back.
+public class SaveLoadTests : GameTest
+{
+    [Fact]
+    public void TheNextStartLoadsWhatQuittingSaved()
+    {
+        Floor();
+        Place(new Vector2(3, 2), 4, 25);
+        Place(new Vector2(-3, 1), 19).GetComponent<Container>().AddItem(Item(12), FacingDirect.UP);
+        toolbar.AddMultipleItems(11, 2, 1);
+        toolbar.ChangeMetaData(40, 2);
+        main.AddMultipleItems(5, 7, 20);
+        player.transform.position = new Vector3(2, 1.5f, 0);
+        Player body = player.GetComponent<Player>();
+        body.UseHunger(4);
+        body.TakeDamage(3, player.transform.position);
+        WeatherManager.instance.StartRaining();
+        ProgressManager.instance.ItemCrafted(Item(5));
+        Engine.Run(0.5f);
+        float hunger = body.CurrentPlayerHunger, rain = WeatherManager.rainIntensity, time = WeatherManager.currentTime;
+
+        Restart();
+
+        for (int x = -6; x <= 6; x++) Assert.Equal("Stone", Block(new Vector2(x, 0)).name);
+        Assert.Equal("Oak Log", Block(new Vector2(3, 2), 25).name);
+        Assert.True(Block(new Vector2(-3, 1)).GetComponent<Container>().TakeItem(Item(12)));
+        Assert.Equal(11, toolbar.items[2].itemID);
+        Assert.Equal(40, toolbar.itemDatas[2].metaData);
+        Assert.Equal(20, main.itemDatas[7].Amount);
+        Assert.Equal(2, player.transform.position.x, 1);
+        Assert.Equal(hunger, body.CurrentPlayerHunger, 2);
+        Sprite full = canvas.GetComponent<HealthManager>().fullHeart, empty = canvas.GetComponent<HealthManager>().emptyHeart;
+        Assert.Same(full, Ui("Hud/Hearts/Heart6").GetComponent<Image>().sprite);
+        Assert.Same(empty, Ui("Hud/Hearts/Heart7").GetComponent<Image>().sprite);
+        Assert.True(WeatherManager.instance.raining);
+        Assert.Equal(rain, WeatherManager.rainIntensity);
+        Assert.Equal(time, WeatherManager.currentTime, 1);
+        Assert.True(ProgressManager.instance.objectiveTracker["Craft Oak Planks"]);
+    }
+
+    [Fact]
+    public void AFurnaceSavedMidBurnBurnsOnlyWhatWasLeft()
+    {
+        Floor();
+        Vector2 cell = new Vector2(2, 1);
+        Place(cell, 13);
+        main.AddMultipleItems(75, 10, 2);
+        main.AddMultipleItems(4, 11, 1);
+        Touch(Screen(cell), 0.06f);
+        InventoryScript window = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
+        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[0]);
+        Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.slots[1]);
+        Assert.True(Block(cell).GetComponent<FueledMachine>().isBurning());
+
+        // A log burns 15 s: 6 s before the first quit, 3 s before the second, so 6 s are left.
+        Engine.Run(6f);
+        Restart();
+        Engine.Run(3f);
+        Restart();
+        Engine.Run(5f);
+        Assert.True(Block(cell).GetComponent<FueledMachine>().isBurning());
+        Engine.Run(2f);
+        Assert.False(Block(cell).GetComponent<FueledMachine>().isBurning());
+    }
+}
