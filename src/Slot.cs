@@ -85,6 +85,7 @@ public class Slot : MonoBehaviour, IDropHandler
                     // is then added back to this inventory.
                     droppedItem.invScript.RemoveItemStack(droppedItem.item.itemID, droppedItem.Amount);
                     inv.AddMultipleItems(droppedItem.item.itemID, -1, subtractInt);
+                    eventData.pointerDrag = null;
                     inv.InventoryUpdated(); 
                 }
                 else if (droppedItem.invScript == inv && droppedItem.invScript.items[droppedItem.slot].itemID == droppedItem.item.itemID)

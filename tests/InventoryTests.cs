@@ -44,12 +44,19 @@ public class InventoryTests : GameTest
     {
         main.AddMultipleItems(5, 3, 4);
         main.AddMultipleItems(0, 4, 2);
+        main.AddMultipleItems(5, 5, 60);
         toolbar.AddMultipleItems(5, 0, 2);
         Press("Hud/InventoryButton");
 
         Drag(Icon(main, 3), toolbar.slots[0]);
         Assert.Equal(6, toolbar.itemDatas[0].Amount);
         Assert.Equal(-1, main.items[3].itemID);
+
+        // Over the stack limit the rest goes to the next free slot.
+        Drag(Icon(main, 5), toolbar.slots[0]);
+        Assert.Equal(64, toolbar.itemDatas[0].Amount);
+        Assert.Equal(2, toolbar.itemDatas[1].Amount);
+        Assert.Equal(-1, main.items[5].itemID);
 
         Drag(Icon(main, 4), toolbar.slots[0]);
         Assert.Equal(0, toolbar.items[0].itemID);
