@@ -79,7 +79,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
             Invoke("FuelBurnedUp", newBurnLength);
             // Rebases the start so the remaining time stays consistent in this session's
             // Time.time.
-            burnStartTime = Time.time - newBurnLength;
+            burnStartTime = Time.time - (burnLength - newBurnLength);
             GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].burnStartTime = burnStartTime;
             StartBurning();
         }

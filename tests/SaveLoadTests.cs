@@ -43,19 +43,29 @@ public class SaveLoadTests : GameTest
         Assert.True(ProgressManager.instance.objectiveTracker["Craft Oak Planks"]);
     }
 
-    [Fact]
-    public void AFurnaceSavedMidBurnBurnsOnlyWhatWasLeft()
+    // Taps a block beside the player and drags bag slots 10, 11, ... into its window's slots 0, 1, ...
+    void Fill(Vector2 cell, int count)
     {
-        Floor();
-        Vector2 cell = new Vector2(2, 1);
-        Place(cell, 13);
-        main.AddMultipleItems(75, 10, 2);
-        main.AddMultipleItems(4, 11, 1);
         Touch(Screen(cell), 0.06f);
         InventoryScript window = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
-        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[0]);
-        Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.slots[1]);
-        Assert.True(Block(cell).GetComponent<FueledMachine>().isBurning());
+        for (int i = 0; i < count; i++) Drag(main.slots[10 + i].transform.GetChild(0).GetComponent<ItemData>(), window.slots[i]);
+        Press("Inventory/CloseButton");
+    }
+
+    [Fact]
+    public void AFuelSavedMidBurnBurnsOnlyWhatWasLeft()
+    {
+        Floor();
+        Vector2 furnace = new Vector2(2, 1), generator = new Vector2(-2, 1);
+        Place(furnace, 13);
+        Place(generator, 40);
+        main.AddMultipleItems(75, 10, 2);
+        main.AddMultipleItems(4, 11, 1);
+        Fill(furnace, 2);
+        main.AddMultipleItems(4, 10, 1);
+        Fill(generator, 1);
+        Assert.True(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Assert.True(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
 
         // A log burns 15 s: 6 s before the first quit, 3 s before the second, so 6 s are left.
         Engine.Run(6f);
@@ -63,8 +73,10 @@ public class SaveLoadTests : GameTest
         Engine.Run(3f);
         Restart();
         Engine.Run(5f);
-        Assert.True(Block(cell).GetComponent<FueledMachine>().isBurning());
+        Assert.True(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Assert.True(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
         Engine.Run(2f);
-        Assert.False(Block(cell).GetComponent<FueledMachine>().isBurning());
+        Assert.False(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Assert.False(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
     }
 }
