@@ -150,7 +150,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             // Same pattern as watering: time left in the stage at save time, measured in unscaled
             // stage time before dividing by the multiplier.
             float stageTime = (stageStartTime + nextStageTime - (stageStartTime + (GameManager.instance.savedList.saveTime - stageStartTime)));
-            stageStartTime = Time.time - (stageTime - nextStageTime);
+            stageStartTime = Time.time - (nextStageTime - stageTime);
             GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
             stageTime /= timeMultiplier;
             Invoke("NextStage", stageTime);

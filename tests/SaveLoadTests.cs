@@ -79,4 +79,29 @@ public class SaveLoadTests : GameTest
         Assert.False(Block(furnace).GetComponent<FueledMachine>().isBurning());
         Assert.False(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
     }
+
+    [Fact]
+    public void APlantSavedMidStageGrowsOnlyWhatWasLeft()
+    {
+        Floor();
+        Vector2 cell = new Vector2(3, 2);
+        Place(cell + Vector2.down, 1);
+        Place(cell, 211);
+
+        // A stage takes 120 s of daylight. The clock starts at noon, dusk is about 60 s away and
+        // the night lasts 60 s: 20 s and 10 s of growth are saved, so the stage ends about 50 s
+        // after dawn, 140 s after the second load.
+        WeatherManager.instance.chanceOfRain = 0;
+        Engine.Run(20f, 0.1f);
+        Restart();
+        WeatherManager.instance.chanceOfRain = 0;
+        Engine.Run(10f, 0.1f);
+        Restart();
+        WeatherManager.instance.chanceOfRain = 0;
+        Sprite grown = ((BasePlant)Item(211)).altSprites[1];
+        Engine.Run(130f, 0.1f);
+        Assert.NotSame(grown, Block(cell).GetComponent<SpriteRenderer>().sprite);
+        Engine.Run(20f, 0.1f);
+        Assert.Same(grown, Block(cell).GetComponent<SpriteRenderer>().sprite);
+    }
 }
