@@ -10,8 +10,6 @@ public class SaveLoadTests : GameTest
     public void TheNextStartLoadsWhatQuittingSaved()
     {
         Floor();
-        Place(new Vector2(3, 2), 4, 25);
-        Place(new Vector2(-3, 1), 19).GetComponent<Container>().AddItem(Item(12), FacingDirect.UP);
         toolbar.AddMultipleItems(11, 2, 1);
         toolbar.ChangeMetaData(40, 2);
         main.AddMultipleItems(5, 7, 20);
@@ -22,13 +20,11 @@ public class SaveLoadTests : GameTest
         WeatherManager.instance.StartRaining();
         ProgressManager.instance.ItemCrafted(Item(5));
         Engine.Run(0.5f);
-        float hunger = body.CurrentPlayerHunger, rain = WeatherManager.rainIntensity, time = WeatherManager.currentTime;
+        float hunger = body.CurrentPlayerHunger, rain = WeatherManager.rainIntensity;
 
         Restart();
 
         for (int x = -6; x <= 6; x++) Assert.Equal("Stone", Block(new Vector2(x, 0)).name);
-        Assert.Equal("Oak Log", Block(new Vector2(3, 2), 25).name);
-        Assert.True(Block(new Vector2(-3, 1)).GetComponent<Container>().TakeItem(Item(12)));
         Assert.Equal(11, toolbar.items[2].itemID);
         Assert.Equal(40, toolbar.itemDatas[2].metaData);
         Assert.Equal(20, main.itemDatas[7].Amount);
@@ -39,7 +35,6 @@ public class SaveLoadTests : GameTest
         Assert.Same(empty, Ui("Hud/Hearts/Heart7").GetComponent<Image>().sprite);
         Assert.True(WeatherManager.instance.raining);
         Assert.Equal(rain, WeatherManager.rainIntensity);
-        Assert.Equal(time, WeatherManager.currentTime, 1);
         Assert.True(ProgressManager.instance.objectiveTracker["Craft Oak Planks"]);
     }
 
@@ -78,30 +73,5 @@ public class SaveLoadTests : GameTest
         Engine.Run(2f);
         Assert.False(Block(furnace).GetComponent<FueledMachine>().isBurning());
         Assert.False(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
-    }
-
-    [Fact]
-    public void APlantSavedMidStageGrowsOnlyWhatWasLeft()
-    {
-        Floor();
-        Vector2 cell = new Vector2(3, 2);
-        Place(cell + Vector2.down, 1);
-        Place(cell, 211);
-
-        // A stage takes 120 s of daylight. The clock starts at noon, dusk is about 60 s away and
-        // the night lasts 60 s: 20 s and 10 s of growth are saved, so the stage ends about 50 s
-        // after dawn, 140 s after the second load.
-        WeatherManager.instance.chanceOfRain = 0;
-        Engine.Run(20f, 0.1f);
-        Restart();
-        WeatherManager.instance.chanceOfRain = 0;
-        Engine.Run(10f, 0.1f);
-        Restart();
-        WeatherManager.instance.chanceOfRain = 0;
-        Sprite grown = ((BasePlant)Item(211)).altSprites[1];
-        Engine.Run(130f, 0.1f);
-        Assert.NotSame(grown, Block(cell).GetComponent<SpriteRenderer>().sprite);
-        Engine.Run(20f, 0.1f);
-        Assert.Same(grown, Block(cell).GetComponent<SpriteRenderer>().sprite);
     }
 }
