@@ -98,10 +98,15 @@ public class InventoryTests : GameTest
     {
         main.AddMultipleItems(12, 3, 2);
         InventoryScript crafting = Ui("Inventory/Crafting/RecipeList").GetComponent<InventoryScript>();
+        RecipeData Wrench() => crafting.slots.Select(s => s.transform.GetChild(0).GetComponent<RecipeData>()).FirstOrDefault(r => r.recipe.finalItem.item.itemID == 134);
+        Press("Hud/InventoryButton");
+        Press("Inventory/Crafting/Tabs/Tab1");
+        Assert.Null(Wrench());
+        Press("Inventory/CloseButton");
+
         OpenBlock(17);
         Press("Inventory/Crafting/Tabs/Tab1");
-
-        RecipeData wrench = crafting.slots.Select(s => s.transform.GetChild(0).GetComponent<RecipeData>()).First(r => r.recipe.finalItem.item.itemID == 134);
+        RecipeData wrench = Wrench();
         wrench.OnPointerDown(Pointer(null, wrench.transform.position));
         Press("Inventory/Crafting/CraftButton");
 
@@ -114,16 +119,20 @@ public class InventoryTests : GameTest
     public void TheTooltipGoesToTheRecipeOfAnIngredient()
     {
         Press("Hud/InventoryButton");
-        Press("Inventory/Crafting/Tabs/Tab0");
+        Press("Inventory/Crafting/Tabs/Tab1");
         InventoryScript crafting = Ui("Inventory/Crafting/RecipeList").GetComponent<InventoryScript>();
-        RecipeData torch = crafting.slots.Select(s => s.transform.GetChild(0).GetComponent<RecipeData>()).First(r => r.recipe.finalItem.item.itemID == 53);
-        torch.OnPointerDown(Pointer(null, torch.transform.position));
+        RecipeData pickaxe = crafting.slots.Select(s => s.transform.GetChild(0).GetComponent<RecipeData>()).First(r => r.recipe.finalItem.item.itemID == 11);
+        pickaxe.OnPointerDown(Pointer(null, pickaxe.transform.position));
 
+        // Stone has no recipe, a stick has one (in another tab).
         Press("Inventory/Crafting/Ingredients/Ingredient0");
+        Assert.False(Ui("Tooltip/GoToCrafting").activeSelf);
+        Press("Inventory/Crafting/Ingredients/Ingredient1");
         Assert.True(Ui("Tooltip/GoToCrafting").activeSelf);
         Press("Tooltip/GoToCrafting");
 
         Assert.Equal(10, crafting.selectedRecipe.finalItem.item.itemID);
+        Assert.Contains(crafting.slots, s => s.transform.GetChild(0).GetComponent<RecipeData>().recipe == crafting.selectedRecipe);
     }
 
     [Fact]
