@@ -70,6 +70,7 @@ public class CharacterWindow : MonoBehaviour, IAltUI {
                     items[i] = new ItemAndAmount(DataManager.instance.GetItemByID(charSave.items[i].itemID), charSave.items[i].quantity, charSave.items[i].metaData);
                 }
             }
+            UpdateCharacterArmour();
         } else {
             GameManager.instance.savedList.playerSave.charWindowSave = new CharacterWindowInvSave(items.Count);
         }

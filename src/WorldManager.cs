@@ -27,6 +27,7 @@ public class WorldManager : MonoBehaviour
     private PlayerController playerController;
     private List<int> treesToBeRemoved = new List<int>();
     private List<GameObject> largeBlocksToFill = new List<GameObject>();
+    private bool levelLoaded;
 
     private void Awake()
     {
@@ -61,7 +62,19 @@ public class WorldManager : MonoBehaviour
             trees.Remove(treeID);
         }
         LightController.instance.CallUpdate();
-        EventManager.TriggerEvent("LevelLoaded");
+    }
+
+    /// <summary>
+    /// "LevelLoaded" is raised on the first frame, once every object of the scene has started:
+    /// the character window listens for it from the player's Start.
+    /// </summary>
+    private void Update()
+    {
+        if (!levelLoaded)
+        {
+            levelLoaded = true;
+            EventManager.TriggerEvent("LevelLoaded");
+        }
     }
 
     public GameObject GetObjectFromPosition(Vector2 pos, int layer)

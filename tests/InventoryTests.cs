@@ -136,7 +136,7 @@ public class InventoryTests : GameTest
     }
 
     [Fact]
-    public void TheCharacterWindowWearsArmourAndShowsStats()
+    public void TheCharacterWindowShowsStatsAndWearsArmourThroughAReload()
     {
         main.AddMultipleItems(57, 3, 1);
         Floor();
@@ -154,6 +154,8 @@ public class InventoryTests : GameTest
         Drag(Icon(main, 3), equipment.slots[0]);
 
         Assert.Same(Item(57).itemSprite, GameObject.Find("Armour0").GetComponent<SpriteRenderer>().sprite);
-        Assert.Equal(57, GameManager.instance.savedList.playerSave.charWindowSave.items[0].itemID);
+
+        Restart();
+        Assert.Same(Item(57).itemSprite, GameObject.Find("Armour0").GetComponent<SpriteRenderer>().sprite);
     }
 }
