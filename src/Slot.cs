@@ -60,6 +60,8 @@ public class Slot : MonoBehaviour, IDropHandler
                     // Child 0 of the icon is its amount label.
                     itemInSlot.transform.GetChild(0).GetComponent<Text>().text = itemInSlot.Amount.ToString();
                     Destroy(eventData.pointerDrag.gameObject);
+                    // No end of drag for the merged icon: it would put itself back in its old slot.
+                    eventData.pointerDrag = null;
                     droppedItem.invScript.InventoryUpdated();
                     inv.InventoryUpdated();
                 }
@@ -83,6 +85,7 @@ public class Slot : MonoBehaviour, IDropHandler
                     // is then added back to this inventory.
                     droppedItem.invScript.RemoveItemStack(droppedItem.item.itemID, droppedItem.Amount);
                     inv.AddMultipleItems(droppedItem.item.itemID, -1, subtractInt);
+                    eventData.pointerDrag = null;
                     inv.InventoryUpdated(); 
                 }
                 else if (droppedItem.invScript == inv && droppedItem.invScript.items[droppedItem.slot].itemID == droppedItem.item.itemID)

@@ -1,0 +1,77 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Quitting saves the game and the next start loads it: what the player built, carried and was
+// doing comes back.
+public class SaveLoadTests : GameTest
+{
+    [Fact]
+    public void TheNextStartLoadsWhatQuittingSaved()
+    {
+        Floor();
+        toolbar.AddMultipleItems(11, 2, 1);
+        toolbar.ChangeMetaData(40, 2);
+        main.AddMultipleItems(5, 7, 20);
+        player.transform.position = new Vector3(2, 1.5f, 0);
+        Player body = player.GetComponent<Player>();
+        body.UseHunger(4);
+        body.TakeDamage(3, player.transform.position);
+        WeatherManager.instance.StartRaining();
+        ProgressManager.instance.ItemCrafted(Item(5));
+        Engine.Run(0.5f);
+        float hunger = body.CurrentPlayerHunger, rain = WeatherManager.rainIntensity;
+
+        Restart();
+
+        for (int x = -6; x <= 6; x++) Assert.Equal("Stone", Block(new Vector2(x, 0)).name);
+        Assert.Equal(11, toolbar.items[2].itemID);
+        Assert.Equal(40, toolbar.itemDatas[2].metaData);
+        Assert.Equal(20, main.itemDatas[7].Amount);
+        Assert.Equal(2, player.transform.position.x, 1);
+        Assert.Equal(hunger, body.CurrentPlayerHunger, 2);
+        Sprite full = canvas.GetComponent<HealthManager>().fullHeart, empty = canvas.GetComponent<HealthManager>().emptyHeart;
+        Assert.Same(full, Ui("Hud/Hearts/Heart6").GetComponent<Image>().sprite);
+        Assert.Same(empty, Ui("Hud/Hearts/Heart7").GetComponent<Image>().sprite);
+        Assert.True(WeatherManager.instance.raining);
+        Assert.Equal(rain, WeatherManager.rainIntensity);
+        Assert.True(ProgressManager.instance.objectiveTracker["Craft Oak Planks"]);
+    }
+
+    // Taps a block beside the player and drags bag slots 10, 11, ... into its window's slots 0, 1, ...
+    void Fill(Vector2 cell, int count)
+    {
+        Touch(Screen(cell), 0.06f);
+        InventoryScript window = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
+        for (int i = 0; i < count; i++) Drag(main.slots[10 + i].transform.GetChild(0).GetComponent<ItemData>(), window.slots[i]);
+        Press("Inventory/CloseButton");
+    }
+
+    [Fact]
+    public void AFuelSavedMidBurnBurnsOnlyWhatWasLeft()
+    {
+        Floor();
+        Vector2 furnace = new Vector2(2, 1), generator = new Vector2(-2, 1);
+        Place(furnace, 13);
+        Place(generator, 40);
+        main.AddMultipleItems(75, 10, 2);
+        main.AddMultipleItems(4, 11, 1);
+        Fill(furnace, 2);
+        main.AddMultipleItems(4, 10, 1);
+        Fill(generator, 1);
+        Assert.True(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Assert.True(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
+
+        // A log burns 15 s: 6 s before the first quit, 3 s before the second, so 6 s are left.
+        Engine.Run(6f);
+        Restart();
+        Engine.Run(3f);
+        Restart();
+        Engine.Run(5f);
+        Assert.True(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Assert.True(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
+        Engine.Run(2f);
+        Assert.False(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Assert.False(Block(generator).GetComponent<SolidFuelGenerator>().isBurning());
+    }
+}
