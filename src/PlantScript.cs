@@ -136,7 +136,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             float wateredTime = (wateredStartTime + wateredTotalLength - (wateredStartTime + (GameManager.instance.savedList.saveTime - wateredStartTime)));
             // Rebases the start onto the current session's clock so that elapsed time stays
             // consistent after reload.
-            wateredStartTime = Time.time - (wateredTime - wateredTotalLength);
+            wateredStartTime = Time.time - (wateredTotalLength - wateredTime);
             GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].wateredStartTime = wateredStartTime;
             Invoke("EndWatered", wateredTime);
             

@@ -81,6 +81,29 @@ public class FarmingTests : GameTest
         Assert.Equal(1, saved.stage);
     }
 
+    [Fact]
+    public void AWateredCropKeepsWhatIsLeftOfItsWateringThroughTwoSaves()
+    {
+        Floor();
+        WeatherManager.instance.chanceOfRain = 0;
+        WeatherManager.instance.minRainLength = WeatherManager.instance.maxRainLength = 0.5f;
+        Place(new Vector2(2, 1), 1);
+        Place(new Vector2(2, 2), 211);
+        // 30 s of rain and 600 s after it: 630 s of watering, 40 s of it gone before the first
+        // save and 10 s more before the second, 580 s left.
+        WeatherManager.instance.StartRaining();
+        Engine.Run(40, 0.1f);
+        Restart();
+        WeatherManager.instance.chanceOfRain = 0;
+        Engine.Run(10, 0.1f);
+        Restart();
+        Engine.Run(1, 0.1f);
+
+        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][new Vector3(2, 2, 0)];
+        Assert.True(saved.watered);
+        Assert.InRange(saved.wateredStartTime + saved.wateredLength - Time.time, 578f, 580f);
+    }
+
     // Plants a sapling on the floor, taps it and lets it grow; the tree's saved record.
     SavableTree GrowTree()
     {
