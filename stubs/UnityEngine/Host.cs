@@ -21,7 +21,7 @@ namespace UnityEngine
         static long s_Seq;
 
         class Scheduled { public MonoBehaviour target; public string name; public double due; public float rate; public int minFrame; public long seq; public bool removed; }
-        class Routine { public MonoBehaviour owner; public IEnumerator e; public double until; public int minFrame; }
+        class Routine { public MonoBehaviour owner; public IEnumerator e; public int minFrame; }
 
         // ---- host API ----
 
@@ -82,17 +82,7 @@ namespace UnityEngine
 
         internal static Component AddComponent(GameObject go, Type type)
         {
-            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
-            Component c;
-            if (typeof(Transform).IsAssignableFrom(type))
-            {
-                // RectTransform replaces the plain Transform.
-                if (go.transform.GetType() == type) return go.transform;
-                c = ReplaceTransform(go, type);
-                return c;
-            }
-            c = (Component)Activator.CreateInstance(type, true);
+            var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = go;
             go.m_Components.Add(c);
             if (go.m_InScene)
@@ -101,18 +91,6 @@ namespace UnityEngine
                 if (go.activeInHierarchy) Activate(c);
             }
             return c;
-        }
-
-        internal static Transform ReplaceTransform(GameObject go, Type type)
-        {
-            Transform old = go.transform, t = (Transform)Activator.CreateInstance(type, true);
-            t.m_GameObject = go;
-            t.localPosition = old.localPosition; t.localRotation = old.localRotation; t.localScale = old.localScale;
-            t.m_Parent = old.m_Parent;
-            if (old.m_Parent != null) old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = t;
-            foreach (Transform ch in old.m_Children) { ch.m_Parent = t; t.m_Children.Add(ch); }
-            go.m_Components[0] = t;
-            return t;
         }
 
         // Awake once, then OnEnable if enabled: a component joining an active hierarchy.
@@ -314,10 +292,7 @@ namespace UnityEngine
         }
 
         internal static void CancelInvoke(MonoBehaviour mb, string name) =>
-            s_Invokes.RemoveAll(s => s.target == (object)mb && (name == null || s.name == name) && (s.removed = true));
-
-        internal static bool IsInvoking(MonoBehaviour mb, string name) =>
-            s_Invokes.Any(s => s.target == (object)mb && s.name == name);
+            s_Invokes.RemoveAll(s => s.target == (object)mb && s.name == name && (s.removed = true));
 
         // The calls due this frame, in due-time order; a repeating call runs at most once a frame.
         static void RunInvokes()
@@ -337,12 +312,11 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator e)
+        internal static void StartCoroutine(MonoBehaviour mb, IEnumerator e)
         {
             var r = new Routine { owner = mb, e = e };
             s_Routines.Add(r);
             Step(r);
-            return new Coroutine();
         }
 
         static void Step(Routine r)
@@ -352,7 +326,6 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); more = false; }
             if (!more) { s_Routines.Remove(r); return; }
             r.minFrame = Time.frameCount + 1;
-            r.until = r.e.Current is WaitForSeconds w ? Time.s_Time + w.m_Seconds : 0;
         }
 
         static void RunRoutines()
@@ -360,13 +333,13 @@ namespace UnityEngine
             foreach (Routine r in s_Routines.ToArray())
             {
                 if (r.owner.m_Destroyed || !r.owner.m_GameObject.activeInHierarchy) { s_Routines.Remove(r); continue; }
-                if (r.minFrame <= Time.frameCount && r.until <= Time.s_Time + 1e-6) Step(r);
+                if (r.minFrame <= Time.frameCount) Step(r);
             }
         }
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool worldSpace, bool placed = false, Vector3 position = default, Quaternion rotation = default)
+        internal static Object Clone(Object original, Transform parent, bool placed = false, Vector3 position = default, Quaternion rotation = default)
         {
             if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -387,7 +360,6 @@ namespace UnityEngine
             {
                 root.transform.m_Parent = parent;
                 parent.m_Children.Add(root.transform);
-                if (worldSpace) { root.transform.position = src.transform.position; root.transform.rotation = src.transform.rotation; }
             }
             if (placed) { root.transform.position = position; root.transform.rotation = rotation; }
             var all = new List<GameObject>();

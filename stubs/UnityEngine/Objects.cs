@@ -1,4 +1,4 @@
-// Stand-in for Unity's object model: Object (fake null), GameObject, Component, Behaviour, MonoBehaviour, ScriptableObject, Transform, coroutine types and attributes.
+// Stand-in for Unity's object model: Object (fake null), GameObject, Component, Behaviour, MonoBehaviour, ScriptableObject, Transform and attributes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,13 +10,12 @@ namespace UnityEngine
         [NonSerialized] internal bool m_Destroyed;
         [NonSerialized] internal bool m_DestroyPending;
         [NonSerialized] static int s_NextId;
-        [NonSerialized] readonly int m_Id = ++s_NextId;
+        [NonSerialized] internal readonly int m_Id = ++s_NextId;
         string m_Name = "";
 
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string value) => m_Name = value;
-        public int GetInstanceID() => m_Id;
 
         static bool IsNull(Object o) => (object)o == null || o.m_Destroyed;
         public static bool operator ==(Object x, Object y)
@@ -31,16 +30,10 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
-        public static Object Instantiate(Object original) => Engine.Clone(original, null, false);
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Engine.Clone(original, parent, instantiateInWorldSpace);
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T clone = (T)Engine.Clone(original, parent, false, true, position, rotation);
-            return clone;
-        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, true, position, rotation);
     }
 
     public class Component : Object
@@ -53,11 +46,9 @@ namespace UnityEngine
         public Transform transform => m_GameObject.transform;
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
     }
 
@@ -82,10 +73,8 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -113,10 +102,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true, typeof(Transform)) { }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool inScene, Type transformType)
         {
             this.name = name;
@@ -147,8 +132,7 @@ namespace UnityEngine
         }
         internal void SetActiveSilently(bool value) => m_ActiveSelf = value;
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type componentType) => Engine.AddComponent(this, componentType);
+        public T AddComponent<T>() where T : Component => (T)Engine.AddComponent(this, typeof(T));
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type)
@@ -166,22 +150,22 @@ namespace UnityEngine
         }
         public T GetComponentInChildren<T>()
         {
-            T[] all = GetComponentsInChildren<T>(false);
+            T[] all = GetComponentsInChildren<T>();
             return all.Length > 0 ? all[0] : default;
         }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        // Active objects only.
+        public T[] GetComponentsInChildren<T>()
         {
             var list = new List<T>();
-            Collect(transform, list, includeInactive);
+            Collect(transform, list);
             return list.ToArray();
         }
-        static void Collect<T>(Transform t, List<T> list, bool includeInactive)
+        static void Collect<T>(Transform t, List<T> list)
         {
-            if (!includeInactive && !t.m_GameObject.activeInHierarchy) return;
+            if (!t.m_GameObject.activeInHierarchy) return;
             foreach (Component c in t.m_GameObject.m_Components)
                 if (!c.m_Destroyed && c is T x) list.Add(x);
-            foreach (Transform child in t.m_Children) Collect(child, list, includeInactive);
+            foreach (Transform child in t.m_Children) Collect(child, list);
         }
         public T GetComponentInParent<T>()
         {
@@ -234,7 +218,6 @@ namespace UnityEngine
         }
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform root => m_Parent == null ? this : m_Parent.root;
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
         public void SetAsFirstSibling()
@@ -279,28 +262,12 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => new List<Transform>(m_Children).GetEnumerator();
     }
 
-    public class YieldInstruction { }
-    public sealed class Coroutine : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal float m_Seconds;
-        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-    }
-
-    public class PropertyAttribute : Attribute { }
     // No AttributeUsage: the game puts it on a constructor too.
     public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8; } public SpaceAttribute(float height) { this.height = height; } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute { public Type m_Type0; public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; } }
+    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height) { } }
+    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } }
+    public sealed class RequireComponent : Attribute { public RequireComponent(Type requiredComponent) { } }
 }

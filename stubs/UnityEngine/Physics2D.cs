@@ -247,7 +247,7 @@ namespace UnityEngine
                     {
                         if (!other.Live || !(own.isTrigger || other.isTrigger) || !Collides(own, other)) continue;
                         if (!Overlap(own.bounds, other.bounds, 0f)) continue;
-                        now.Add(own.GetInstanceID() < other.GetInstanceID() ? (own, other) : (other, own));
+                        now.Add(own.m_Id < other.m_Id ? (own, other) : (other, own));
                     }
                 }
             }
