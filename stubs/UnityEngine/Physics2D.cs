@@ -43,7 +43,7 @@ namespace UnityEngine
 
         internal void Step(float dt)
         {
-            velocity += (Physics2D.gravity * gravityScale + m_Force) * dt;
+            velocity += (Physics2D.s_Gravity * gravityScale + m_Force) * dt;
             m_Force = Vector2.zero;
             Vector2 move = velocity * dt;
             if (move.x != 0 && Physics2D.MoveAxis(this, move.x, 0)) velocity.x = 0;
@@ -54,9 +54,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
-        public float distance { get; internal set; }
+        internal float distance;
         public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
@@ -64,15 +62,11 @@ namespace UnityEngine
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public static Vector2 gravity = new Vector2(0, -9.81f);
-        /// <summary>A ray or overlap starting inside a collider reports it (at distance 0).</summary>
-        public static bool queriesStartInColliders = true;
-        public static bool queriesHitTriggers = true;
+        internal static readonly Vector2 s_Gravity = new Vector2(0, -9.81f);
 
         static readonly List<Collider2D> s_Colliders = new List<Collider2D>();
         static readonly List<Rigidbody2D> s_Bodies = new List<Rigidbody2D>();
         static readonly HashSet<(Collider2D, Collider2D)> s_Contacts = new HashSet<(Collider2D, Collider2D)>();
-        static readonly int[] s_Ignore = new int[32];
         const float Skin = 1e-4f;
 
         internal static void Added(Component c)
@@ -86,64 +80,41 @@ namespace UnityEngine
             s_Colliders.Clear();
             s_Bodies.Clear();
             s_Contacts.Clear();
-            Array.Clear(s_Ignore, 0, 32);
-            gravity = new Vector2(0, -9.81f);
-            queriesStartInColliders = true;
-            queriesHitTriggers = true;
         }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (ignore) { s_Ignore[layer1] |= 1 << layer2; s_Ignore[layer2] |= 1 << layer1; }
-            else { s_Ignore[layer1] &= ~(1 << layer2); s_Ignore[layer2] &= ~(1 << layer1); }
-        }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (s_Ignore[layer1] & (1 << layer2)) != 0;
 
         static IEnumerable<Collider2D> Candidates(int layerMask)
         {
             for (int i = 0; i < s_Colliders.Count; i++)
             {
                 Collider2D c = s_Colliders[i];
-                if (c.Live && (layerMask & (1 << c.m_GameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger))
+                if (c.Live && (layerMask & (1 << c.m_GameObject.layer)) != 0)
                     yield return c;
             }
         }
 
         // ---- queries ----
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, Mathf.Infinity, DefaultRaycastLayers);
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => Raycast(origin, direction, distance, DefaultRaycastLayers);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             RaycastHit2D[] hits = RaycastAll(origin, direction, distance, layerMask);
             return hits.Length > 0 ? hits[0] : default;
         }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) => RaycastAll(origin, direction, Mathf.Infinity, DefaultRaycastLayers);
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) => RaycastAll(origin, direction, distance, DefaultRaycastLayers);
-        /// <summary>All hits, nearest first.</summary>
+        /// <summary>All hits, nearest first. A ray starting inside a collider, or with no direction (a point pick),
+        /// reports it at distance 0.</summary>
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             var hits = new List<RaycastHit2D>();
             Vector2 dir = direction.normalized;
-            // A ray with no direction reports the colliders at its origin (a point pick).
-            if (dir == Vector2.zero) return Candidates(layerMask).Where(c => Inside(c.bounds, origin)).Select(c => new RaycastHit2D { collider = c, point = origin }).ToArray();
             foreach (Collider2D c in Candidates(layerMask))
             {
                 Bounds b = c.bounds;
-                if (Inside(b, origin))
-                {
-                    if (queriesStartInColliders) hits.Add(new RaycastHit2D { collider = c, point = origin, normal = -dir, distance = 0 });
-                    continue;
-                }
                 float tmin = 0, tmax = float.PositiveInfinity;
-                Vector2 n = Vector2.zero;
-                if (!Slab(origin.x, dir.x, b.min.x, b.max.x, ref tmin, ref tmax, ref n, new Vector2(-Math.Sign(dir.x), 0))) continue;
-                if (!Slab(origin.y, dir.y, b.min.y, b.max.y, ref tmin, ref tmax, ref n, new Vector2(0, -Math.Sign(dir.y)))) continue;
-                if (tmin <= distance) hits.Add(new RaycastHit2D { collider = c, point = origin + dir * tmin, normal = n, distance = tmin });
+                if (Slab(origin.x, dir.x, b.min.x, b.max.x, ref tmin, ref tmax) && Slab(origin.y, dir.y, b.min.y, b.max.y, ref tmin, ref tmax) && tmin <= distance)
+                    hits.Add(new RaycastHit2D { collider = c, distance = tmin });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
-        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance, int layerMask)
         {
             RaycastHit2D[] hits = RaycastAll(origin, direction, distance, layerMask);
             int n = Math.Min(hits.Length, results.Length);
@@ -151,18 +122,15 @@ namespace UnityEngine
             return n;
         }
 
-        static bool Slab(float o, float d, float min, float max, ref float tmin, ref float tmax, ref Vector2 n, Vector2 normal)
+        static bool Slab(float o, float d, float min, float max, ref float tmin, ref float tmax)
         {
             if (d == 0) return o >= min && o <= max;
             float t1 = ((d > 0 ? min : max) - o) / d, t2 = ((d > 0 ? max : min) - o) / d;
-            if (t1 > tmin) { tmin = t1; n = normal; }
+            if (t1 > tmin) tmin = t1;
             if (t2 < tmax) tmax = t2;
             return tmin <= tmax;
         }
 
-        static bool Inside(Bounds b, Vector2 p) => p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y;
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius) => OverlapCircle(point, radius, DefaultRaycastLayers);
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) => OverlapCircleAll(point, radius, layerMask).FirstOrDefault();
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => OverlapCircleAll(point, radius, DefaultRaycastLayers);
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
@@ -171,7 +139,6 @@ namespace UnityEngine
             foreach (Collider2D c in Candidates(layerMask))
             {
                 Bounds b = c.bounds;
-                if (!queriesStartInColliders && Inside(b, point)) continue;
                 float dx = Math.Max(b.min.x - point.x, Math.Max(0, point.x - b.max.x));
                 float dy = Math.Max(b.min.y - point.y, Math.Max(0, point.y - b.max.y));
                 if (dx * dx + dy * dy <= radius * radius) list.Add(c);
@@ -180,7 +147,7 @@ namespace UnityEngine
         }
 
         // The capsule is taken as its bounding box.
-        public static int OverlapCapsuleNonAlloc(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers)
+        public static int OverlapCapsuleNonAlloc(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, Collider2D[] results, int layerMask)
         {
             int n = 0;
             var box = new Bounds(point, size);
@@ -198,8 +165,7 @@ namespace UnityEngine
 
         // ---- simulation ----
 
-        static bool Collides(Collider2D a, Collider2D b) =>
-            a.m_GameObject != b.m_GameObject && !GetIgnoreLayerCollision(a.m_GameObject.layer, b.m_GameObject.layer);
+        static bool Collides(Collider2D a, Collider2D b) => a.m_GameObject != b.m_GameObject;
 
         // Moves the body along one axis; stops it at the first solid collider. True if it was stopped.
         internal static bool MoveAxis(Rigidbody2D rb, float delta, int axis)
