@@ -4,16 +4,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
-    }
+    public class Texture : Object { }
 
     public class Texture2D : Texture
     {
         readonly Color32[] m_Pixels;
-        public Texture2D(int width, int height) { this.width = width; this.height = height; m_Pixels = new Color32[width * height]; }
+        public Texture2D(int width, int height) { m_Pixels = new Color32[width * height]; }
         public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
     }
 
@@ -27,7 +23,6 @@ namespace UnityEngine
     public class Material : Object
     {
         public Texture mainTexture;
-        public Color color = Color.white;
         Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         public Material() { }
@@ -35,7 +30,6 @@ namespace UnityEngine
         {
             name = source.name;
             mainTexture = source.mainTexture;
-            color = source.color;
             m_Floats = new Dictionary<string, float>(source.m_Floats);
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
         }
@@ -51,7 +45,6 @@ namespace UnityEngine
         internal Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         public void SetFloat(string name, float value) => m_Floats[name] = value;
         public void SetColor(string name, Color value) => m_Colors[name] = value;
-        public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color v) ? v : default;
         public void Clear() { m_Floats.Clear(); m_Colors.Clear(); }
     }
 
@@ -173,10 +166,7 @@ namespace UnityEngine
         }
     }
 
-    public class AudioClip : Object
-    {
-        public float length;
-    }
+    public class AudioClip : Object { }
 
     public sealed class AudioSource : Behaviour
     {
@@ -190,12 +180,7 @@ namespace UnityEngine
         public void Stop() => m_Playing = false;
     }
 
-    public sealed class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1f;
-        public float range = 10f;
-    }
+    public sealed class Light : Behaviour { }
 
     public struct AnimatorStateInfo
     {
@@ -212,7 +197,6 @@ namespace UnityEngine
         public class State { public string name; public float length = 1f; public List<AnimationEventData> events = new List<AnimationEventData>(); }
 
         public List<State> states = new List<State>();
-        public float speed = 1f;
         [NonSerialized] State m_State;
         [NonSerialized] string m_StateName;
         [NonSerialized] float m_Time;
@@ -245,7 +229,7 @@ namespace UnityEngine
         {
             s_Playing.RemoveAll(a => a.m_Destroyed);
             foreach (Animator a in s_Playing.ToArray())
-                if (a.enabled && a.m_GameObject.m_InScene && a.m_GameObject.activeInHierarchy) a.Step(dt * a.speed);
+                if (a.enabled && a.m_GameObject.m_InScene && a.m_GameObject.activeInHierarchy) a.Step(dt);
         }
 
         void Step(float dt)
@@ -271,7 +255,6 @@ namespace UnityEngine
         public bool orthographic = true;
         public float orthographicSize = 5f;
         public int cullingMask = -1;
-        public float nearClipPlane = 0.3f;
 
         /// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
         public static Camera main
@@ -293,6 +276,6 @@ namespace UnityEngine
             float h = orthographicSize * 2f, w = h * aspect;
             return new Vector3(p.x + (position.x / Screen.width - 0.5f) * w, p.y + (position.y / Screen.height - 0.5f) * h, p.z + position.z);
         }
-        public Ray ScreenPointToRay(Vector3 position) => new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane)), Vector3.forward);
+        public Ray ScreenPointToRay(Vector3 position) => new Ray(ScreenToWorldPoint(position), Vector3.forward);
     }
 }
