@@ -33,7 +33,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -50,7 +50,6 @@ namespace UnityEngine
         }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isPlaying => true;
         public static void Quit() => Engine.Quit();
     }
 
@@ -95,14 +94,7 @@ namespace UnityEngine
         public Vector2 position { get; set; }
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        LeftShift = 304, Mouse0 = 323, Mouse1, Mouse2
-    }
+    public enum KeyCode { K = 107 }
 
     /// <summary>Input as the host sets it: SetTouches, SetMouseButton, SetMousePosition, SetKey.
     /// A button or key set down counts as "Down" during the next frame only.</summary>
@@ -113,7 +105,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>(), s_KeysPrev = new HashSet<KeyCode>();
 
         public static int touchCount => s_Touches.Length;
-        public static Touch GetTouch(int index) => s_Touches[index];
         public static Touch[] touches => (Touch[])s_Touches.Clone();
         public static bool GetMouseButtonDown(int button) => s_Mouse[button] && !s_MousePrev[button];
         public static bool GetKeyDown(KeyCode key) => s_Keys.Contains(key) && !s_KeysPrev.Contains(key);
@@ -151,7 +142,7 @@ namespace UnityEngine
         public static void Vibrate() { }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft }
 
     public class GUIStyleState
     {
@@ -169,7 +160,6 @@ namespace UnityEngine
     public static class GUI
     {
         public static readonly List<string> labels = new List<string>();
-        public static void Label(Rect position, string text) => labels.Add(text);
         public static void Label(Rect position, string text, GUIStyle style) => labels.Add(text);
     }
 }

@@ -6,8 +6,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    /// <summary>UI positions are screen pixels: a RectTransform's world position is its pivot on the screen.
-    /// anchoredPosition is the local position; rect comes from sizeDelta, the anchors and the parent's rect.</summary>
+    /// <summary>UI positions are screen pixels: a RectTransform's world position is its pivot on the screen;
+    /// rect comes from sizeDelta, the anchors and the parent's rect.</summary>
     public sealed class RectTransform : Transform
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100, 100);
 
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Rect rect
         {
             get
@@ -39,8 +38,6 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        public float alpha = 1f;
-        public bool interactable = true;
         public bool blocksRaycasts = true;
     }
 }
@@ -114,7 +111,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Selectable : UIBehaviour
@@ -134,12 +130,11 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         float m_Value;
-        public float minValue;
         public float maxValue = 1f;
         public float value
         {
             get => m_Value;
-            set => m_Value = Mathf.Clamp(value, minValue, maxValue);
+            set => m_Value = Mathf.Clamp(value, 0f, maxValue);
         }
     }
 
@@ -164,7 +159,7 @@ namespace UnityEngine.UI
                 found.Add(g);
             }
             for (int i = found.Count - 1; i >= 0; i--)
-                resultAppendList.Add(new RaycastResult { gameObject = found[i].gameObject, module = this });
+                resultAppendList.Add(new RaycastResult { gameObject = found[i].gameObject });
         }
         static bool Blocked(Transform t)
         {
