@@ -119,16 +119,6 @@ namespace BayatGames.SaveGameFree.Types
             return new Vector2(v.x, v.y);
         }
 
-        public static implicit operator Vector2Save(Vector2 v)
-        {
-            return new Vector2Save(v.x, v.y);
-        }
-
-        public static implicit operator Vector3(Vector2Save v)
-        {
-            return new Vector3(v.x, v.y, 0f);
-        }
-
         public static implicit operator Vector2Save(Vector3 v)
         {
             return new Vector2Save(v.x, v.y);

@@ -18,11 +18,7 @@ namespace GoogleMobileAds.Api
         }
     }
 
-    public class Reward : EventArgs
-    {
-        public string Type { get; set; }
-        public double Amount { get; set; }
-    }
+    public class Reward : EventArgs { }
 
     public class RewardBasedVideoAd
     {
@@ -40,16 +36,10 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request, string adUnitId) { }
         public bool IsLoaded() => m_Loaded;
-        public void Show()
-        {
-            if (!m_Loaded) return;
-            OnAdOpening?.Invoke(this, EventArgs.Empty);
-            OnAdStarted?.Invoke(this, EventArgs.Empty);
-        }
+        public void Show() { }
 
         // For tests only: what the ad service would do.
         public void RaiseAdLoaded() { m_Loaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); }
-        public void RaiseAdFailedToLoad(string message) => OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = message });
         public void RaiseAdRewarded(Reward reward) => OnAdRewarded?.Invoke(this, reward);
         public void RaiseAdClosed() { m_Loaded = false; OnAdClosed?.Invoke(this, EventArgs.Empty); }
     }
