@@ -35,7 +35,6 @@ namespace BayatGames.SaveGameFree
 
         public static void Save<T>(string identifier, T obj)
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllText(PathOf(identifier), JsonConvert.SerializeObject(obj, settings));
         }
 

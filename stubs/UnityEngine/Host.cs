@@ -144,7 +144,6 @@ namespace UnityEngine
         internal static void Destroy(Object obj)
         {
             if ((object)obj == null || obj.m_Destroyed || obj.m_DestroyPending) return;
-            if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
             obj.m_DestroyPending = true;
             s_PendingDestroy.Add(obj);
         }
@@ -275,21 +274,8 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void AddInvoke(MonoBehaviour mb, string name, float delay, float rate)
-        {
-            if (FindInvokable(mb, name) == null)
-            {
-                Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called.");
-                return;
-            }
+        internal static void AddInvoke(MonoBehaviour mb, string name, float delay, float rate) =>
             s_Invokes.Add(new Scheduled { target = mb, name = name, due = Time.s_Time + delay, rate = rate, minFrame = Time.frameCount + 1, seq = s_Seq++ });
-        }
-
-        static MethodInfo FindInvokable(MonoBehaviour mb, string name)
-        {
-            MethodInfo m = FindMethod(mb.GetType(), name);
-            return m != null && m.GetParameters().Length == 0 ? m : null;
-        }
 
         internal static void CancelInvoke(MonoBehaviour mb, string name) =>
             s_Invokes.RemoveAll(s => s.target == (object)mb && s.name == name && (s.removed = true));
@@ -306,7 +292,7 @@ namespace UnityEngine
                 if (next.target.m_Destroyed) { next.removed = true; s_Invokes.Remove(next); continue; }
                 if (next.rate >= 0f) { next.due += next.rate; next.minFrame = Time.frameCount + 1; }
                 else { next.removed = true; s_Invokes.Remove(next); }
-                Call(next.target, FindInvokable(next.target, next.name), null);
+                SendMessage(next.target, next.name);
             }
         }
 
@@ -343,14 +329,6 @@ namespace UnityEngine
         {
             if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            if (!(original is GameObject) && !(original is Component))
-            {
-                Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                map[original] = copy;
-                Serialization.CopyFields(original, copy, map);
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
             GameObject src = original is GameObject g ? g : ((Component)original).m_GameObject;
             GameObject root = CloneTree(src, map);
             foreach (var pair in map.ToArray())
@@ -405,16 +383,9 @@ namespace UnityEngine
         internal static Type FindType(string name)
         {
             if (s_Types.TryGetValue(name, out Type found)) return found;
-            var assemblies = new List<Assembly>();
-            try { assemblies.Add(Assembly.Load("Game")); } catch (Exception) { }
-            assemblies.Add(typeof(Engine).Assembly);
-            foreach (Assembly a in assemblies)
-            {
-                found = a.GetTypes().FirstOrDefault(t => t.FullName == name) ?? a.GetTypes().FirstOrDefault(t => t.Name == name && !t.IsNested);
-                if (found != null) break;
-            }
-            s_Types[name] = found;
-            return found;
+            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(Engine).Assembly })
+                if ((found = a.GetTypes().FirstOrDefault(t => t.Name == name && !t.IsNested)) != null) break;
+            return s_Types[name] = found;
         }
     }
 }

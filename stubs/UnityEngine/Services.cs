@@ -109,7 +109,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => s_Mouse[button] && !s_MousePrev[button];
         public static bool GetKeyDown(KeyCode key) => s_Keys.Contains(key) && !s_KeysPrev.Contains(key);
 
-        public static void SetTouches(params Touch[] touches) => s_Touches = touches ?? new Touch[0];
+        public static void SetTouches(params Touch[] touches) => s_Touches = touches;
         public static void SetMouseButton(int button, bool down) => s_Mouse[button] = down;
         public static void SetKey(KeyCode key, bool down) { if (down) s_Keys.Add(key); else s_Keys.Remove(key); }
 
