@@ -221,7 +221,7 @@ namespace UnityEngine
         internal static MethodInfo FindMethod(Type type, string name)
         {
             if (s_Methods.TryGetValue((type, name), out MethodInfo m)) return m;
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+            for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                      .Where(x => x.Name == name).OrderBy(x => x.GetParameters().Length).FirstOrDefault();

@@ -82,14 +82,7 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(string className) => CreateInstance(Engine.FindType(className));
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            if (type == null) return null;
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Engine.SendMessage(so, "Awake");
-            Engine.SendMessage(so, "OnEnable");
-            return so;
-        }
+        static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
     }
 
     public sealed class GameObject : Object
