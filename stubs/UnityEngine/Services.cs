@@ -96,7 +96,7 @@ namespace UnityEngine
 
     public enum KeyCode { K = 107 }
 
-    /// <summary>Input as the host sets it: SetTouches, SetMouseButton, SetMousePosition, SetKey.
+    /// <summary>Input as the host sets it: SetTouches, SetMouseButton, SetKey.
     /// A button or key set down counts as "Down" during the next frame only.</summary>
     public static class Input
     {
