@@ -162,7 +162,6 @@ namespace UnityEngine
         {
             public Color color;
             public MinMaxGradient(Color color) { this.color = color; }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
     }
 
