@@ -25,10 +25,6 @@ public class BaseMob : MonoBehaviour
 
     public void TakeDamage(float damage, Vector3 sourcePos, bool knockback)
     {
-        if (isDead)
-        {
-            return;
-        }
         health -= damage;
         if (knockback)
         {

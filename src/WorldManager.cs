@@ -40,11 +40,8 @@ public class WorldManager : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        if (Player.instance != null)
-        {
-            playerController = Player.instance.GetComponent<PlayerController>();
-            playerInventory = playerController.InventoryRef;
-        }
+        playerController = Player.instance.GetComponent<PlayerController>();
+        playerInventory = playerController.InventoryRef;
         for (int i = 0; i < basicBlockArray.Length; i++)
         {
             foreach (KeyValuePair<Vector3, string> tile in new List<KeyValuePair<Vector3, string>>(basicBlockArray[i]))
@@ -152,9 +149,9 @@ public class WorldManager : MonoBehaviour
 
     /// <summary>
     /// Places a complete block: set up by its behaviour's Init (InitFromFile when fromFile), kept in
-    /// the save, and only then announced. A new large block (Bed, Door) is set up by its placer,
-    /// which decides its facing, so the cell of its filler, child 0, is filled on the next frame,
-    /// then "BlocksFilled" is raised.
+    /// the save, and only then announced. A large block (Bed, Door) is set up by its placer, which
+    /// decides its facing, or from its save, so the cell of its filler, child 0, is filled on the
+    /// next frame, then "BlocksFilled" is raised.
     /// </summary>
     public GameObject SpawnTile(Vector2 pos, ItemBase item, int layer, bool fromFile = false)
     {
