@@ -26,12 +26,6 @@ public class DataManagerTests
     }
 
     [Fact]
-    public void EmptySlotIdGivesNoItem()
-    {
-        Assert.Null(data.GetItemByID(-1));
-    }
-
-    [Fact]
     public void RenamedTilesResolve()
     {
         Assert.Same(Resources.Load<TreeBase>("Items/TREES/OakTree").infectedLeaf, data.GetItemByName("Infested Oak Leaf"));

@@ -1,3 +1,4 @@
+using BayatGames.SaveGameFree.Types;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,8 +20,14 @@ public class SaveLoadTests : GameTest
         body.TakeDamage(3, player.transform.position);
         WeatherManager.instance.StartRaining();
         ProgressManager.instance.ItemCrafted(Item(5));
+        Vector3 pipe = new Vector3(-6, 1, 0);
+        Place(pipe, 46).GetComponent<BaseItemTransfer>().AddItem(Item(1), FacingDirect.LEFT);
+        SavableTree tree = new SavableTree(60, "Oak", new Vector2(5, 1), 26, new Vector3(5, 0, 0));
+        tree.leafPositions.Add(new Vector2Save(5.5f, 3));
+        GameManager.instance.savedList.savableBlocks.treeDictionary.Add(0, tree);
         Engine.Run(0.5f);
-        float hunger = body.CurrentPlayerHunger, rain = WeatherManager.rainIntensity;
+        WeatherManager.currentTime = 14.5f;
+        float hunger = body.CurrentPlayerHunger, rain = WeatherManager.rainIntensity, played = GameManager.instance.GetTimePlayed();
 
         Restart();
 
@@ -36,6 +43,13 @@ public class SaveLoadTests : GameTest
         Assert.True(WeatherManager.instance.raining);
         Assert.Equal(rain, WeatherManager.rainIntensity);
         Assert.True(ProgressManager.instance.objectiveTracker["Craft Oak Planks"]);
+        Assert.Equal(1f, ProgressManager.instance.statTracker["Items Crafted"]);
+        Assert.InRange(WeatherManager.currentTime, 14.5f, 14.6f);
+        Assert.InRange(GameManager.instance.GetTimePlayed() - played, 0f, 0.1f);
+        Assert.Equal(FacingDirect.LEFT, GameManager.instance.savedList.savableBlocks.itemTransferDictionary[1][pipe].storedItems[0].facingDirect);
+        // The loaded world drops the tree (its leaf is missing) from savedList, not from the file.
+        Assert.True(GameManager.instance.LoadGame().savableBlocks.treeDictionary.ContainsKey(0));
+        Assert.False(GameManager.instance.savedList.savableBlocks.treeDictionary.ContainsKey(0));
     }
 
     // Taps a block beside the player and drags bag slots 10, 11, ... into its window's slots 0, 1, ...
