@@ -5,20 +5,7 @@ using Xunit;
 // Doors, hatches, beds, stairs, torches and chimneys placed and used by touch, as a player would.
 public class BuildingTests : GameTest
 {
-    void Hold(int itemID)
-    {
-        toolbar.AddItem(itemID, 0, -1);
-        player.ChangeSelectedSlot(0);
-    }
-
     void Tap(Vector2 cell) => Touch(Screen(cell), 0.06f);
-
-    static void Break(Vector2 cell)
-    {
-        Object.Destroy(Block(cell));
-        WorldManager.instance.RemoveTile(cell, 26);
-        Engine.Frame();
-    }
 
     [Fact]
     public void ADoorOpensClosesAndFlips()
@@ -130,8 +117,10 @@ public class BuildingTests : GameTest
         Assert.Equal(FacingDirect.RIGHT, rotations[(Vector3)cell]);
 
         Break(cell + Vector2.down);
+        Engine.Frame();
         Assert.NotNull(Block(cell));
         Break(cell + Vector2.right);
+        Engine.Frame();
         Assert.Null(Block(cell));
     }
 

@@ -43,8 +43,7 @@ public class CameraTests : GameTest
 
         // A block broken and placed again: its marker goes with it, the new one shows as the display stands.
         SpriteRenderer marker = markers[1][cell];
-        Object.Destroy(Block(cell, 26));
-        WorldManager.instance.RemoveTile(cell, 26);
+        Break(cell);
         Place(cell, 0, 26);
         Engine.Frame();
         Assert.True(marker == null);

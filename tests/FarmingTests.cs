@@ -6,22 +6,6 @@ using Xunit;
 // Crops and trees through the game's own prefabs and data, handled by touch as a player would.
 public class FarmingTests : GameTest
 {
-    void Hold(int itemID)
-    {
-        toolbar.AddItem(itemID, 0, -1);
-        player.ChangeSelectedSlot(0);
-    }
-
-    // What the player carries of an item, toolbar and bag.
-    int Count(int itemID)
-    {
-        int count = 0;
-        foreach (InventoryScript inventory in new[] { toolbar, main })
-            for (int i = 0; i < inventory.items.Count; i++)
-                if (inventory.items[i].itemID == itemID) count += inventory.itemDatas[i].Amount;
-        return count;
-    }
-
     [Fact]
     public void ACropGrowsByDayFasterInTheRainAndWithFertiliserAndDropsItsHarvest()
     {
@@ -57,7 +41,7 @@ public class FarmingTests : GameTest
         Assert.Same(WorldManager.instance.dirtSprites[2], soil.GetComponent<SpriteRenderer>().sprite);
         player.transform.position = new Vector3(2, 2.5f, 0);
         Engine.Run(0.5f);
-        Assert.Equal(1, Count(214));
+        Assert.Equal(1, Held(214));
     }
 
     [Fact]
@@ -148,8 +132,8 @@ public class FarmingTests : GameTest
         Assert.True(apples > 0 && saplings > 0);
 
         Fell(tree, leaves);
-        Assert.Equal(apples, Count(24));
-        Assert.Equal(saplings, Count(8));
+        Assert.Equal(apples, Held(24));
+        Assert.Equal(saplings, Held(8));
     }
 
     [Fact]
@@ -163,7 +147,7 @@ public class FarmingTests : GameTest
 
         Hold(33);
         Touch(Screen(leaf), 0.06f);
-        Assert.Equal(0, Count(33));
+        Assert.Equal(0, Held(33));
         Assert.Contains(true, tree.infectedLeaves);
         Engine.Run(26, 0.1f);
         Assert.Equal("Infested Oak Leaf", Block(leaf).name);
@@ -171,6 +155,6 @@ public class FarmingTests : GameTest
         Assert.Equal(2, leaves.FindAll(pos => Block(pos).GetComponent<Leaf>().isInfected).Count);
 
         Fell(tree, leaves);
-        Assert.True(Count(9) > 0);
+        Assert.True(Held(9) > 0);
     }
 }

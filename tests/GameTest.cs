@@ -56,6 +56,39 @@ public abstract class GameTest : IDisposable
 
     protected static GameObject Place(Vector2 cell, int itemID, int layer = 26) => WorldManager.instance.SpawnTile(cell, Item(itemID), layer);
 
+    // A block broken as the game breaks it: destroyed, then RemoveTile.
+    protected static void Break(Vector2 cell, int layer = 26)
+    {
+        UnityEngine.Object.Destroy(Block(cell, layer));
+        WorldManager.instance.RemoveTile(cell, layer);
+    }
+
+    // What a block holds of an item.
+    protected static int Count(GameObject block, int itemID)
+    {
+        int n = 0;
+        foreach (ItemAndAmount stack in block.GetComponent<IIntemOutput>().GetItems())
+            if (stack.item.itemID == itemID) n += stack.amount;
+        return n;
+    }
+
+    // What the player carries of an item, toolbar and bag.
+    protected int Held(int itemID)
+    {
+        int n = 0;
+        foreach (InventoryScript inv in new[] { toolbar, main })
+            for (int i = 0; i < inv.items.Count; i++)
+                if (inv.items[i].itemID == itemID) n += inv.itemDatas[i].Amount;
+        return n;
+    }
+
+    // The item in the toolbar's first slot, in hand.
+    protected void Hold(int itemID)
+    {
+        toolbar.AddItem(itemID, 0, -1);
+        player.ChangeSelectedSlot(0);
+    }
+
     // A floor of stone from x = -6 to 6 at y = 0, the player standing on it.
     protected void Floor()
     {

@@ -28,23 +28,7 @@ public abstract class MachineTest : GameTest
         Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.transform.GetChild(3).gameObject);
     }
 
-    protected static int Output(Vector2 cell, int itemID)
-    {
-        int n = 0;
-        foreach (ItemAndAmount stack in Block(cell).GetComponent<IIntemOutput>().GetItems())
-            if (stack.item.itemID == itemID) n += stack.amount;
-        return n;
-    }
-
-    // How many of an item the player holds (toolbar and bag).
-    protected int Held(int itemID)
-    {
-        int n = 0;
-        foreach (InventoryScript inv in new[] { toolbar, main })
-            for (int i = 0; i < inv.items.Count; i++)
-                if (inv.items[i].itemID == itemID) n += inv.itemDatas[i].Amount;
-        return n;
-    }
+    protected static int Output(Vector2 cell, int itemID) => Count(Block(cell), itemID);
 
     // The player walks over the drops a block ejected, half a cell above it.
     protected void PickUp(Vector2 cell)

@@ -100,11 +100,7 @@ public class ProgressTests : GameTest
         Press("Hud/GuideArrow");
         Assert.False(Ui("Hud/GuideArrow").activeSelf);
 
-        foreach (Vector2 log in logs)
-        {
-            Object.Destroy(Block(log));
-            WorldManager.instance.RemoveTile(log, 26);
-        }
+        foreach (Vector2 log in logs) Break(log);
         Assert.Equal(1f, Progress.statTracker["ChopTree"]);
         Assert.Equal(new[] { "ChopTree" }, Social.reportedAchievements);
 

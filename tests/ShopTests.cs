@@ -20,9 +20,6 @@ public class ShopTests : GameTest
         return reward.item;
     }
 
-    // What the bag and the toolbar hold of an item: they fill as one.
-    int Held(int id) => main.itemDatas.Concat(toolbar.itemDatas).Where(d => d != null && d.item.itemID == id).Sum(d => d.Amount);
-
     string Message => Ui("Hud/Message").GetComponent<Text>().text;
 
     [Fact]

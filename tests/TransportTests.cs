@@ -16,14 +16,6 @@ public class TransportTests : GameTest
         return chest;
     }
 
-    static int Count(GameObject block, int itemID)
-    {
-        int count = 0;
-        foreach (ItemAndAmount stack in block.GetComponent<IIntemOutput>().GetItems())
-            if (stack.item.itemID == itemID) count += stack.amount;
-        return count;
-    }
-
     [Fact]
     public void ItemPipesCarryWhatAnExportPipePullsFromAChestIntoAMachine()
     {
@@ -59,8 +51,7 @@ public class TransportTests : GameTest
     public void OneWayPipesPushOnlyTheWayTheyFaceAndTheWrenchTurnsThem()
     {
         Floor();
-        toolbar.AddItem(Wrench, 0, -1);
-        player.ChangeSelectedSlot(0);
+        Hold(Wrench);
         GameObject source = Chest(new Vector2(-3, 4), Wheat, 2);
         Place(new Vector2(-3, 3), OneWayExportPipe);
         Place(new Vector2(-2, 3), OneWayPipe);

@@ -12,8 +12,7 @@ public class UiTests : GameTest
     {
         Floor();
         toolbar.AddItem(0, 0, -1);
-        toolbar.AddItem(0, 0, -1);
-        player.ChangeSelectedSlot(0);
+        Hold(0);
         Vector2 cell = new Vector2(2, 1);
 
         Touch(Screen(cell), 0.1f);
@@ -30,8 +29,7 @@ public class UiTests : GameTest
     public void APickedLayerIsTheOneATapPlacesOn()
     {
         Floor();
-        toolbar.AddItem(0, 0, -1);
-        player.ChangeSelectedSlot(0);
+        Hold(0);
         Vector2 cell = new Vector2(2, 1);
 
         Press("LayerPanel/Layers/Layer2");

@@ -5,25 +5,6 @@ using Xunit;
 // block destroyed, then RemoveTile).
 public class WorldTests : GameTest
 {
-    static void Break(Vector2 cell, int layer = 26)
-    {
-        Object.Destroy(Block(cell, layer));
-        WorldManager.instance.RemoveTile(cell, layer);
-    }
-
-    static int Count(GameObject block, int itemID)
-    {
-        int count = 0;
-        foreach (ItemAndAmount stack in block.GetComponent<IIntemOutput>().GetItems())
-        {
-            if (stack.item == Item(itemID))
-            {
-                count += stack.amount;
-            }
-        }
-        return count;
-    }
-
     [Fact]
     public void ABrokenChestDropsWhatItHeldForThePlayerToPickUp()
     {
