@@ -122,6 +122,7 @@ public class BuildingTests : GameTest
         Break(cell + Vector2.right);
         Engine.Frame();
         Assert.Null(Block(cell));
+        Assert.False(LightController.instance.lvs[1].ContainsKey(cell));
     }
 
     [Fact]

@@ -73,22 +73,6 @@ public class WorldTests : GameTest
     }
 
     [Fact]
-    public void ATorchLightsItsCellAndDropsWhenItsBlockBreaks()
-    {
-        LightController.instance.UpdateRawLightLevel(0);
-        Place(new Vector2(5, 0), 0);
-        Place(new Vector2(6, 0), 53);
-        Engine.Frame();
-        Assert.Equal(4, LightController.instance.lvs[1][new Vector2(6, 0)].lightLevel);
-        Assert.Equal(3, LightController.instance.lvs[1][new Vector2(5, 0)].lightLevel);
-
-        Break(new Vector2(5, 0));
-        Engine.Frame();
-        Assert.Null(Block(new Vector2(6, 0)));
-        Assert.False(LightController.instance.lvs[1].ContainsKey(new Vector2(6, 0)));
-    }
-
-    [Fact]
     public void ASavedWorldComesBackWithItsBlocksInTheirState()
     {
         Place(new Vector2(7, 0), 0);
