@@ -117,6 +117,9 @@ public abstract class GameTest : IDisposable
 
     protected GameObject Ui(string path) => canvas.transform.Find(path).gameObject;
 
+    // The icon of the stack in an inventory's slot.
+    protected static ItemData Icon(InventoryScript inv, int slot) => inv.slots[slot].transform.GetChild(0).GetComponent<ItemData>();
+
     protected static PointerEventData Pointer(GameObject dragged, Vector2 position) =>
         new PointerEventData(null) { pointerDrag = dragged, position = position };
 

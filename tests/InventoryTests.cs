@@ -7,8 +7,6 @@ using Xunit;
 // own (bin, chest, workbench), the tooltip and the character window.
 public class InventoryTests : GameTest
 {
-    static ItemData Icon(InventoryScript inv, int slot) => inv.slots[slot].transform.GetChild(0).GetComponent<ItemData>();
-
     // Stacks of the item lying in the world around the player.
     int Dropped(int itemID) => Physics2D.OverlapCircleAll(player.transform.position, 2f).Count(c => c.GetComponent<DropObject>() && c.transform.parent.GetComponent<SpriteRenderer>().sprite == Item(itemID).itemSprite);
 

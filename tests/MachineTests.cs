@@ -17,7 +17,7 @@ public abstract class MachineTest : GameTest
     {
         main.AddMultipleItems(itemID, 10, amount);
         Engine.Frame();
-        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[slot]);
+        Drag(Icon(main, 10), window.slots[slot]);
     }
 
     // Drags an item from the bag onto an auto-crafter's blueprint slot; the item goes back to the bag.
@@ -25,7 +25,7 @@ public abstract class MachineTest : GameTest
     {
         main.AddMultipleItems(itemID, 11, 1);
         Engine.Frame();
-        Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.transform.GetChild(3).gameObject);
+        Drag(Icon(main, 11), window.transform.GetChild(3).gameObject);
     }
 
     protected static int Output(Vector2 cell, int itemID) => Count(Block(cell), itemID);

@@ -67,7 +67,7 @@ public class PlayerTests : GameTest
         toolbar.AddItem(24, 3);
         Engine.Frame();
 
-        toolbar.slots[3].transform.GetChild(0).GetComponent<ItemData>().OnPointerDown(Pointer(null, toolbar.slots[3].transform.position));
+        Icon(toolbar, 3).OnPointerDown(Pointer(null, toolbar.slots[3].transform.position));
         Engine.Frame();
 
         Assert.Same(Item(24).itemSprite, Ui("Hud/CurrentItem").GetComponent<Image>().sprite);

@@ -57,7 +57,7 @@ public class SaveLoadTests : GameTest
     {
         Touch(Screen(cell), 0.06f);
         InventoryScript window = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
-        for (int i = 0; i < count; i++) Drag(main.slots[10 + i].transform.GetChild(0).GetComponent<ItemData>(), window.slots[i]);
+        for (int i = 0; i < count; i++) Drag(Icon(main, 10 + i), window.slots[i]);
         Press("Inventory/CloseButton");
     }
 

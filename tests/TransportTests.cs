@@ -76,7 +76,7 @@ public class TransportTests : GameTest
         Place(new Vector2(0, 3), FilterPipe);
         Touch(Screen(new Vector2(0, 3)), 0.06f);
         FilterPipeUI filter = UIManager.uiHolder.GetComponentInChildren<FilterPipeUI>();
-        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), filter.transform.Find("Left0").gameObject);
+        Drag(Icon(main, 10), filter.transform.Find("Left0").gameObject);
 
         GameObject left = Chest(new Vector2(-1, 3));
         GameObject right = Chest(new Vector2(1, 3));

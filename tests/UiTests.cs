@@ -43,13 +43,13 @@ public class UiTests : GameTest
     public void DraggingAnIconMovesTheStackToAnotherSlot()
     {
         OpenInventory();
-        ItemData icon = main.slots[0].transform.GetChild(0).GetComponent<ItemData>();
+        ItemData icon = Icon(main, 0);
 
         Drag(icon, main.slots[5]);
 
         Assert.Equal(-1, main.items[0].itemID);
         Assert.Equal(53, main.items[5].itemID);
-        Assert.Same(icon, main.slots[5].transform.GetChild(0).GetComponent<ItemData>());
+        Assert.Same(icon, Icon(main, 5));
         Assert.Equal(3, main.itemDatas[5].Amount);
     }
 
@@ -60,7 +60,7 @@ public class UiTests : GameTest
         main.AddMultipleItems(53, 0, 1);
         InventoryScript split = Ui("Inventory/Split").GetComponent<InventoryScript>();
 
-        Drag(main.slots[0].transform.GetChild(0).GetComponent<ItemData>(), split.slots[1]);
+        Drag(Icon(main, 0), split.slots[1]);
         Engine.Run(0.2f);
 
         Assert.Equal(2, split.itemDatas[1].Amount);
@@ -98,7 +98,7 @@ public class UiTests : GameTest
         InventoryScript window = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
         Assert.NotNull(window);
 
-        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[0]);
+        Drag(Icon(main, 10), window.slots[0]);
 
         InventoryData input = GameManager.instance.savedList.savableBlocks.baseMachineDictionary[1][(Vector3)cell].inputItems[0];
         Assert.Equal(4, input.itemID);
