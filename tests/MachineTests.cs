@@ -17,7 +17,7 @@ public abstract class MachineTest : GameTest
     {
         main.AddMultipleItems(itemID, 10, amount);
         Engine.Frame();
-        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), window.slots[slot]);
+        Drag(Icon(main, 10), window.slots[slot]);
     }
 
     // Drags an item from the bag onto an auto-crafter's blueprint slot; the item goes back to the bag.
@@ -25,26 +25,10 @@ public abstract class MachineTest : GameTest
     {
         main.AddMultipleItems(itemID, 11, 1);
         Engine.Frame();
-        Drag(main.slots[11].transform.GetChild(0).GetComponent<ItemData>(), window.transform.GetChild(3).gameObject);
+        Drag(Icon(main, 11), window.transform.GetChild(3).gameObject);
     }
 
-    protected static int Output(Vector2 cell, int itemID)
-    {
-        int n = 0;
-        foreach (ItemAndAmount stack in Block(cell).GetComponent<IIntemOutput>().GetItems())
-            if (stack.item.itemID == itemID) n += stack.amount;
-        return n;
-    }
-
-    // How many of an item the player holds (toolbar and bag).
-    protected int Held(int itemID)
-    {
-        int n = 0;
-        foreach (InventoryScript inv in new[] { toolbar, main })
-            for (int i = 0; i < inv.items.Count; i++)
-                if (inv.items[i].itemID == itemID) n += inv.itemDatas[i].Amount;
-        return n;
-    }
+    protected static int Output(Vector2 cell, int itemID) => Count(Block(cell), itemID);
 
     // The player walks over the drops a block ejected, half a cell above it.
     protected void PickUp(Vector2 cell)

@@ -16,14 +16,6 @@ public class TransportTests : GameTest
         return chest;
     }
 
-    static int Count(GameObject block, int itemID)
-    {
-        int count = 0;
-        foreach (ItemAndAmount stack in block.GetComponent<IIntemOutput>().GetItems())
-            if (stack.item.itemID == itemID) count += stack.amount;
-        return count;
-    }
-
     [Fact]
     public void ItemPipesCarryWhatAnExportPipePullsFromAChestIntoAMachine()
     {
@@ -59,8 +51,7 @@ public class TransportTests : GameTest
     public void OneWayPipesPushOnlyTheWayTheyFaceAndTheWrenchTurnsThem()
     {
         Floor();
-        toolbar.AddItem(Wrench, 0, -1);
-        player.ChangeSelectedSlot(0);
+        Hold(Wrench);
         GameObject source = Chest(new Vector2(-3, 4), Wheat, 2);
         Place(new Vector2(-3, 3), OneWayExportPipe);
         Place(new Vector2(-2, 3), OneWayPipe);
@@ -85,7 +76,7 @@ public class TransportTests : GameTest
         Place(new Vector2(0, 3), FilterPipe);
         Touch(Screen(new Vector2(0, 3)), 0.06f);
         FilterPipeUI filter = UIManager.uiHolder.GetComponentInChildren<FilterPipeUI>();
-        Drag(main.slots[10].transform.GetChild(0).GetComponent<ItemData>(), filter.transform.Find("Left0").gameObject);
+        Drag(Icon(main, 10), filter.transform.Find("Left0").gameObject);
 
         GameObject left = Chest(new Vector2(-1, 3));
         GameObject right = Chest(new Vector2(1, 3));

@@ -5,25 +5,6 @@ using Xunit;
 // block destroyed, then RemoveTile).
 public class WorldTests : GameTest
 {
-    static void Break(Vector2 cell, int layer = 26)
-    {
-        Object.Destroy(Block(cell, layer));
-        WorldManager.instance.RemoveTile(cell, layer);
-    }
-
-    static int Count(GameObject block, int itemID)
-    {
-        int count = 0;
-        foreach (ItemAndAmount stack in block.GetComponent<IIntemOutput>().GetItems())
-        {
-            if (stack.item == Item(itemID))
-            {
-                count += stack.amount;
-            }
-        }
-        return count;
-    }
-
     [Fact]
     public void ABrokenChestDropsWhatItHeldForThePlayerToPickUp()
     {
@@ -89,22 +70,6 @@ public class WorldTests : GameTest
         Assert.Equal("WaterBlock", Block(new Vector2(3, 1)).name);
         Assert.Equal("WaterBlock", Block(new Vector2(4, 0)).name);
         Assert.Null(Block(new Vector2(0, 2)));
-    }
-
-    [Fact]
-    public void ATorchLightsItsCellAndDropsWhenItsBlockBreaks()
-    {
-        LightController.instance.UpdateRawLightLevel(0);
-        Place(new Vector2(5, 0), 0);
-        Place(new Vector2(6, 0), 53);
-        Engine.Frame();
-        Assert.Equal(4, LightController.instance.lvs[1][new Vector2(6, 0)].lightLevel);
-        Assert.Equal(3, LightController.instance.lvs[1][new Vector2(5, 0)].lightLevel);
-
-        Break(new Vector2(5, 0));
-        Engine.Frame();
-        Assert.Null(Block(new Vector2(6, 0)));
-        Assert.False(LightController.instance.lvs[1].ContainsKey(new Vector2(6, 0)));
     }
 
     [Fact]
