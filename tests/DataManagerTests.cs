@@ -26,6 +26,12 @@ public class DataManagerTests
     }
 
     [Fact]
+    public void EmptySlotIdGivesNoItem()
+    {
+        Assert.Null(data.GetItemByID(-1));
+    }
+
+    [Fact]
     public void RenamedTilesResolve()
     {
         Assert.Same(Resources.Load<TreeBase>("Items/TREES/OakTree").infectedLeaf, data.GetItemByName("Infested Oak Leaf"));

@@ -1,3 +1,7 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using BayatGames.SaveGameFree;
 using BayatGames.SaveGameFree.Types;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,6 +11,26 @@ using Xunit;
 // doing comes back.
 public class SaveLoadTests : GameTest
 {
+    [Fact]
+    public void WithoutASaveANewGameHasEveryRecordReadyAndEmpty()
+    {
+        Assert.False(SaveGame.Exists("SaveData"));
+        Assert.Null(GameManager.instance.LoadGame());
+        SaveData save = GameManager.instance.savedList;
+        Assert.NotNull(save.playerSave.charWindowSave);
+        Assert.NotNull(save.tutorialSave);
+        Assert.NotNull(save.weatherSave);
+        Assert.NotNull(save.progressTracker);
+        // Every per-layer record has its five layers, each a dictionary a block can be put in.
+        foreach (FieldInfo member in typeof(savableBlocks).GetFields())
+        {
+            object value = member.GetValue(save.savableBlocks);
+            Array layers = value as Array ?? new[] { value };
+            if (value is Array) Assert.Equal(5, layers.Length);
+            foreach (IDictionary dictionary in layers) Assert.Empty(dictionary);
+        }
+    }
+
     [Fact]
     public void TheNextStartLoadsWhatQuittingSaved()
     {
