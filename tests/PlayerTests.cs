@@ -61,6 +61,18 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
+    public void WalkingIntoStairsStepsUpOntoThemEvenWithoutAutoJump()
+    {
+        Floor();
+        player.autoJump = false;
+        Place(new Vector2(2, 1), 27);
+
+        Hold("Hud/RightButton", 1f);
+
+        Assert.True(player.transform.position.x > 2.5f);
+    }
+
+    [Fact]
     public void PressingAToolbarItemPutsItInHand()
     {
         toolbar.AddItem(24, 3);
