@@ -98,13 +98,7 @@ public abstract class GameTest : IDisposable
         Engine.Run(0.5f);
     }
 
-    protected static Vector2 Screen(Vector2 world)
-    {
-        Camera cam = Camera.main;
-        Vector3 c = cam.transform.position;
-        float h = cam.orthographicSize * 2f;
-        return new Vector2(((world.x - c.x) / (h * cam.aspect) + 0.5f) * UnityEngine.Screen.width, ((world.y - c.y) / h + 0.5f) * UnityEngine.Screen.height);
-    }
+    protected static Vector2 Screen(Vector2 world) => Camera.main.WorldToScreenPoint(world);
 
     // Holds a finger on a screen point for the given time, then lifts it.
     protected static void Touch(Vector2 screen, float seconds)

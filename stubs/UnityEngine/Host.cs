@@ -70,6 +70,7 @@ namespace UnityEngine
             Screen.Reset();
             RenderSettings.Reset();
             Animator.Reset();
+            EventSystems.BaseRaycaster.s_Raycasters.Clear();
         }
 
         // ---- registry and lifecycle ----

@@ -33,7 +33,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
     public static class Application
     {
@@ -49,7 +49,8 @@ namespace UnityEngine
             }
         }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        // A phone game: it runs as on Android.
+        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static void Quit() => Engine.Quit();
     }
 

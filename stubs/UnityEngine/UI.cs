@@ -1,4 +1,4 @@
-// Stand-in for Unity UI (UnityEngine.UI, UnityEngine.Events, RectTransform, CanvasGroup): components hold state; GraphicRaycaster finds graphics under a screen point.
+// Stand-in for Unity UI (UnityEngine.UI, UnityEngine.Events, RectTransform, CanvasGroup): components hold state; GridLayoutGroup places its children; GraphicRaycaster finds graphics under a screen point.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -145,12 +145,34 @@ namespace UnityEngine.UI
         public RectTransform content;
     }
 
+    /// <summary>Lays its active children out in cells of cellSize, left to right from its top left corner, row after row
+    /// (before each raycast, as Unity lays a canvas out before drawing it).</summary>
+    public class GridLayoutGroup : UIBehaviour
+    {
+        public Vector2 cellSize = new Vector2(100, 100);
+        public Vector2 spacing;
+
+        internal void Layout()
+        {
+            Rect r = ((RectTransform)transform).ScreenRect;
+            int columns = Math.Max(1, (int)((r.width + spacing.x) / (cellSize.x + spacing.x)));
+            int i = 0;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf) continue;
+                child.position = new Vector3(r.xMin + (i % columns) * (cellSize.x + spacing.x) + cellSize.x / 2, r.yMax - (i / columns) * (cellSize.y + spacing.y) - cellSize.y / 2, 0);
+                i++;
+            }
+        }
+    }
+
     public class GraphicRaycaster : BaseRaycaster
     {
-        /// <summary>The graphics under this raycaster whose screen rect holds the point, topmost (last drawn) first;
+        /// <summary>The graphics under this raycaster, laid out, whose screen rect holds the point, topmost (last drawn) first;
         /// graphics under a CanvasGroup with blocksRaycasts off are skipped.</summary>
         public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
+            foreach (GridLayoutGroup grid in GetComponentsInChildren<GridLayoutGroup>()) grid.Layout();
             var found = new List<Graphic>();
             foreach (Graphic g in GetComponentsInChildren<Graphic>())
             {
