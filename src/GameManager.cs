@@ -1,4 +1,5 @@
 using BayatGames.SaveGameFree;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
@@ -20,8 +21,9 @@ public class GameManager : MonoBehaviour
     {
         instance = this;
         playCountedTo = Time.time;
-        // No save file means a new game. savedList is a copy of its own, never the object
-        // LoadGame returns, so blocks writing into it don't change what LoadGame gives back.
+        // No save file means a new game, which begins in the start's world: its blocks and tree,
+        // kept in Resources/NewGame as the save keeps them. savedList is a copy of its own, never
+        // the object LoadGame returns, so blocks writing into it don't change what LoadGame gives back.
         if (SaveGame.Exists("SaveData"))
         {
             savedList = SaveGame.Load<SaveData>("SaveData");
@@ -29,6 +31,7 @@ public class GameManager : MonoBehaviour
         else
         {
             savedList = new SaveData();
+            savedList.savableBlocks = JsonConvert.DeserializeObject<savableBlocks>(Resources.Load<TextAsset>("NewGame").text);
         }
     }
 

@@ -101,17 +101,14 @@ public class FarmingTests : GameTest
         return GameManager.instance.savedList.savableBlocks.treeDictionary[0];
     }
 
-    // Fells the tree at the top log of its trunk, lets the leaves decay and walks through them.
+    // Fells the tree by touch, its trunk from the bottom to the top log, lets the leaves decay and
+    // walks along the floor through what fell.
     void Fell(SavableTree tree, List<Vector2> leaves)
     {
-        Touch(Screen(tree.rootLogPos), 2.5f);
+        for (float y = tree.position.y; y <= tree.rootLogPos.y; y++) Touch(Screen(new Vector2(tree.position.x, y)), 2.5f);
         Engine.Run(10, 0.1f);
-        foreach (Vector2 pos in leaves)
-        {
-            Assert.Null(Block(pos));
-            player.transform.position = pos;
-            Engine.Run(0.06f);
-        }
+        foreach (Vector2 pos in leaves) Assert.Null(Block(pos));
+        Touch(Ui("Hud/RightButton").transform.position, 1f);
         Assert.False(GameManager.instance.savedList.savableBlocks.treeDictionary.ContainsKey(0));
     }
 

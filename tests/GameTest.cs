@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -11,15 +12,19 @@ using Xunit;
 
 // A game started as the start program starts it: the Managers and Scene prefabs in a fresh world,
 // with a save folder of the test class's own. Restart() quits (which saves) and starts again.
+// A new game's world is cleared before it is built, so tests lay their own blocks, unless the
+// test class keeps it (startWorld).
 public abstract class GameTest : IDisposable
 {
     protected PlayerController player;
     protected InventoryScript main;
     protected InventoryScript toolbar;
     protected GameObject canvas;
+    readonly bool startWorld;
 
-    protected GameTest()
+    protected GameTest(bool startWorld = false)
     {
+        this.startWorld = startWorld;
         string dataPath = Path.Combine(Path.GetTempPath(), "GameTests", GetType().Name);
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
@@ -36,6 +41,12 @@ public abstract class GameTest : IDisposable
             ((IDictionary)f.GetValue(null)).Clear();
         WeatherManager.rainIntensity = 0;
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Managers"));
+        savableBlocks blocks = GameManager.instance.savedList.savableBlocks;
+        if (!startWorld && !BayatGames.SaveGameFree.SaveGame.Exists("SaveData"))
+        {
+            foreach (var layer in blocks.basicBlockArray) layer.Clear();
+            blocks.treeDictionary.Clear();
+        }
         GameObject scene = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scene"));
         player = scene.GetComponentInChildren<PlayerController>();
         main = player.InventoryRef;
@@ -48,6 +59,13 @@ public abstract class GameTest : IDisposable
     {
         Application.Quit();
         Begin();
+    }
+
+    // The player's health as the HUD's hearts show it.
+    protected float Hearts()
+    {
+        HealthManager health = canvas.GetComponent<HealthManager>();
+        return health.hearts.Sum(h => h.sprite == health.fullHeart ? 1 : h.sprite == health.halfHeart ? 0.5f : 0);
     }
 
     protected static ItemBase Item(int id) => DataManager.instance.GetItemByID(id);

@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -6,12 +5,6 @@ using Xunit;
 public class HealthTests : GameTest
 {
     Player body => player.GetComponent<Player>();
-
-    float Hearts()
-    {
-        HealthManager health = canvas.GetComponent<HealthManager>();
-        return health.hearts.Sum(h => h.sprite == health.fullHeart ? 1 : h.sprite == health.halfHeart ? 0.5f : 0);
-    }
 
     // Holds a finger on the open sky, where the held item is used.
     void HoldOnTheSky(float seconds) => Touch(Screen(new Vector2(3, 5)), seconds);

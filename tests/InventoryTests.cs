@@ -147,6 +147,7 @@ public class InventoryTests : GameTest
         Text[] stats = window.transform.GetChild(1).GetChild(0).GetComponentsInChildren<Text>();
         Assert.Equal("Time Played: <b><color=#FFD904>0h 2m</color></b>", stats[0].text);
         Assert.Contains(stats, t => t.text == "Jump: <b><color=#FFD904>1</color></b>");
+        Assert.Contains(stats, t => t.text == "Use Inventory: <b><color=#FFD904>1</color></b>");
 
         InventoryScript equipment = window.GetComponentInChildren<InventoryScript>();
         Drag(Icon(main, 3), equipment.slots[0]);

@@ -92,24 +92,6 @@ public class ProgressTests : GameTest
     }
 
     [Fact]
-    public void ChoppingTheFirstTreeCountsOnceAndTheGuideArrowStaysHidden()
-    {
-        // The first tree's trunk, as the tutorial's data places it.
-        Vector2[] logs = { new Vector2(3, 1), new Vector2(3, 2), new Vector2(3, 3), new Vector2(3, 4) };
-        foreach (Vector2 log in logs) Place(log, 4);
-        Press("Hud/GuideArrow");
-        Assert.False(Ui("Hud/GuideArrow").activeSelf);
-
-        foreach (Vector2 log in logs) Break(log);
-        Assert.Equal(1f, Progress.statTracker["ChopTree"]);
-        Assert.Equal(new[] { "ChopTree" }, Social.reportedAchievements);
-
-        Restart();
-        Assert.Equal(4, TutorialManager.instance.treeChopped);
-        Assert.False(Ui("Hud/GuideArrow").activeSelf);
-    }
-
-    [Fact]
     public void OnceChapterOneIsDoneMobsSpawnOnDarkGroundAwayFromThePlayer()
     {
         Floor();

@@ -55,16 +55,19 @@ public class WeatherTests : GameTest
     }
 
     [Fact]
-    public void TheSkyLightsTheTopsByDayAndLavaLightsItsPitAtNight()
+    public void TheSkyLightsTheTopsAndIsBrightByDayAndLavaLightsItsPitAtNight()
     {
         Vector2[] ground = { new Vector2(0, 0), new Vector2(1, -1), new Vector2(2, 0), new Vector2(6, 0) };
         foreach (Vector2 cell in ground) Place(cell, 0);
         Engine.Frame();
         Assert.Equal(5, LightAt(new Vector2(6, 0)));
+        Color noon = RenderSettings.skybox.GetColor("_Tint");
 
         Weather.SetTime(23);
         Engine.Run(5.1f);
         Assert.Equal(0, LightAt(new Vector2(6, 0)));
+        // The sky darkens with it.
+        Assert.True(RenderSettings.skybox.GetColor("_Tint").b < noon.b / 4);
 
         Place(new Vector2(1, 0), 56);
         Engine.Run(5);
