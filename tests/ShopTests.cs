@@ -82,4 +82,24 @@ public class ShopTests : GameTest
         Assert.True(miner.skinSelectButton.interactable);
         Purchaser.instance = new Purchaser();
     }
+
+    string Worn() => player.transform.Cast<Transform>().Single(t => t.name.EndsWith("Skin(Clone)")).name;
+
+    [Fact]
+    public void AnOwnedSkinChosenInTheCharacterWindowIsWornAndKeptThroughARestart()
+    {
+        // A purchase this phone kept from before: the test's own doing.
+        PlayerPrefs.SetInt("skin_farmer", 1);
+        Assert.Equal("DefaultSkin(Clone)", Worn());
+        Press("Hud/InventoryButton");
+        Press("Inventory/Tabs/CharacterTab");
+        UIManager.uiHolder.transform.GetChild(0).Find("Equipment/SkinButton").GetComponent<Button>().onClick.Invoke();
+
+        Assert.Equal(new[] { "Default", "Farmer" }, Ui("SkinChangeWindow/Skins").transform.Cast<Transform>().Select(t => t.name));
+        Press("SkinChangeWindow/Skins/Farmer");
+        Assert.Equal("FarmerSkin(Clone)", Worn());
+
+        Restart();
+        Assert.Equal("FarmerSkin(Clone)", Worn());
+    }
 }
