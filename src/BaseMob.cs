@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A spawned creature: it loses health when hit and, at none, drops its loot and tells its
-/// manager it is gone.
+/// A spawned creature: it walks toward the player and hurts them on touching; it loses health when
+/// hit and, at none, drops its loot and tells its manager it is gone.
 /// </summary>
 public class BaseMob : MonoBehaviour
 {
@@ -12,15 +12,33 @@ public class BaseMob : MonoBehaviour
 
     [SerializeField] private float health = 5f;
     [SerializeField] private float knockbackForce = 500f;
+    [SerializeField] private float speed = 2f;
+    [SerializeField] private float damage = 1f;
     [SerializeField] private MobDropBase mobDrops;
 
     private int id;
     private MobManager manager;
+    private GameObject player;
 
     public void Init(GameObject player, int id, MobManager manager, bool isDay)
     {
+        this.player = player;
         this.id = id;
         this.manager = manager;
+    }
+
+    private void FixedUpdate()
+    {
+        Rigidbody2D body = GetComponent<Rigidbody2D>();
+        body.velocity = new Vector2(player.transform.position.x > transform.position.x ? speed : -speed, body.velocity.y);
+    }
+
+    private void OnTriggerEnter2D(Collider2D collision)
+    {
+        if (collision.gameObject.tag == "Player")
+        {
+            collision.GetComponent<Player>().TakeDamage(damage, transform.position);
+        }
     }
 
     public void TakeDamage(float damage, Vector3 sourcePos, bool knockback)

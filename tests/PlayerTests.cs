@@ -138,6 +138,27 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
+    public void AMobNearbyComesToThePlayerAndHurtsThemAndAKilledOneDropsItsLoot()
+    {
+        Floor();
+        Hold(16);
+        MobManager mobs = player.transform.parent.Find("Mobs").GetComponent<MobManager>();
+        GameObject mob = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Mobs/Mob"), new Vector3(4.5f, 1.5f, 0), Quaternion.identity, mobs.transform);
+        mob.GetComponent<BaseMob>().Init(player.gameObject, 0, mobs, false);
+        HealthManager health = canvas.GetComponent<HealthManager>();
+
+        Engine.Run(2f);
+        Assert.True(mob.transform.position.x < 1);
+        Assert.Same(health.emptyHeart, health.hearts[9].sprite);
+
+        Touch(Screen(mob.transform.position), 0.5f);
+        Assert.True(mob == null);
+        // Its loot, silk or iron ore, lies where it fell.
+        Hold("Hud/RightButton", 1f);
+        Assert.Equal(1, Held(9) + Held(75));
+    }
+
+    [Fact]
     public void WalkingOverADropPicksItUp()
     {
         Floor();

@@ -124,7 +124,7 @@ public class ProgressTests : GameTest
         Progress.ItemOutput(Item(12));
         Engine.Run(5.1f);
         Assert.Equal(1, mobs.childCount);
-        // The ground at 10 and 11 is lit by the torch standing at 10.
-        Assert.Equal(12, mobs.GetChild(0).position.x);
+        // The ground at 10 and 11 is lit by the torch standing at 10; the mob has since stepped toward the player.
+        Assert.Equal(12, mobs.GetChild(0).position.x, 0);
     }
 }
