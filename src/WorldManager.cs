@@ -149,23 +149,13 @@ public class WorldManager : MonoBehaviour
 
     /// <summary>
     /// Places a complete block: set up by its behaviour's Init (InitFromFile when fromFile), kept in
-    /// the save, and only then announced. A large block (Bed, Door) is set up by its placer, which
-    /// decides its facing, or from its save, so the cell of its filler, child 0, is filled on the
-    /// next frame, then "BlocksFilled" is raised.
+    /// the save, and only then announced.
     /// </summary>
     public GameObject SpawnTile(Vector2 pos, ItemBase item, int layer, bool fromFile = false)
     {
         GameObject tile = CreateTile(pos, item, layer, fromFile);
         InitTile(tile, item, layer, fromFile);
         AddTile(pos, (BlockBase)item, tile, layer);
-        if (tile.GetComponent<IInteractableInit>() != null)
-        {
-            largeBlocksToFill.Add(tile);
-            if (largeBlocksToFill.Count == 1)
-            {
-                Invoke("FillLargeBlocks", 0);
-            }
-        }
         return tile;
     }
 
@@ -193,13 +183,23 @@ public class WorldManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Registers a block that already stands at pos, keeps it in the save and announces it.
+    /// Registers a block that already stands at pos, keeps it in the save and announces it. A
+    /// large block (Bed, Door) is set up by its placer, which decides its facing, or from its save,
+    /// so the cell of its filler, child 0, is filled on the next frame, then "BlocksFilled" is raised.
     /// </summary>
     public void AddTile(Vector2 pos, BlockBase blockBase, GameObject go, int layer)
     {
         tiles[layer - 25][pos] = go;
         basicBlockArray[layer - 25][pos] = blockBase.itemName;
         TileAdded(pos, layer);
+        if (go.GetComponent<IInteractableInit>() != null)
+        {
+            largeBlocksToFill.Add(go);
+            if (largeBlocksToFill.Count == 1)
+            {
+                Invoke("FillLargeBlocks", 0);
+            }
+        }
     }
 
     /// <summary>

@@ -8,11 +8,15 @@ public class BuildingTests : GameTest
     void Tap(Vector2 cell) => Touch(Screen(cell), 0.06f);
 
     [Fact]
-    public void ADoorOpensClosesAndFlips()
+    public void ADoorGoesOnlyWhereItFitsOpensClosesAndFlips()
     {
         Floor();
         Vector2 cell = new Vector2(3, 1);
         Hold(25);
+        // Not where its top would stand in a block.
+        Place(new Vector2(-3, 2), 0);
+        Tap(new Vector2(-3, 1));
+        Assert.Null(Block(new Vector2(-3, 1)));
         Tap(cell);
         GameObject door = Block(cell);
         Assert.Same(door, Block(cell + Vector2.up));
@@ -64,7 +68,7 @@ public class BuildingTests : GameTest
     }
 
     [Fact]
-    public void SleepingInABedAtNightSkipsToMorningAndSetsTheSpawnPoint()
+    public void SleepingInABedAtNightSkipsToMorningAndSetsTheSpawnPointAndAFlippedBedKeepsItsCells()
     {
         Floor();
         Vector2 cell = new Vector2(3, 1);
@@ -82,6 +86,14 @@ public class BuildingTests : GameTest
         Assert.Equal(8f, WeatherManager.currentTime, 1);
         player.GetComponent<Player>().RespawnDelay();
         Assert.Equal(new Vector3(3, 2, 0), player.transform.position);
+
+        // The hammer flips it on the same two cells.
+        GameObject bed = Block(cell);
+        Hold(161);
+        Tap(cell);
+        Assert.Equal(-1f, bed.transform.localScale.x);
+        Assert.Same(bed, Block(cell));
+        Assert.Same(bed, Block(cell + Vector2.right));
     }
 
     [Fact]

@@ -45,6 +45,25 @@ public class FarmingTests : GameTest
     }
 
     [Fact]
+    public void ASeedIsPlantedOnlyOnDirtAndASaplingOnlyOnABlock()
+    {
+        Floor();
+        Place(new Vector2(3, 1), 1);
+        Hold(211);
+        Touch(Screen(new Vector2(2, 3)), 0.06f);
+        Touch(Screen(new Vector2(2, 1)), 0.06f);
+        Assert.Null(Block(new Vector2(2, 3)));
+        Assert.Null(Block(new Vector2(2, 1)));
+        Touch(Screen(new Vector2(3, 2)), 0.06f);
+        Assert.Equal("Wheat Seeds", Block(new Vector2(3, 2)).name);
+
+        Hold(8);
+        Touch(Screen(new Vector2(-2, 3)), 0.06f);
+        Assert.Null(Block(new Vector2(-2, 3)));
+        Assert.Equal(1, Held(8));
+    }
+
+    [Fact]
     public void ACropKeepsItsGrowthThroughASave()
     {
         Floor();

@@ -118,13 +118,14 @@ public abstract class GameTest : IDisposable
 
     protected static Vector2 Screen(Vector2 world) => Camera.main.WorldToScreenPoint(world);
 
-    // Holds a finger on a screen point for the given time, then lifts it.
+    // Holds a finger on a screen point for the given time, then lifts it; what the lift opened
+    // starts on the frame after.
     protected static void Touch(Vector2 screen, float seconds)
     {
         Input.SetTouches(new Touch { position = screen });
         Engine.Run(seconds);
         Input.SetTouches();
-        Engine.Frame();
+        Engine.Run(0.04f);
     }
 
     protected GameObject Ui(string path) => canvas.transform.Find(path).gameObject;

@@ -76,7 +76,7 @@ public class InventoryTests : GameTest
     }
 
     [Fact]
-    public void AChestKeepsWhatIsStoredInIt()
+    public void AChestKeepsWhatIsStoredInItAndHeldBreaksDroppingIt()
     {
         main.AddMultipleItems(5, 3, 4);
         InventoryScript chest = OpenBlock(19);
@@ -89,6 +89,15 @@ public class InventoryTests : GameTest
         chest = UIManager.uiHolder.GetComponentInChildren<InventoryScript>();
         Assert.Equal(5, chest.items[2].itemID);
         Assert.Equal(4, Icon(chest, 2).Amount);
+
+        // A finger held on it breaks it, the window unopened, and what it held falls out.
+        Press("Inventory/CloseButton");
+        Touch(Screen(new Vector2(2, 1)), 2f);
+        Assert.False(player.isInventoryOpen());
+        Assert.Null(Block(new Vector2(2, 1)));
+        Touch(Ui("Hud/RightButton").transform.position, 0.4f);
+        Assert.Equal(4, Held(5));
+        Assert.Equal(1, Held(19));
     }
 
     [Fact]

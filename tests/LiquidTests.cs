@@ -42,4 +42,24 @@ public class LiquidTests : GameTest
         Assert.Equal("Obsidian", Name(3, 1));
         Assert.Null(Name(7, -1));
     }
+
+    [Fact]
+    public void ABucketPoursWaterAndAnEmptyOneTakesItsSourceBack()
+    {
+        Floor();
+        Hold(107);
+        Touch(Screen(new Vector2(2, 1)), 0.06f);
+        Assert.Equal("WaterBlock", Name(2, 1));
+        Assert.Equal(0, Held(107));
+        Engine.Run(5);
+        Assert.Equal("WaterBlock", Name(4, 1));
+
+        player.ChangeSelectedSlot(toolbar.FindItemSlot(37));
+        Touch(Screen(new Vector2(2, 1)), 0.06f);
+        Engine.Run(5);
+        Assert.Null(Name(2, 1));
+        Assert.Null(Name(4, 1));
+        Assert.Equal(1, Held(107));
+        Assert.Equal(0, Held(37));
+    }
 }
