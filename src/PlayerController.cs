@@ -157,6 +157,7 @@ public class Player : MonoBehaviour
         m_CeilingCheck = transform.Find("CeilingCheck");
         m_Anim = GetComponent<Animator>();
         m_Rigidbody2D = GetComponent<Rigidbody2D>();
+        curJumpForce = m_JumpForce;
         originalSpawnPoint = new Vector2(0.5f, 13f);
 
         playerController = GetComponent<PlayerController>();

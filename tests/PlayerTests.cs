@@ -22,6 +22,16 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
+    public void TheFirstJumpOfANewGameJumps()
+    {
+        Floor();
+
+        Hold("Hud/JumpButton", 0.2f);
+
+        Assert.True(player.transform.position.y > 2f);
+    }
+
+    [Fact]
     public void HoldingJumpClimbsALadder()
     {
         Floor();
