@@ -214,8 +214,8 @@ public class Player : MonoBehaviour
                             // The burn ticks at once and then every 0.75 s. CancelBurnDamage ends
                             // it after 5 s, which gives about seven hits of 1 damage.
                             InvokeRepeating("TickDamage", 0, 0.75f);
-                            // isTakingBurnDamage is not cleared here, so a new lava contact will
-                            // not start a second burn until water clears the flag.
+                            // isTakingBurnDamage stays set until the burn ends or water puts it
+                            // out, so lava contact meanwhile does not start a second burn.
                             Invoke("CancelBurnDamage", 5);
                         }
                     }
@@ -559,6 +559,7 @@ public class Player : MonoBehaviour
     private void CancelBurnDamage()
     {
         CancelInvoke("TickDamage");
+        isTakingBurnDamage = false;
     }
 
     /// Hunger Methods

@@ -66,6 +66,14 @@ public class HealthTests : GameTest
         Engine.Run(1f);
 
         Assert.Equal(8, Hearts());
+
+        // Out of the lava the burn runs on for its 5 s; lava entered again burns again.
+        player.transform.position = new Vector3(0, 1.5f, 0);
+        Engine.Run(5f);
+        float hearts = Hearts();
+        player.transform.position = new Vector3(3, 1.5f, 0);
+        Engine.Run(1f);
+        Assert.True(Hearts() < hearts);
     }
 
     [Fact]
