@@ -225,8 +225,7 @@ public class Player : MonoBehaviour
                         // Stepping into water puts out a burn at once.
                         if (isTakingBurnDamage)
                         {
-                            isTakingBurnDamage = false;
-                            CancelInvoke("TickDamage");
+                            CancelBurnDamage();
                         }
                     }
                     break;
@@ -310,8 +309,7 @@ public class Player : MonoBehaviour
                             inWater = true;
                             if (isTakingBurnDamage)
                             {
-                                isTakingBurnDamage = false;
-                                CancelInvoke("TickDamage");
+                                CancelBurnDamage();
                             }
                         }
                         break;
@@ -560,6 +558,9 @@ public class Player : MonoBehaviour
     {
         CancelInvoke("TickDamage");
         isTakingBurnDamage = false;
+        // That cancel ends starving too, so it starts again if hunger still calls for it.
+        isTakingHungerDamage = false;
+        CheckHunger();
     }
 
     /// Hunger Methods

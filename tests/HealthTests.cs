@@ -100,6 +100,25 @@ public class HealthTests : GameTest
     }
 
     [Fact]
+    public void StarvingGoesOnAfterWaterPutsOutABurn()
+    {
+        Floor();
+        Place(new Vector2(3, 1), 56);
+        Place(new Vector2(-3, 1), 55);
+        body.UseHunger(10);
+        player.transform.position = new Vector3(3, 1.5f, 0);
+        Engine.Run(0.1f);
+        player.transform.position = new Vector3(-3, 1.5f, 0);
+        Engine.Run(0.1f);
+        player.transform.position = new Vector3(0, 1.5f, 0);
+        Assert.Equal(9, Hearts());
+
+        Engine.Run(10f);
+
+        Assert.Equal(7, Hearts());
+    }
+
+    [Fact]
     public void AFullStomachHeals()
     {
         Floor();
