@@ -377,7 +377,7 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
     }
 
     protected override bool ProcessPower(float requiredPower){
-        return false;
+        return true;
     }    
 
     public bool IsEmpty(){

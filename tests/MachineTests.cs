@@ -133,6 +133,22 @@ public class MachineTests : MachineTest
     }
 
     [Fact]
+    public void TheSeedProcessorRunsOnWhenItsInputGrowsMidRun()
+    {
+        Vector2 processor = new Vector2(0, 1);
+        Place(processor, 30);
+        InventoryScript window = Open(processor);
+        Put(window, 0, 214, 1);
+        Engine.Run(2);
+        Put(window, 0, 214, 1);
+
+        Engine.Run(3.5f);
+        Assert.Equal(2, Output(processor, 211));
+        Engine.Run(5);
+        Assert.Equal(4, Output(processor, 211));
+    }
+
+    [Fact]
     public void ACrucibleOverATorchMeltsStoneIntoLavaThatFillsABucket()
     {
         Place(new Vector2(0, 1), 53);
