@@ -518,7 +518,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
     /// Takes one item from the first slot holding that ID; the last one resets the slot to the
     /// empty marker.
     /// </summary>
-    public void UseItem(int itemNumber)
+    public virtual void UseItem(int itemNumber)
     {
         if (itemNumber != -1)
         {

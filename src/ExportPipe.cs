@@ -225,7 +225,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
 
             }
             // Stops the repeat once nothing could move, whether from space or stock. The next
-            // ItemAdded from that neighbour starts it again.
+            // ItemAdded from that neighbour, or an item pushed on, starts it again.
             if (didFindItem == false)
             {
                 CancelInvoke("PullOnTickUP");
@@ -443,6 +443,16 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
     public void ItemAdded(FacingDirect facingDirect)
     {
         StartPulling(facingDirect);
+    }
+
+    // An item pushed on frees space, so every side pulls again, as the Hopper's pull does.
+    public override void UseItem(int itemNumber)
+    {
+        base.UseItem(itemNumber);
+        foreach (FacingDirect side in outputs.Keys)
+        {
+            StartPulling(side);
+        }
     }
 
     private void OnDisable()

@@ -121,6 +121,9 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
                             if (uiOpen)
                                 inventoryScript.UseItem(storedItems[i].item.itemID);
                             UseItem(storedItems[i].item.itemID);
+                            // Each successful push restarts pulling, since space has been freed.
+                            foreach (FacingDirect side in outputs.Keys)
+                                StartPulling(side);
                             break;
                         }
                     }

@@ -48,6 +48,27 @@ public class TransportTests : GameTest
     }
 
     [Fact]
+    public void AnExportPipesSidesPullAgainOnceItHasPushedAnotherItemOn()
+    {
+        // Each export pipe between a chest of wheat and one of iron ore, pushing through an item pipe.
+        Floor();
+        Chest(new Vector2(-3, 4), Wheat, 2);
+        Chest(new Vector2(-3, 2), IronOre, 2);
+        Place(new Vector2(-3, 3), OneWayExportPipe);
+        Place(new Vector2(-2, 3), ItemPipe);
+        GameObject oneWayEnd = Chest(new Vector2(-1, 3));
+        Chest(new Vector2(2, 3), Wheat, 2);
+        Chest(new Vector2(4, 3), IronOre, 2);
+        Place(new Vector2(3, 3), ExportPipe);
+        Place(new Vector2(3, 4), ItemPipe);
+        GameObject end = Chest(new Vector2(3, 5));
+        Engine.Run(20);
+
+        Assert.Equal(2, Count(oneWayEnd, IronOre));
+        Assert.Equal(2, Count(end, IronOre));
+    }
+
+    [Fact]
     public void OneWayPipesPushOnlyTheWayTheyFaceAndTheWrenchTurnsThem()
     {
         Floor();
