@@ -73,8 +73,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
     {
         base.InitFromFile(itemTransferBase, playerController);
         SetupPulls();
-        // SetupPulls runs before the saved facing is read. Pulling from the sides does not depend
-        // on facing, but the push target does, so it is set only in SetFacingDirection.
+        // SetupPulls runs before the saved facing is read. SetFacingDirection then sets the push
+        // target and stops the pull on the side faced.
         facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position];
         SetFacingDirection();
     }
@@ -193,6 +193,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
     /// <summary>
     /// This turns the sprite to match the facing, saves the facing, and points checkPos and
     /// checkLayer at the target cell. It then re-links the push target through Setup.
+    /// It also stops the pull on the side faced and restarts the other sides' pulls.
     /// </summary>
     void SetFacingDirection()
     {
@@ -254,6 +255,10 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
 
         checkPos = position;
         checkLayer = layer;
+        CancelInvoke("PullOnTick" + facingDirect.ToString());
+        isPullTicking[facingDirect] = false;
+        foreach (FacingDirect side in outputs.Keys)
+            StartPulling(side);
         Setup();
     }
 
@@ -382,11 +387,12 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
 
     /// <summary>
     /// Pulling starts immediately with no delay, then repeats every tickRate.
+    /// The side faced, which the pipe pushes to, is never pulled from.
     /// </summary>
     void StartPulling(FacingDirect facingDirect)
     {
 
-        if (!isPullTicking[facingDirect])
+        if (!isPullTicking[facingDirect] && facingDirect != this.facingDirect)
         {
             isPullTicking[facingDirect] = true;
             // The method is found by name, "PullOnTick" plus the enum name, such as

@@ -90,6 +90,23 @@ public class TransportTests : GameTest
     }
 
     [Fact]
+    public void AOneWayExportPipeDoesNotPullFromTheSideItFacesAlsoAfterATurn()
+    {
+        Floor();
+        Hold(Wrench);
+        GameObject left = Chest(new Vector2(2, 3));
+        GameObject right = Chest(new Vector2(4, 3), Wheat, 2);
+        Place(new Vector2(3, 3), OneWayExportPipe);
+        Engine.Run(8);
+        Assert.Equal(2, Count(left, Wheat));
+
+        Touch(Screen(new Vector2(3, 3)), 0.06f);
+        Engine.Run(8);
+        Assert.Equal(0, Count(left, Wheat));
+        Assert.Equal(2, Count(right, Wheat));
+    }
+
+    [Fact]
     public void AFilterPipeSendsTheFilteredItemToItsSideAndTheRestElsewhere()
     {
         Floor();
