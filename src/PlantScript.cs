@@ -112,9 +112,8 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
 
         EventManager.StartListening("SunSet", PauseProcess);
         EventManager.StartListening("SunRise", UnPauseProcess);
-        raining = WeatherManager.instance.raining;
-        EventManager.StartListening("RainChanged", AttemptWaterWithRain);
         // Delayed so the block below has been loaded and can be found by position.
+        // The rain is followed from then on, as its watering shows on that block.
         Invoke("AnchorSetup", 0.5f);
 
     }
@@ -124,6 +123,8 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             , gameObject.layer);
         anchor.AddComponent<Anchor>().Init(this);
         anchorRend = anchor.GetComponent<SpriteRenderer>();
+        raining = WeatherManager.instance.raining;
+        EventManager.StartListening("RainChanged", AttemptWaterWithRain);
         if(plant.watered)
         {
             watered = true;

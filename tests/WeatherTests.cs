@@ -73,4 +73,20 @@ public class WeatherTests : GameTest
         Assert.Equal(4, LightAt(new Vector2(1, -1)));
         Assert.Equal(0, LightAt(new Vector2(6, 0)));
     }
+
+    [Fact]
+    public void AGameSavedInTheRainWithACropPlantedLoadsWithTheLightOfItsHour()
+    {
+        Place(new Vector2(6, 0), 0);
+        Place(new Vector2(2, 1), 1);
+        Place(new Vector2(2, 2), 211);
+        Weather.StartRaining();
+        WeatherManager.currentTime = 23;
+
+        Restart();
+
+        Assert.Equal(0, LightAt(new Vector2(6, 0)));
+        Engine.Run(0.5f);
+        Assert.Same(WorldManager.instance.dirtSprites[1], Block(new Vector2(2, 1)).GetComponent<SpriteRenderer>().sprite);
+    }
 }
