@@ -157,6 +157,7 @@ public class Player : MonoBehaviour
         m_CeilingCheck = transform.Find("CeilingCheck");
         m_Anim = GetComponent<Animator>();
         m_Rigidbody2D = GetComponent<Rigidbody2D>();
+        curJumpForce = m_JumpForce;
         originalSpawnPoint = new Vector2(0.5f, 13f);
 
         playerController = GetComponent<PlayerController>();
@@ -213,8 +214,8 @@ public class Player : MonoBehaviour
                             // The burn ticks at once and then every 0.75 s. CancelBurnDamage ends
                             // it after 5 s, which gives about seven hits of 1 damage.
                             InvokeRepeating("TickDamage", 0, 0.75f);
-                            // isTakingBurnDamage is not cleared here, so a new lava contact will
-                            // not start a second burn until water clears the flag.
+                            // isTakingBurnDamage stays set until the burn ends or water puts it
+                            // out, so lava contact meanwhile does not start a second burn.
                             Invoke("CancelBurnDamage", 5);
                         }
                     }
@@ -224,8 +225,7 @@ public class Player : MonoBehaviour
                         // Stepping into water puts out a burn at once.
                         if (isTakingBurnDamage)
                         {
-                            isTakingBurnDamage = false;
-                            CancelInvoke("TickDamage");
+                            CancelBurnDamage();
                         }
                     }
                     break;
@@ -309,8 +309,7 @@ public class Player : MonoBehaviour
                             inWater = true;
                             if (isTakingBurnDamage)
                             {
-                                isTakingBurnDamage = false;
-                                CancelInvoke("TickDamage");
+                                CancelBurnDamage();
                             }
                         }
                         break;
@@ -558,6 +557,10 @@ public class Player : MonoBehaviour
     private void CancelBurnDamage()
     {
         CancelInvoke("TickDamage");
+        isTakingBurnDamage = false;
+        // That cancel ends starving too, so it starts again if hunger still calls for it.
+        isTakingHungerDamage = false;
+        CheckHunger();
     }
 
     /// Hunger Methods

@@ -59,6 +59,14 @@ public class HealthTests : GameTest
         Engine.Run(1f);
 
         Assert.Equal(8, Hearts());
+
+        // Out of the lava the burn runs on for its 5 s; lava entered again burns again.
+        player.transform.position = new Vector3(0, 1.5f, 0);
+        Engine.Run(5f);
+        float hearts = Hearts();
+        player.transform.position = new Vector3(3, 1.5f, 0);
+        Engine.Run(1f);
+        Assert.True(Hearts() < hearts);
     }
 
     [Fact]
@@ -82,6 +90,25 @@ public class HealthTests : GameTest
 
         Assert.Equal(1, Hearts());
         Assert.False(body.isDead);
+    }
+
+    [Fact]
+    public void StarvingGoesOnAfterWaterPutsOutABurn()
+    {
+        Floor();
+        Place(new Vector2(3, 1), 56);
+        Place(new Vector2(-3, 1), 55);
+        body.UseHunger(10);
+        player.transform.position = new Vector3(3, 1.5f, 0);
+        Engine.Run(0.1f);
+        player.transform.position = new Vector3(-3, 1.5f, 0);
+        Engine.Run(0.1f);
+        player.transform.position = new Vector3(0, 1.5f, 0);
+        Assert.Equal(9, Hearts());
+
+        Engine.Run(10f);
+
+        Assert.Equal(7, Hearts());
     }
 
     [Fact]
