@@ -38,8 +38,8 @@ namespace UnityEngine.EventSystems
                 else if (position != m_Pointer.position)
                 {
                     m_Pointer.position = position;
-                    m_Dragging |= (position - m_PressPosition).sqrMagnitude >= dragThreshold * dragThreshold;
-                    if (m_Dragging && m_Drag != null) ((IDragHandler)m_Drag).OnDrag(m_Pointer);
+                    m_Dragging |= m_Drag != null && (position - m_PressPosition).sqrMagnitude >= dragThreshold * dragThreshold;
+                    if (m_Dragging) ((IDragHandler)m_Drag).OnDrag(m_Pointer);
                 }
             }
             else if (m_Pointer != null)
@@ -49,8 +49,8 @@ namespace UnityEngine.EventSystems
                 if (m_Press != null) m_Press.GetComponent<IPointerUpHandler>()?.OnPointerUp(pointer);
                 Button button = Handler<Button>(m_Over);
                 if (m_Button != null && button == m_Button && button.interactable) button.onClick.Invoke();
-                if (m_Dragging) Handler<IDropHandler>(m_Over)?.OnDrop(pointer);
-                if (m_Dragging && m_Drag != null && pointer.pointerDrag != null) ((IEndDragHandler)m_Drag).OnEndDrag(pointer);
+                if (m_Dragging && pointer.pointerDrag != null) Handler<IDropHandler>(m_Over)?.OnDrop(pointer);
+                if (m_Dragging && pointer.pointerDrag != null) m_Drag.GetComponent<IEndDragHandler>()?.OnEndDrag(pointer);
             }
         }
 

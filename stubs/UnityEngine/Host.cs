@@ -26,7 +26,7 @@ namespace UnityEngine
         // ---- host API ----
 
         /// <summary>One frame: Start for new scripts, FixedUpdate + physics/trigger callbacks, Update, animators,
-        /// due Invokes and coroutines, LateUpdate, OnGUI, then end-of-frame destroys.</summary>
+        /// due Invokes and coroutines, LateUpdate, OnGUI, the end-of-frame destroys, then the grids' layout.</summary>
         public static void Frame(float deltaTime = 0.02f)
         {
             Time.Advance(deltaTime);
@@ -42,6 +42,7 @@ namespace UnityEngine
             GUI.labels.Clear();
             Broadcast("OnGUI");
             ProcessDestroys();
+            foreach (UI.GridLayoutGroup grid in UI.GridLayoutGroup.s_Grids.ToArray()) grid.Layout();
             Input.EndFrame();
         }
 
@@ -71,6 +72,7 @@ namespace UnityEngine
             RenderSettings.Reset();
             Animator.Reset();
             EventSystems.BaseRaycaster.s_Raycasters.Clear();
+            UI.GridLayoutGroup.s_Grids.Clear();
         }
 
         // ---- registry and lifecycle ----

@@ -145,12 +145,16 @@ namespace UnityEngine.UI
         public RectTransform content;
     }
 
-    /// <summary>Lays its active children out in cells of cellSize, left to right from its top left corner, row after row
-    /// (before each raycast, as Unity lays a canvas out before drawing it).</summary>
+    /// <summary>Lays its active children out in cells of cellSize, left to right from its top left corner, row after row,
+    /// at the end of each frame while enabled, as Unity lays a canvas out before drawing it.</summary>
     public class GridLayoutGroup : UIBehaviour
     {
         public Vector2 cellSize = new Vector2(100, 100);
         public Vector2 spacing;
+        internal static readonly List<GridLayoutGroup> s_Grids = new List<GridLayoutGroup>();
+
+        void OnEnable() => s_Grids.Add(this);
+        void OnDisable() => s_Grids.Remove(this);
 
         internal void Layout()
         {
@@ -168,11 +172,10 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        /// <summary>The graphics under this raycaster, laid out, whose screen rect holds the point, topmost (last drawn) first;
+        /// <summary>The graphics under this raycaster whose screen rect holds the point, topmost (last drawn) first;
         /// graphics under a CanvasGroup with blocksRaycasts off are skipped.</summary>
         public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
-            foreach (GridLayoutGroup grid in GetComponentsInChildren<GridLayoutGroup>()) grid.Layout();
             var found = new List<Graphic>();
             foreach (Graphic g in GetComponentsInChildren<Graphic>())
             {
