@@ -32,6 +32,17 @@ public class SaveLoadTests : GameTest
     }
 
     [Fact]
+    public void ThePhoneSavesOnItsOwnEveryFiveMinutes()
+    {
+        Floor();
+        Engine.Run(299, 0.1f);
+        Assert.False(SaveGame.Exists("SaveData"));
+        Engine.Run(1.5f, 0.1f);
+        Assert.True(SaveGame.Exists("SaveData"));
+        Assert.Equal("Auto Saving...", Ui("Hud/Message").GetComponent<Text>().text);
+    }
+
+    [Fact]
     public void TheNextStartLoadsWhatQuittingSaved()
     {
         Floor();
