@@ -516,7 +516,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
     /// <summary>
     /// Takes one item from the first slot holding that ID; the last one resets the slot to the
-    /// empty marker.
+    /// empty marker. The pushers are told there is space, as a container tells them.
     /// </summary>
     public virtual void UseItem(int itemNumber)
     {
@@ -539,6 +539,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
                 }
             }
         }
+        HasSpace();
     }
 
     protected virtual void onDeactivate()

@@ -12,6 +12,7 @@ public class BaseMob : MonoBehaviour
 
     [SerializeField] private float health = 5f;
     [SerializeField] private float knockbackForce = 500f;
+    [SerializeField] private float knockbackTime = 0.5f;
     [SerializeField] private float speed = 2f;
     [SerializeField] private float damage = 1f;
     [SerializeField] private MobDropBase mobDrops;
@@ -19,6 +20,7 @@ public class BaseMob : MonoBehaviour
     private int id;
     private MobManager manager;
     private GameObject player;
+    private float knockbackEndTime;
 
     public void Init(GameObject player, int id, MobManager manager, bool isDay)
     {
@@ -27,8 +29,13 @@ public class BaseMob : MonoBehaviour
         this.manager = manager;
     }
 
+    // After a hit the push carries the mob away for knockbackTime before it walks again.
     private void FixedUpdate()
     {
+        if (Time.time < knockbackEndTime)
+        {
+            return;
+        }
         Rigidbody2D body = GetComponent<Rigidbody2D>();
         body.velocity = new Vector2(player.transform.position.x > transform.position.x ? speed : -speed, body.velocity.y);
     }
@@ -48,6 +55,7 @@ public class BaseMob : MonoBehaviour
         {
             Vector2 direction = (transform.position - sourcePos).normalized;
             GetComponent<Rigidbody2D>().AddForce(new Vector2(direction.x, .2f) * knockbackForce);
+            knockbackEndTime = Time.time + knockbackTime;
         }
         if (health <= 0)
         {

@@ -13,7 +13,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
     protected float wateredTimeLength = 600;
     private float waterTimeMultiplier = 2;
     protected float pausedTime;
-    protected float timeMultiplier=2;
+    protected float timeMultiplier=1;
     private float nextStageTime;
     private SpriteRenderer rend;
     private SpriteRenderer anchorRend;
@@ -417,8 +417,9 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
 
     public bool Interact(ItemBase item)
     {
-        // Item 50 counts as fertiliser; six uses advance one stage and reset the count.
-        if (item.itemID ==50)
+        // Item 50 counts as fertiliser; six uses advance one stage and reset the count. A grown
+        // crop takes none.
+        if (item.itemID ==50 && stage != 3)
         {
             boneMealUsed += 1;
             if (boneMealUsed == 6)

@@ -202,8 +202,10 @@ public class PlayerController : MonoBehaviour
             {
                 if (Input.touchCount > 0 || Input.GetMouseButtonDown(0))
                 {
-                    // The mob ray is cast from tappedPosition, which is only written by the touch
-                    // loop below, so the value comes from an earlier touch.
+                    if (Input.touchCount > 0)
+                    {
+                        tappedPosition = Input.touches[0].position;
+                    }
                     Ray ray = Camera.main.ScreenPointToRay(tappedPosition);
                     RaycastHit2D hit = Physics2D.Raycast(ray.origin, ray.direction, Mathf.Infinity, mobMask);
 

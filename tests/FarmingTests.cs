@@ -35,6 +35,10 @@ public class FarmingTests : GameTest
         }
         Assert.Equal(3, saved.stage);
         Assert.Equal("Wheat SeedsGrown", plant.name);
+        // A grown crop takes no more.
+        Hold(50);
+        Touch(Screen(cell), 0.06f);
+        Assert.Equal(1, Held(50));
 
         Touch(Screen(cell), 1f);
         Assert.True(plant == null);
@@ -64,24 +68,32 @@ public class FarmingTests : GameTest
     }
 
     [Fact]
-    public void ACropKeepsItsGrowthThroughASave()
+    public void AnUnwateredCropTakesTwoMinutesAStageAndKeepsItsGrowthThroughASave()
     {
         Floor();
         WeatherManager.instance.chanceOfRain = 0;
         Vector2 cell = new Vector2(2, 2);
         Place(new Vector2(2, 1), 1);
         Place(cell, 211);
-        Engine.Run(30, 0.1f);
+        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][(Vector3)cell];
+        for (int i = 0; i < 6; i++)
+        {
+            Hold(50);
+            Touch(Screen(cell), 0.06f);
+        }
+        Assert.Equal(1, saved.stage);
+        Engine.Run(61, 0.1f);
+        Assert.Equal(1, saved.stage);
 
-        // 30 s of the stage's 120 s grew before the save: 40 s more until sunset at 20:00, the
-        // night until 6:00 (50 s), then the last 50 s.
+        // 61 s of the stage's 120 s grew before the save: 8 s more until sunset at 20:00, the
+        // night until 6:00 (50 s), then the last 51 s.
         Restart();
         WeatherManager.instance.chanceOfRain = 0;
-        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][(Vector3)cell];
-        Engine.Run(139, 0.1f);
-        Assert.Equal(0, saved.stage);
-        Engine.Run(3, 0.1f);
+        saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][(Vector3)cell];
+        Engine.Run(108, 0.1f);
         Assert.Equal(1, saved.stage);
+        Engine.Run(3, 0.1f);
+        Assert.Equal(2, saved.stage);
     }
 
     [Fact]

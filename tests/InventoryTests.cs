@@ -21,8 +21,9 @@ public class InventoryTests : GameTest
     }
 
     [Fact]
-    public void TheInventoryOpensAndClosingItThrowsTheCraftOutputOut()
+    public void TheInventoryOpensAndClosingItThrowsTheCraftOutputOutToThePlayersFeet()
     {
+        Floor();
         Press("Hud/InventoryButton");
         Assert.True(Ui("Inventory").activeSelf);
         Assert.True(player.isInventoryOpen());
@@ -35,6 +36,10 @@ public class InventoryTests : GameTest
         Assert.False(player.isInventoryOpen());
         Assert.Equal(-1, output.items[0].itemID);
         Assert.Equal(1, Dropped(5));
+        // It falls through the player, who stays on the ground and picks it up.
+        Engine.Run(0.1f);
+        Assert.Equal(1.5f, player.transform.position.y, 2);
+        Assert.Equal(4, Held(5));
     }
 
     [Fact]

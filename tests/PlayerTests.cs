@@ -8,6 +8,14 @@ public class PlayerTests : GameTest
 {
     void Hold(string button, float seconds) => Touch(Ui(button).transform.position, seconds);
 
+    GameObject Mob(float x, bool isDay)
+    {
+        MobManager mobs = player.transform.parent.Find("Mobs").GetComponent<MobManager>();
+        GameObject mob = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Mobs/Mob"), new Vector3(x, 1.5f, 0), Quaternion.identity, mobs.transform);
+        mob.GetComponent<BaseMob>().Init(player.gameObject, 0, mobs, isDay);
+        return mob;
+    }
+
     [Fact]
     public void CrouchingKeepsTheWalkFromGoingOverAnEdge()
     {
@@ -131,9 +139,7 @@ public class PlayerTests : GameTest
         toolbar.AddItem(16, 0, 2);
         main.AddItem(16, 5);
         player.ChangeSelectedSlot(0);
-        MobManager mobs = player.transform.parent.Find("Mobs").GetComponent<MobManager>();
-        GameObject mob = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Mobs/Mob"), new Vector3(1.5f, 1.5f, 0), Quaternion.identity, mobs.transform);
-        mob.GetComponent<BaseMob>().Init(player.gameObject, 0, mobs, true);
+        GameObject mob = Mob(1.5f, true);
         Engine.Run(0.2f);
 
         Touch(Screen(mob.transform.position), 0.2f);
@@ -152,9 +158,7 @@ public class PlayerTests : GameTest
     {
         Floor();
         Hold(16);
-        MobManager mobs = player.transform.parent.Find("Mobs").GetComponent<MobManager>();
-        GameObject mob = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Mobs/Mob"), new Vector3(4.5f, 1.5f, 0), Quaternion.identity, mobs.transform);
-        mob.GetComponent<BaseMob>().Init(player.gameObject, 0, mobs, false);
+        GameObject mob = Mob(4.5f, false);
         HealthManager health = canvas.GetComponent<HealthManager>();
 
         Engine.Run(2f);
@@ -166,6 +170,25 @@ public class PlayerTests : GameTest
         // Its loot, silk or iron ore, lies where it fell.
         Hold("Hud/RightButton", 1f);
         Assert.Equal(1, Held(9) + Held(75));
+    }
+
+    [Fact]
+    public void ATapHitsOnlyAMobUnderTheFingerAndAHitPushesItAway()
+    {
+        Floor();
+        Hold(16);
+        float durability = toolbar.itemDatas[0].metaData;
+        // The last touch lifted where the mob now stands.
+        Touch(Screen(new Vector2(2.5f, 1.5f)), 0.02f);
+        GameObject mob = Mob(2.5f, true);
+
+        Touch(Screen(new Vector2(-4.5f, 4.5f)), 0.02f);
+        Assert.Equal(durability, toolbar.itemDatas[0].metaData);
+
+        Touch(Screen(mob.transform.position), 0.02f);
+        Assert.NotEqual(durability, toolbar.itemDatas[0].metaData);
+        Engine.Run(0.2f);
+        Assert.True(mob.transform.position.x > 4);
     }
 
     [Fact]

@@ -44,6 +44,20 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void TheRewardCarouselScrollsRightAndRecyclesItsItemsAtTheRightAnchor()
+    {
+        Press("Hud/AdButton");
+        Transform carousel = Ui("Ads/RewardSelection/Carousel").transform;
+        GameObject first = carousel.GetChild(0).gameObject;
+        float x = carousel.GetChild(1).position.x;
+
+        Engine.Run(41f, 0.1f);
+        Assert.True(first == null);
+        Assert.Equal(5, carousel.childCount);
+        Assert.Equal(x + 820, carousel.GetChild(0).position.x, 0);
+    }
+
+    [Fact]
     public void AWatchedAdPaysTheChosenReward()
     {
         RewardBasedVideoAd.Instance.RaiseAdLoaded();

@@ -145,6 +145,21 @@ public class TransportTests : GameTest
     }
 
     [Fact]
+    public void AnExportPipeStoppedByASplitPipeHoldingAnotherItemIsWokenWhenTheSplitPipeGivesItOn()
+    {
+        Floor();
+        Place(new Vector2(0, 3), SplitPipe).GetComponent<IItemInput>().AddItem(Item(Wheat), FacingDirect.UP);
+        Place(new Vector2(0, 4), ExportPipe);
+        Chest(new Vector2(0, 5), IronOre, 2);
+        Engine.Run(5);
+        GameObject left = Chest(new Vector2(-1, 3));
+        GameObject right = Chest(new Vector2(1, 3));
+        Engine.Run(10);
+
+        Assert.Equal(2, Count(left, IronOre) + Count(right, IronOre));
+    }
+
+    [Fact]
     public void AHopperPullsFromTheBlockAboveAndPushesTheWayItFaces()
     {
         Floor();

@@ -11,6 +11,7 @@ namespace UnityEngine
     {
         public bool isTrigger;
         public Vector2 offset;
+        public LayerMask excludeLayers;
         internal virtual Vector2 LocalSize => Vector2.one;
 
         public Bounds bounds
@@ -165,7 +166,8 @@ namespace UnityEngine
 
         // ---- simulation ----
 
-        static bool Collides(Collider2D a, Collider2D b) => a.m_GameObject != b.m_GameObject;
+        static bool Collides(Collider2D a, Collider2D b) => a.m_GameObject != b.m_GameObject
+            && (a.excludeLayers & 1 << b.m_GameObject.layer) == 0 && (b.excludeLayers & 1 << a.m_GameObject.layer) == 0;
 
         // Moves the body along one axis; stops it at the first solid collider. True if it was stopped.
         internal static bool MoveAxis(Rigidbody2D rb, float delta, int axis)
