@@ -83,7 +83,11 @@ public class AdsUI : MonoBehaviour
         itemsToDisplay.Clear();
         // Whole copies of the source list are queued until at least numberOfItemsOnCarousel
         // entries exist, so the queue can hold more than shown. For example, 5 slots and 3 items
-        // queue 6. An empty source list never advances x and never exits.
+        // queue 6. An empty source list leaves the carousel empty.
+        if (adsManager.itemsToDisplay.Count == 0)
+        {
+            return;
+        }
         int x = 0;
         while(x < numberOfItemsOnCarousel)
         {

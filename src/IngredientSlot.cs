@@ -16,6 +16,10 @@ public class IngredientSlot : MonoBehaviour {
         EventManager.StartListening("IngredientSelected", DeselectIngredient);
     }
 
+    void OnDestroy() {
+        EventManager.StopListening("IngredientSelected", DeselectIngredient);
+    }
+
     public void AssignIngredient(ItemBase item) {
         ingredientItem = item;
     }

@@ -357,6 +357,11 @@ public class InventoryScript : MonoBehaviour {
         // being lost.
         if(isFullCheckWithItem(itemNumber))
         {
+            // An auto-placed item for a full main bag goes to the toolbar if it has room.
+            if (inventoryType == InventoryType.MAIN && slotNum == -1 && toolbarInv.isFullCheckWithItem(itemNumber) == false)
+            {
+                return toolbarInv.AddItem(itemNumber, -1, metaData);
+            }
             WorldManager.instance.SpawnDropObject(itemToAdd, metaData, (1), playerControllerRef.transform.position, 26);
             return null;
         }

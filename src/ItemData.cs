@@ -47,7 +47,8 @@ public class ItemData : MonoBehaviour, IDragHandler, IEndDragHandler, IPointerDo
 
     public void OnEndDrag(PointerEventData eventData)
     {
-        if (playerContRef.isInventoryOpen())
+        // A stack still held on the drag canvas goes back even if the inventory closed meanwhile.
+        if (playerContRef.isInventoryOpen() || transform.parent == DragObject.transform)
         {
             // The slot was emptied on pointer down, so a different id here means a drop on another
             // slot already claimed it; the stack is then dropped at the player instead of
@@ -119,7 +120,7 @@ public class ItemData : MonoBehaviour, IDragHandler, IEndDragHandler, IPointerDo
         // A press and release with no drag puts the stack back the same way OnEndDrag does.
         if (hasDragged == false) 
         {
-            if(playerContRef.isInventoryOpen())
+            if(playerContRef.isInventoryOpen() || transform.parent == DragObject.transform)
             {
                 if(invScript.items[slot].itemID == item.itemID || invScript.items[slot].itemID == -1)
                 {

@@ -206,6 +206,10 @@ public class PlayerController : MonoBehaviour
                     {
                         tappedPosition = Input.touches[0].position;
                     }
+                    else
+                    {
+                        tappedPosition = Input.mousePosition;
+                    }
                     Ray ray = Camera.main.ScreenPointToRay(tappedPosition);
                     RaycastHit2D hit = Physics2D.Raycast(ray.origin, ray.direction, Mathf.Infinity, mobMask);
 

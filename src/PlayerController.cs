@@ -140,7 +140,7 @@ public class Player : MonoBehaviour
         }
         set
         {
-            currentPlayerHealth = value;
+            currentPlayerHunger = value;
         }
     }
 
@@ -359,7 +359,7 @@ public class Player : MonoBehaviour
                         moveDirection = 0;
                     }
                 }
-                else if (IsPlayerAtEdge(new Vector3(-0.4f, -halfheight)))
+                if (IsPlayerAtEdge(new Vector3(-0.4f, -halfheight)))
                 {
                     if (moveDirection < 0)
                     {
@@ -530,7 +530,7 @@ public class Player : MonoBehaviour
 
             // The kill depth is offset by the lighting controller's bottom value. Below it the
             // player takes 1 damage every 0.5 s until death, and isTakingTickDamage is only
-            // cleared on respawn.
+            // cleared on respawn or when a burn's end cancels the ticks.
             if (gameObject.transform.position.y <= yKillDepth + LightController.instance.bottomMaxPub && !isTakingTickDamage)
             {
                 if (!isDead)
@@ -558,8 +558,10 @@ public class Player : MonoBehaviour
     {
         CancelInvoke("TickDamage");
         isTakingBurnDamage = false;
-        // That cancel ends starving too, so it starts again if hunger still calls for it.
+        // That cancel ends starving and void damage too, so they start again if hunger or depth
+        // still call for them.
         isTakingHungerDamage = false;
+        isTakingTickDamage = false;
         CheckHunger();
     }
 

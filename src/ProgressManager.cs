@@ -362,8 +362,12 @@ public class ProgressManager : MonoBehaviour
                 // Time played is stored in milliseconds. For example, 125.5 s becomes 125500.
                 System.Int64 time = System.Convert.ToInt64(GameManager.instance.GetTimePlayed() * 1000f);
                 GameManager.AddScoreToLeaderboard(chapters[chapterNum].leaderBoardName, time);
-                // Dictionary.Add throws if this chapter title already has a saved time.
-                savedTimes.Add(chapters[chapterNum].chapterTitle, time);
+                // A chapter completed again, after an update gave it a new objective, keeps its
+                // first saved time.
+                if (!savedTimes.ContainsKey(chapters[chapterNum].chapterTitle))
+                {
+                    savedTimes.Add(chapters[chapterNum].chapterTitle, time);
+                }
             }
 
             AdsManager.instance.RefreshAdItems();

@@ -50,8 +50,9 @@ public class RandomObjectSelector : MonoBehaviour
         foreach (var x in ObjectList)
         {
             // Example: amount 4 with modifier 0.5 gives 2, so the chance is 1/2. A modifier of 1
-            // gives a zero amount and an infinite weight.
-            AddObject(x.obj, x.amount * (1.0f - modifier)); //the higher the source, the lower the number for the random selection
+            // gives a zero amount and an infinite weight. Zero amounts are skipped, as for items.
+            if (x.amount != 0)
+                AddObject(x.obj, x.amount * (1.0f - modifier)); //the higher the source, the lower the number for the random selection
         }                                                   //the battle amulet ring modifier being applied here
         temp = new GameObject();
         temp.name = "NULL";
@@ -90,6 +91,8 @@ public class RandomObjectSelector : MonoBehaviour
         return null;
     }
 
+    ItemBase NullItem;
+
     //this is the public one to call
     public ItemBase GetRandomItemFromDropChances(List<ItemAndAmount> itemList, float modifier)
     {
@@ -102,7 +105,9 @@ public class RandomObjectSelector : MonoBehaviour
                 AddItem(x.item, x.amount * (1.0f - modifier)); //the higher the source, the lower the number for the random selection
         }                                                  //battle amulet being applied here
         //-1 is the item id of a `null` item
-        ItemBase NullItem = ScriptableObject.CreateInstance<ItemBase>();
+        // The filler item from the previous call is destroyed before a new one is made.
+        Destroy(NullItem);
+        NullItem = ScriptableObject.CreateInstance<ItemBase>();
         NullItem.itemID = -1;
         // The leftover weight goes to an id -1 item, so a roll that hits it means nothing dropped.
         AddItem(NullItem, 1 / (1 - (randomItemList.Values.Sum())));

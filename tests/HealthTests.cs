@@ -81,6 +81,24 @@ public class HealthTests : GameTest
     }
 
     [Fact]
+    public void TheVoidGoesOnHurtingAfterWaterPutsOutABurn()
+    {
+        for (int x = -3; x <= 3; x++) Place(new Vector2(x, -120), 0);
+        Place(new Vector2(3, -119), 56);
+        Place(new Vector2(-3, -119), 55);
+        player.transform.position = new Vector3(3, -118.5f, 0);
+        Engine.Run(0.1f);
+        player.transform.position = new Vector3(-3, -118.5f, 0);
+        Engine.Run(0.1f);
+        player.transform.position = new Vector3(0, -118.5f, 0);
+        float hearts = Hearts();
+
+        Engine.Run(1.2f);
+
+        Assert.True(Hearts() < hearts);
+    }
+
+    [Fact]
     public void StarvingHurtsDownToHalfAHeart()
     {
         Floor();

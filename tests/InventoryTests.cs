@@ -68,6 +68,34 @@ public class InventoryTests : GameTest
     }
 
     [Fact]
+    public void AStackHeldWhileTheBagClosesGoesBackToItsSlot()
+    {
+        main.AddMultipleItems(5, 3, 4);
+        Press("Hud/InventoryButton");
+        ItemData icon = Icon(main, 3);
+        var e = Pointer(icon.gameObject, icon.transform.position);
+
+        icon.OnPointerDown(e);
+        Press("Inventory/CloseButton");
+        icon.OnPointerUp(e);
+
+        Assert.Equal(5, main.items[3].itemID);
+        Assert.Same(icon, main.itemDatas[3]);
+        Assert.Same(main.slots[3].transform, icon.transform.parent);
+    }
+
+    [Fact]
+    public void WhatAFullBagCannotTakeGoesToTheToolbar()
+    {
+        for (int i = 0; i < main.items.Count; i++) main.AddMultipleItems(1, i, 64);
+
+        main.AddMultipleItems(5, -1, 2);
+
+        Assert.Equal(5, toolbar.items[0].itemID);
+        Assert.Equal(2, toolbar.itemDatas[0].Amount);
+    }
+
+    [Fact]
     public void ABinDeletesWhatIsDroppedIntoIt()
     {
         main.AddMultipleItems(5, 3, 4);

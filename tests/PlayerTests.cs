@@ -192,6 +192,23 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
+    public void AMouseClickOnAMobHitsIt()
+    {
+        Floor();
+        Hold(16);
+        float durability = toolbar.itemDatas[0].metaData;
+        GameObject mob = Mob(2.5f, true);
+        Engine.Run(0.1f);
+
+        Input.SetMousePosition(Screen(mob.transform.position));
+        Input.SetMouseButton(0, true);
+        Engine.Frame();
+        Input.SetMouseButton(0, false);
+
+        Assert.NotEqual(durability, toolbar.itemDatas[0].metaData);
+    }
+
+    [Fact]
     public void WalkingOverADropPicksItUp()
     {
         Floor();

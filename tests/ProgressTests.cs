@@ -47,6 +47,23 @@ public class ProgressTests : GameTest
     }
 
     [Fact]
+    public void AMilestoneDoneAgainAfterAnUpdateGaveItAnObjectiveUnlocksAndKeepsItsTime()
+    {
+        Craft(5, 17, 11, 13, 40, 43);
+        Progress.ItemOutput(Item(12));
+        long time = Progress.savedTimes["Industry"];
+        // A save from before an update that gave the chapter its cable objective.
+        Progress.objectiveTracker.Remove("Craft Cable");
+        Restart();
+        Social.reportedAchievements.Clear();
+
+        Craft(43);
+
+        Assert.Contains("Industry", Social.reportedAchievements);
+        Assert.Equal(time, Progress.savedTimes["Industry"]);
+    }
+
+    [Fact]
     public void TheGuideHandsOutACompletedChaptersRewardOnceAndSharesIt()
     {
         Craft(5, 17, 11);

@@ -58,6 +58,16 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void WithNoRewardOnOfferTheCarouselStaysEmpty()
+    {
+        AdsManager.instance.itemsToDisplay.Clear();
+        Ui("Ads").GetComponent<AdsUI>().RefreshCarouselItems();
+        Press("Hud/AdButton");
+        Assert.Equal(0, Ui("Ads/RewardSelection/Carousel").transform.childCount);
+        Assert.Equal(0, Ui("Ads/RewardSelection/Grid").transform.childCount);
+    }
+
+    [Fact]
     public void AWatchedAdPaysTheChosenReward()
     {
         RewardBasedVideoAd.Instance.RaiseAdLoaded();

@@ -112,4 +112,19 @@ public class WorldTests : GameTest
         mobs.SpawnMobs();
         Assert.Equal(1, mobs.transform.childCount);
     }
+
+    [Fact]
+    public void AMobListEntryOfAmountZeroIsNeverSpawned()
+    {
+        Floor();
+        WeatherManager.instance.SetTime(0);
+        Engine.Run(5);
+        MobManager mobs = player.transform.parent.Find("Mobs").GetComponent<MobManager>();
+        mobs.mobsAndAmounts.Add(new ObjectAndAmount { obj = new GameObject("NoMob"), amount = 0 });
+        Place(new Vector2(20, 0), 0);
+
+        mobs.SpawnMobs();
+
+        Assert.Equal("Mob(Clone)", mobs.transform.GetChild(0).name);
+    }
 }

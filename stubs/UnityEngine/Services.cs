@@ -97,7 +97,7 @@ namespace UnityEngine
 
     public enum KeyCode { K = 107 }
 
-    /// <summary>Input as the host sets it: SetTouches, SetMouseButton, SetKey.
+    /// <summary>Input as the host sets it: SetTouches, SetMouseButton, SetMousePosition, SetKey.
     /// A button or key set down counts as "Down" during the next frame only.</summary>
     public static class Input
     {
@@ -108,10 +108,12 @@ namespace UnityEngine
         public static int touchCount => s_Touches.Length;
         public static Touch[] touches => (Touch[])s_Touches.Clone();
         public static bool GetMouseButtonDown(int button) => s_Mouse[button] && !s_MousePrev[button];
+        public static Vector3 mousePosition { get; private set; }
         public static bool GetKeyDown(KeyCode key) => s_Keys.Contains(key) && !s_KeysPrev.Contains(key);
 
         public static void SetTouches(params Touch[] touches) => s_Touches = touches;
         public static void SetMouseButton(int button, bool down) => s_Mouse[button] = down;
+        public static void SetMousePosition(Vector3 position) => mousePosition = position;
         public static void SetKey(KeyCode key, bool down) { if (down) s_Keys.Add(key); else s_Keys.Remove(key); }
 
         internal static void EndFrame()
@@ -125,6 +127,7 @@ namespace UnityEngine
             s_Touches = new Touch[0];
             Array.Clear(s_Mouse, 0, 3);
             Array.Clear(s_MousePrev, 0, 3);
+            mousePosition = Vector3.zero;
             s_Keys.Clear();
             s_KeysPrev.Clear();
         }
