@@ -156,7 +156,6 @@ public class AdsManager : MonoBehaviour
 
                     amountsToAdd.Add(adItemBrackets[i].numOfItemsToShow / 2f);
                     itemsToAddForBreaks.Add(adItemBrackets[i].mainRewardItems);
-                    break;
                 }
 
             }

@@ -52,7 +52,7 @@ public class CameraFollow : MonoBehaviour
     }
     void ResetSmoothSpeed()
     {
-        smoothSpeed = .5f;
+        smoothSpeed = .15f;
     }
 
     void SetPlayerDead()

@@ -25,7 +25,7 @@ public class HungerManager : MonoBehaviour
             {
                 hungerIcons[i].sprite = halfHunger;
             }
-            else if (hungerValue > i + 0.75f)
+            else if (hungerValue >= i + 0.75f)
             {
                 hungerIcons[i].sprite = fullHunger;
             }

@@ -141,7 +141,7 @@ public class RecipeManager : MonoBehaviour {
         int length = 0;
         
         DirectoryInfo info = new DirectoryInfo(Application.dataPath + "/Resources/Recipes/");
-        if (info != null)
+        if (info.Exists)
         {
             FileInfo[] fileInfo = info.GetFiles();
 
