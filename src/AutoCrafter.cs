@@ -74,12 +74,20 @@ public class AutoCrafter : PoweredMachine
             {
                 localMachineRecipies.Add(a);
             }
+            // A finished run still waiting for output room keeps the recipe it owes.
+            if (!processComplete)
+            {
+                recipe = a;
+            }
         }
         else
         {
             itemID = -1;
             GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - 25][transform.position] = itemID;
-            recipe = null;
+            if (!processComplete)
+            {
+                recipe = null;
+            }
         }
         // Re-evaluated before the base update so processing reflects the new or cleared recipe.
         CheckIfShouldProcess();

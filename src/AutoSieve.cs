@@ -70,7 +70,7 @@ public class AutoSieve : PoweredMachine
         // false keeps the pending item.
         for (int i = 0; i < itemToBeOutputAmount; i++)
         {
-            if (isOutputFull(itemToBeOutput.itemID))
+            if (isOutputFull(itemToBeOutput.itemID, i + 1))
                 return false;
         }
 

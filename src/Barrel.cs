@@ -200,10 +200,11 @@ public class Barrel : MonoBehaviour, IInteractable
                     checkIfRaining();
                     return false;
                 }
-                if (item.itemID == 105 || item.itemID == 107)
+                if ((item.itemID == 105 || item.itemID == 107) && compostAmount == 0)
                 {
-                    // A bucket fills the barrel straight to capacity in one step.
+                    // A bucket fills an empty barrel straight to capacity in one step.
                     waterAmount = waterFillSpeed;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].waterAmount = waterAmount;
                     var anim = (int) (100 * waterFillSpeed);
                     animator.Play("BarrelWaterFilling",0,waterAmount/anim*100*waterTickUpRate);
                     playerController.InventoryRef.UseItemInMainInventories(item.itemID);
@@ -306,6 +307,8 @@ public class Barrel : MonoBehaviour, IInteractable
         }
         LightController.instance.RemoveBlock(transform.position, layer: 30);
         GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25].Remove(transform.position);
+        EventManager.StopListening("RainChanged", RainChanged);
+        EventManager.StopListening("SaveObjects", GameSaved);
         Destroy(this);
     }
 

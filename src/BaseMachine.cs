@@ -55,7 +55,15 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
         spriteRenderer = GetComponent<SpriteRenderer>();
 
-        localMachineRecipies.AddRange(machineBase.recipes);
+        // Skips recipes already in the list, as InitFromFile does, so both build the same list
+        // and a saved recipeNum selects the same recipe after loading.
+        foreach (var recip in machineBase.recipes)
+        {
+            if (!localMachineRecipies.Contains(recip))
+            {
+                localMachineRecipies.Add(recip);
+            }
+        }
 
         // Creates this machine's save entry. Layer minus 25 selects the per-layer dictionary, so
         // machines are expected on layer 25 or above; adding a second machine at the same position
@@ -131,12 +139,15 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
             {
                 // Game time restarts on load, so paused timestamps are shifted into the new clock.
                 // For example, pausedTime 40, saveTime 100 and Time.time 5 give pausedTime -55,
-                // keeping the same 60 s gap before "now" as before the save.
-                processStartTime = Time.time;
+                // keeping the same 60 s gap before "now" as before the save; the start moves by as
+                // much, so the time already run is kept.
+                processStartTime = processStartTime - GameManager.instance.savedList.saveTime + Time.time;
                 pausedTime = pausedTime - GameManager.instance.savedList.saveTime + Time.time;
 
                 GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
                     .pausedTime = pausedTime;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
+                    .processStartTime = processStartTime;
             }
             else
             {
@@ -549,8 +560,8 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                     itemsNeeded += recipeItem.amount;
                 }
 
-                // Only totals are compared, so held counts of different recipe items can make up
-                // for each other.
+                // Only totals are compared; getItemsForRecipe counts each item up to its recipe
+                // amount, so a surplus of one item cannot make up for another.
                 var items = getItemsForRecipe(localMachineRecipies[x]);
                 foreach (var i in items)
                 {
@@ -575,8 +586,8 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
     /// <summary>
     /// Tallies how much of each recipe item the non-fuel slots hold, merging stacks split across
-    /// slots. The returned dictionary is a shared field that the next call clears, so callers must
-    /// not keep it.
+    /// slots up to the item's recipe amount. The returned dictionary is a shared field that the
+    /// next call clears, so callers must not keep it.
     /// </summary>
     public Dictionary<ItemBase, int> getItemsForRecipe(MachineRecipeBase recipe)
     {
@@ -644,6 +655,12 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                             else
                             {                                
                                 var amount = itemAmountsInInventory[t];
+                                // Capped at the recipe amount, as RecipeManager does: need 3, 1
+                                // counted, a stack of 4 adds 2.
+                                if (amount + output[allItemsInInventory[t]] > recipe.recipeItems[i].amount)
+                                {
+                                    amount = recipe.recipeItems[i].amount - output[allItemsInInventory[t]];
+                                }
                                 output[allItemsInInventory[t]] += amount;
                                 itemsToReturn[allItemsInInventory[t]] += amount;
                                 

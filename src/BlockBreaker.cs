@@ -200,10 +200,10 @@ public class BlockBreaker : PoweredMachine
                 }
                 else
                 {
-                    if(HasBlockToBreak())
+                    if(!HasBlockToBreak())
                     {
-                        // Rotating onto a breakable block cancels the run in progress; its energy
-                        // is not refunded.
+                        // Rotating onto an empty target cancels the run in progress; its energy
+                        // is not refunded. A block placed there later starts a new run.
                         CancelInvoke("ProcessMachine");
                         processing = false;
                         processPaused = false;
@@ -420,6 +420,7 @@ public class BlockBreaker : PoweredMachine
     protected override void onDeactivate()
     {
         base.onDeactivate();
+        EventManager.StopListening(lastListenString, BlockAddedAtBreakLocation);
         GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25].Remove(transform.position);
     }
 }

@@ -396,6 +396,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                     {
                         items[i].amount--;
                     }
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
                     break;
                 }
             }

@@ -368,6 +368,9 @@ public class Crucible : MonoBehaviour, IInteractable
         // Emptying clears the prediction so new items can be added.
         predictedLiquidAmount = 0;
         GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].predictedLiquidAmount = predictedLiquidAmount;
+        // The next item added picks the recipe item again.
+        usedItem = null;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemID = -1;
         animator.Play("CrucibleEmpty", 0);
     }
 
@@ -386,6 +389,10 @@ public class Crucible : MonoBehaviour, IInteractable
             }
         }
         GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25].Remove(this.transform.position);
+        EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Added", SourceAdded);
+        EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Removed", SourceRemoved);
+        EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Burning", SourceBurning);
+        EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "StoppedBurning", SourceStoppedBurning);
         Destroy(originalBlock);
     }
     

@@ -215,15 +215,15 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
     protected virtual bool OutputItems(){    
         //Check if there is room        
         for(int i = 0; i < recipe.finalItem.amount; i++){
-            // This is checked per unit against the current slots, which do not change during the
-            // check, so it does not prove that several units all fit.
-            if(isOutputFull(recipe.finalItem.item.itemID)){
+            // Unit i + 1 is checked against the room the slots have for this item, so the
+            // check passes only if every unit up to it fits.
+            if(isOutputFull(recipe.finalItem.item.itemID, i + 1)){
                 return false;
             }        
         }        
         for(int i = 0; i < recipe.altItems.Count; i++){
             for(int k = 0; k < recipe.altItems[i].amount; k++){
-                if(isOutputFull(recipe.altItems[i].item.itemID)){
+                if(isOutputFull(recipe.altItems[i].item.itemID, k + 1)){
                     return false;
                 }        
             }
@@ -251,9 +251,10 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
     }
 
     /// <summary>
-    /// True only if no slot is empty and no slot of this item has stack room.
+    /// True only if no slot is empty and the slots of this item have stack room for fewer than
+    /// amount more.
     /// </summary>
-    public bool isOutputFull(int ItemID){
+    public bool isOutputFull(int ItemID, int amount = 1){
         for(int i = 0; i < outputItems.Count; i++){ 
             if(outputItems[i].item.itemID == -1){
                 return false;
@@ -263,7 +264,8 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
                 return false;
             } 
             if(outputItems[i].item.itemID == ItemID && (outputItems[i].item.stackLimit - outputItems[i].amount) > 0){                   
-                return false;
+                amount -= outputItems[i].item.stackLimit - outputItems[i].amount;
+                if(amount <= 0) return false;
             }
         }
         return true;
@@ -398,13 +400,12 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
             if(outputItems[i].item == item){
                 if(outputItems[i].amount > 1){            
                     if(uiOpen) inventoryScript.UseItem(outputItems[i].item.itemID);                       
-                    // Here AttemptOutput runs before the decrement, so a waiting recipe does not
-                    // yet see the freed unit.
-                    AttemptOutput();    
                     outputItems[i].amount--;
                     GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
                     GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].quantity = outputItems[i].amount;
                     GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].metaData = outputItems[i].metaData;
+                    // After the decrement, so a waiting recipe sees the freed unit.
+                    AttemptOutput();    
                     return true;
                 } else {
                     if(uiOpen) inventoryScript.UseItem(outputItems[i].item.itemID);

@@ -153,7 +153,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
             {
                 float altprocessStartTime = processStartTime + 1000;
                 temp += 1000;
-                powerBar.value = (temp - processStartTime) * tempNum;
+                powerBar.value = powerAtStartOfprocess - ((temp - altprocessStartTime) * tempNum);
                 powerText.text = (powerAtStartOfprocess - ((temp - altprocessStartTime) * tempNum)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
             }
             else

@@ -144,7 +144,7 @@ public class Sieve : MonoBehaviour, IInteractable
         ItemBase altItem = RandomObjectSelector.instance.AlwaysGetRandomItemFromDropChances(recipes[recipeNumberInUse].altItems);
         if (altItem == null)
         {
-            if (recipes[recipeNumberInUse].finalItem.item.itemID == 18 || recipes[recipeNumberInUse].finalItem.item.itemID == 226)
+            if (recipes[recipeNumberInUse].finalItem.item != null && (recipes[recipeNumberInUse].finalItem.item.itemID == 18 || recipes[recipeNumberInUse].finalItem.item.itemID == 226))
             {
                 // Random.Range with ints excludes the upper bound, so this spawns 1 to amount
                 // minus 1, and 1 to 3 below.

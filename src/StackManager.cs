@@ -138,6 +138,8 @@ public class StackManager : MonoBehaviour
                         //internally done through the outputslot.
                         return;
                     }
+                    // The output already holds splitAmount: nothing more to split.
+                    return;
                 }
                 else
                 {
@@ -207,9 +209,9 @@ public class StackManager : MonoBehaviour
             {
                 if (inventoryScript.items[1].itemID == inventoryScript.items[2].itemID)
                 {
-                    if (inventoryScript.itemDatas[2].Amount + outputData.Amount > inventoryScript.items[2].stackLimit)
+                    if (inventoryScript.itemDatas[2].Amount + outputData.Amount + remainder > inventoryScript.items[2].stackLimit)
                     {
-                        int removeAmount = (inventoryScript.itemDatas[2].Amount + outputData.Amount) - inventoryScript.items[2].stackLimit;
+                        int removeAmount = (inventoryScript.itemDatas[2].Amount + outputData.Amount + remainder) - inventoryScript.items[2].stackLimit;
                         emptyOutput(removeAmount);
                     }
                     

@@ -97,7 +97,7 @@ public class WaterMachine : InputAndOutputMachine
 			{
 				float num3 = this.processStartTime + 1000f;
 				num += 1000f;
-				this.liquidBar.value = (num - this.processStartTime) * num2;
+				this.liquidBar.value = this.waterAtStartOfprocess - (num - num3) * num2;
 				this.liquidText.text = (this.waterAtStartOfprocess - (num - num3) * num2).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
 				return;
 			}

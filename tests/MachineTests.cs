@@ -66,6 +66,22 @@ public class MachineTests : MachineTest
     }
 
     [Fact]
+    public void AFurnaceOutOfFuelResumesItsSmeltWhereItStoppedAfterALoad()
+    {
+        Vector2 furnace = new Vector2(0, 1);
+        Place(furnace, 13);
+        InventoryScript window = Open(furnace);
+        Put(window, 0, 75, 1);
+        Put(window, 1, 10, 1); // a stick burns for 2.5 s of the 10 s smelt
+        Engine.Run(3);
+
+        Restart();
+        Put(Open(furnace), 1, 10, 4);
+        Engine.Run(7.7f);
+        Assert.Equal(1, Output(furnace, 12));
+    }
+
+    [Fact]
     public void TheAutoCrafterMakesTheRecipeOnItsBlueprint()
     {
         Vector2 crafter = new Vector2(0, 1);
@@ -80,6 +96,66 @@ public class MachineTests : MachineTest
         Engine.Run(5);
         Assert.Equal(8, Output(crafter, 5));
         Assert.Equal(-1, window.items[0].itemID);
+    }
+
+    [Fact]
+    public void ABlueprintChangedMidRunCraftsTheNewRecipe()
+    {
+        Vector2 crafter = new Vector2(0, 1);
+        Place(crafter, 32);
+        Place(new Vector2(1, 1), 45);
+        Engine.Run(2); // charged
+        InventoryScript window = Open(crafter);
+        Blueprint(window, 5);
+        Put(window, 1, 0, 1);
+        Put(window, 0, 4, 1);
+        Engine.Run(1);
+        main.AddMultipleItems(3, 12, 1);
+        Engine.Frame();
+        Drag(Icon(main, 12), window.transform.GetChild(3).gameObject);
+
+        Engine.Run(4.5f);
+        Assert.Equal(1, Output(crafter, 3));
+        Assert.Equal(0, Output(crafter, 5));
+    }
+
+    [Fact]
+    public void TheAutoCrafterWaitsForEveryIngredientOfItsBlueprint()
+    {
+        Vector2 crafter = new Vector2(0, 1);
+        Place(crafter, 32);
+        Place(new Vector2(1, 1), 45);
+        Engine.Run(2); // charged
+        InventoryScript window = Open(crafter);
+        Blueprint(window, 11); // 3 stone and 2 sticks
+        Put(window, 0, 0, 1);
+        Put(window, 1, 0, 4);
+        Engine.Run(5.5f);
+        Assert.Equal(0, Output(crafter, 11));
+
+        Put(window, 2, 10, 2);
+        Engine.Run(5.5f);
+        Assert.Equal(1, Output(crafter, 11));
+    }
+
+    [Fact]
+    public void AMachineWaitsUntilItsOutputHasRoomForAllARunMade()
+    {
+        Vector2 crafter = new Vector2(0, 1);
+        Place(crafter, 32);
+        Place(new Vector2(1, 1), 45);
+        Engine.Run(2); // charged
+        InventoryScript window = Open(crafter);
+        Blueprint(window, 5);
+        Put(window, 4, 5, 61);
+        Put(window, 0, 4, 1);
+        Engine.Run(5.5f);
+        Assert.Equal(61, Output(crafter, 5));
+
+        // Clearing the blueprint keeps what the run owes; it comes out once there is room.
+        window.transform.GetChild(3).GetComponent<BlueprintSlot>().OnPointerUp(Pointer(null, Vector2.zero));
+        Drag(Icon(window, 4), main.slots[12]);
+        Assert.Equal(4, Output(crafter, 5));
     }
 
     [Fact]
@@ -112,6 +188,40 @@ public class MachineTests : MachineTest
         Engine.Run(3.5f);
         Assert.Null(Block(target));
         Assert.Equal(1, Output(breaker, 1));
+    }
+
+    [Fact]
+    public void ABreakerTurnedMidRunBreaksTheBlockItNowFaces()
+    {
+        player.transform.position = new Vector3(6, 1);
+        Vector2 breaker = new Vector2(3, 1), up = new Vector2(3, 2);
+        Place(up, 1);
+        Place(breaker, 36);
+        Place(new Vector2(3, 0), 45);
+        Engine.Run(2); // charged
+        Place(new Vector2(4, 1), 0);
+        Engine.Run(1);
+        Use(breaker, 134); // the wrench turns it from right to up
+
+        Engine.Run(2.5f);
+        Assert.Null(Block(up));
+        Assert.NotNull(Block(new Vector2(4, 1)));
+    }
+
+    [Fact]
+    public void ABlockPlacedWhereARemovedBreakerFacedStays()
+    {
+        player.transform.position = new Vector3(6, 1);
+        Vector2 breaker = new Vector2(3, 1), target = new Vector2(4, 1);
+        Place(breaker, 36);
+        Place(new Vector2(3, 2), 45);
+        Engine.Run(2); // charged
+        Break(breaker);
+        Engine.Frame();
+
+        Place(target, 0);
+        Engine.Run(3.5f);
+        Assert.NotNull(Block(target));
     }
 
     [Fact]
@@ -169,6 +279,10 @@ public class MachineTests : MachineTest
         Assert.Equal(0, crucible.liquidAmount);
         Assert.Equal(0, Held(37));
         Assert.Equal(1, Held(106));
+
+        Use(cell, 3); // gravel melts at 20 a second, stone at 25
+        Engine.Run(4.5f);
+        Assert.Equal(100, crucible.liquidAmount);
     }
 
     [Fact]
@@ -179,6 +293,9 @@ public class MachineTests : MachineTest
         Place(cell, 21);
         for (int i = 0; i < 10; i++) Assert.True(Use(cell, 6));
         Assert.False(Use(cell, 6));
+        main.AddMultipleItems(107, 12, 1);
+        Use(cell, 107); // no water into compost
+        Assert.Equal(1, Held(107));
         Engine.Run(29);
         Use(cell, 6);
         PickUp(cell);
@@ -195,6 +312,19 @@ public class MachineTests : MachineTest
         Use(cell, 35);
         PickUp(cell);
         Assert.Equal(1, Held(39));
+    }
+
+    [Fact]
+    public void QuittingSavesAfterABarrelWasBrokenMidCompost()
+    {
+        Vector2 cell = new Vector2(0, 1);
+        Place(cell, 21);
+        for (int i = 0; i < 10; i++) Use(cell, 6);
+        Break(cell);
+        Engine.Frame();
+
+        Restart();
+        Assert.True(BayatGames.SaveGameFree.SaveGame.Exists("SaveData"));
     }
 
     [Fact]
@@ -215,7 +345,7 @@ public class MachineTests : MachineTest
     public void MachinesComeBackFromASaveInTheStateTheyWereIn()
     {
         Vector2 crafter = new Vector2(-6, 1), furnace = new Vector2(-4, 1), crucible = new Vector2(0, 2),
-            barrel = new Vector2(2, 1), sieve = new Vector2(4, 1), washer = new Vector2(6, 1), battery = new Vector2(9, 1), planks = new Vector2(-8, 1);
+            barrel = new Vector2(2, 1), pond = new Vector2(-2, 1), sieve = new Vector2(4, 1), washer = new Vector2(6, 1), battery = new Vector2(9, 1), planks = new Vector2(-8, 1);
         Place(crafter, 32); // first in the save: every block after it loads after it
         Place(planks, 32);
         Place(planks + new Vector2(-1, 0), 45);
@@ -231,6 +361,9 @@ public class MachineTests : MachineTest
         main.AddMultipleItems(107, 12, 1);
         Use(barrel, 107);
         Use(barrel, 35);
+        Place(pond, 21);
+        main.AddMultipleItems(107, 14, 1);
+        Use(pond, 107);
         Place(sieve, 23);
         for (int i = 0; i < 12; i++) Use(sieve, 3);
         Place(washer, 38);
@@ -243,6 +376,7 @@ public class MachineTests : MachineTest
 
         Restart();
         Assert.True(Block(furnace).GetComponent<FueledMachine>().isBurning());
+        Assert.True(Use(pond, 35)); // dust goes into the full barrel
         Use(barrel, 35);
         PickUp(barrel);
         Assert.Equal(1, Held(39));

@@ -68,6 +68,24 @@ public class UiTests : GameTest
     }
 
     [Fact]
+    public void TheSplitPanelSplitsOffItsAmountOnce()
+    {
+        OpenInventory();
+        main.AddMultipleItems(53, 0, 7);
+        InventoryScript split = Ui("Inventory/Split").GetComponent<InventoryScript>();
+        Drag(Icon(main, 0), split.slots[0]);
+        Engine.Run(0.2f);
+        Assert.Equal(1, split.itemDatas[2].Amount);
+
+        main.AddMultipleItems(53, 0, 5);
+        Engine.Frame();
+        Drag(Icon(main, 0), split.slots[0]);
+        Engine.Run(0.2f);
+        Assert.Equal(14, split.itemDatas[0].Amount);
+        Assert.Equal(1, split.itemDatas[2].Amount);
+    }
+
+    [Fact]
     public void CraftingARecipePutsItsProductInTheOutputSlot()
     {
         main.AddMultipleItems(4, -1, 1);
