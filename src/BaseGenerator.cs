@@ -106,15 +106,13 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
             if(electricalTest != null)
             {
                 // Each priority point subtracts 100000 from the score, so it outranks stored
-                // energy. A candidate goes to the front only if it beats the last one put there
-                // and is not full. Everything else is appended, so the order is only roughly
-                // least-charged first.
+                // energy. A candidate goes to the front only if its score beats the last one put
+                // there and is not full. Everything else is appended, so the order is only roughly
+                // highest priority, then least-charged, first.
                 if ((electricalTest.CurrentEnergy()+((electricalTest.GetPriority()*100000)*-1)) < priority && !electricalTest.IsFull())
                 {
                     electricals.AddFirst(electricalTest);
-                    // The next comparison uses plain energy without the priority term, so the bar
-                    // is set by the raw value.
-                    priority = electricalTest.CurrentEnergy();
+                    priority = electricalTest.CurrentEnergy()+((electricalTest.GetPriority()*100000)*-1);
                     continue;
                 }
 

@@ -286,7 +286,7 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
                     {
                         foreach (TileType tileType2 in tile.GetTileType())
                         {
-                            if (tileType == tileType2)
+                            if (tileType == tileType2 && !tiles.Contains(neighbours[i].gameObject))
                             {
                                 tiles.Add(neighbours[i].gameObject);
                             }

@@ -80,8 +80,7 @@ public class SolarPanel : BaseGenerator
         base.Init(generatorBase, contRef);
         EventManager.StartListening("SunSet", StopGenerating);
         EventManager.StartListening("SunRise", CheckIfShouldProcess);
-        // Ticking is not started here, unlike CheckIfShouldProcess, so power only accrues once
-        // something starts ticking.
+        // base.Init has started ticking, so the panel generates from its first tick.
         if (CanSeeSky() && WeatherManager.instance.GetIsDay())
         {
             generating = true;

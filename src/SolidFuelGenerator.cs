@@ -429,6 +429,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
                     {
                         inputItems[i].item = selectedItem;
                         inputItems[i].amount = 1;
+                        inputItems[i].metaData = -1;
                         stackPosition = i;
                         break;
                     }

@@ -62,4 +62,22 @@ public class PowerTests : MachineTest
         Assert.Equal(2, Output(furnace, 12));
         Assert.Equal(0, Energy(battery), 3);
     }
+
+    [Fact]
+    public void AGeneratorFeedsAMachineBeforeABatteryThatHoldsLess()
+    {
+        Vector2 crank = new Vector2(0, 1), furnace = new Vector2(0, 2), battery = new Vector2(0, 0);
+        Place(crank, 42);
+        Place(furnace, 31);
+        Use(crank);
+        Engine.Run(2);
+        Assert.Equal(10, Energy(furnace));
+
+        Place(battery, 44); // below the crank, seen after the furnace above it
+        Use(crank);
+        Use(crank);
+        Engine.Run(2);
+        Assert.Equal(30, Energy(furnace));
+        Assert.Equal(0, Energy(battery));
+    }
 }
