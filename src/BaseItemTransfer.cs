@@ -277,11 +277,10 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
                     {
                         foreach (TileType tileType in tile.GetTileType())
                         {
-                            if (type == tileType)
+                            // A neighbour sharing several tile types with this block is added
+                            // once, so the direction loops below append its letter once.
+                            if (type == tileType && !foundNeighbours.Contains(neighbourObjects[i].gameObject))
                             {
-                                // A neighbour sharing several tile types with this block is added
-                                // once per match; the direction loops below would then append the
-                                // same letter twice and the key falls through the switch.
                                 foundNeighbours.Add(neighbourObjects[i].gameObject);
                             }
                         }
@@ -560,6 +559,15 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         {
             itemInput.RemovePusher(this);
         }
+
+        // Stops the listeners Setup started, so a block placed next to this cell later does not
+        // call this one.
+        EventManager.StopListening(gameObject.layer.ToString() + (transform.position + new Vector3(0, 1)) + "Added", SetupInputs);
+        EventManager.StopListening(gameObject.layer.ToString() + (transform.position + new Vector3(0, -1)) + "Added", SetupInputs);
+        EventManager.StopListening(gameObject.layer.ToString() + (transform.position + new Vector3(-1, 0)) + "Added", SetupInputs);
+        EventManager.StopListening(gameObject.layer.ToString() + (transform.position + new Vector3(1, 0)) + "Added", SetupInputs);
+        EventManager.StopListening((gameObject.layer - 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupInputs);
+        EventManager.StopListening((gameObject.layer + 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupInputs);
     }
 
     void OnApplicationQuit()

@@ -486,6 +486,14 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
                 intemOutput.Value.RemoveOutput(intemOutput.Key);
             }
         }
+        // Stops the listeners SetupPulls started, so a block placed next to this cell later does
+        // not link to this pipe.
+        EventManager.StopListening((gameObject.layer + 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupBlockAtPullLocationBack);
+        EventManager.StopListening((gameObject.layer - 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupBlockAtPullLocationFront);
+        EventManager.StopListening((gameObject.layer).ToString() + (transform.position + new Vector3(0, 1)) + "Added", SetupBlockAtPullLocationUp);
+        EventManager.StopListening((gameObject.layer).ToString() + (transform.position + new Vector3(0, -1)) + "Added", SetupBlockAtPullLocationDown);
+        EventManager.StopListening((gameObject.layer).ToString() + (transform.position + new Vector3(-1, 0)) + "Added", SetupBlockAtPullLocationLeft);
+        EventManager.StopListening((gameObject.layer).ToString() + (transform.position + new Vector3(1, 0)) + "Added", SetupBlockAtPullLocationRight);
     }
 
     public bool TakeItem(ItemBase item)

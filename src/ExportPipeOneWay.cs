@@ -701,6 +701,15 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             if (item.Value != null)
                 item.Value.RemoveOutput(item.Key);
         }
+        // Stops the listeners SetupPulls and Setup started, so a block placed next to this cell
+        // later does not link to this pipe.
+        EventManager.StopListening((gameObject.layer + 1) + (transform.position + new Vector3(0, 0)).ToString() + "Added", SetupBlockAtPullLocationBack);
+        EventManager.StopListening((gameObject.layer - 1) + (transform.position + new Vector3(0, 0)).ToString() + "Added", SetupBlockAtPullLocationFront);
+        EventManager.StopListening(gameObject.layer + (transform.position + new Vector3(0, 1)).ToString() + "Added", SetupBlockAtPullLocationUp);
+        EventManager.StopListening(gameObject.layer + (transform.position + new Vector3(0, -1)).ToString() + "Added", SetupBlockAtPullLocationDown);
+        EventManager.StopListening(gameObject.layer + (transform.position + new Vector3(-1, 0)).ToString() + "Added", SetupBlockAtPullLocationLeft);
+        EventManager.StopListening(gameObject.layer + (transform.position + new Vector3(1, 0)).ToString() + "Added", SetupBlockAtPullLocationRight);
+        EventManager.StopListening(lastCheckLayer + ((Vector3)lastCheckPos).ToString() + "Added", SetupInputs);
     }
 
     /// <summary>

@@ -397,6 +397,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         {
             input.RemovePusher(this);
         }
+        EventManager.StopListening(gameObject.layer.ToString() + (transform.position + new Vector3(0f, 1f)).ToString() + "Added", SetupBlockAtPullLocation);
+        EventManager.StopListening(lastCheckLayer + ((Vector3)lastCheckPos).ToString() + "Added", SetupInputs);
     }
 
     /// <summary>
@@ -476,6 +478,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
     public override void ItemsUpdated(List<ItemBase> InventoryItems, List<ItemData> itemDatas)
     {
         base.ItemsUpdated(InventoryItems, itemDatas);
+        // What the player puts in wakes the pullers, as a pulled item does.
+        ItemAddedToSelf();
     }
 
     protected override void Setup()

@@ -950,6 +950,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
         {
             input.RemovePusher(this);
         }
+        EventManager.StopListening(lastCheckLayer + ((Vector3)lastCheckPos).ToString() + "Added", SetupInputs);
     }
 
 

@@ -180,6 +180,12 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                 LastUsedWas1 = !LastUsedWas1;
             }
         }
+        // A side that took nothing cancelled the tick even when the other side then took an item;
+        // while the last pass moved something, the tick goes on.
+        if (oneReset)
+        {
+            StartTicking();
+        }
         // The saved slots are only rewritten after a transfer, keeping the save in step with
         // storedItems index by index; the save list must hold at least as many slots.
         if (randomSent)
@@ -214,6 +220,8 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         {
             input2.RemovePusher(this);
         }
+        EventManager.StopListening(lastCheckLayer + ((Vector3)lastCheckPos).ToString() + "Added", SetupInputs);
+        EventManager.StopListening(lastCheckLayer2 + ((Vector3)lastCheckPos2).ToString() + "Added", SetupInputs2);
     }
     protected override void Setup()
     {

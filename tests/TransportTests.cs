@@ -160,6 +160,23 @@ public class TransportTests : GameTest
     }
 
     [Fact]
+    public void AnExportPipeBesideAHopperPullsWhatThePlayerPutsInIt()
+    {
+        Floor();
+        main.AddMultipleItems(Wheat, 10, 2);
+        Place(new Vector2(0, 3), Hopper); // faces down, to an empty cell
+        Place(new Vector2(1, 3), ExportPipe);
+        Place(new Vector2(2, 3), ItemPipe);
+        GameObject end = Chest(new Vector2(3, 3));
+        Engine.Run(3);
+
+        Touch(Screen(new Vector2(0, 3)), 0.06f);
+        Drag(Icon(main, 10), Block(new Vector2(0, 3)).GetComponent<IAltUI>().GetInventoryScript().slots[0]);
+        Engine.Run(10);
+        Assert.Equal(2, Count(end, Wheat));
+    }
+
+    [Fact]
     public void AHopperPullsFromTheBlockAboveAndPushesTheWayItFaces()
     {
         Floor();
@@ -170,5 +187,65 @@ public class TransportTests : GameTest
 
         Assert.Equal(0, Count(above, Wheat));
         Assert.Equal(3, Count(below, Wheat));
+    }
+
+    [Fact]
+    public void ASplitPipeGoesOnFeedingOneSideWhileTheOtherTakesNothing()
+    {
+        Floor();
+        GameObject left = Chest(new Vector2(-1, 3));
+        GameObject split = Place(new Vector2(0, 3), SplitPipe);
+        for (int i = 0; i < 3; i++) split.GetComponent<IItemInput>().AddItem(Item(Wheat), FacingDirect.UP);
+        // The right side holds iron ore in its one slot, so it takes no wheat.
+        Place(new Vector2(1, 3), ItemPipe).GetComponent<IItemInput>().AddItem(Item(IronOre), FacingDirect.NULL);
+        Engine.Run(8);
+
+        Assert.Equal(3, Count(left, Wheat));
+    }
+
+    // A pipe broken, then a chest placed beside the cell, then a pipe put back in the cell.
+    GameObject RebuiltBeside(int pipe, Vector2 chest)
+    {
+        Floor();
+        Place(new Vector2(0, 3), pipe);
+        Break(new Vector2(0, 3));
+        Engine.Frame();
+        GameObject source = Chest(chest, Wheat, 2);
+        Place(new Vector2(0, 3), pipe);
+        return source;
+    }
+
+    [Fact]
+    public void AnExportPipePutBackWhereOneWasBrokenPullsFromAChestPlacedBetween()
+    {
+        GameObject source = RebuiltBeside(ExportPipe, new Vector2(1, 3));
+        Place(new Vector2(-1, 3), ItemPipe);
+        GameObject end = Chest(new Vector2(-2, 3));
+        Engine.Run(10);
+
+        Assert.Equal(0, Count(source, Wheat));
+        Assert.Equal(2, Count(end, Wheat));
+    }
+
+    [Fact]
+    public void AOneWayExportPipePutBackWhereOneWasBrokenPullsFromAChestPlacedBetween()
+    {
+        GameObject source = RebuiltBeside(OneWayExportPipe, new Vector2(1, 3));
+        GameObject end = Chest(new Vector2(0, 2));
+        Engine.Run(8);
+
+        Assert.Equal(0, Count(source, Wheat));
+        Assert.Equal(2, Count(end, Wheat));
+    }
+
+    [Fact]
+    public void AHopperPutBackWhereOneWasBrokenPullsFromAChestPlacedAboveBetween()
+    {
+        GameObject below = Chest(new Vector2(0, 2));
+        GameObject source = RebuiltBeside(Hopper, new Vector2(0, 4));
+        Engine.Run(8);
+
+        Assert.Equal(0, Count(source, Wheat));
+        Assert.Equal(2, Count(below, Wheat));
     }
 }
