@@ -912,7 +912,7 @@ public class LiquidManagerDalletra : MonoBehaviour
             else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
             {
                 sideCheck = false;
-                lavaBlocksToReplace[layer].Add(testPos, lavaSourceBlocks[layer].Contains(testPos));
+                lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
                 // If the lava timer is stopped, the lava pass is run now so that the replacement
                 // is not left waiting for a lava tick that may never come.
                 if (!processingLava)
@@ -962,7 +962,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 }
                 else if(WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
                 {                 
-                    lavaBlocksToReplace[layer].Add(testPos, lavaSourceBlocks[layer].Contains(testPos));
+                    lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
                     if (!processingLava)
                     {
                         UpdateLava();
@@ -994,7 +994,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 }
                 else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
                 {
-                    lavaBlocksToReplace[layer].Add(testPos, lavaSourceBlocks[layer].Contains(testPos));
+                    lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
                     if (!processingLava)
                     {
                         UpdateLava();
@@ -1146,7 +1146,7 @@ public class LiquidManagerDalletra : MonoBehaviour
             {
                 // Lava resting on water turns to stone in place. Returning here also skips the
                 // sprite refresh for a cell about to be replaced.
-                lavaBlocksToReplace[layer].Add(pos, lavaSourceBlocks[layer].Contains(pos));
+                lavaBlocksToReplace[layer][pos] = lavaSourceBlocks[layer].Contains(pos);
                 return;
             }
             else

@@ -62,4 +62,19 @@ public class LiquidTests : GameTest
         Assert.Equal(1, Held(107));
         Assert.Equal(0, Held(37));
     }
+
+    [Fact]
+    public void WaterOnBothSidesOfLavaSpreadsOnBeyondItAndTurnsItToObsidian()
+    {
+        Floor();
+        Place(new Vector2(1, 1), Stone);
+        Place(new Vector2(3, 1), LavaBlock);
+        Place(new Vector2(2, 1), WaterBlock);
+        Place(new Vector2(4, 1), WaterBlock);
+        Engine.Run(1); // one water tick, before the lava's first
+        Assert.Equal("WaterBlock", Name(5, 1));
+
+        Engine.Run(4);
+        Assert.Equal("Obsidian", Name(3, 1));
+    }
 }
