@@ -36,11 +36,17 @@ public class Anchor : MonoBehaviour
     bool shutdown = false;
     void OnDisable()
     {
-        if (anchoredObject != null && !shutdown)
+        // A holder already destroyed (a harvested crop) is not told.
+        if ((anchoredObject as Object) != null && !shutdown)
         {
             anchoredObject.AnchorDestroyed(gameObject);
             // Removes only this component, so a further disable cannot report twice.
             Destroy(this);
         }
+    }
+
+    void OnDestroy()
+    {
+        EventManager.StopListening("Quitting", SetShutdown);
     }
 }

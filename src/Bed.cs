@@ -191,6 +191,7 @@ public class Bed : MonoBehaviour, IInteractableInit, IInteractable
         {
             EventManager.TriggerEvent("ResetPlayerSpawn");
         }
+        EventManager.StopListening("Quitting", SetShutdown);
         Destroy(this);
         GameManager.instance.savedList.savableBlocks.largeBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }

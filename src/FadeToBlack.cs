@@ -34,13 +34,17 @@ public class FadeToBlack : MonoBehaviour
     }
 
     /// <summary>
-    /// Expected to be called at the end of the fade. lastUsedBed must have been set through
-    /// SetPlayerSleeping, or WakeUp has no bed to call.
+    /// Expected to be called at the end of the fade. Only a fade started through SetPlayerSleeping
+    /// wakes its bed; one started by the FadeToBlack event has none.
     /// </summary>
     public void ResetIsFading()
     {
         isFading = false;
         ftbAnimator.Play("ResetFade");
-        lastUsedBed.WakeUp();
+        if (lastUsedBed != null)
+        {
+            lastUsedBed.WakeUp();
+            lastUsedBed = null;
+        }
     }
 }

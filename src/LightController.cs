@@ -104,7 +104,7 @@ public class LightController : MonoBehaviour
 
         foreach (KeyValuePair<float, float> kv in highestBlocks) //update lighting levels
         {
-            UpdateLightSource(new Vector2(2f, 9f), (int)(lightLevel*numLightLevels));
+            UpdateLightSource(new Vector2(kv.Key, kv.Value), (int)(lightLevel*numLightLevels));
         }
 
         // Air entries have no renderer, so they are skipped when pushing shading.
@@ -129,6 +129,7 @@ public class LightController : MonoBehaviour
         Queue<Vector2> positions = new Queue<Vector2>();
 
         positions.Enqueue(pos);
+        visited.Add(pos);
 
         if (lightLevels[pos].lightLevel < lightLevel)
             lightLevels[pos].lightLevel = lightLevel;

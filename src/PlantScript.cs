@@ -187,7 +187,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         {
             // Remaining unscaled stage time, e.g. 120 s stage, 50 s elapsed leaves 70 s.
             float stageTime = ((nextStageTime) - (Time.time - stageStartTime));
-            stageStartTime = Time.time - stageTime;
+            stageStartTime = Time.time - (nextStageTime - stageTime);
             stageTime /= timeMultiplier;
             GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
             Invoke("NextStage", stageTime);
@@ -275,9 +275,9 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         EventManager.StopListening(blockerLayer.ToString() + blockerPos + "Removed", AttemptGrow);
         if (stage!=3 &&CanSeeSky() && WeatherManager.instance.GetIsDay())
         {
-            // Progress made before the pause is pausedTime minus stageStartTime; the rest of the
-            // stage is still to run.
-            float stageTime = (nextStageTime - (pausedTime - stageStartTime));
+            // Progress made before the pause (or until now, if growth was not paused) is pausedTime
+            // minus stageStartTime; the rest of the stage is still to run.
+            float stageTime = (nextStageTime - ((growthPaused ? pausedTime : Time.time) - stageStartTime));
             stageStartTime = Time.time - (nextStageTime-stageTime);
             stageTime /= timeMultiplier;
             Invoke("NextStage", stageTime);
@@ -366,7 +366,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         if (stage !=3 &&CanSeeSky()&& WeatherManager.instance.GetIsDay())
         {
             float stageTime = ((nextStageTime) - (Time.time - stageStartTime));
-            stageStartTime = Time.time - stageTime;
+            stageStartTime = Time.time - (nextStageTime - stageTime);
             GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
             stageTime /= timeMultiplier;
             Invoke("NextStage", stageTime);
@@ -380,13 +380,21 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
     }
 
     /// <summary>
-    /// Turns the soil below into the third dirt variant and drops the plant's save entry.
+    /// Stops following the sun, the rain and the blocker above, turns the soil below, if it is
+    /// still there, into the third dirt variant and drops the plant's save entry.
     /// </summary>
     protected virtual void Deactivate()
     {
-        anchor.name = WorldManager.instance.dirtItems[2].itemName;
-        WorldManager.instance.basicBlockArray[anchor.layer-25][anchor.transform.position] = anchor.name;
-        anchor.GetComponent<SpriteRenderer>().sprite = WorldManager.instance.dirtSprites[2];
+        EventManager.StopListening("SunSet", PauseProcess);
+        EventManager.StopListening("SunRise", UnPauseProcess);
+        EventManager.StopListening("RainChanged", AttemptWaterWithRain);
+        EventManager.StopListening(blockerLayer.ToString() + blockerPos + "Removed", AttemptGrow);
+        if (anchor != null)
+        {
+            anchor.name = WorldManager.instance.dirtItems[2].itemName;
+            WorldManager.instance.basicBlockArray[anchor.layer-25][anchor.transform.position] = anchor.name;
+            anchor.GetComponent<SpriteRenderer>().sprite = WorldManager.instance.dirtSprites[2];
+        }
 
         GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25].Remove(transform.position);
     }

@@ -119,6 +119,7 @@ public class TreeManager : MonoBehaviour
                 WorldManager.instance.AddTreeToBeRemoved(treeID);
                 shutdown = true;
                 Destroy(this);
+                return;
             }
 
             foreach (Vector2Save pos in savedTree.leafPositions)
@@ -169,9 +170,9 @@ public class TreeManager : MonoBehaviour
             foreach (GameObject leaf in leaves)
             {
                 
-                // With no saved infection flags the leaves cannot be matched, so the tree is
-                // dropped.
-                if(infectedLeaves.Count == 0)
+                // With no saved infection flags, or a saved leaf no longer there, the leaves cannot
+                // be matched, so the tree is dropped before any leaf is bound to it.
+                if(infectedLeaves.Count == 0 || leaves.Contains(null))
                 {
                     WorldManager.instance.AddTreeToBeRemoved(treeID);
                     shutdown = true;
@@ -212,6 +213,7 @@ public class TreeManager : MonoBehaviour
                 WorldManager.instance.AddTreeToBeRemoved(treeID);
                 shutdown = true;
                 Destroy(this);
+                return;
             }
             transform.position = savedTree.position;
             growthTime = savedTree.growthTime;

@@ -267,7 +267,7 @@ public class WeatherManager : MonoBehaviour
     {
         string am = string.Empty; //setting up an empty value
 
-        float mins = (currentTime - Mathf.Floor(currentTime)) * 60;
+        float mins = Mathf.Floor((currentTime - Mathf.Floor(currentTime)) * 60);
         float hour;
 
         if (currentTime <= 12)

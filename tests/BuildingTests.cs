@@ -86,6 +86,11 @@ public class BuildingTests : GameTest
         Assert.Equal(8f, WeatherManager.currentTime, 1);
         player.GetComponent<Player>().RespawnDelay();
         Assert.Equal(new Vector3(3, 2, 0), player.transform.position);
+        // A fade raised by its event wakes no bed.
+        WeatherManager.instance.SetTime(22);
+        EventManager.TriggerEvent("FadeToBlack");
+        Engine.Run(2.1f);
+        Assert.True(WeatherManager.currentTime > 22);
 
         // The hammer flips it on the same two cells.
         GameObject bed = Block(cell);

@@ -46,6 +46,11 @@ public class FarmingTests : GameTest
         player.transform.position = new Vector3(2, 2.5f, 0);
         Engine.Run(0.5f);
         Assert.Equal(1, Held(214));
+        // Its soil, broken later, drops no seed of the crop gone.
+        Random.InitState(1);
+        Break(new Vector2(2, 1));
+        Engine.Run(0.5f);
+        Assert.Equal(0, Held(211));
     }
 
     [Fact]
@@ -119,6 +124,103 @@ public class FarmingTests : GameTest
         Assert.InRange(saved.wateredStartTime + saved.wateredLength - Time.time, 578f, 580f);
     }
 
+    [Fact]
+    public void ACropWateredPartWayThroughAStageKeepsItsGrowthThroughASave()
+    {
+        Floor();
+        WeatherManager.instance.chanceOfRain = 0;
+        WeatherManager.instance.minRainLength = WeatherManager.instance.maxRainLength = 0.1f;
+        WeatherManager.instance.SetTime(6);
+        Place(new Vector2(2, 1), 1);
+        Place(new Vector2(2, 2), 211);
+        Engine.Run(30, 0.1f);
+        WeatherManager.instance.StartRaining();
+        Engine.Run(10, 0.1f);
+
+        // 40 s of the stage's 120 s before the save; the other 80 at twice the speed.
+        Restart();
+        WeatherManager.instance.chanceOfRain = 0;
+        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][new Vector3(2, 2, 0)];
+        Engine.Run(30, 0.1f);
+        Assert.Equal(0, saved.stage);
+        Engine.Run(12, 0.1f);
+        Assert.Equal(1, saved.stage);
+    }
+
+    [Fact]
+    public void ACropWhoseWateringEndsPartWayThroughAStageKeepsItsGrowthThroughASave()
+    {
+        Floor();
+        WeatherManager.instance.chanceOfRain = 0;
+        WeatherManager.instance.minRainLength = WeatherManager.instance.maxRainLength = 0.1f;
+        WeatherManager.instance.SetTime(21);
+        Engine.Frame();
+        // Planted in the rain at night: 606 s of watering, the night held for 590 s of it.
+        WeatherManager.instance.StartRaining();
+        Place(new Vector2(2, 1), 1);
+        Place(new Vector2(2, 2), 211);
+        WeatherManager.instance.daySpeedMultiplier = 0;
+        Engine.Run(590, 0.1f);
+        WeatherManager.instance.daySpeedMultiplier = 0.1f;
+        WeatherManager.instance.SetTime(5);
+        // Sunrise 5 s on; the watering ends 11 s into the stage and 9 s go by before the save.
+        Engine.Run(25, 0.1f);
+
+        // 20 s of the stage's 120 s grew before the save; 100 s are left.
+        Restart();
+        WeatherManager.instance.chanceOfRain = 0;
+        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][new Vector3(2, 2, 0)];
+        Assert.False(saved.watered);
+        Engine.Run(98, 0.1f);
+        Assert.Equal(0, saved.stage);
+        Engine.Run(4, 0.1f);
+        Assert.Equal(1, saved.stage);
+    }
+
+    [Fact]
+    public void ACropGrowsOnWhenTheLeafThatKeptTheRainOffIsBroken()
+    {
+        Floor();
+        WeatherManager.instance.chanceOfRain = 0;
+        WeatherManager.instance.minRainLength = WeatherManager.instance.maxRainLength = 0.1f;
+        WeatherManager.instance.SetTime(6);
+        Place(new Vector2(2, 1), 1);
+        Place(new Vector2(2, 2), 211);
+        Place(new Vector2(2, 3), 6);
+        SavablePlant saved = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[1][new Vector3(2, 2, 0)];
+        // The leaf lets the light through and keeps the rain off.
+        WeatherManager.instance.StartRaining();
+        Engine.Run(40, 0.1f);
+        Assert.False(saved.watered);
+        Break(new Vector2(2, 3));
+        Engine.Run(79, 0.1f);
+        Assert.Equal(0, saved.stage);
+        Engine.Run(2, 0.1f);
+        Assert.Equal(1, saved.stage);
+    }
+
+    [Fact]
+    public void ACropGoneWithItsSoilNoLongerFollowsTheSunAndCanBePlantedAgain()
+    {
+        Floor();
+        Place(new Vector2(2, 1), 1);
+        Place(new Vector2(2, 2), 211);
+        Break(new Vector2(2, 1));
+        Engine.Run(0.1f);
+        Assert.Null(Block(new Vector2(2, 2)));
+        Assert.False(GameManager.instance.savedList.savableBlocks.basicBlockArray[1].ContainsKey(new Vector3(2, 1, 0)));
+        List<string> heard = new List<string>();
+        EventManager.StartListening("SunSet", () => heard.Add("SunSet"));
+        WeatherManager.instance.SetTime(19);
+        Engine.Run(5.1f);
+        Assert.Single(heard);
+
+        // New soil takes a new crop.
+        Place(new Vector2(2, 1), 1);
+        Place(new Vector2(2, 2), 211);
+        Assert.NotNull(Block(new Vector2(2, 2)).GetComponent<PlantScript>());
+    }
+
     // Plants a sapling on the floor, taps it and lets it grow; the tree's saved record.
     SavableTree GrowTree()
     {
@@ -162,6 +264,18 @@ public class FarmingTests : GameTest
         Fell(tree, leaves);
         Assert.Equal(apples, Held(24));
         Assert.Equal(saplings, Held(8));
+    }
+
+    [Fact]
+    public void AFelledTreeWhoseLeafIsMissingFromTheSaveIsDroppedOnLoad()
+    {
+        Random.InitState(2);
+        SavableTree tree = GrowTree();
+        Break(tree.rootLogPos);
+        Engine.Frame();
+        GameManager.instance.savedList.savableBlocks.basicBlockArray[1].Remove((Vector2)tree.leafPositions[0]);
+        Restart();
+        Assert.False(GameManager.instance.savedList.savableBlocks.treeDictionary.ContainsKey(0));
     }
 
     [Fact]

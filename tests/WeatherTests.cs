@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -75,6 +76,21 @@ public class WeatherTests : GameTest
         Assert.Equal(4, LightAt(new Vector2(0, 0)));
         Assert.Equal(4, LightAt(new Vector2(1, -1)));
         Assert.Equal(0, LightAt(new Vector2(6, 0)));
+    }
+
+    [Fact]
+    public void TheColumnLightMapLightsEachColumnFromItsTopBlock()
+    {
+        // The light map of AddBlock without a layer: the sky lights each column's top, one level
+        // less a cell away.
+        BlockBase stone = (BlockBase)Item(0);
+        LightController.instance.AddBlock(Place(new Vector2(1, 0), 0), stone);
+        LightController.instance.AddBlock(Place(new Vector2(1, 1), 0), stone);
+        LightController.instance.UpdateLight(1);
+        var levels = (Dictionary<Vector2, LightController.LightingData>)typeof(LightController)
+            .GetField("lightLevels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LightController.instance);
+        Assert.Equal(5, levels[new Vector2(1, 1)].lightLevel);
+        Assert.Equal(4, levels[new Vector2(1, 0)].lightLevel);
     }
 
     [Fact]
