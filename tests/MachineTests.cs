@@ -98,14 +98,20 @@ public class MachineTests : MachineTest
         Assert.Equal(-1, window.items[0].itemID);
     }
 
+    // An auto crafter charged by a creative battery beside it, its window open.
+    InventoryScript ChargedCrafter(Vector2 crafter)
+    {
+        Place(crafter, 32);
+        Place(crafter + new Vector2(1, 0), 45);
+        Engine.Run(2);
+        return Open(crafter);
+    }
+
     [Fact]
     public void ABlueprintChangedMidRunCraftsTheNewRecipe()
     {
         Vector2 crafter = new Vector2(0, 1);
-        Place(crafter, 32);
-        Place(new Vector2(1, 1), 45);
-        Engine.Run(2); // charged
-        InventoryScript window = Open(crafter);
+        InventoryScript window = ChargedCrafter(crafter);
         Blueprint(window, 5);
         Put(window, 1, 0, 1);
         Put(window, 0, 4, 1);
@@ -123,10 +129,7 @@ public class MachineTests : MachineTest
     public void TheAutoCrafterWaitsForEveryIngredientOfItsBlueprint()
     {
         Vector2 crafter = new Vector2(0, 1);
-        Place(crafter, 32);
-        Place(new Vector2(1, 1), 45);
-        Engine.Run(2); // charged
-        InventoryScript window = Open(crafter);
+        InventoryScript window = ChargedCrafter(crafter);
         Blueprint(window, 11); // 3 stone and 2 sticks
         Put(window, 0, 0, 1);
         Put(window, 1, 0, 4);
@@ -142,10 +145,7 @@ public class MachineTests : MachineTest
     public void AMachineWaitsUntilItsOutputHasRoomForAllARunMade()
     {
         Vector2 crafter = new Vector2(0, 1);
-        Place(crafter, 32);
-        Place(new Vector2(1, 1), 45);
-        Engine.Run(2); // charged
-        InventoryScript window = Open(crafter);
+        InventoryScript window = ChargedCrafter(crafter);
         Blueprint(window, 5);
         Put(window, 4, 5, 61);
         Put(window, 0, 4, 1);
