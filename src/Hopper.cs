@@ -286,7 +286,6 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                         foundItem = true;
                         // Pulled items are recorded as arriving from UP, which is the pull source.
                         AddItem(pullItems[i].item, FacingDirect.UP);
-                        ItemAddedToSelf();
                         break;
                     }
                 }
@@ -452,6 +451,16 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
     {
         itemPullers.Remove(facingDirect);
     }
+    public override bool AddItem(ItemBase item, FacingDirect sourceDirect)
+    {
+        // A pulled or pushed item wakes the pullers.
+        if (!base.AddItem(item, sourceDirect))
+        {
+            return false;
+        }
+        ItemAddedToSelf();
+        return true;
+    }
     public void ItemAddedToSelf()
     {
         // Each registered puller is told the side it registered under, so it restarts pulling.
@@ -478,7 +487,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
     public override void ItemsUpdated(List<ItemBase> InventoryItems, List<ItemData> itemDatas)
     {
         base.ItemsUpdated(InventoryItems, itemDatas);
-        // What the player puts in wakes the pullers, as a pulled item does.
+        // What the player puts in wakes the pullers, as an added item does.
         ItemAddedToSelf();
     }
 

@@ -160,7 +160,7 @@ public class TransportTests : GameTest
     }
 
     [Fact]
-    public void AnExportPipeBesideAHopperPullsWhatThePlayerPutsInIt()
+    public void AnExportPipeBesideAHopperPullsWhatThePlayerOrAPipePutsInIt()
     {
         Floor();
         main.AddMultipleItems(Wheat, 10, 2);
@@ -174,6 +174,10 @@ public class TransportTests : GameTest
         Drag(Icon(main, 10), Block(new Vector2(0, 3)).GetComponent<IAltUI>().GetInventoryScript().slots[0]);
         Engine.Run(10);
         Assert.Equal(2, Count(end, Wheat));
+
+        Place(new Vector2(-1, 3), ItemPipe).GetComponent<IItemInput>().AddItem(Item(Wheat), FacingDirect.NULL);
+        Engine.Run(10);
+        Assert.Equal(3, Count(end, Wheat));
     }
 
     [Fact]
