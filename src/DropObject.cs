@@ -45,7 +45,7 @@ public class DropObject : MonoBehaviour
                     playerInventory.AddItem(item.itemID, -1, metaData);
                     if (!playerInventory.playerControllerRef.isInventoryOpen())
                     {
-                        effectsManager.PlayNewSoundEffect(3, 0.3f, Random.Range(0.9f, 1.6f), false, transform.position, (this.layer - 25));    //PLAY PICKUP SOUND WHEN PICKED UP
+                        effectsManager.PlayNewSoundEffect(3, 0.3f, Random.Range(0.9f, 1.6f), false, transform.position, (this.layer - (int)LayerTypes.BACK_BLOCK));    //PLAY PICKUP SOUND WHEN PICKED UP
                     }
                     quantity--;
                 }
@@ -54,7 +54,7 @@ public class DropObject : MonoBehaviour
                     playerInventory.toolbarInv.AddItem(item.itemID, -1, metaData);
                     if (!playerInventory.playerControllerRef.isInventoryOpen())
                     {
-                        effectsManager.PlayNewSoundEffect(3, 0.3f, Random.Range(0.9f, 1.6f), false, transform.position, (this.layer - 25)); //PLAY PICKUP SOUND WHEN PICKED UP
+                        effectsManager.PlayNewSoundEffect(3, 0.3f, Random.Range(0.9f, 1.6f), false, transform.position, (this.layer - (int)LayerTypes.BACK_BLOCK)); //PLAY PICKUP SOUND WHEN PICKED UP
                     }
                     quantity--;
                 }

@@ -362,7 +362,7 @@ public class InventoryScript : MonoBehaviour {
             {
                 return toolbarInv.AddItem(itemNumber, -1, metaData);
             }
-            WorldManager.instance.SpawnDropObject(itemToAdd, metaData, (1), playerControllerRef.transform.position, 26);
+            WorldManager.instance.SpawnDropObject(itemToAdd, metaData, 1, playerControllerRef.transform.position, (int)LayerTypes.FRONT_BLOCK);
             return null;
         }
 
@@ -374,7 +374,7 @@ public class InventoryScript : MonoBehaviour {
             // -2 from getStackSlot means the grid is full.
             if(slotNum == -2) 
             {
-                WorldManager.instance.SpawnDropObject(itemToAdd, metaData, (1), playerControllerRef.transform.position, 26);
+                WorldManager.instance.SpawnDropObject(itemToAdd, metaData, 1, playerControllerRef.transform.position, (int)LayerTypes.FRONT_BLOCK);
                 return null;
             }
             else if (slotNum != -1)
@@ -866,7 +866,7 @@ public class InventoryScript : MonoBehaviour {
         {
             if (items[i].itemID != -1)
             {
-                WorldManager.instance.SpawnDropObject(items[i], itemDatas[i].metaData, itemDatas[i].Amount, playerControllerRef.transform.position, 26);
+                WorldManager.instance.SpawnDropObject(items[i], itemDatas[i].metaData, itemDatas[i].Amount, playerControllerRef.transform.position, (int)LayerTypes.FRONT_BLOCK);
                 UseMultipleItems(items[i].itemID, itemDatas[i].Amount);
             }
         }

@@ -953,7 +953,7 @@ public class Player : MonoBehaviour
 
         // Looks 2 units down on layer 26 only. With no hit there the side counts as an edge. The
         // debug ray shows only 1.25 units of it.
-        if (Physics2D.Raycast(transform.position + playerSide, -Vector2.up, 2, 1 << 26).collider == null)
+        if (Physics2D.Raycast(transform.position + playerSide, -Vector2.up, 2, 1 << (int)LayerTypes.FRONT_BLOCK).collider == null)
         {
             return true;
         }
@@ -972,7 +972,7 @@ public class Player : MonoBehaviour
     {
         Vector3 rayCastDownAdjustment = new Vector3(-0.3f, -0.999f);
         System.Array.Clear(hits, 0, hits.Length);
-        Physics2D.RaycastNonAlloc(transform.position + rayCastDownAdjustment, Vector2.left, hits, autoJumpDetectionDistance, 1 << 26);
+        Physics2D.RaycastNonAlloc(transform.position + rayCastDownAdjustment, Vector2.left, hits, autoJumpDetectionDistance, 1 << (int)LayerTypes.FRONT_BLOCK);
 
         for (var i = 0; i < hits.Length; i++)
         {
@@ -983,7 +983,7 @@ public class Player : MonoBehaviour
             {
                 Vector3 rayCastDigAdjustment = new Vector3(-0.3f, +0.5f);
 
-                RaycastHit2D[] hitsDig = Physics2D.RaycastAll(transform.position + rayCastDigAdjustment, Vector2.left, autoJumpDetectionDistance, 1 << 26);
+                RaycastHit2D[] hitsDig = Physics2D.RaycastAll(transform.position + rayCastDigAdjustment, Vector2.left, autoJumpDetectionDistance, 1 << (int)LayerTypes.FRONT_BLOCK);
 
                 if (hitsDig.Length > 0)
                 {
@@ -1010,7 +1010,7 @@ public class Player : MonoBehaviour
     {
         Vector3 rayCastDownAdjustment = new Vector3(0.3f, -0.999f);
         System.Array.Clear(hits, 0, hits.Length);
-        Physics2D.RaycastNonAlloc(transform.position + rayCastDownAdjustment, -Vector2.left, hits, autoJumpDetectionDistance, 1 << 26);
+        Physics2D.RaycastNonAlloc(transform.position + rayCastDownAdjustment, -Vector2.left, hits, autoJumpDetectionDistance, 1 << (int)LayerTypes.FRONT_BLOCK);
 
         for (var i = 0; i < hits.Length; i++)
         {
@@ -1021,7 +1021,7 @@ public class Player : MonoBehaviour
             {
                 Vector3 rayCastDigAdjustment = new Vector3(0.3f, +0.5f);
 
-                RaycastHit2D[] hitsDig = Physics2D.RaycastAll(transform.position + rayCastDigAdjustment, -Vector2.left, autoJumpDetectionDistance, 1 << 26);
+                RaycastHit2D[] hitsDig = Physics2D.RaycastAll(transform.position + rayCastDigAdjustment, -Vector2.left, autoJumpDetectionDistance, 1 << (int)LayerTypes.FRONT_BLOCK);
 
                 if (hitsDig.Length > 0)
                 {

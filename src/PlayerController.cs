@@ -10,7 +10,7 @@ using UnityEngine.UI;
 public class PlayerController : MonoBehaviour
 {
     public static bool isGamePaused;
-    private int interactionLayer = 26;
+    private int interactionLayer = (int)LayerTypes.FRONT_BLOCK;
 
 
     public GameObject leftButton, rightButton, jumpButton, crouchButton;
