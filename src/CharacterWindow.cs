@@ -153,7 +153,7 @@ public class CharacterWindow : MonoBehaviour, IAltUI {
             SetupInfo();
 
             // Registers this panel as the open alternate UI, so closing it calls UiClosed.
-            playerController.OpenAltInventory((IAltUI)this);
+            playerController.OpenAltInventory(this);
 
             ui.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.AddListener(SkinManager.instance.SetupSkinChangeWindow);
 
@@ -198,7 +198,7 @@ public class CharacterWindow : MonoBehaviour, IAltUI {
             guideWindowUI.transform.SetParent(UIManager.uiHolder.transform, false);
             guideWindowUI.GetComponent<GuideUI>().Init(this, lastChapterSelected);
 
-            playerController.OpenAltInventory((IAltUI)this);
+            playerController.OpenAltInventory(this);
             // The guide is marked as the large window so closeLargeWindow can remove it.
             playerController.currentLargeWindow = guideWindowUI;
             playerController.largeWindowOpen = true;

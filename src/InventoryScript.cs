@@ -268,7 +268,7 @@ public class InventoryScript : MonoBehaviour {
 
         if(inventoryType == InventoryType.TOOLBAR)
         {
-            newSlot = Instantiate(slotPrefab) as GameObject;
+            newSlot = Instantiate(slotPrefab);
             Slot newSlotScript = newSlot.GetComponent<Slot>();
             newSlotScript.slotNum = i;
             newSlotScript.inv = this;
@@ -276,7 +276,7 @@ public class InventoryScript : MonoBehaviour {
         }
         else
         {
-            newSlot = Instantiate(slotPrefab) as GameObject;
+            newSlot = Instantiate(slotPrefab);
             Slot newSlotScript = newSlot.GetComponent<Slot>();
             newSlotScript.slotNum = i;
             newSlotScript.inv = this;
@@ -415,7 +415,7 @@ public class InventoryScript : MonoBehaviour {
                     }
                 }
                 items[slotNum] = itemToAdd;
-                GameObject itemObj = Instantiate(itemPrefab) as GameObject;
+                GameObject itemObj = Instantiate(itemPrefab);
                 ItemData data = itemObj.GetComponent<ItemData>();
                 data.item = itemToAdd;
                 data.slot = slotNum;
@@ -487,7 +487,7 @@ public class InventoryScript : MonoBehaviour {
                         }
                     }
                     items[i] = itemToAdd;
-                    GameObject itemObj = Instantiate(itemPrefab) as GameObject;
+                    GameObject itemObj = Instantiate(itemPrefab);
                     ItemData data = itemObj.GetComponent<ItemData>();
                     data.item = itemToAdd;
                     data.slot = i;
