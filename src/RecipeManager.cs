@@ -253,7 +253,7 @@ public class RecipeManager : MonoBehaviour {
 
         itemsToReturn.Clear();
 
-        int y = 0;
+        int amountFound = 0;
         int targetAmount = 0;
 
         Dictionary<ItemBase, int> tempItemsToReturn = new Dictionary<ItemBase, int>();
@@ -277,18 +277,18 @@ public class RecipeManager : MonoBehaviour {
                     // already exists.
                     itemsToReturn.Add(allItemsInInventory[j], recipe.recipeItems[i].amount);
 
-                    y = y + recipe.recipeItems[i].amount;
+                    amountFound = amountFound + recipe.recipeItems[i].amount;
                 }
                 else
                 {
-                    int number = 0;
+                    int passes = 0;
                     // Loop guard: at most one pass per inventory slot, so a shortfall cannot spin
                     // forever.
-                    int y2 = allItemsInInventory.Count;
+                    int maxPasses = allItemsInInventory.Count;
 
                     do
                     {
-                        number++;
+                        passes++;
                         j = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
 
                         if (j != -1)
@@ -298,7 +298,7 @@ public class RecipeManager : MonoBehaviour {
                                 tempItemsToReturn.Add(allItemsInInventory[j], itemDatasInInventory[j].Amount);
                                 itemsToReturn.Add(allItemsInInventory[j], itemDatasInInventory[j].Amount);
 
-                                y = y + itemDatasInInventory[j].Amount;
+                                amountFound = amountFound + itemDatasInInventory[j].Amount;
 
                                 // Removing the counted stack lets the next FindIndex reach the
                                 // following stack of the same item.
@@ -323,7 +323,7 @@ public class RecipeManager : MonoBehaviour {
 
                                 itemsToReturn[allItemsInInventory[j]] = itemsToReturn[allItemsInInventory[j]] + amountToAdd;
 
-                                y = y + amountToAdd;
+                                amountFound = amountFound + amountToAdd;
 
                                 allItemsInInventory.RemoveAt(j);
                                 itemDatasInInventory.RemoveAt(j);
@@ -332,14 +332,14 @@ public class RecipeManager : MonoBehaviour {
 
                         }
 
-                        // y and targetAmount cover all ingredients so far, not just this one, so
-                        // the loop can stop once earlier ingredients made up the total.
-                        if (y >= targetAmount || number >= y2)
+                        // amountFound and targetAmount cover all ingredients so far, not just this one,
+                        // so the loop can stop once earlier ingredients made up the total.
+                        if (amountFound >= targetAmount || passes >= maxPasses)
                         {
 
                             break;
                         }
-                    } while (y < targetAmount);
+                    } while (amountFound < targetAmount);
                 }
             }
 
