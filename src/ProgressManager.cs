@@ -174,12 +174,12 @@ public class ProgressManager : MonoBehaviour
     {
         if (trackers.ContainsKey(eventName))
         {
-            float tracker = 0f;
+            float previousValue = 0f;
 
             //tracker number
             if (statTracker.ContainsKey(eventName))
             {
-                tracker = statTracker[eventName];
+                previousValue = statTracker[eventName];
                 // The previous value is kept so an achievement unlocks only when the threshold is
                 // crossed. For example, with 10 required, 9 + 1 = 10 unlocks it, and later events
                 // that reach 11 do not unlock it again.
@@ -195,7 +195,7 @@ public class ProgressManager : MonoBehaviour
             //achievements
             if (trackers[eventName].numRequired > 0)
             {
-                if (tracker < trackers[eventName].numRequired && statTracker[eventName] >= trackers[eventName].numRequired)
+                if (previousValue < trackers[eventName].numRequired && statTracker[eventName] >= trackers[eventName].numRequired)
                 {
                     GameManager.UnlockAchievement(trackers[eventName].achievementName);
                 }
@@ -331,18 +331,18 @@ public class ProgressManager : MonoBehaviour
         for (int i = 0; i < chapterCompletionStrings.Length; i++)
         {
             string chapterString = string.Empty;
-            int num = 0;
+            int objectivesDone = 0;
             foreach (ProgressItem progressItem in chapters[i].progressItems)
             {
-                if (objectiveTracker[progressItem.eventName]) num += 1;
+                if (objectiveTracker[progressItem.eventName]) objectivesDone += 1;
             }
             // Each chapter gets a progress string such as "3/5".
-            chapterString += num + "/";
+            chapterString += objectivesDone + "/";
             chapterString += chapters[i].progressItems.Count;
             chapterCompletionStrings[i] = chapterString;
             // A chapter with no progress items counts as complete, because 0 equals 0. The
             // chapterCompleted check makes each chapter complete only once per session.
-            if (num == chapters[i].progressItems.Count && chapterCompleted[chapters[i].chapterTitle] == false)
+            if (objectivesDone == chapters[i].progressItems.Count && chapterCompleted[chapters[i].chapterTitle] == false)
             {
                 CompletedChapter(i);
             }
