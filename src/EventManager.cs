@@ -59,11 +59,11 @@ public static class EventManager
         stringFloatEvents[eventName] = thisEvent + listener;
     }
 
-    public static void TriggerEventWithStringFloat(string eventName, string key, float num)
+    public static void TriggerEventWithStringFloat(string eventName, string key, float amount)
     {
         if (stringFloatEvents.TryGetValue(eventName, out UnityAction<string, float> thisEvent) && thisEvent != null)
         {
-            thisEvent.Invoke(key, num);
+            thisEvent.Invoke(key, amount);
         }
     }
 

@@ -170,7 +170,7 @@ public class ProgressManager : MonoBehaviour
 
 
 
-    void Tracking(string eventName, float num)
+    void Tracking(string eventName, float amount)
     {
         if (trackers.ContainsKey(eventName))
         {
@@ -183,13 +183,13 @@ public class ProgressManager : MonoBehaviour
                 // The previous value is kept so an achievement unlocks only when the threshold is
                 // crossed. For example, with 10 required, 9 + 1 = 10 unlocks it, and later events
                 // that reach 11 do not unlock it again.
-                statTracker[eventName] += num;
+                statTracker[eventName] += amount;
             }
             else
             {
                 // A first event counts as starting from 0, so an amount that meets numRequired on
                 // its own unlocks at once.
-                statTracker.Add(eventName, num);
+                statTracker.Add(eventName, amount);
             }
 
             //achievements
