@@ -68,12 +68,11 @@ public class Slot : MonoBehaviour, IDropHandler
                 else if (inv.items[slotNum].itemID == droppedItem.item.itemID)
                 {
                     //same stackable item, item in slot plus item transferring >= stacklimit
-                    int tremAmount = droppedItem.Amount;
                     // Example: limit 64, slot 50, dropped 20 gives sum 70, so 6 is left over and
                     // the slot fills to 64.
-                    int newStackSum = itemInSlot.Amount + tremAmount;
-                    int subtractInt = newStackSum - inv.items[slotNum].stackLimit;
-                    itemInSlot.Amount += droppedItem.Amount - subtractInt;
+                    int newStackSum = itemInSlot.Amount + droppedItem.Amount;
+                    int leftover = newStackSum - inv.items[slotNum].stackLimit;
+                    itemInSlot.Amount += droppedItem.Amount - leftover;
                     itemInSlot.transform.GetChild(0).GetComponent<Text>().text = itemInSlot.Amount.ToString();
                     inv.itemDatas[slotNum] = itemInSlot;
 
@@ -84,7 +83,7 @@ public class Slot : MonoBehaviour, IDropHandler
                     // The whole dropped stack comes out of its source inventory, and the leftover
                     // is then added back to this inventory.
                     droppedItem.invScript.RemoveItemStack(droppedItem.item.itemID, droppedItem.Amount);
-                    inv.AddMultipleItems(droppedItem.item.itemID, -1, subtractInt);
+                    inv.AddMultipleItems(droppedItem.item.itemID, -1, leftover);
                     eventData.pointerDrag = null;
                     inv.InventoryUpdated(); 
                 }
@@ -130,7 +129,7 @@ public class Slot : MonoBehaviour, IDropHandler
                     origSlotItemData.rectTransform.position = origSlotItemData.invScript.slots[origSlotItemData.slot].transform.position;
 
                     //swapping them with the script refs
-                    InventoryScript temINV = droppedItem.invScript;
+                    InventoryScript sourceInv = droppedItem.invScript;
 
                     droppedItem.invScript.items[droppedItem.slot] = inv.items[slotNum];
                     droppedItem.invScript.itemDatas[droppedItem.slot] = inv.itemDatas[slotNum];
@@ -141,7 +140,7 @@ public class Slot : MonoBehaviour, IDropHandler
                     droppedItem.invScript = inv;
                     droppedItem.slot = slotNum;
                     inv.RefreshSlot();
-                    temINV.RefreshSlot();
+                    sourceInv.RefreshSlot();
                     inv.InventoryUpdated();
                 }
                 else
