@@ -37,7 +37,7 @@ public class RandomObjectSelector : MonoBehaviour
         return null;
     }
 
-    GameObject temp;
+    GameObject nullObject;
 
     //this is the public one to call
     public GameObject GetRandomObjectFromDropChances(List<ObjectAndAmount> ObjectList, float modifier)
@@ -45,7 +45,7 @@ public class RandomObjectSelector : MonoBehaviour
         randomObjectList.Clear();
 
         // The filler object from the previous call is destroyed before a new one is made.
-        Destroy(temp);
+        Destroy(nullObject);
 
         foreach (var x in ObjectList)
         {
@@ -54,11 +54,11 @@ public class RandomObjectSelector : MonoBehaviour
             if (x.amount != 0)
                 AddObject(x.obj, x.amount * (1.0f - modifier)); //the higher the source, the lower the number for the random selection
         }                                                   //the battle amulet ring modifier being applied here
-        temp = new GameObject();
-        temp.name = "NULL";
+        nullObject = new GameObject();
+        nullObject.name = "NULL";
         // The filler "NULL" entry gets the weight left after the real entries: with 0.3 used, it
         // gets 0.7, so the weights add to 1.
-        AddObject(temp, 1 / (1 - (randomObjectList.Values.Sum())));
+        AddObject(nullObject, 1 / (1 - (randomObjectList.Values.Sum())));
 
         // https://stackoverflow.com/questions/289/how-do-you-sort-a-dictionary-by-value
 
@@ -141,13 +141,13 @@ public class RandomObjectSelector : MonoBehaviour
         }
         if (returnItem == null || returnItem.itemID == -1)
         {
-            double tempSet = 0;
+            double highestChance = 0;
             //just goes to the highest chance in the list
             foreach (var x in randomItemList)
             {
-                if (x.Value > tempSet)
+                if (x.Value > highestChance)
                 {
-                    tempSet = x.Value;
+                    highestChance = x.Value;
                     returnItem = x.Key;
                 }
             }
