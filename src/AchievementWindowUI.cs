@@ -51,8 +51,8 @@ public class AchievementWindowUI : MonoBehaviour
 
                 Button button = share.transform.GetComponent<Button>();
                 // Declared inside the loop, so each button's lambda captures its own info.
-                AchivementInfo temp = new AchivementInfo(true, ProgressManager.instance.chapters[i].milestone, ProgressManager.instance.chapters[i].chapterTitle);
-                button.onClick.AddListener(() => ShareButtonUsed(temp));
+                AchivementInfo info = new AchivementInfo(true, ProgressManager.instance.chapters[i].milestone, ProgressManager.instance.chapters[i].chapterTitle);
+                button.onClick.AddListener(() => ShareButtonUsed(info));
             }
         }
 
@@ -81,8 +81,8 @@ public class AchievementWindowUI : MonoBehaviour
                     infoObj.GetComponent<ChapterProgress>().SetIconComplete();
 
                     Button button = share.transform.GetComponent<Button>();
-                    AchivementInfo temp = new AchivementInfo(false, false, ProgressManager.instance.trackers[trackerItem.Key].achievemenDisplayName);
-                    button.onClick.AddListener(() => ShareButtonUsed(temp));
+                    AchivementInfo info = new AchivementInfo(false, false, ProgressManager.instance.trackers[trackerItem.Key].achievemenDisplayName);
+                    button.onClick.AddListener(() => ShareButtonUsed(info));
                 }
             }
         }
