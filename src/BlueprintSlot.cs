@@ -28,17 +28,17 @@ public class BlueprintSlot : Slot, IDropHandler, IPointerUpHandler
 		// Drops count only while the inventory is open.
 		if (this.playerContRef.isInventoryOpen())
 		{
-			ItemData component = eventData.pointerDrag.GetComponent<ItemData>();
-			if (component)
+			ItemData droppedItem = eventData.pointerDrag.GetComponent<ItemData>();
+			if (droppedItem)
 			{
 				// A recipe slot rejects items with no recipe of the same name; other slots accept
 				// any item and may set a null recipe.
-				if (this.isForRecipe && !DataManager.instance.GetRecipeByName(component.item.itemName))
+				if (this.isForRecipe && !DataManager.instance.GetRecipeByName(droppedItem.item.itemName))
 				{
 					return;
 				}
-				this.storedItem = component.item;
-				this.displayImage.sprite = component.item.itemSprite;
+				this.storedItem = droppedItem.item;
+				this.displayImage.sprite = droppedItem.item.itemSprite;
 				this.displayImage.color = Color.white;
 				this.linkedMachine.selectedRecipe = DataManager.instance.GetRecipeByName(storedItem.itemName);
 				// The machine is refreshed at once so it reacts to the new recipe.
