@@ -38,10 +38,10 @@ public class HungerManager : MonoBehaviour
     void ResetHunger(System.Object sender)
     {
         // The sender must be a Player, or this cast throws.
-        Player s = (Player)sender;
+        Player player = (Player)sender;
         // Only the first CurrentPlayerHunger icons are set, and the rest keep their sprite. The
         // value must not exceed hungerIcons.Length.
-        for (int i = 0; i < s.CurrentPlayerHunger; i++)
+        for (int i = 0; i < player.CurrentPlayerHunger; i++)
         {
             hungerIcons[i].sprite = fullHunger;
         }
