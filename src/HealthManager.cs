@@ -31,16 +31,16 @@ public class HealthManager : MonoBehaviour
 
     public void UpdateHealth(TakenDamageEventArgs args)
     {
-        float h = args.healthRemaining;
+        float health = args.healthRemaining;
         for (int i = 0; i < hearts.Length; i++)
         {
             // Each heart covers one unit of health. For example, 2.5 health shows full, full,
             // half, then empty for the rest.
-            if (h > i + 0.25f && h < i + 0.75f)
+            if (health > i + 0.25f && health < i + 0.75f)
             {
                 hearts[i].sprite = halfHeart;
             }
-            else if (h > i + 0.75f)
+            else if (health > i + 0.75f)
             {
                 hearts[i].sprite = fullHeart;
             }
