@@ -86,10 +86,10 @@ public class CharacterWindow : MonoBehaviour, IAltUI {
         GameObject time = Instantiate(textPrefab, infoWindow);
         Text timeText = time.GetComponent<Text>();
 
-        float time1 = GameManager.instance.GetTimePlayed();
+        float timePlayed = GameManager.instance.GetTimePlayed();
         // Whole hours and leftover minutes, e.g. 5000 seconds shows "1h 23m".
-        timeText.text = "Time Played: <b><color=#FFD904>" + Mathf.Floor(time1 / 3600.0f).ToString("F0") + "h " +
-            Mathf.Floor((time1 % 3600.0f) / 60.0f).ToString("F0") + "m</color></b>";
+        timeText.text = "Time Played: <b><color=#FFD904>" + Mathf.Floor(timePlayed / 3600.0f).ToString("F0") + "h " +
+            Mathf.Floor((timePlayed % 3600.0f) / 60.0f).ToString("F0") + "m</color></b>";
 
         foreach(string key in ProgressManager.instance.trackers.Keys) {
             if (ProgressManager.instance.trackers.ContainsKey(key) && ProgressManager.instance.trackers[key].IsVisible) {
