@@ -62,8 +62,7 @@ public class GuideUI : MonoBehaviour
 
             // A fresh local per iteration so each click listener captures its own index rather
             // than the shared loop variable.
-            int buttonNum = 0;
-            buttonNum += i;
+            int buttonNum = i;
 
             GameObject goButton = Instantiate(chapterButtonPrefab);
             goButton.transform.SetParent(chapterButtonsParent, false);
