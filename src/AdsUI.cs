@@ -270,11 +270,11 @@ public class AdsUI : MonoBehaviour
             }
 
 
-            GameObject go2 = Instantiate(rewardSelectionPrefab);
-            go2.transform.SetParent(go.transform, false);
-            ResizeRect(go2);
-            go2.GetComponent<AdData>().Init(this, iaa);
-            selectionItems.Add(go2);
+            GameObject selectionItem = Instantiate(rewardSelectionPrefab);
+            selectionItem.transform.SetParent(go.transform, false);
+            ResizeRect(selectionItem);
+            selectionItem.GetComponent<AdData>().Init(this, iaa);
+            selectionItems.Add(selectionItem);
         }
     }
 
