@@ -2,13 +2,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-// AdData
 public class AdData : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 {
-	public AdData()
-	{
-	}
-
 	public void Init(AdsUI adsUI, ItemAndAmount item)
 	{
 		this.item = item;

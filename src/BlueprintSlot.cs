@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-// BlueprintSlot
 public class BlueprintSlot : Slot, IDropHandler, IPointerUpHandler
 {
 	private void Start()
