@@ -60,7 +60,7 @@ public class PlayerController : MonoBehaviour
     bool inventoryOpen = false;
     bool consuming = false;
 
-    IAltUI lastaAltUI;
+    IAltUI lastAltUI;
 
     public bool tutorialPause;
     public bool largeWindowOpen;
@@ -183,7 +183,7 @@ public class PlayerController : MonoBehaviour
 
     public void OpenAltInventory(IAltUI altUI)
     {
-        lastaAltUI = altUI;
+        lastAltUI = altUI;
         inventoryOpen = true;
         UIManangerRef.openInventory();
         UIManangerRef.DisableCraftingUI();
@@ -590,13 +590,13 @@ public class PlayerController : MonoBehaviour
             UIManangerRef.EnableCraftingUI();
             isCraftingUIActive = true;
 
-            if (lastaAltUI != null)
+            if (lastAltUI != null)
             {
                 // The alternate UI's own inventory is deactivated before its UI object is
                 // destroyed.
-                if (lastaAltUI.GetInventoryScript()) lastaAltUI.GetInventoryScript().DeactiveInventory(); 
-                Destroy(lastaAltUI.GetUI());
-                lastaAltUI.UiClosed();  
+                if (lastAltUI.GetInventoryScript()) lastAltUI.GetInventoryScript().DeactiveInventory(); 
+                Destroy(lastAltUI.GetUI());
+                lastAltUI.UiClosed();  
             }
         }
       
@@ -624,7 +624,7 @@ public class PlayerController : MonoBehaviour
             inventoryOpen = true;
             UIManangerRef.EnableCraftingUI();
             isCraftingUIActive = true;
-            lastaAltUI.UiClosed();
+            lastAltUI.UiClosed();
         }
         Destroy(currentLargeWindow);
         currentLargeWindow = null;
