@@ -91,8 +91,8 @@ public class Tooltip : MonoBehaviour
         {
             // Assumes every tool or weapon item is a ToolBase; otherwise the cast gives null and
             // reading durability throws.
-            ToolBase constrToolData = item as ToolBase;
-            data = "<b>" + item.itemName + "</b>\n\n<color=#000000>" + item.description + "</color>" + "\n\nDurability: " + metaData + "/" + constrToolData.durability;
+            ToolBase tool = item as ToolBase;
+            data = "<b>" + item.itemName + "</b>\n\n<color=#000000>" + item.description + "</color>" + "\n\nDurability: " + metaData + "/" + tool.durability;
         }
         else
         {
