@@ -82,9 +82,9 @@ public class TutorialManager : MonoBehaviour
         // same position twice.
         if(treeChopped < logVecs.Length)
         {
-            foreach (Vector2 item in logVecs)
+            foreach (Vector2 logPos in logVecs)
             {
-                if(vec == item)
+                if(vec == logPos)
                 {
                     treeChopped += 1;
                 }
