@@ -486,7 +486,7 @@ public class PlayerController : MonoBehaviour
         isGamePaused = true;
         // The held item is refreshed when pausing and again when resuming.
         UpdateCurrentItem();
-        UIManangerRef.isPaused(true);
+        UIManangerRef.ShowPausePanel(true);
         // A timeScale of 0 makes Time.deltaTime zero, so eating and consuming timers do not
         // advance while paused.
         Time.timeScale = 0;
@@ -495,7 +495,7 @@ public class PlayerController : MonoBehaviour
     public void Resume()
     {
         isGamePaused = false;
-        UIManangerRef.isPaused(false);
+        UIManangerRef.ShowPausePanel(false);
         Time.timeScale = 1;
         UpdateCurrentItem();
     }

@@ -80,7 +80,7 @@ public class UIManager : MonoBehaviour
         }
     }
 
-    public void isPaused(bool paused)
+    public void ShowPausePanel(bool paused)
     {
         pausePanel.SetActive(paused);
     }
