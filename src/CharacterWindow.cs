@@ -86,10 +86,10 @@ public class CharacterWindow : MonoBehaviour, IAltUI {
         GameObject time = Instantiate(textPrefab, infoWindow);
         Text timeText = time.GetComponent<Text>();
 
-        float time1 = GameManager.instance.GetTimePlayed();
+        float timePlayed = GameManager.instance.GetTimePlayed();
         // Whole hours and leftover minutes, e.g. 5000 seconds shows "1h 23m".
-        timeText.text = "Time Played: <b><color=#FFD904>" + Mathf.Floor(time1 / 3600.0f).ToString("F0") + "h " +
-            Mathf.Floor((time1 % 3600.0f) / 60.0f).ToString("F0") + "m</color></b>";
+        timeText.text = "Time Played: <b><color=#FFD904>" + Mathf.Floor(timePlayed / 3600.0f).ToString("F0") + "h " +
+            Mathf.Floor((timePlayed % 3600.0f) / 60.0f).ToString("F0") + "m</color></b>";
 
         foreach(string key in ProgressManager.instance.trackers.Keys) {
             if (ProgressManager.instance.trackers.ContainsKey(key) && ProgressManager.instance.trackers[key].IsVisible) {
@@ -153,7 +153,7 @@ public class CharacterWindow : MonoBehaviour, IAltUI {
             SetupInfo();
 
             // Registers this panel as the open alternate UI, so closing it calls UiClosed.
-            playerController.OpenAltInventory((IAltUI)this);
+            playerController.OpenAltInventory(this);
 
             ui.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.AddListener(SkinManager.instance.SetupSkinChangeWindow);
 
@@ -198,7 +198,7 @@ public class CharacterWindow : MonoBehaviour, IAltUI {
             guideWindowUI.transform.SetParent(UIManager.uiHolder.transform, false);
             guideWindowUI.GetComponent<GuideUI>().Init(this, lastChapterSelected);
 
-            playerController.OpenAltInventory((IAltUI)this);
+            playerController.OpenAltInventory(this);
             // The guide is marked as the large window so closeLargeWindow can remove it.
             playerController.currentLargeWindow = guideWindowUI;
             playerController.largeWindowOpen = true;

@@ -268,7 +268,7 @@ public class InventoryScript : MonoBehaviour {
 
         if(inventoryType == InventoryType.TOOLBAR)
         {
-            newSlot = Instantiate(slotPrefab) as GameObject;
+            newSlot = Instantiate(slotPrefab);
             Slot newSlotScript = newSlot.GetComponent<Slot>();
             newSlotScript.slotNum = i;
             newSlotScript.inv = this;
@@ -276,7 +276,7 @@ public class InventoryScript : MonoBehaviour {
         }
         else
         {
-            newSlot = Instantiate(slotPrefab) as GameObject;
+            newSlot = Instantiate(slotPrefab);
             Slot newSlotScript = newSlot.GetComponent<Slot>();
             newSlotScript.slotNum = i;
             newSlotScript.inv = this;
@@ -362,7 +362,7 @@ public class InventoryScript : MonoBehaviour {
             {
                 return toolbarInv.AddItem(itemNumber, -1, metaData);
             }
-            WorldManager.instance.SpawnDropObject(itemToAdd, metaData, (1), playerControllerRef.transform.position, 26);
+            WorldManager.instance.SpawnDropObject(itemToAdd, metaData, 1, playerControllerRef.transform.position, (int)LayerTypes.FRONT_BLOCK);
             return null;
         }
 
@@ -374,7 +374,7 @@ public class InventoryScript : MonoBehaviour {
             // -2 from getStackSlot means the grid is full.
             if(slotNum == -2) 
             {
-                WorldManager.instance.SpawnDropObject(itemToAdd, metaData, (1), playerControllerRef.transform.position, 26);
+                WorldManager.instance.SpawnDropObject(itemToAdd, metaData, 1, playerControllerRef.transform.position, (int)LayerTypes.FRONT_BLOCK);
                 return null;
             }
             else if (slotNum != -1)
@@ -415,7 +415,7 @@ public class InventoryScript : MonoBehaviour {
                     }
                 }
                 items[slotNum] = itemToAdd;
-                GameObject itemObj = Instantiate(itemPrefab) as GameObject;
+                GameObject itemObj = Instantiate(itemPrefab);
                 ItemData data = itemObj.GetComponent<ItemData>();
                 data.item = itemToAdd;
                 data.slot = slotNum;
@@ -487,7 +487,7 @@ public class InventoryScript : MonoBehaviour {
                         }
                     }
                     items[i] = itemToAdd;
-                    GameObject itemObj = Instantiate(itemPrefab) as GameObject;
+                    GameObject itemObj = Instantiate(itemPrefab);
                     ItemData data = itemObj.GetComponent<ItemData>();
                     data.item = itemToAdd;
                     data.slot = i;
@@ -866,7 +866,7 @@ public class InventoryScript : MonoBehaviour {
         {
             if (items[i].itemID != -1)
             {
-                WorldManager.instance.SpawnDropObject(items[i], itemDatas[i].metaData, itemDatas[i].Amount, playerControllerRef.transform.position, 26);
+                WorldManager.instance.SpawnDropObject(items[i], itemDatas[i].metaData, itemDatas[i].Amount, playerControllerRef.transform.position, (int)LayerTypes.FRONT_BLOCK);
                 UseMultipleItems(items[i].itemID, itemDatas[i].Amount);
             }
         }

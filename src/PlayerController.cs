@@ -1,1239 +1,651 @@
-using System.Collections.Generic;
-using System.Linq;
+using BayatGames.SaveGameFree;
+using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public class Player : MonoBehaviour
+
+
+[RequireComponent(typeof(Player))]
+public class PlayerController : MonoBehaviour
 {
-    private float curJumpForce = 0;
+    public static bool isGamePaused;
+    private int interactionLayer = (int)LayerTypes.FRONT_BLOCK;
+
+
+    public GameObject leftButton, rightButton, jumpButton, crouchButton;
+    [SerializeField] private LayerMask mobMask;
+    [SerializeField] public ParticleSystem foodParticleSystem;
+    [SerializeField] private Image currentItemImage;
+    [SerializeField] private Text currentItemText;
+
+    [SerializeField] private float autoSaveTimeMinutes;
+
+
+    [SerializeField] private float consumeTime = 3f;
+
+    private Player m_Character;
+    private Vector2 tappedPosition;
+    private BlockInteraction blockInteractor;
+    private PointerEventData pointerEventData;
+    public UIManager UIManangerRef;
 
     [SerializeField]
-    private bool m_AirControl = false;                         // Whether or not a player can steer while jumping;
-    [SerializeField]
-    private LayerMask m_WhatIsGround;
-    [SerializeField]
-    private LayerMask m_WhatIsStandingIn;
+    public SpriteRenderer toolSpriteRend;
 
-    [SerializeField]
-    private float m_MaxSpeed = 10f;                    // The fastest the player can travel in the x axis.
-    [SerializeField]
-    private float m_JumpForce = 150f;                  // Amount of force added when the player jumps
-    [SerializeField]
-    private float stairJumpForce = 50f;                // How much the player auto jumps when on stairs
-    [SerializeField]
-    private float autoJumpDetectionDistance = 0.1f;    // How far away will the detector be
+    private float consumeTimer;
 
-    [SerializeField]
-    private float climbSpeed = 50f;
-    [SerializeField]
-    private float ladderFallSpeed = 6f;
-    private float swimSpeed = 50f;
-    private int onLadder = 0;
 
-    [Range(0, 1)]
-    [SerializeField]
-    private float m_CrouchSpeed = .36f;                // Amount of maxSpeed applied to crouching movement. 1 = 100%
 
-    [Header("Character Settings")]
-    [Range(0f, 1000f)]
-    [SerializeField]
-    private float currentPlayerHealth;
-    [Range(0f, 10f)]
-    [SerializeField]
-    private float currentPlayerHunger;
-    [Range(0f, 10f)]
-    [SerializeField]
-    private float hungerDamageThreshold;
-    [Range(0f, 10f)]
-    [SerializeField]
-    private float hungerHealingThreshold;
-    [Range(0f, 10f)]
-    [SerializeField]
-    private float hungerHealingAmount;
-    [Range(0f, 10f)]
-    [SerializeField]
-    private float hungerUsePerHealTick;
-    [SerializeField]
-    private float maxPlayerHealth = 10f;
-    private float maxPlayerHunger = 10f;
+    public InventoryScript InventoryRef;
+    public InventoryScript ToolBarInv;
+    [SerializeField] InventoryScript CraftingInventory;
+    [SerializeField] InventoryScript SplitInventory;
+    [SerializeField] CharacterWindow charWindow;
+    [SerializeField] ParticleSystem consumablePS;
 
-    [SerializeField]
-    private LayerMask attackingBlockingMask;
-    [SerializeField]
-    private float hungerDamageTickRate;
-    [SerializeField]
-    private float hungerHealingTickRate;
+    private bool attacked = false;
 
-    //GameObject spawning
-    [SerializeField]
-    private Vector2 spawnPosition;
 
-    public delegate void TakenDamageEvent(TakenDamageEventArgs args);
-    public static event TakenDamageEvent OnTakenDamage;
-    public delegate void PlayerRespawnEvent(object sender);
-    public static event PlayerRespawnEvent OnPlayerRespawn;
-    public HungerManager hungerManager;
-    private PlayerController playerController;
 
-    private bool isFalling = false;
+    public static bool isCraftingUIActive = true;
 
-    // Where the player is after a jump
-    private Vector3 peakJumpPos;
-    private Vector3 landPosition;     //Where the player lands after a fall from a great height    
+    private Light playerLight;
 
-    [SerializeField] public static float yKillDepth = -10f;
-    private Transform m_GroundCheck;    // A position marking where to check if the player is grounded.
-    private Transform stairCheck;       // A position marking where to check if player is on stairs
-    [SerializeField]
-    private Vector2 capsuleSize;
-    [SerializeField]
-    private Vector2 stairCapsuleSize;
+    int activeSlot;
+    ItemBase currentItem;
 
-    private bool m_Grounded;            // Whether or not the player is grounded.
-    private bool stairGrounded;         // Whether or not stairs are detected under player
+    public bool autoJump = true;
 
-    private Transform m_CeilingCheck;   // A position marking where to check for ceilings
-    const float k_CeilingRadius = .01f; // Radius of the overlap circle to determine if the player can stand up
+    bool inventoryOpen = false;
+    bool consuming = false;
 
-    public Animator m_Anim;            // Reference to the player's animator component.
-    private Rigidbody2D m_Rigidbody2D;
-    private bool doJump = false;
-    private bool doCrouch = false;
-    private float moveDirection = 0f;
-    private bool m_FacingRight = true;  // For determining which way the player is currently facing.
+    IAltUI lastAltUI;
 
-    private float halfheight;
+    public bool tutorialPause;
+    public bool largeWindowOpen;
+    public GameObject currentLargeWindow;
 
-    private int footnum = 1;
+    public bool isCinematic;
 
-    //Health - Damage
-    private bool isTakingTickDamage = false;
-    private bool isTakingHungerDamage = false;
-    private bool isTakingBurnDamage = false;
-    private bool isHealing = false;
-    private bool inWater = false;
-    public bool isDead = false;
+    public Camera cineCamera;
 
-    // Singleton
-    public static Player instance;
+    private bool jump;
+    private bool crouch;
+    private float horizontalMovement;
 
-    private Vector2 originalSpawnPoint;
+    private bool canPress = true;
 
-    //Audio
-    public AudioSource footStepsAS;
-    public AudioClip[] playerFootsteps = new AudioClip[4];
-    private AudioClip footStepAudio;
-    public AudioSource eatingAS;
-    public GameObject toolHolder;
-    public AudioSource attackingAS;
-    private bool almostDead = false;
-    private bool justDied = false;
+    public GraphicRaycaster raycaster;
+    public EventSystem eventSystem;
 
-    public Animator damageAnim;
-
-    public float CurrentPlayerHunger
+    private void Awake()
     {
-        get
+        // A placeholder item with ID -1 and type NULL means currentItem is never null before the
+        // first slot is selected.
+        currentItem = ScriptableObject.CreateInstance<ItemBase>();
+        currentItem.itemID = -1;
+        currentItem.itemType = ItemTypes.NULL;
+        currentItemImage.enabled = false;
+        isGamePaused = false;
+        m_Character = GetComponent<Player>();
+        blockInteractor = GetComponent<BlockInteraction>();
+        EventManager.StartListening("SaveGame", SaveGame);
+
+        // A missing key counts as on, and the default is written back so later launches read it
+        // directly.
+        if (PlayerPrefs.HasKey("AutoJump") && PlayerPrefs.GetInt("AutoJump") == 1)
         {
-            return currentPlayerHunger;
+            autoJump = true;
         }
-        set
+        else if(PlayerPrefs.HasKey("AutoJump") && PlayerPrefs.GetInt("AutoJump") == 0)
         {
-            currentPlayerHunger = value;
+            autoJump = false;
+        }
+        else
+        {
+            autoJump = true;
+            PlayerPrefs.SetInt("AutoJump", 1);
         }
     }
 
-    private Collider2D[] colliders;
-    private RaycastHit2D[] hits;
-
-    void Awake()
+    // Use this for initialization
+    private void Start()
     {
-        instance = this;
+        if (BayatGames.SaveGameFree.SaveGame.Exists("SaveData"))
+        {
+            transform.position = GameManager.instance.LoadGame().playerSave.playerPosition;
+            charWindow.InitFromFile();
+        }
+        else
+        {
+            charWindow.Init();
+        }
 
-        // Setting up references.
-        stairCheck = transform.Find("StairCheck");
-        m_GroundCheck = transform.Find("GroundCheck");
-        m_CeilingCheck = transform.Find("CeilingCheck");
-        m_Anim = GetComponent<Animator>();
-        m_Rigidbody2D = GetComponent<Rigidbody2D>();
-        curJumpForce = m_JumpForce;
-        originalSpawnPoint = new Vector2(0.5f, 13f);
 
-        playerController = GetComponent<PlayerController>();
+        // Minutes are converted to seconds. For example, 5 gives a first save after 300 s and then
+        // every 300 s.
+        float saveTime = autoSaveTimeMinutes * 60f;
 
-        EventManager.StartListeningWithParam("SetPlayerSpawn", SetSpawnPoint);
-        EventManager.StartListening("ResetPlayerSpawn", ResetSpawnPoint);
-        EventManager.StartListening("LevelLoaded", LoadStats);
+        // Auto-save is scheduled only on Android and iOS, so other platforms save only through the
+        // SaveGame event or a direct call.
+        if(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
+        {
+            InvokeRepeating("AutoSave", saveTime, saveTime);
+        }
 
-        colliders = new Collider2D[10];
-        hits = new RaycastHit2D[10];
     }
 
-    void FixedUpdate()
+    void AutoSave()
     {
-        // These flags are rebuilt from the overlap tests every physics step. Nothing carries over
-        // from the previous step.
-        m_Grounded = false;
-        onLadder = 0;
-        inWater = false;
-        stairGrounded = false;
+        EventManager.TriggerEventWithString("SendMessage", "Auto Saving...");     
+        SaveGame(); 
+    }
 
-        //Regular ground collisions - 0
-        //Ladder - 1, Stone Ladder - 2, Iron Ladder - 3, Gold Ladder - 4, Diamond Ladder - 5
-
-        System.Array.Clear(colliders, 0, colliders.Length);
-        Physics2D.OverlapCapsuleNonAlloc(m_GroundCheck.position, capsuleSize, CapsuleDirection2D.Horizontal, 0, colliders, m_WhatIsGround);
-
-        // Every solid non-trigger collider sets grounded and updates the landing position and
-        // footstep sound, so the last solid collider found decides both.
-        for (var i = 0; i < colliders.Length; i++)
+    public void OpenInventory()
+    {
+        if (inventoryOpen)
         {
-            if (colliders[i] == null)
-                break;
-
-            if (colliders[i].gameObject != gameObject && !colliders[i].isTrigger)
-            {
-                m_Grounded = true;
-                landPosition = colliders[i].transform.position;
-                AssignCorrectFootAudio(colliders[i].tag);
-            }
-
-            switch (colliders[i].tag)
-            {
-                case "LIQUID":
-                    // Touching liquid or a ladder resets the fall start, so landing after swimming
-                    // or climbing is measured from that block and not from the original peak.
-                    peakJumpPos = colliders[i].transform.position;
-
-                    if (colliders[i].name == "LavaBlock")
-                    {
-                        if (!isTakingBurnDamage && !isDead)
-                        {
-                            isTakingBurnDamage = true;
-                            // The burn ticks at once and then every 0.75 s. CancelBurnDamage ends
-                            // it after 5 s, which gives about seven hits of 1 damage.
-                            InvokeRepeating("TickDamage", 0, 0.75f);
-                            // isTakingBurnDamage stays set until the burn ends or water puts it
-                            // out, so lava contact meanwhile does not start a second burn.
-                            Invoke("CancelBurnDamage", 5);
-                        }
-                    }
-                    else if (colliders[i].name == "WaterBlock")
-                    {
-                        inWater = true;
-                        // Stepping into water puts out a burn at once.
-                        if (isTakingBurnDamage)
-                        {
-                            CancelBurnDamage();
-                        }
-                    }
-                    break;
-                default:
-                    if (colliders[i].name.Contains("Ladder"))
-                    {
-                        peakJumpPos = colliders[i].transform.position;
-
-                        if (colliders[i].name.Contains("Stone"))
-                        {
-                            onLadder = 2;
-                        }
-                        else if (colliders[i].name.Contains("Iron"))
-                        {
-                            onLadder = 3;
-                        }
-                        else if (colliders[i].name.Contains("Gold"))
-                        {
-                            onLadder = 4;
-                        }
-                        else if (colliders[i].name.Contains("Diamond"))
-                        {
-                            onLadder = 5;
-                        }
-                        else
-                        {
-                            onLadder = 1;
-                        }
-                    }
-                    break;
-            }
+            closeInventory();
         }
-
-        //Stair block collision to detect stairs
-        System.Array.Clear(colliders, 0, colliders.Length);
-        // A separate, usually wider capsule detects stairs. Stairs count as ground for the
-        // animator and for fall landing even when the ground check misses them.
-        Physics2D.OverlapCapsuleNonAlloc(stairCheck.position, stairCapsuleSize, CapsuleDirection2D.Horizontal, 0, colliders, m_WhatIsGround);
-
-        for (var i = 0; i < colliders.Length; i++)
+        else
         {
-            if (colliders[i] == null)
-                break;
+            EventManager.TriggerEventWithStringFloat("Tracking", "Use Inventory", 1);
 
-            if (colliders[i].gameObject != gameObject && !colliders[i].isTrigger && colliders[i].name.Contains("Stair"))
+            // Until the "Craft Oak Planks" objective is done, the recipe list opens on the BLOCKS
+            // category.
+            if (!ProgressManager.instance.objectiveTracker["Craft Oak Planks"])
             {
-                stairGrounded = true;
-            }
-        }
+                RecipeManager.instance.ChangeRecipeCatagory("BLOCKS");
+            };
+        }           
 
-        //Trigger block collision check to check for being inside blocks( ladders/liquids ....)
-        //Useful for liquids or when a player clips the side of a block or into it standing
-        System.Array.Clear(colliders, 0, colliders.Length);
-        // The same capsule is cast again so trigger blocks, such as ladders and liquids the player
-        // is standing inside, are also found.
-        Physics2D.OverlapCapsuleNonAlloc(m_GroundCheck.position, capsuleSize, CapsuleDirection2D.Horizontal, 0, colliders, m_WhatIsGround);
+        // The open state is taken from what the toggle reports, not from the branch above.
+        inventoryOpen = UIManangerRef.ToggleInventory();
+        RecipeManager.instance.CallPopulate();
+        RecipeManager.instance.DoesPlayerHaveItems(ToolBarInv, InventoryRef);
+        RecipeManager.instance.ReselectRecipe();
+        Tooltip.instance.Deactivate();
+    }
 
-        for (var i = 0; i < colliders.Length; i++)
-        {
-            if (colliders[i] == null)
-                break;
+    public void OpenInventoryFromBench()
+    {
+        // Bench crafting is switched off again in closeInventory and closeLargeWindow.
+        RecipeManager.instance.usingWorkBench = true;
+        inventoryOpen = true;
+        UIManangerRef.openInventory();
+        RecipeManager.instance.CallPopulate();
+        RecipeManager.instance.DoesPlayerHaveItems(ToolBarInv, InventoryRef);
+        RecipeManager.instance.ReselectRecipe();
+        Tooltip.instance.Deactivate();
+       
+    }
 
-            if (colliders[i].gameObject != gameObject && colliders[i].isTrigger)
-            {
-                switch (colliders[i].tag)
-                {
-                    case "LIQUID":
-                        peakJumpPos = colliders[i].transform.position;
-
-                        if (colliders[i].name == "LavaBlock")
-                        {
-                            if (!isTakingBurnDamage && !isDead)
-                            {
-                                isTakingBurnDamage = true;
-                                InvokeRepeating("TickDamage", 0, 0.75f);
-                                Invoke("CancelBurnDamage", 5);
-                            }
-                        }
-                        else if (colliders[i].name == "WaterBlock")
-                        {
-                            inWater = true;
-                            if (isTakingBurnDamage)
-                            {
-                                CancelBurnDamage();
-                            }
-                        }
-                        break;
-                    default:
-                        // A ladder found by the solid pass wins. A trigger ladder only sets the
-                        // tier when none was found.
-                        if (onLadder == 0 && colliders[i].name.Contains("Ladder"))
-                        {
-                            peakJumpPos = colliders[i].transform.position;
-
-                            if (colliders[i].name.Contains("Stone"))
-                            {
-                                onLadder = 2;
-                            }
-                            else if (colliders[i].name.Contains("Iron"))
-                            {
-                                onLadder = 3;
-                            }
-                            else if (colliders[i].name.Contains("Gold"))
-                            {
-                                onLadder = 4;
-                            }
-                            else if (colliders[i].name.Contains("Diamond"))
-                            {
-                                onLadder = 5;
-                            }
-                            else
-                            {
-                                onLadder = 1;
-                            }
-                        }
-                        break;
-                }
-            }
-        }
-
-        if (!SkinManager.instance.skinChangeWindowActive)
-        {
-            if (m_Grounded && m_Anim.GetBool("Crouch"))
-            {
-                // While crouched on the ground, the player may not step off a ledge. Movement
-                // toward a side with no ground under it 0.4 units out is cancelled.
-                if (IsPlayerAtEdge(new Vector3(0.4f, -halfheight, 0)))
-                {
-                    if (moveDirection > 0)
-                    {
-                        moveDirection = 0;
-                    }
-                }
-                if (IsPlayerAtEdge(new Vector3(-0.4f, -halfheight)))
-                {
-                    if (moveDirection < 0)
-                    {
-                        moveDirection = 0;
-                    }
-                }
-            }
-
-            //Auto Jump
-            if (moveDirection < 0)
-            {
-                // When walking into a block, stairs always trigger a small stair jump. Other
-                // blocks trigger a full jump only if the controller has autoJump on.
-                string blockBlocking = IsPlayerTouchingBlockLeft();
-                if (blockBlocking != null)
-                {
-                    if (blockBlocking.Contains("Stair"))
-                    {
-                        doJump = true;
-                        curJumpForce = stairJumpForce;
-                    }
-                    else if (playerController.autoJump == true)
-                    {
-                        doJump = true;
-                        curJumpForce = m_JumpForce;
-                    }
-                }
-                else
-                {
-                    // When nothing blocks the way, the jump force is reset to full, so a stair
-                    // jump's lower force does not carry over to a normal jump.
-                    curJumpForce = m_JumpForce;
-                }
-            }
-            else if (moveDirection > 0)
-            {
-                string blockBlocking = IsPlayerTouchingBlockRight();
-                if (blockBlocking != null)
-                {
-                    if (blockBlocking.Contains("Stair"))
-                    {
-                        doJump = true;
-                        curJumpForce = stairJumpForce;
-                    }
-                    else if (playerController.autoJump == true)
-                    {
-                        doJump = true;
-                        curJumpForce = m_JumpForce;
-                    }
-                }
-                else
-                {
-                    curJumpForce = m_JumpForce;
-                }
-            }
-
-            // A jump needs the physics ground test and the animator's Ground flag, which Move also
-            // sets from stairs. This keeps a jump from firing again before the animator has
-            // updated.
-            if (m_Grounded && doJump && m_Anim.GetBool("Ground"))
-            {
-                // Add a vertical force to the player.
-                UseHunger(0.02f);
-                m_Grounded = false;
-                m_Rigidbody2D.AddForce(new Vector2(0f, curJumpForce));
-                doJump = false;
-            }
-            else if (onLadder != 0)
-            {
-                if (m_Anim.GetBool("Crouch"))
-                {
-                    m_Rigidbody2D.gravityScale = 0;
-                    m_Rigidbody2D.velocity = Vector2.zero;
-                    if (doJump)
-                    {
-                        // Crouching on a ladder holds the player still with zero gravity; pressing
-                        // jump restores ladder gravity and pushes up. Example: on an Iron ladder
-                        // (3) the multiplier is 1 + 3/2.5 = 2.2, so gravity is 6 * 2.2 = 13.2 and
-                        // the push is 50 * 2.2 = 110.
-                        m_Rigidbody2D.gravityScale = ladderFallSpeed * (1 + (onLadder / 2.5f));
-                        m_Rigidbody2D.AddForce(new Vector2(0f, climbSpeed * (1 + (onLadder / 2.5f))));
-                    }
-                }
-                else
-                {
-                    // Without crouch the player slides down at the ladder's gravity, and velocity
-                    // is zeroed every physics step so the slide never builds speed. Higher ladder
-                    // tiers scale both the slide and the climb by 1 + tier / 2.5.
-                    m_Rigidbody2D.gravityScale = ladderFallSpeed * (1 + (onLadder / 2.5f));
-                    m_Rigidbody2D.velocity = Vector2.zero;
-                    if (doJump)
-                    {
-                        m_Rigidbody2D.AddForce(new Vector2(0f, climbSpeed * (1 + (onLadder / 2.5f))));
-                    }
-                }
-            }
-            else if (inWater)
-            {
-                // doCrouch is cleared at the end of every step, so floating in water only holds
-                // while crouch input keeps arriving through Move.
-                if (doCrouch)
-                {
-                    m_Rigidbody2D.gravityScale = 0;
-                    m_Rigidbody2D.velocity = Vector2.zero;
-                }
-                else
-                {
-                    m_Rigidbody2D.velocity = Vector2.zero;
-                    // Gravity 2 in water and 4 in open air. Velocity is zeroed every step, so
-                    // swimming and sinking never build speed.
-                    m_Rigidbody2D.gravityScale = 2;
-                    if (doJump)
-                    {
-                        m_Rigidbody2D.AddForce(new Vector2(0, swimSpeed));
-                    }
-                }
-            }
-            else
-            {
-                m_Rigidbody2D.gravityScale = 4;
-            }
-
-            //Hunger usage on walking
-            if (moveDirection > 0 || moveDirection < 0)
-            {
-                // Walking costs 0.0001 hunger per physics step.
-                UseHunger(0.0001f);
-            }
-
-            // Move the character
-            m_Rigidbody2D.velocity = new Vector2(moveDirection * m_MaxSpeed, m_Rigidbody2D.velocity.y);
-            // Horizontal input is used once. Move must be called again before the next physics
-            // step or the player stops.
-            moveDirection = 0;
-
-            if (!m_Grounded && !stairGrounded)
-            {
-                // The fall start is only recorded once downward speed passes 1, so small drops and
-                // stepping over block seams do not count as falls.
-                if (m_Rigidbody2D.velocity.y < -1f && !isFalling && !isDead)
-                {
-                    isFalling = true;
-                    peakJumpPos = gameObject.transform.position;
-                }
-            }
-            else
-            {
-                if (isFalling)
-                {
-                    // Fall height is measured from where the fall began to the ground block last
-                    // touched. The cast to int truncates, so 6.9 blocks counts as 6.
-                    Vector3 distance = peakJumpPos - landPosition;
-                    int blocksFallen = (int)distance.y;
-
-                    // Falls of five blocks or fewer do no harm. Example: a 9 block fall gives 9 /
-                    // 2 = 4 damage, because the integer division drops the remainder.
-                    if (blocksFallen > 5)
-                    {
-                        // The damage source is placed under the player's feet, so TakeDamage
-                        // pushes the player upward and not sideways.
-                        TakeDamage(blocksFallen / 2, new Vector3(gameObject.transform.position.x, gameObject.transform.position.y - halfheight, 0));
-                    }
-
-                    PlayerWalkingSound();
-                    isFalling = false;
-                }
-            }
-
-            // The kill depth is offset by the lighting controller's bottom value. Below it the
-            // player takes 1 damage every 0.5 s until death, and isTakingTickDamage is only
-            // cleared on respawn or when a burn's end cancels the ticks.
-            if (gameObject.transform.position.y <= yKillDepth + LightController.instance.bottomMaxPub && !isTakingTickDamage)
-            {
-                if (!isDead)
-                {
-                    isTakingTickDamage = true;
-                    InvokeRepeating("TickDamage", 0, .5f);
-                }
-            }
-        }
-        // Cleared outside the skin-window check so crouch input is used once even while that
-        // window is open.
-        doCrouch = false;
+    public void OpenAltInventory(IAltUI altUI)
+    {
+        lastAltUI = altUI;
+        inventoryOpen = true;
+        UIManangerRef.openInventory();
+        UIManangerRef.DisableCraftingUI();
+        isCraftingUIActive = false;
     }
 
     private void Update()
     {
-        if (Input.GetKeyDown(KeyCode.K) && !isDead)
-        {
-        }
-    }
+        // Cleared every frame so that a mob hit on an earlier frame cannot block block interaction
+        // on this one.
+        attacked = false;
 
-
-    /// Burning/Tick Damage
-    private void CancelBurnDamage()
-    {
-        CancelInvoke("TickDamage");
-        isTakingBurnDamage = false;
-        // That cancel ends starving and void damage too, so they start again if hunger or depth
-        // still call for them.
-        isTakingHungerDamage = false;
-        isTakingTickDamage = false;
-        CheckHunger();
-    }
-
-    /// Hunger Methods
-    private void SetSpawnPoint(Vector2 newSpawnPos, int layer)
-    {
-        spawnPosition = newSpawnPos;
-    }
-    private void ResetSpawnPoint()
-    {
-        spawnPosition = originalSpawnPoint;
-    }
-
-    /// <summary>
-    /// Each heal tick costs hunger before healing. Healing stops once HealPlayer reports full
-    /// health.
-    /// </summary>
-    private void TickHealing()
-    {
-        UseHunger(hungerUsePerHealTick);
-        if (HealPlayer(hungerHealingAmount))
+        if (!isGamePaused)
         {
-            CancelInvoke("TickHealing");
-            isHealing = false;
-        }
-        if (almostDead && currentPlayerHealth > 1)
-        {
-            almostDead = false;
-        }
-    }
-    /// <summary>
-    /// Hunger damage stops at 1 health and marks the player almost dead, so starving alone never
-    /// kills. Lava and void damage have no such floor.
-    /// </summary>
-    public void TickDamage()
-    {
-        if (!isDead)
-        {
-            if (isTakingHungerDamage)
+            if (!inventoryOpen)
             {
-                if (currentPlayerHealth <= 1)
+                if (Input.touchCount > 0 || Input.GetMouseButtonDown(0))
                 {
-                    // CancelInvoke removes every scheduled TickDamage, so this also ends any burn
-                    // or void damage running at the same time.
-                    CancelTickDamage();
-                    almostDead = true;
-                }
-                else
-                {
-                    TakeDamage(1, new Vector3(gameObject.transform.position.x, gameObject.transform.position.y - halfheight, 0));
-                }
-            }
-            else
-            {
-                TakeDamage(1, new Vector3(gameObject.transform.position.x, gameObject.transform.position.y - halfheight, 0));
-            }
-        }
-        else
-        {
-            CancelTickDamage();
-        }
-    }
-    public void CancelTickDamage()
-    {
-        CancelInvoke("TickDamage");
-    }
-
-    /// <summary>
-    /// Hunger is kept at 0 or above. At 0, nothing happens, so the UI and the damage and healing
-    /// checks are not updated.
-    /// </summary>
-    public void UseHunger(float energyUsed)
-    {
-        if (currentPlayerHunger > 0)
-        {
-            Mathf.Clamp(currentPlayerHunger -= energyUsed, 0f, 10f);
-            if (currentPlayerHunger < 0)
-            {
-                currentPlayerHunger = 0;
-            }
-            hungerManager.UpdateHungerUI(currentPlayerHunger);
-            CheckHunger();
-        }
-        else if (currentPlayerHunger < 0)
-        {
-            currentPlayerHunger = 0;
-        }
-    }
-    /// <summary>
-    /// Hunger at or below the damage threshold starts repeating damage. At or above the healing
-    /// threshold, with health missing, it starts repeating healing. Between the two, both stop. The
-    /// flags keep each repeat from being scheduled twice.
-    /// </summary>
-    private void CheckHunger()
-    {
-        if (currentPlayerHunger <= hungerDamageThreshold)
-        {
-            // While almostDead is set, low hunger does not restart damage until healing lifts
-            // health above 1.
-            if (!isTakingHungerDamage && !almostDead)
-            {
-                isTakingHungerDamage = true;
-                // The first tick waits a full period, so hunger damage is never taken as soon as
-                // the threshold is crossed.
-                InvokeRepeating("TickDamage", hungerDamageTickRate, hungerDamageTickRate);
-            }
-        }
-        else if (currentPlayerHunger >= hungerHealingThreshold && currentPlayerHealth < maxPlayerHealth && !isDead)
-        {
-            if (!isHealing)
-            {
-                isHealing = true;
-                InvokeRepeating("TickHealing", hungerHealingTickRate, hungerHealingTickRate);
-            }
-        }
-        else
-        {
-            if (isTakingHungerDamage)
-            {
-                CancelInvoke("TickDamage");
-                isTakingHungerDamage = false;
-            }
-
-            if (isHealing)
-            {
-                CancelInvoke("TickHealing");
-                isHealing = false;
-            }
-        }
-    }
-
-    /// <summary>
-    /// Checks whether the player can eat or not by checking if their hunger is full or not
-    /// </summary>
-    /// <param name="foodAmount">Amount the food causes the player to eat</param>
-    /// <returns>Can they eat or not</returns>
-    public bool CanEat(float foodAmount)
-    {
-        // Eating is allowed below max minus 0.5. Example: at hunger 9.4 with max 10 the player can
-        // eat, and AddHunger cuts any excess off at 10.
-        if (currentPlayerHunger < maxPlayerHunger - 0.5f) // Can possibly leave some overfill when eating - for max items
-        {
-            return true;
-        }
-        else
-        {
-            CheckHunger();
-            hungerManager.UpdateHungerUI(currentPlayerHunger);
-            return false;
-        }
-    }
-
-    /// <summary>
-    /// Always returns true. Hunger never goes above maxPlayerHunger.
-    /// </summary>
-    public bool AddHunger(float foodAmount)
-    {
-        //Clamping hunger to a max amount
-        if (currentPlayerHunger + foodAmount > maxPlayerHunger)
-        {
-            currentPlayerHunger = maxPlayerHunger;
-        }
-        else
-        {
-            currentPlayerHunger += foodAmount;
-        }
-
-        CheckHunger();
-        hungerManager.UpdateHungerUI(currentPlayerHunger);
-        return true;
-    }
-
-    /// Damage/Healing with UI Updates
-    public void TakeDamage(float damageAmount, Vector3 damageCauserPos)
-    {
-        // Damage is ignored while dead and for one second after respawn, while justDied is still
-        // set.
-        if (!isDead && !justDied)
-        {
-            Vector3 damageCauserPosV3 = new Vector3(damageCauserPos.x, damageCauserPos.y, 0);
-
-            Vector3 normalDirection = gameObject.transform.position - damageCauserPosV3;
-            float normalDirectionMagnitude = normalDirection.magnitude;
-            // If the source is at the player's exact position the magnitude is 0 and the direction
-            // is NaN. The NaN check below then skips the knockback.
-            Vector3 normalDirectionNormalized = normalDirection / normalDirectionMagnitude;
-
-            // Knockback is skipped while falling, so the fall damage on landing gives no push.
-            if (!isFalling && !float.IsNaN(normalDirectionNormalized.x))
-            {
-                // The push goes away from the source horizontally with a small fixed upward part.
-                // Example: a source to the left gives a force of (2500, 500).
-                m_Rigidbody2D.AddForce(new Vector2(normalDirectionNormalized.x, .2f) * 2500);
-            }
-
-            currentPlayerHealth -= damageAmount;
-            Mathf.Clamp(currentPlayerHealth, 0f, 10f);
-
-            CheckHunger();
-            damageAnim.Play("DamageScreen", 0);
-            Handheld.Vibrate();
-
-            if (OnTakenDamage != null)
-            {
-                OnTakenDamage(new TakenDamageEventArgs(currentPlayerHealth, damageAmount));
-            }
-
-            // Death is checked after listeners are told, so the UI shows health at or below zero
-            // before KillPlayer runs.
-            if (currentPlayerHealth <= 0f)
-            {
-                KillPlayer();
-            }
-        }
-    }
-
-    /// <summary>
-    /// Returns true when health is already full, when the player is dead, or when this heal fills
-    /// health. It returns false only when health is still below max, which keeps TickHealing
-    /// running.
-    /// </summary>
-    public bool HealPlayer(float healAmount)
-    {
-        if (currentPlayerHealth < maxPlayerHealth && !isDead)
-        {
-            if (currentPlayerHealth + healAmount > maxPlayerHealth)
-            {
-                currentPlayerHealth = maxPlayerHealth;
-                if (OnTakenDamage != null)
-                {
-                    OnTakenDamage(new TakenDamageEventArgs(currentPlayerHealth, 0));
-                }
-                return true; //fully healed
-            }
-            else
-            {
-                currentPlayerHealth += healAmount;
-                if (OnTakenDamage != null)
-                {
-                    OnTakenDamage(new TakenDamageEventArgs(currentPlayerHealth, 0));
-                }
-                return false; //constantly need checking to see if your healed
-            }
-        }
-        return true;
-    }
-
-    /// <summary>
-    /// Closes the inventory, then disables the controller so input stops. Scheduled damage is
-    /// cancelled, and the death is recorded and saved.
-    /// </summary>
-    private void KillPlayer()
-    {
-        if (playerController.isInventoryOpen())
-        {
-            playerController.OpenInventory();
-        }
-
-        // Temporarily Diabling the player script and Setting is dead
-        playerController.enabled = false;
-        isDead = true;
-        justDied = true;
-        CancelTickDamage();
-
-        EventManager.TriggerEvent("PlayerDead");
-        EventManager.TriggerEventWithStringFloat("Tracking", "Deaths", 1);
-        EventManager.TriggerEvent("SaveGame");
-    }
-
-    private void ClearJustDied()
-    {
-        justDied = false;
-    }
-
-    public void RespawnDelay()
-    {
-        RespawnPlayer(spawnPosition);
-    }
-
-    /// <summary>
-    /// Restores full health and at least half of max hunger. justDied is cleared one second later,
-    /// so the player cannot be hurt right after respawning.
-    /// </summary>
-    public void RespawnPlayer(Vector2 respawnLocation)
-    {
-        playerController.enabled = true;
-        currentPlayerHealth = maxPlayerHealth;
-        if (currentPlayerHunger < (maxPlayerHunger / 2))
-        {
-            currentPlayerHunger = maxPlayerHunger / 2;
-        }
-        Invoke("ClearJustDied", 1f);
-        EventManager.TriggerEvent("PlayerRespawned");
-
-        if (OnPlayerRespawn != null)
-        {
-            OnPlayerRespawn(this);
-        }
-
-        // Reset the health and position to a new spawn
-        isTakingTickDamage = false;
-        isDead = false;
-        gameObject.transform.position = respawnLocation;
-        m_Rigidbody2D.velocity = Vector2.zero;
-
-        //Clear Inventory
-        playerController.InventoryRef.ClearInventorys();
-        playerController.SaveGame();
-        playerController.RefreshSelectedSlot();
-    }
-
-    /// End Health/Hunger Methods
-
-    public void Move(float move, bool crouch, bool jump)
-    {
-        // If crouching, check to see if the character can stand up
-        if (!crouch && m_Anim.GetBool("Crouch"))
-        {
-            // If the character has a ceiling preventing them from standing up, keep them crouching
-            Collider2D ceilingCollider = Physics2D.OverlapCircle(m_CeilingCheck.position, k_CeilingRadius, m_WhatIsGround);
-            if (ceilingCollider != null)
-            {
-                if (!ceilingCollider.isTrigger)
-                {
-                    crouch = true;
-                }
-            }
-        }
-
-        doJump = jump;
-        doCrouch = crouch;
-
-        // Set whether or not the character is crouching in the animator
-        m_Anim.SetBool("Crouch", crouch);
-
-        //only control the player if grounded or airControl is turned on
-        if (m_Grounded || m_AirControl)
-        {
-            // Reduce the speed if crouching by the crouchSpeed multiplier
-            move = (crouch ? move * m_CrouchSpeed : move);
-
-            // If the input is moving the player right and the player is facing left...
-            if (move > 0 && !m_FacingRight)
-            {
-                // ... flip the player.
-                Flip();
-            }
-            // Otherwise if the input is moving the player left and the player is facing right...
-            else if (move < 0 && m_FacingRight)
-            {
-                // ... flip the player.
-                Flip();
-            }
-
-            moveDirection = move;
-        }
-
-        m_Anim.SetFloat("Speed", Mathf.Abs(move));
-
-        //detects stair so it just thinks it's grounded
-        if (stairGrounded)
-        {
-            m_Anim.SetBool("Ground", stairGrounded);
-        }
-        else
-        {
-            m_Anim.SetBool("Ground", m_Grounded);
-        }
-
-        m_Anim.SetFloat("vSpeed", m_Rigidbody2D.velocity.y);
-    }
-
-
-    public void Flip()
-    {
-        // Switch the way the player is labelled as facing
-        m_FacingRight = !m_FacingRight;
-
-        // Multiply the player's x local scale by -1
-        Vector3 theScale = transform.localScale;
-        theScale.x *= -1;
-        transform.localScale = theScale;
-    }
-
-    private bool IsPlayerAtEdge(Vector3 playerSide)
-    {
-        //Player edge check for not walking of edges
-        Debug.DrawRay(transform.position + playerSide, -Vector2.up * 1.25f, Color.green);
-
-        // Looks 2 units down on layer 26 only. With no hit there the side counts as an edge. The
-        // debug ray shows only 1.25 units of it.
-        if (Physics2D.Raycast(transform.position + playerSide, -Vector2.up, 2, 1 << 26).collider == null)
-        {
-            return true;
-        }
-        else
-        {
-            return false;
-        }
-    }
-
-    /// <summary>
-    /// Casts left at foot height on layer 26. The name of a solid, non-drop block is returned only
-    /// if the ray at head height (+0.5) finds no solid block, or finds a trigger or drop object.
-    /// This means the gap can be jumped into. Returns null when nothing blocks.
-    /// </summary>
-    private string IsPlayerTouchingBlockLeft()
-    {
-        Vector3 rayCastDownAdjustment = new Vector3(-0.3f, -0.999f);
-        System.Array.Clear(hits, 0, hits.Length);
-        Physics2D.RaycastNonAlloc(transform.position + rayCastDownAdjustment, Vector2.left, hits, autoJumpDetectionDistance, 1 << 26);
-
-        for (var i = 0; i < hits.Length; i++)
-        {
-            if (hits[i].collider == null)
-                break;
-
-            if (!hits[i].collider.isTrigger && hits[i].collider.tag != "BaseDropObject")
-            {
-                Vector3 rayCastDigAdjustment = new Vector3(-0.3f, +0.5f);
-
-                RaycastHit2D[] hitsDig = Physics2D.RaycastAll(transform.position + rayCastDigAdjustment, Vector2.left, autoJumpDetectionDistance, 1 << 26);
-
-                if (hitsDig.Length > 0)
-                {
-                    for (var k = 0; k < hitsDig.Length; k++)
+                    if (Input.touchCount > 0)
                     {
-                        if (hitsDig[k].collider == null || (hitsDig[k].collider.isTrigger || hitsDig[k].collider.tag == "BaseDropObject"))
+                        tappedPosition = Input.touches[0].position;
+                    }
+                    else
+                    {
+                        tappedPosition = Input.mousePosition;
+                    }
+                    Ray ray = Camera.main.ScreenPointToRay(tappedPosition);
+                    RaycastHit2D hit = Physics2D.Raycast(ray.origin, ray.direction, Mathf.Infinity, mobMask);
+
+                    if (hit)
+                    {
+                        attacked = m_Character.Attack(currentItem);
+                    }
+                }
+                // Handle screen touches.
+                if (Input.touchCount > 0)
+                {
+                    var touches = Input.touches;
+                    for (int i = 0; i < Input.touchCount; ++i)
+                    {
+                        tappedPosition = touches[i].position;
+                        pointerEventData = new PointerEventData(eventSystem);
+                        pointerEventData.position = tappedPosition;
+                        System.Collections.Generic.List<RaycastResult> results = new System.Collections.Generic.List<RaycastResult>();
+                        raycaster.Raycast(pointerEventData, results);
+
+                        foreach(RaycastResult r in results)
                         {
-                            return hits[i].collider.name;
+                            // Movement and jump are reset at the end of each unpaused frame, so
+                            // they stay active only while a finger remains on the button.
+                            if (r.gameObject == leftButton)
+                            {
+                                horizontalMovement = -1;
+                                EventManager.TriggerEventWithStringFloat("Tracking", "Move", 1);
+                            }
+                            else if (r.gameObject == rightButton)
+                            {
+                                horizontalMovement = 1;
+                                EventManager.TriggerEventWithStringFloat("Tracking", "Move", 1);
+                            }
+
+                            if (r.gameObject == jumpButton)
+                            {
+                                jump = true;
+                                EventManager.TriggerEventWithStringFloat("Tracking", "Jump", 1);
+                            }
+
+                            if (r.gameObject == crouchButton)
+                            {
+                                // Touches are reported on every frame while a finger is held. The
+                                // 0.4 s lockout stops crouch from toggling on every frame of one
+                                // press.
+                                if (canPress)
+                                {
+                                    crouch = !crouch;
+                                    EventManager.TriggerEventWithStringFloat("Tracking", "Crouch", 1);
+                                    canPress = false;
+                                    Invoke("WaitForButton", 0.4f);
+                                }
+                            }
+                        }
+                    }
+
+                    if (!attacked) 
+                    {
+                        // Block interaction runs only when no mob was hit this frame. A toolbar
+                        // slot is used up only when the interactor returns the held item's ID and
+                        // that ID is not the -1 empty marker, so an empty hand never takes
+                        // anything from the toolbar.
+                        if (blockInteractor.InteractWithBlocks(interactionLayer, currentItem) == currentItem.itemID && currentItem.itemID != -1) ToolBarInv.UseItemInSlot(activeSlot);
+                    }
+                }
+
+                if (currentItem.itemType == ItemTypes.Food)
+                {
+                    if (!PinchZoom.zooming)
+                    {
+                        if ((blockInteractor.inputHeld && !blockInteractor.IsPointerOverUIObject() && !blockInteractor.processBreaking) || Input.GetMouseButtonDown(1))
+                        {
+                            FoodBase currentFood = currentItem as FoodBase;
+
+                            var currentSpriteTex = Utilities.SetTexture(currentFood.itemSprite);
+                            Color32 currentSpriteColour = Utilities.GetAverageColour(currentSpriteTex);
+
+
+                            // Nothing happens while CanEat rejects the food, so a full player
+                            // neither plays effects nor builds up eating time.
+                            if (m_Character.CanEat(currentFood.foodValue) == true)
+                            {
+                                if (!foodParticleSystem.isPlaying)
+                                {
+                                    var main = foodParticleSystem.main;
+                                    main.duration = consumeTime;
+                                    main.startColor = new ParticleSystem.MinMaxGradient(currentSpriteColour);
+                                    foodParticleSystem.Play();
+                                }
+
+                                if (!m_Character.eatingAS.isPlaying) m_Character.eatingAS.Play();
+
+                                consuming = true;
+                                // Eating time builds up only while input is held. After
+                                // consumeTime seconds (3 by default) one item is used and its
+                                // foodValue is added.
+                                consumeTimer += Time.deltaTime;
+                                if (consumeTimer >= consumeTime)
+                                {
+                                    consumeTimer = 0;
+                                    m_Character.eatingAS.Stop();
+                                    foodParticleSystem.Stop();
+
+                                    // Only item ID 24 raises the "Eat an Apple" tracking event.
+                                    if(currentItem.itemID == 24)
+                                    {
+                                        EventManager.TriggerEventWithStringFloat("Tracking", "Eat an Apple", 1f);
+                                    }
+
+                                    ToolBarInv.UseItem(currentItem.itemID);
+                                    m_Character.AddHunger(currentFood.foodValue);
+                                    consuming = false;
+                                }
+                            }
+                        }
+                        else if (consuming)
+                        {
+                            // Releasing early cancels the meal. The timer restarts from zero and
+                            // the particles are cleared so no leftover effect remains.
+                            consuming = false;
+                            consumeTimer = 0;
+                            m_Character.eatingAS.Stop();
+                            foodParticleSystem.Stop();
+                            foodParticleSystem.Clear();
                         }
                     }
                 }
-                else
+                else if (currentItem.itemType == ItemTypes.CONSUMABLE)
                 {
-                    return hits[i].collider.name;
-                }
-            }
-        }
-        return null;
-    }
-    /// <summary>
-    /// Same test as the left check, with the rays cast to the right.
-    /// </summary>
-    private string IsPlayerTouchingBlockRight()
-    {
-        Vector3 rayCastDownAdjustment = new Vector3(0.3f, -0.999f);
-        System.Array.Clear(hits, 0, hits.Length);
-        Physics2D.RaycastNonAlloc(transform.position + rayCastDownAdjustment, -Vector2.left, hits, autoJumpDetectionDistance, 1 << 26);
-
-        for (var i = 0; i < hits.Length; i++)
-        {
-            if (hits[i].collider == null)
-                break;
-
-            if (!hits[i].collider.isTrigger && hits[i].collider.tag != "BaseDropObject")
-            {
-                Vector3 rayCastDigAdjustment = new Vector3(0.3f, +0.5f);
-
-                RaycastHit2D[] hitsDig = Physics2D.RaycastAll(transform.position + rayCastDigAdjustment, -Vector2.left, autoJumpDetectionDistance, 1 << 26);
-
-                if (hitsDig.Length > 0)
-                {
-                    for (var k = 0; k < hitsDig.Length; k++)
+                    if (!PinchZoom.zooming)
                     {
-                        if (hitsDig[k].collider == null || (hitsDig[k].collider.isTrigger || hitsDig[k].collider.tag == "BaseDropObject"))
+                        if ((blockInteractor.inputHeld && !blockInteractor.IsPointerOverUIObject() && !blockInteractor.processBreaking) || Input.GetMouseButtonDown(1))
                         {
-                            return hits[i].collider.name;
+                            // Consumables use the same hold timer as food but do not check hunger.
+                            consuming = true;
+                            consumeTimer += Time.deltaTime;
+
+                            m_Character.m_Anim.Play("CharacterConsumeAnimation", 5);
+                            // Only item ID 153 plays the particle effect and starts rain when
+                            // used.
+                            if (currentItem.itemID == 153)
+                            {
+                                consumablePS.transform.position = m_Character.toolHolder.transform.position;
+                                if (!consumablePS.isPlaying) consumablePS.Play();
+                            }
+
+                            if (consumeTimer >= consumeTime)
+                            {
+                                consumeTimer = 0;
+
+                                if (currentItem.itemID == 153)
+                                {
+                                    EffectsManager.instance.PlayNewSoundEffect(7, 0.6f, 1f, false, this.gameObject.transform.position);
+                                    WeatherManager.instance.StartRaining();
+                                    if (consumablePS.isPlaying) consumablePS.Stop();
+                                }
+
+                                ToolBarInv.UseItem(currentItem.itemID);
+                                m_Character.m_Anim.Play("StopConsuming", 5);
+                                consuming = false; 
+                            }
+                        }
+                        else if (consuming)
+                        {
+                            // Releasing early resets the timer, so a partly used consumable starts
+                            // again from zero.
+                            consuming = false;
+                            consumeTimer = 0;
+                            m_Character.m_Anim.Play("StopConsuming", 5);
+                            if (consumablePS.isPlaying) consumablePS.Stop();
                         }
                     }
                 }
-                else
-                {
-                    return hits[i].collider.name;
-                }
-            }
-        }
-        return null;
-    }
 
-    /// <summary>
-    /// Weapons and tools deal their own damage and everything else deals 1. The tool is worn down
-    /// and 0.1 hunger is used once per swing, not per target. The range search runs twice, once to
-    /// test and once to hit.
-    /// </summary>
-    public bool Attack(ItemBase itemInHand)
-    {
-        float playerDamage = 0;
-        if (itemInHand.itemType == ItemTypes.WEAPONS || itemInHand.itemType == ItemTypes.Tool)
-        {
-            //Get tool out
-            ToolBase toolInHand = itemInHand as ToolBase;
-            playerDamage = toolInHand.damage;
+                UpdateCurrentItemText();
+
+                m_Character.Move(horizontalMovement, crouch, jump);
+            }
+            else
+                m_Character.Move(0, crouch, false);
+
+            // One-frame inputs are cleared after Move so that a single tap does not repeat on
+            // later frames.
+            jump = false;
+            horizontalMovement = 0;
         }
         else
-        {
-            playerDamage = 1;
-        }
+            m_Character.Move(0, false, false);
+    }
 
-        if (EnemiesWithinRange().Count > 0)
+    void WaitForButton()
+    {
+        canPress = true;
+    }
+
+    public void DamageCurrentTool()
+    {
+        if (currentItem.itemType == ItemTypes.Tool || currentItem.itemType == ItemTypes.WEAPONS)
         {
-            m_Anim.Play("CharacterAttackAnimation", 4);
-            playerController.DamageCurrentTool();
-            UseHunger(0.1f);
-            foreach (var mob in EnemiesWithinRange())
+            // metaData holds the remaining uses. When one more use would leave 0 or less, the tool
+            // is consumed rather than stored at zero. For example, 1 use left gives 0, so the slot
+            // is used up and a replacement is tried.
+            float metaData = ToolBarInv.itemDatas[activeSlot].metaData - 1;
+            if (metaData > 0)
             {
-                mob.TakeDamage(playerDamage, transform.position, true);
-                attackingAS.Play();
-            }
-            return true;
-        }
-        return false;
-    }
-
-    /// <summary>
-    /// Finds mobs within 9 units on the MobInteraction layer, then keeps one only if a 2 unit ray
-    /// from the player's midpoint hits a layer 11 object other than that mob's own collider. Each
-    /// mob is added once even if it has several colliders.
-    /// </summary>
-    private List<BaseMob> EnemiesWithinRange()
-    {
-        Collider2D[] col = Physics2D.OverlapCircleAll(transform.position, 9, LayerMask.GetMask("MobInteraction"));
-        List<BaseMob> enemiesInRange = new List<BaseMob>();
-
-        if (col.Length > 0)
-        {
-            for (int i = 0; i < col.Length; i++)
-            {
-                // Mob colliders are expected on a child object whose parent holds the BaseMob.
-                if (!col[i].transform.parent.GetComponent<BaseMob>().isDead)
-                {
-                    Vector2 normalDirection = col[i].gameObject.transform.parent.position - transform.position;
-                    float normalDirectionMagnitude = normalDirection.magnitude;
-                    Vector2 normalDirectionNormalized = normalDirection / normalDirectionMagnitude;
-
-                    Vector2 playerMidPoint = new Vector2(transform.position.x, transform.position.y + halfheight);
-
-                    //Player has RayCast toward Mob to see if it is in range (check with between and below)
-                    RaycastHit2D rayCheck2D = Physics2D.Raycast(playerMidPoint, normalDirectionNormalized, 2, attackingBlockingMask);
-
-                    if (rayCheck2D && rayCheck2D.collider.gameObject.layer == 11 && rayCheck2D.collider.gameObject != col[i].gameObject)
-                    {
-                        if (!enemiesInRange.Contains(col[i].transform.parent.GetComponent<BaseMob>()))
-                        {
-                            enemiesInRange.Add(col[i].transform.parent.GetComponent<BaseMob>());
-                        }
-                    }
-                }
-            }
-        }
-
-        return enemiesInRange;
-    }
-
-    /// <summary>
-    /// Tags with no case leave the last footstep clip in place. PLANTS reuses the dirt clip.
-    /// </summary>
-    private void AssignCorrectFootAudio(string tag)
-    {
-        switch (tag)
-        {
-            case "DIRT":
-                footStepAudio = playerFootsteps[0];
-                break;
-            case "SOFT":
-                footStepAudio = playerFootsteps[1];
-                break;
-            case "STONE":
-                footStepAudio = playerFootsteps[2];
-                break;
-            case "WOOD":
-                footStepAudio = playerFootsteps[3];
-                break;
-            case "METAL":
-                footStepAudio = playerFootsteps[4];
-                break;
-            case "PLANTS":
-                footStepAudio = playerFootsteps[0];
-                break;
-        }
-    }
-
-    private void PlayFootStepSound()
-    {
-        float stepPitch = 1f;
-
-        // Every second step is played lower, at a pitch between 0.75 and 0.85, so steps alternate
-        // and do not sound identical.
-        if (footnum == 2)
-        {
-            footnum = 1;
-            stepPitch -= Random.Range(0.15f, 0.25f);
-        }
-        else
-        {
-            footnum++;
-        }
-
-        footStepsAS.clip = footStepAudio;
-        footStepsAS.pitch = stepPitch;
-        footStepsAS.Play();
-    }
-    public void PlayerWalkingSound()
-    {
-        footStepsAS.volume = 0.8f;
-        PlayFootStepSound();
-    }
-
-    public void PlayerSneakingSound()
-    {
-        footStepsAS.volume = 0.5f;
-        PlayFootStepSound();
-    }
-
-    public void SaveStats()
-    {
-        GameManager.instance.savedList.playerSave.hunger = currentPlayerHunger;
-        GameManager.instance.savedList.playerSave.health = currentPlayerHealth;
-
-    }
-
-    /// <summary>
-    /// Health and hunger both at 0 are taken as a new save and start at 10. Otherwise a negative
-    /// saved hunger is raised to 0. Saved health of 0 or less, with some hunger saved, kills the
-    /// player at once.
-    /// </summary>
-    private void LoadStats()
-    {
-        if (GameManager.instance.savedList.playerSave.hunger == 0 && GameManager.instance.savedList.playerSave.health == 0)
-        {
-            currentPlayerHealth = 10;
-            currentPlayerHunger = 10;
-        }
-        else
-        {
-            if (GameManager.instance.savedList.playerSave.hunger < 0)
-            {
-                currentPlayerHunger = 0;
+                ToolBarInv.ChangeMetaData(ToolBarInv.itemDatas[activeSlot].metaData - 1, activeSlot);
+                UpdateCurrentItemText();
             }
             else
             {
-                currentPlayerHunger = GameManager.instance.savedList.playerSave.hunger;
+                // The reference is kept before the slot is emptied because the coroutine still
+                // needs the item's ID after the toolbar no longer holds it.
+                ItemBase lastTool = currentItem;
+                ToolBarInv.UseItemInSlot(activeSlot);
+                StartCoroutine(TryReplaceTool(lastTool));
+                
             }
-            currentPlayerHealth = GameManager.instance.savedList.playerSave.health;
-        }
-
-        if (currentPlayerHealth <= 0)
-        {
-            KillPlayer();
-        }
-
-        hungerManager.UpdateHungerUI(currentPlayerHunger);
-
-        // Sends zero damage so listeners refresh the health display without a damage reaction.
-        if (OnTakenDamage != null)
-        {
-            OnTakenDamage(new TakenDamageEventArgs(currentPlayerHealth, 0));
         }
     }
-}
 
-public class TakenDamageEventArgs : System.EventArgs
-{
-    public float damageTaken { get; private set; }
-    public float healthRemaining { get; private set; }
-
-    /// <summary>
-    /// Health comes first in the argument order, before the damage amount.
-    /// </summary>
-    public TakenDamageEventArgs(float healthRemaining, float damageTaken)
+    IEnumerator TryReplaceTool(ItemBase lastTool)
     {
-        this.healthRemaining = healthRemaining;
-        this.damageTaken = damageTaken;
+        if(lastTool != null)
+        {
+            // A spare from the main inventory is used first. If there is none, a matching tool
+            // from another toolbar slot is moved into the active slot. If neither has one, the
+            // slot stays empty.
+            if (InventoryRef.FindItemInMainInventories(lastTool) == InventoryType.MAIN)
+            {
+                int slot = InventoryRef.FindItemSlot(lastTool.itemID);
+                InventoryRef.UseItemInSlot(slot);
+
+                ToolBarInv.AddItem(lastTool.itemID, activeSlot);
+
+                EffectsManager.instance.PlayNewSoundEffect(3, 0.3f, Random.Range(0.9f, 1.6f), false, this.gameObject.transform.position);
+                UpdateCurrentItem();
+            }
+            else if (InventoryRef.FindItemInMainInventories(lastTool) == InventoryType.TOOLBAR)
+            {
+                int slot = ToolBarInv.FindItemSlot(lastTool.itemID);
+                ToolBarInv.UseItemInSlot(slot);
+
+                ToolBarInv.AddItem(lastTool.itemID, activeSlot);
+
+                EffectsManager.instance.PlayNewSoundEffect(3, 0.3f, Random.Range(0.9f, 1.6f), false, this.gameObject.transform.position);
+                UpdateCurrentItem();
+            }
+        }      
+
+        // All replacement work is done before this single yield, so the swap completes in the same
+        // frame the tool breaks.
+        yield return null;
     }
+
+
+    public void ChangeInteractionLayer(int layerNum)
+    {
+        interactionLayer = layerNum;
+    }
+
+    public bool isInventoryOpen() { return inventoryOpen; }
+
+    public void TogglePause()
+    {
+        if (!isGamePaused)
+            Pause();
+        else
+            Resume();
+    }
+
+    public void Pause()
+    {
+        isGamePaused = true;
+        // The held item is refreshed when pausing and again when resuming.
+        UpdateCurrentItem();
+        UIManangerRef.ShowPausePanel(true);
+        // A timeScale of 0 makes Time.deltaTime zero, so eating and consuming timers do not
+        // advance while paused.
+        Time.timeScale = 0;
+    }
+
+    public void Resume()
+    {
+        isGamePaused = false;
+        UIManangerRef.ShowPausePanel(false);
+        Time.timeScale = 1;
+        UpdateCurrentItem();
+    }
+
+    public void SaveGame()
+    {
+        GameManager.instance.savedList.playerSave.playerPosition = transform.position;
+
+        m_Character.SaveStats();
+
+        // The dictionary is cleared first because Dictionary.Add throws on a duplicate key, which
+        // would happen on every save after the first.
+        GameManager.instance.savedList.SavedInventories.Clear();
+        GameManager.instance.savedList.SavedInventories.Add("Toolbar", ToolBarInv.SaveInventory());
+        GameManager.instance.savedList.SavedInventories.Add("Main", InventoryRef.SaveInventory());
+        GameManager.instance.savedList.SavedInventories.Add("CraftingInventory", CraftingInventory.SaveInventory());
+        GameManager.instance.savedList.SavedInventories.Add("StackManager", SplitInventory.SaveInventory());
+
+        GameManager.instance.SaveAll();
+    }
+
+    public void ChangeSelectedSlot(int i)
+    {
+        // The outline is turned off before the new one is turned on, so choosing the current slot
+        // again leaves it outlined.
+        ToolBarInv.slots[activeSlot].GetComponent<Slot>().OutlineOff();
+        ToolBarInv.slots[i].GetComponent<Slot>().OutlineOn();
+        activeSlot = i;
+        UpdateCurrentItem();
+    }
+
+    private void UpdateCurrentItemText()
+    {
+        if (currentItem.itemType == ItemTypes.NULL)
+        {
+            currentItemText.text = string.Empty;
+        }
+        else if (currentItem.itemType == ItemTypes.Tool && (currentItem as ToolBase).toolType != ToolType.BUCKET || currentItem.itemType == ItemTypes.WEAPONS)
+        {
+            ToolBase currentTool = currentItem as ToolBase;
+
+            toolSpriteRend.transform.localScale = new Vector3(1, 1, 1);
+            currentItemText.text = ToolBarInv.itemDatas[activeSlot].metaData + "/" + currentTool.durability;
+        }
+        else
+        {
+            toolSpriteRend.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+            currentItemText.text = ToolBarInv.itemDatas[activeSlot].Amount.ToString();
+        }
+    }
+
+    private void UpdateCurrentItem()
+    {
+        currentItem = ToolBarInv.items[activeSlot];
+        // Switching items resets eating and consuming progress so it does not carry over to the
+        // new item.
+        consumeTimer = 0;
+        if (currentItem.itemType != ItemTypes.NULL)
+        {
+            currentItemImage.enabled = true;
+            toolSpriteRend.sprite = currentItem.itemSprite;
+            currentItemImage.sprite = currentItem.itemSprite;
+
+            if (currentItem.itemType == ItemTypes.Tool || currentItem.itemType == ItemTypes.WEAPONS)
+            {
+                toolSpriteRend.transform.localScale = new Vector3(1, 1, 1);
+            }
+            else
+            {
+                toolSpriteRend.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+            }
+        }
+        else
+        {
+            toolSpriteRend.sprite = null;
+            currentItemImage.enabled = false;
+        }
+    }
+    public void RefreshSelectedSlot()
+    {
+        UpdateCurrentItem();
+    }
+
+    public void closeInventory()
+    {
+        inventoryOpen = false;
+        // When an alternate UI was open, closing goes back to the normal crafting inventory
+        // instead of closing everything, so inventoryOpen stays true.
+        if (!isCraftingUIActive)
+        {
+            inventoryOpen = true;
+            UIManangerRef.EnableCraftingUI();
+            isCraftingUIActive = true;
+
+            if (lastAltUI != null)
+            {
+                // The alternate UI's own inventory is deactivated before its UI object is
+                // destroyed.
+                if (lastAltUI.GetInventoryScript()) lastAltUI.GetInventoryScript().DeactiveInventory(); 
+                Destroy(lastAltUI.GetUI());
+                lastAltUI.UiClosed();  
+            }
+        }
+      
+        if(largeWindowOpen) { closeLargeWindow(); }
+
+        UpdateCurrentItem();
+        RecipeManager.instance.usingWorkBench = false;
+        // Craft and split slots are emptied every time the inventory closes.
+        EmptyCraftSlots();
+    }
+
+    private void EmptyCraftSlots()
+    {
+        SplitInventory.EmptyItems();
+        CraftingInventory.EmptyItems();
+    }
+
+    public void closeLargeWindow()
+    {
+        inventoryOpen = false;
+        if (largeWindowOpen)
+        {
+            // Closing a large window goes back to the crafting inventory view, so inventoryOpen
+            // stays true.
+            inventoryOpen = true;
+            UIManangerRef.EnableCraftingUI();
+            isCraftingUIActive = true;
+            lastAltUI.UiClosed();
+        }
+        Destroy(currentLargeWindow);
+        currentLargeWindow = null;
+        largeWindowOpen = false;
+        RecipeManager.instance.usingWorkBench = false;
+    }
+
+    public void lastItemUsed()
+    {
+        // The loop does not stop early, so the last non-empty slot of the nine ends up selected.
+        for (int i = 1; i <= 9; i++)
+        {
+            if (ToolBarInv.items[i - 1].itemID != -1)
+            {
+                ToolBarInv.slots[activeSlot].GetComponent<Slot>().OutlineOff();
+                currentItem = ToolBarInv.items[i - 1];
+                ToolBarInv.slots[i - 1].GetComponent<Slot>().OutlineOn();
+                activeSlot = i - 1;
+                UpdateCurrentItem();
+            }
+        }
+    }
+
 }
