@@ -210,14 +210,14 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
     protected virtual void UnPauseProcess()
     {
-        // Despite its name this is the time remaining. For example, length 30, start 10 and pause
-        // at 22 mean 12 s done, so ProcessMachine fires 18 s from now.
-        var newStartTime = processLength - (pausedTime - processStartTime);
-        Invoke(nameof(ProcessMachine), newStartTime);
+        // The time remaining. For example, length 30, start 10 and pause at 22 mean 12 s done, so
+        // ProcessMachine fires 18 s from now.
+        var timeLeft = processLength - (pausedTime - processStartTime);
+        Invoke(nameof(ProcessMachine), timeLeft);
 
         // Moves the start forward by the paused duration so elapsed time resumes where it stopped
         // instead of counting the pause.
-        processStartTime = Time.time - (processLength - newStartTime);
+        processStartTime = Time.time - (processLength - timeLeft);
 
         GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
             processStartTime = processStartTime;
@@ -336,21 +336,21 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 inventoryScript.UseItem(itemNumber);
             }
 
-            foreach (var t in inputItems)
+            foreach (var slot in inputItems)
             {
-                if (t.item.itemID != itemNumber)
+                if (slot.item.itemID != itemNumber)
                 {
                     continue;
                 }
 
-                if (t.amount == 1)
+                if (slot.amount == 1)
                 {
-                    t.item = ScriptableObject.CreateInstance<ItemBase>();
-                    t.item.itemID = -1;
+                    slot.item = ScriptableObject.CreateInstance<ItemBase>();
+                    slot.item.itemID = -1;
                 }
                 else
                 {
-                    t.amount--;
+                    slot.amount--;
                 }
 
                 break;
@@ -608,68 +608,68 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
         itemsToReturn.Clear();
         var itemsGathered = 0;
-        var diff = 0;
+        var itemsNeeded = 0;
 
         var output = new Dictionary<ItemBase, int>();
         for (var i = 0; i < recipe.recipeItems.Count; i++)
         {
-            diff += recipe.recipeItems[i].amount;
+            itemsNeeded += recipe.recipeItems[i].amount;
 
             // Items are matched by reference, so two different ItemBase instances with the same ID
             // do not match.
-            var t = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
+            var index = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
 
-            if (t != -1)
+            if (index != -1)
             {
-                if (itemAmountsInInventory[t] >= recipe.recipeItems[i].amount)
+                if (itemAmountsInInventory[index] >= recipe.recipeItems[i].amount)
                 {
-                    output.Add(allItemsInInventory[t], recipe.recipeItems[i].amount);
+                    output.Add(allItemsInInventory[index], recipe.recipeItems[i].amount);
                     // A recipe listing the same item twice throws here, because Dictionary.Add
                     // rejects the duplicate key.
-                    itemsToReturn.Add(allItemsInInventory[t], recipe.recipeItems[i].amount);
+                    itemsToReturn.Add(allItemsInInventory[index], recipe.recipeItems[i].amount);
                     itemsGathered += recipe.recipeItems[i].amount;
                 }
                 else
                 {
-                    var x = 0;
+                    var tries = 0;
                     var itemsInChest = allItemsInInventory.Count;
                     // A single slot falls short, so matching slots are taken and removed one by
                     // one until the running total meets every recipe amount seen so far, at most
                     // once per slot.
                     do
                     {
-                        x++;
-                        t = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
+                        tries++;
+                        index = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
 
-                        if (t != -1)
+                        if (index != -1)
                         {
-                            if (!output.ContainsKey(allItemsInInventory[t]))
+                            if (!output.ContainsKey(allItemsInInventory[index]))
                             {
-                                output.Add(allItemsInInventory[t], itemAmountsInInventory[t]);
-                                itemsToReturn.Add(allItemsInInventory[t], itemAmountsInInventory[t]);
-                                itemsGathered += itemAmountsInInventory[t];
-                                allItemsInInventory.RemoveAt(t);
-                                itemAmountsInInventory.RemoveAt(t);
+                                output.Add(allItemsInInventory[index], itemAmountsInInventory[index]);
+                                itemsToReturn.Add(allItemsInInventory[index], itemAmountsInInventory[index]);
+                                itemsGathered += itemAmountsInInventory[index];
+                                allItemsInInventory.RemoveAt(index);
+                                itemAmountsInInventory.RemoveAt(index);
                                 
                             }
                             else
                             {                                
-                                var amount = itemAmountsInInventory[t];
+                                var amount = itemAmountsInInventory[index];
                                 // Capped at the recipe amount, as RecipeManager does: need 3, 1
                                 // counted, a stack of 4 adds 2.
-                                if (amount + output[allItemsInInventory[t]] > recipe.recipeItems[i].amount)
+                                if (amount + output[allItemsInInventory[index]] > recipe.recipeItems[i].amount)
                                 {
-                                    amount = recipe.recipeItems[i].amount - output[allItemsInInventory[t]];
+                                    amount = recipe.recipeItems[i].amount - output[allItemsInInventory[index]];
                                 }
-                                output[allItemsInInventory[t]] += amount;
-                                itemsToReturn[allItemsInInventory[t]] += amount;
+                                output[allItemsInInventory[index]] += amount;
+                                itemsToReturn[allItemsInInventory[index]] += amount;
                                 
                                 itemsGathered += amount;
-                                allItemsInInventory.RemoveAt(t);
-                                itemAmountsInInventory.RemoveAt(t);
+                                allItemsInInventory.RemoveAt(index);
+                                itemAmountsInInventory.RemoveAt(index);
                             }
                         }
-                    } while (itemsGathered < diff && x < itemsInChest);
+                    } while (itemsGathered < itemsNeeded && tries < itemsInChest);
                 }
             }
         }
