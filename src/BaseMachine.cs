@@ -770,8 +770,6 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
     public virtual bool AddItem(ItemBase item, FacingDirect facingDirect, bool usefuelSlot)
     {
-        var itemSend = item;
-
         var spotFound = false;
         var spot = -1;
 
@@ -803,7 +801,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         {
             if (inputItems[spot].item.itemID == -1)
             {
-                inputItems[spot].item = itemSend;
+                inputItems[spot].item = item;
                 inputItems[spot].amount = 1;
             }
             else if (inputItems[spot].item.itemID == item.itemID)
@@ -815,7 +813,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         {
             if (inputItems[machineBase.fuelSlot].item.itemID == -1)
             {
-                inputItems[machineBase.fuelSlot].item = itemSend;
+                inputItems[machineBase.fuelSlot].item = item;
                 inputItems[machineBase.fuelSlot].amount = 1;
                 spot = machineBase.fuelSlot;
             }
@@ -824,7 +822,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 pushSpaceFound = false;
                 // The fuel slot holds another item, so this one drops at the machine. true is
                 // still returned and the UI is not updated.
-                WorldManager.instance.SpawnDropObject(itemSend, -1, 1, transform.position, gameObject.layer);
+                WorldManager.instance.SpawnDropObject(item, -1, 1, transform.position, gameObject.layer);
             }
         }
         else
@@ -840,7 +838,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                         continue;
                     }
 
-                    inputItems[i].item = itemSend;
+                    inputItems[i].item = item;
                     inputItems[i].amount = 1;
                     spot = i;
                     break;
@@ -878,8 +876,6 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
     /// </summary>
     public virtual bool AddItem(ItemBase item, FacingDirect facingDirect)
     {
-        var itemSend = item;
-
         var spotFound = false;
         var spot = -1;
 
@@ -905,7 +901,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         {
             if (inputItems[spot].item.itemID == -1)
             {
-                inputItems[spot].item = itemSend;
+                inputItems[spot].item = item;
                 inputItems[spot].amount = 1;
             }
             else if (inputItems[spot].item.itemID == item.itemID)
@@ -924,7 +920,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                         continue;
                     }
 
-                    inputItems[i].item = itemSend;
+                    inputItems[i].item = item;
                     inputItems[i].amount = 1;
                     spot = i;
                     break;

@@ -298,7 +298,6 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
     public virtual bool AddItem(ItemBase item, FacingDirect facingDirect)
     {
 
-        ItemBase tempItem = item;
         bool addNew = false;
         int stackSlot = -1;
 
@@ -330,7 +329,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         else if(stackSlot != -1){
             if (items[stackSlot].item.itemID == -1)
             {
-                items[stackSlot].item = tempItem;
+                items[stackSlot].item = item;
                 items[stackSlot].amount = 1;
             }
             else if (items[stackSlot].item.itemID == item.itemID)
@@ -346,7 +345,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
             {
                 if (items[i].item.itemID == -1)
                 {
-                    items[i].item = tempItem;
+                    items[i].item = item;
                     items[i].amount = 1;
                     stackSlot = i;
                     break;

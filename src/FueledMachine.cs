@@ -71,11 +71,8 @@ public class FueledMachine : InputAndOutputMachine {
 
     private void StartBurning(){        
         spriteRenderer.sprite = machineBase.altSprites[0];
-        BlockBase tempBase = machineBase;
-        // tempBase refers to the same object as machineBase, so this transparency change stays on
-        // machineBase.
-        tempBase.transparency = 1f;        
-        LightController.instance.AddLightSource(transform.position, 0.8f, gameObject, tempBase, gameObject.layer, false);
+        machineBase.transparency = 1f;        
+        LightController.instance.AddLightSource(transform.position, 0.8f, gameObject, machineBase, gameObject.layer, false);
         ps.Play();
     }
 

@@ -276,14 +276,13 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
     /// item is dropped in the world.
     /// </summary>
     public void AddItemToOutPut(ItemBase item, int slotNum){
-        ItemBase outputItem = item;
         bool hasStackSlot = false;
         int globalSlot = -1;
 
         if(slotNum == -1){
             slotNum = getStackSlot(item.itemID);
             if(slotNum == -2){                
-                WorldManager.instance.SpawnDropObject(outputItem, -1, 1, transform.position, gameObject.layer);                
+                WorldManager.instance.SpawnDropObject(item, -1, 1, transform.position, gameObject.layer);                
                 return;
             }
 
@@ -299,7 +298,7 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
             }                      
         } else if(slotNum != -1){        
             if(outputItems[slotNum].item.itemID == -1){
-                outputItems[slotNum].item = outputItem;
+                outputItems[slotNum].item = item;
                 outputItems[slotNum].amount = 1;
                 globalSlot = slotNum + inputItems.Count;
             } else if(outputItems[slotNum].item.itemID == item.itemID){
@@ -309,7 +308,7 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
         } else {
             for(int k = 0; k < outputItems.Count; k++){
                 if(outputItems[k].item.itemID == -1){
-                    outputItems[k].item = outputItem;
+                    outputItems[k].item = item;
                     outputItems[k].amount = 1;
                     globalSlot = k + inputItems.Count;
                     break;
