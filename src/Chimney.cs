@@ -6,11 +6,11 @@ public class Chimney : MonoBehaviour
     public virtual void Init()
     {
         // The vertical half-height puts smoke at the top edge of the collider.
-        float sizeX = this.gameObject.GetComponent<Collider2D>().bounds.extents.y;
+        float halfHeight = this.gameObject.GetComponent<Collider2D>().bounds.extents.y;
 
 
         //get pos
-        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", this.transform, new Vector2(transform.position.x,transform.position.y+ sizeX), this.gameObject.layer);
+        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", this.transform, new Vector2(transform.position.x,transform.position.y+ halfHeight), this.gameObject.layer);
         ps.Play();
 
 

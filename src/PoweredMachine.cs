@@ -77,8 +77,8 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
     override public void Init(MachineBase machineBase, PlayerController contRef)
     {
         //create a smoke effect
-        float temp = gameObject.GetComponent<Collider2D>().bounds.extents.y;
-        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + temp), gameObject.layer);
+        float halfHeight = gameObject.GetComponent<Collider2D>().bounds.extents.y;
+        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + halfHeight), gameObject.layer);
 
         // Base setup runs before the save entry is added here, and the subclass reads machineBase
         // fields after it.
@@ -92,8 +92,8 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
     override public void InitFromFile(MachineBase machineBase, PlayerController contRef)
     {
         //create a smoke effect
-        float temp = gameObject.GetComponent<Collider2D>().bounds.extents.y;
-        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + temp), gameObject.layer);
+        float halfHeight = gameObject.GetComponent<Collider2D>().bounds.extents.y;
+        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + halfHeight), gameObject.layer);
 
         maxPowerStorage = machineBase.maxPowerStorage;
         powerUsedPerOperation = machineBase.powerUsedPerOperation;
@@ -143,23 +143,23 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
         base.UpdateUI();
         if (processing && !processComplete)
         {
-            float temp = Time.time;
+            float now = Time.time;
             // Rate of drain per second over the run: 30 energy spent over a 6 second run gives 5
             // per second, so the bar slides from the start value down to the stored value.
-            float tempNum = (powerAtStartOfprocess - powerStored) / processLength;
+            float drainRate = (powerAtStartOfprocess - powerStored) / processLength;
             // A negative start time is treated as shifted by 1000 seconds on both sides, so the
             // elapsed time stays the same.
             if(processStartTime < 0)
             {
-                float altprocessStartTime = processStartTime + 1000;
-                temp += 1000;
-                powerBar.value = powerAtStartOfprocess - ((temp - altprocessStartTime) * tempNum);
-                powerText.text = (powerAtStartOfprocess - ((temp - altprocessStartTime) * tempNum)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
+                float shiftedStartTime = processStartTime + 1000;
+                now += 1000;
+                powerBar.value = powerAtStartOfprocess - ((now - shiftedStartTime) * drainRate);
+                powerText.text = (powerAtStartOfprocess - ((now - shiftedStartTime) * drainRate)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
             }
             else
             {
-                powerBar.value = powerAtStartOfprocess - ((temp - processStartTime) * tempNum);
-                powerText.text = (powerAtStartOfprocess - ((temp - processStartTime) * tempNum)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
+                powerBar.value = powerAtStartOfprocess - ((now - processStartTime) * drainRate);
+                powerText.text = (powerAtStartOfprocess - ((now - processStartTime) * drainRate)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
             }
         }
         else

@@ -29,8 +29,8 @@ public class WaterMachine : InputAndOutputMachine
 	public override void Init(MachineBase machineBase, PlayerController contRef)
 	{
 		WaterMachineBase machine = machineBase as WaterMachineBase;
-		float y = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
-		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + y), base.gameObject.layer);
+		float halfHeight = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
+		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + halfHeight), base.gameObject.layer);
 		// The base Init runs before the save entry is added here.
 		base.Init(machineBase, contRef);
 		this.maxWaterStorage = machine.maxWaterStorage;
@@ -43,8 +43,8 @@ public class WaterMachine : InputAndOutputMachine
 	public override void InitFromFile(MachineBase machineBase, PlayerController contRef)
 	{
 		WaterMachineBase machine = machineBase as WaterMachineBase;
-		float y = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
-		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + y), base.gameObject.layer);
+		float halfHeight = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
+		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + halfHeight), base.gameObject.layer);
 		this.maxWaterStorage = machine.maxWaterStorage;
 		this.waterUsedPerOperation = machine.waterUsedPerOperation;
 		// Restores water from the loaded save, so the entry for this layer and position must exist
@@ -87,23 +87,23 @@ public class WaterMachine : InputAndOutputMachine
 		base.UpdateUI();
 		if (this.processing && !this.processComplete)
 		{
-			float num = Time.time;
+			float now = Time.time;
 			// Water drained per second, spread evenly over the run: 200 used over 10 seconds gives
 			// 20 per second.
-			float num2 = (this.waterAtStartOfprocess - this.waterStored) / this.processLength;
+			float drainRate = (this.waterAtStartOfprocess - this.waterStored) / this.processLength;
 			// A negative start time is shifted by 1000 seconds before the elapsed time is
 			// computed.
 			if (this.processStartTime < 0f)
 			{
-				float num3 = this.processStartTime + 1000f;
-				num += 1000f;
-				this.liquidBar.value = this.waterAtStartOfprocess - (num - num3) * num2;
-				this.liquidText.text = (this.waterAtStartOfprocess - (num - num3) * num2).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
+				float shiftedStartTime = this.processStartTime + 1000f;
+				now += 1000f;
+				this.liquidBar.value = this.waterAtStartOfprocess - (now - shiftedStartTime) * drainRate;
+				this.liquidText.text = (this.waterAtStartOfprocess - (now - shiftedStartTime) * drainRate).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
 				return;
 			}
 			// The bar falls from the water at start toward the stored value as the run progresses.
-			this.liquidBar.value = this.waterAtStartOfprocess - (num - this.processStartTime) * num2;
-			this.liquidText.text = (this.waterAtStartOfprocess - (num - this.processStartTime) * num2).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
+			this.liquidBar.value = this.waterAtStartOfprocess - (now - this.processStartTime) * drainRate;
+			this.liquidText.text = (this.waterAtStartOfprocess - (now - this.processStartTime) * drainRate).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
 			return;
 		}
 		else
