@@ -67,14 +67,14 @@ public class Barrel : MonoBehaviour, IInteractable
     /// </summary>
     private void SetupFillObject()
     {
-        Vector3 tempPos = fillObjectRend.transform.position;
+        Vector3 savedPos = fillObjectRend.transform.position;
         fillObjectRend.transform.position = transform.position;
         // Layer 25 gives sorting order -26, so each layer draws at its own depth.
         fillObjectRend.sortingOrder = (gameObject.layer+1)*-1;
         fillObjectRend.sortingLayerName = gameObject.GetComponent<SpriteRenderer>().sortingLayerName;
         
         LightController.instance.AddBlock(fillObjectRend.gameObject, ScriptableObject.CreateInstance<BlockBase>(),fromFile:false, layer: 30);
-        fillObjectRend.transform.position = tempPos;
+        fillObjectRend.transform.position = savedPos;
     }
     
     /// <summary>
@@ -87,13 +87,13 @@ public class Barrel : MonoBehaviour, IInteractable
         this.playerController = playerController;
         this.originalBlock = originalBlock;
         animator = gameObject.GetComponent<Animator>();
-        var tempBarrel = GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position];
+        var savedBarrel = GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position];
         SetupFillObject();
-        compostAmount = tempBarrel.compostAmount;
-        finishedComposting = tempBarrel.finishedComposting;
-        waterAmount = tempBarrel.waterAmount;
-        compostingTime = tempBarrel.compostingTime;
-        containsClay = tempBarrel.containsClay;
+        compostAmount = savedBarrel.compostAmount;
+        finishedComposting = savedBarrel.finishedComposting;
+        waterAmount = savedBarrel.waterAmount;
+        compostingTime = savedBarrel.compostingTime;
+        containsClay = savedBarrel.containsClay;
         if (compostAmount > 0)
         {
             if (compostAmount >= compostAtAmount)
@@ -158,8 +158,8 @@ public class Barrel : MonoBehaviour, IInteractable
         if (compostAmount == 0)
         {
             // The ray starts one unit up so that it does not hit the barrel's own collider.
-            var temp = Physics2D.Raycast(transform.position + new Vector3(0, 1), Vector2.up, Mathf.Infinity, 1 << gameObject.layer);
-            if (temp.collider != null && temp.collider.tag != "BaseDropObject")
+            var hit = Physics2D.Raycast(transform.position + new Vector3(0, 1), Vector2.up, Mathf.Infinity, 1 << gameObject.layer);
+            if (hit.collider != null && hit.collider.tag != "BaseDropObject")
             {
                 return;
             }
@@ -352,8 +352,8 @@ public class Barrel : MonoBehaviour, IInteractable
     {
         if (compostAmount >= compostAtAmount  && !finishedComposting)
         {
-            var test = animator.GetCurrentAnimatorStateInfo(0);
-            var normTime = test.normalizedTime;
+            var stateInfo = animator.GetCurrentAnimatorStateInfo(0);
+            var normTime = stateInfo.normalizedTime;
             GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].compostingTime = normTime;
         }
     }

@@ -71,7 +71,7 @@ public class Crucible : MonoBehaviour, IInteractable
     {
         for (int a = 0; a < childSpriteRenderers.Length; a++)
         {
-            Vector3 tempPos = childSpriteRenderers[a].transform.position;
+            Vector3 savedPos = childSpriteRenderers[a].transform.position;
             // The child is briefly moved to the crucible position so the light is registered
             // there, then put back.
             childSpriteRenderers[a].transform.position = this.transform.position;
@@ -79,17 +79,17 @@ public class Crucible : MonoBehaviour, IInteractable
             childSpriteRenderers[a].sortingLayerName = this.gameObject.GetComponent<SpriteRenderer>().sortingLayerName;
             // Light IDs 30 and 31 stand for the two children, and OnDisable removes the same IDs.
             LightController.instance.AddBlock(childSpriteRenderers[a].gameObject, ScriptableObject.CreateInstance<BlockBase>(), false, 30 + a);
-            childSpriteRenderers[a].transform.position = tempPos;
+            childSpriteRenderers[a].transform.position = savedPos;
         }
     }
 
     private void CheckHeatSource()
     {
-        GameObject tempGameobject = WorldManager.instance.GetObjectFromPosition(sourceLocation, this.gameObject.layer);
-        if (tempGameobject != null)
+        GameObject sourceObject = WorldManager.instance.GetObjectFromPosition(sourceLocation, this.gameObject.layer);
+        if (sourceObject != null)
         {
 
-            ItemBase itemBase = DataManager.instance.GetItemByName(tempGameobject.name);
+            ItemBase itemBase = DataManager.instance.GetItemByName(sourceObject.name);
             
             // Item 53 heats at 1 second per tick; item 13 is a fueled machine at 0.5 seconds per
             // tick, but only while it burns, and its burning events are followed.
@@ -99,7 +99,7 @@ public class Crucible : MonoBehaviour, IInteractable
             }
             else if (itemBase.itemID == 13)
             {
-                if (tempGameobject.GetComponent<FueledMachine>().isBurning())
+                if (sourceObject.GetComponent<FueledMachine>().isBurning())
                 {
                     heatSourceModifier = .5f;
                 }
@@ -168,22 +168,22 @@ public class Crucible : MonoBehaviour, IInteractable
         EventManager.StartListening(this.gameObject.layer.ToString() + sourceLocation + "Added", SourceAdded);
         EventManager.StartListening(this.gameObject.layer.ToString() + sourceLocation + "Removed", SourceRemoved);
 
-        SavableCrucible temp= GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position];
-        liquidAmount = temp.liquidAmount;
-        itemsAdded= temp.itemsAdded;
-        isConverting = temp.isConverting;
-        usedItem = DataManager.instance.GetItemByID(temp.itemID);
+        SavableCrucible savedCrucible= GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position];
+        liquidAmount = savedCrucible.liquidAmount;
+        itemsAdded= savedCrucible.itemsAdded;
+        isConverting = savedCrucible.isConverting;
+        usedItem = DataManager.instance.GetItemByID(savedCrucible.itemID);
         itemListNumber = recipe.recipeItems.FindIndex(r => r.item == usedItem);
-        liquidCounter = temp.liquidCounter;
-        tempLiquidAmount = temp.tempLiquidAmount;
-        predictedLiquidAmount = temp.predictedLiquidAmount;
+        liquidCounter = savedCrucible.liquidCounter;
+        tempLiquidAmount = savedCrucible.tempLiquidAmount;
+        predictedLiquidAmount = savedCrucible.predictedLiquidAmount;
 
         // Checked now, so a resumed conversion ticks at the rate of a heat source already below;
         // one loaded later is found through its Added event.
         CheckHeatSource();
         animator.Play("CrucibleFill", 0, predictedLiquidAmount / maxLiquidAmount);
 
-        if (temp.itemID != -1)
+        if (savedCrucible.itemID != -1)
         {
             childSpriteRenderers[0].sprite = usedItem.itemSprite;
         }
