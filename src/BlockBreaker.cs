@@ -20,7 +20,7 @@ public class BlockBreaker : PoweredMachine
     /// </summary>
     protected string lastListenString = "StartString";
     //used to temporarily hold vectors
-    private Vector2 tempPos = new Vector2();
+    private Vector2 neighbourPos = new Vector2();
 
     /// <summary>
     /// Setup base machine
@@ -55,33 +55,33 @@ public class BlockBreaker : PoweredMachine
     /// </summary>
     private void InitialFacingDirection()
     {
-        Vector3 tempVec = playerController.transform.position;
+        Vector3 playerPos = playerController.transform.position;
         float distanceToPlayer = 0f;
         //test directions minimum distance to player
-        if (transform.position.x < tempVec.x)
+        if (transform.position.x < playerPos.x)
         {
             facingDirect = FacingDirect.RIGHT;
-            distanceToPlayer = tempVec.x - transform.position.x;
+            distanceToPlayer = playerPos.x - transform.position.x;
         }
         else
         {
             facingDirect = FacingDirect.LEFT;
-            distanceToPlayer = transform.position.x - tempVec.x;
+            distanceToPlayer = transform.position.x - playerPos.x;
         }
-        if(transform.position.y < tempVec.y)
+        if(transform.position.y < playerPos.y)
         {
-            if(tempVec.y - transform.position.y > distanceToPlayer)
+            if(playerPos.y - transform.position.y > distanceToPlayer)
             {
                 facingDirect = FacingDirect.UP;
-                distanceToPlayer = tempVec.y - transform.position.y;
+                distanceToPlayer = playerPos.y - transform.position.y;
             }
         }
         else
         {
-            if (transform.position.y - tempVec.y > distanceToPlayer)
+            if (transform.position.y - playerPos.y > distanceToPlayer)
             {
                 facingDirect = FacingDirect.DOWN;
-                distanceToPlayer = transform.position.y - tempVec.y;
+                distanceToPlayer = transform.position.y - playerPos.y;
             }
         }
         SetFacingDirection();
@@ -93,38 +93,38 @@ public class BlockBreaker : PoweredMachine
     private void SetFacingDirection()
     {
         float rotate = 0;
-        Vector3 tempPos = transform.position;
-        int tempLayer = gameObject.layer;
+        Vector3 targetPos = transform.position;
+        int targetLayer = gameObject.layer;
         switch (facingDirect)
         {
             case FacingDirect.LEFT:
                 spriteRenderer.sprite = machineBase.altSprites[0];
                 rotate = 90;
-                tempPos += new Vector3(-1, 0);
+                targetPos += new Vector3(-1, 0);
                 break;
             case FacingDirect.RIGHT:
                 spriteRenderer.sprite = machineBase.altSprites[0];
-                tempPos += new Vector3(1, 0);
+                targetPos += new Vector3(1, 0);
                 rotate = -90;
                 break;
             case FacingDirect.UP:
                 spriteRenderer.sprite = machineBase.altSprites[0];
-                tempPos += new Vector3(0, 1);
+                targetPos += new Vector3(0, 1);
                 break;
             case FacingDirect.DOWN:
                 spriteRenderer.sprite = machineBase.altSprites[0];
-                tempPos += new Vector3(0, -1);
+                targetPos += new Vector3(0, -1);
                 rotate = 180;
                 break;
             case FacingDirect.BACK:
                 spriteRenderer.sprite = machineBase.altSprites[1];
                 // Back and front target the same position on a neighbouring layer, limited to
                 // layers 25 to 29.
-                if(gameObject.layer < 29) tempLayer++;
+                if(gameObject.layer < 29) targetLayer++;
                 break;
             case FacingDirect.FRONT:
                 spriteRenderer.sprite = machineBase.itemSprite;
-                if (gameObject.layer > 25) tempLayer--;
+                if (gameObject.layer > 25) targetLayer--;
                 break;
             default:
                 spriteRenderer.sprite = machineBase.itemSprite;
@@ -143,13 +143,13 @@ public class BlockBreaker : PoweredMachine
 
         // Event name is the layer, the position and "Added", so it fires when a block is placed at
         // the target.
-        lastListenString = tempLayer.ToString() + tempPos + "Added";
+        lastListenString = targetLayer.ToString() + targetPos + "Added";
 
         EventManager.StartListening(lastListenString, BlockAddedAtBreakLocation);
         GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position] = facingDirect;
 
-        breakPos = tempPos;
-        breakLayer = tempLayer;
+        breakPos = targetPos;
+        breakLayer = targetLayer;
     }
 
     /// <summary>
@@ -309,12 +309,12 @@ public class BlockBreaker : PoweredMachine
             return false;
         }
 
-        GameObject tempGameObject = WorldManager.instance.GetObjectFromPosition(breakPos, breakLayer);
-        ItemBase tempItem = DataManager.instance.GetItemByName(tempGameObject.name);
+        GameObject blockObject = WorldManager.instance.GetObjectFromPosition(breakPos, breakLayer);
+        ItemBase blockItem = DataManager.instance.GetItemByName(blockObject.name);
 
         // When the output is full the block stays and the run stays completed until output
         // succeeds.
-        if (isOutputFull(tempItem.itemID))
+        if (isOutputFull(blockItem.itemID))
         {
             return false;
         }
@@ -323,15 +323,15 @@ public class BlockBreaker : PoweredMachine
 
         // Stone touching both kinds of liquid result, 1 and 2, among its four neighbours is left
         // in place while still yielding an item.
-        if(tempGameObject.name == "Stone")
+        if(blockObject.name == "Stone")
         {
             bool foundLiquid = false;
             bool foundLiquidRenderer = false;
             int liquidCheck = -1;
 
-            tempPos = tempGameObject.transform.position;
-            tempPos.y++;
-            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(tempPos, tempGameObject.layer);
+            neighbourPos = blockObject.transform.position;
+            neighbourPos.y++;
+            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(neighbourPos, blockObject.layer);
             if(liquidCheck == 1)
             {
                 foundLiquid = true;
@@ -340,9 +340,9 @@ public class BlockBreaker : PoweredMachine
             {
                 foundLiquidRenderer = true;
             }
-            tempPos = tempGameObject.transform.position;
-            tempPos.x--;
-            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(tempPos, tempGameObject.layer);
+            neighbourPos = blockObject.transform.position;
+            neighbourPos.x--;
+            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(neighbourPos, blockObject.layer);
             if (liquidCheck == 1)
             {
                 foundLiquid = true;
@@ -351,9 +351,9 @@ public class BlockBreaker : PoweredMachine
             {
                 foundLiquidRenderer = true;
             }
-            tempPos = tempGameObject.transform.position;
-            tempPos.x++;
-            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(tempPos, tempGameObject.layer);
+            neighbourPos = blockObject.transform.position;
+            neighbourPos.x++;
+            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(neighbourPos, blockObject.layer);
             if (liquidCheck == 1)
             {
                 foundLiquid = true;
@@ -362,9 +362,9 @@ public class BlockBreaker : PoweredMachine
             {
                 foundLiquidRenderer = true;
             }
-            tempPos = tempGameObject.transform.position;
-            tempPos.y--;
-            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(tempPos, tempGameObject.layer);
+            neighbourPos = blockObject.transform.position;
+            neighbourPos.y--;
+            liquidCheck = LiquidManagerDalletra.instance.IsLiquidBlock(neighbourPos, blockObject.layer);
             if (liquidCheck == 1)
             {
                 foundLiquid = true;
@@ -382,11 +382,11 @@ public class BlockBreaker : PoweredMachine
         {
             // Destroy takes effect at the end of the frame, so the transform can still be read on
             // the next line.
-            Destroy(tempGameObject);
-            WorldManager.instance.RemoveTile(tempGameObject.transform.position, tempGameObject.layer);
+            Destroy(blockObject);
+            WorldManager.instance.RemoveTile(blockObject.transform.position, blockObject.layer);
         }
 
-        AddItemToOutPut(tempItem, -1);
+        AddItemToOutPut(blockItem, -1);
 
         return true;
     }
