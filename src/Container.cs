@@ -452,11 +452,11 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
     {
         // Every puller is told about each addition, keyed by the side it is linked on, and null
         // pullers are skipped.
-        foreach (KeyValuePair<FacingDirect, IItemPuller> i in itemPullers)
+        foreach (KeyValuePair<FacingDirect, IItemPuller> kvp in itemPullers)
         {
-            if (i.Value != null)
+            if (kvp.Value != null)
             {
-                i.Value.ItemAdded(i.Key);
+                kvp.Value.ItemAdded(kvp.Key);
             }
 
         }
@@ -468,9 +468,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
     public void HasSpace()
     {
         // Pushers are told of freed space even when nothing was removed.
-        foreach (IItemPusher i in itemPushers)
+        foreach (IItemPusher pusher in itemPushers)
         {
-            i.SpaceAdded();
+            pusher.SpaceAdded();
         }
     }
     /*
@@ -502,23 +502,23 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         // Refreshes its own tile before the neighbours, then refreshes each tileable neighbour
         // once per matching tile type pair, so one neighbour can be updated more than once.
         UpdateSelf();
-        List <GameObject> neghbours = new List<GameObject>();
-       neghbours.AddRange( WorldManager.instance.GetNeighbourObjects(transform.position, this.gameObject.layer));
-        for (int i = 0; i < neghbours.Count; i++)
+        List <GameObject> neighbours = new List<GameObject>();
+       neighbours.AddRange( WorldManager.instance.GetNeighbourObjects(transform.position, this.gameObject.layer));
+        for (int i = 0; i < neighbours.Count; i++)
         {
-            ITile temp = neghbours[i].GetComponent<ITile>();
-           if(temp != null)
+            ITile tile = neighbours[i].GetComponent<ITile>();
+           if(tile != null)
             {
-                if(temp.IsTileable()){
+                if(tile.IsTileable()){
                     
                     
-                foreach (TileType tile in containerBase.tileTypes)
+                foreach (TileType type in containerBase.tileTypes)
                     {
-                        foreach(TileType tile2 in temp.GetTileType())
+                        foreach(TileType neighType in tile.GetTileType())
                         {
-                            if(tile == tile2)
+                            if(type == neighType)
                             {
-                                temp.UpdateSelf();
+                                tile.UpdateSelf();
                             }
                         }
                     }
