@@ -64,20 +64,20 @@ public class AutoCrafter : PoweredMachine
             // Writes the choice straight into the save data so InitFromFile can rebuild it from
             // the item ID.
             GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - 25][transform.position] = selectedRecipe.finalItem.item.itemID;
-            MachineRecipeBase a = ConvertRecipeToMachineRecipe();
+            MachineRecipeBase machineRecipe = ConvertRecipeToMachineRecipe();
             itemID = selectedRecipe.finalItem.item.itemID;
             if (localMachineRecipies.Count > 1)
             {
-                localMachineRecipies[1] = a;
+                localMachineRecipies[1] = machineRecipe;
             }
             else
             {
-                localMachineRecipies.Add(a);
+                localMachineRecipies.Add(machineRecipe);
             }
             // A finished run still waiting for output room keeps the recipe it owes.
             if (!processComplete)
             {
-                recipe = a;
+                recipe = machineRecipe;
             }
         }
         else

@@ -355,7 +355,7 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
     /// -2 if every slot is full. A slot with amount -1 also counts as empty.
     /// </summary>
     public int getStackSlot(int ItemID){
-        int globalSlot = -1;
+        int stackSlot = -1;
         bool foundEmptySlot = false;     
         for(int i = 0; i < outputItems.Count; i++){
             if(outputItems[i].item.itemID == -1){
@@ -363,11 +363,11 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
             } else if(outputItems[i].amount == -1){
                 foundEmptySlot = true;
             } else if(outputItems[i].item.itemID == ItemID && (outputItems[i].item.stackLimit - outputItems[i].amount) > 0){
-                globalSlot = i;                
+                stackSlot = i;                
             }
         }              
-        if(globalSlot != -1){
-            return globalSlot;
+        if(stackSlot != -1){
+            return stackSlot;
         } else {
             if(foundEmptySlot){
                 return -1;

@@ -149,10 +149,10 @@ public class StackManager : MonoBehaviour
             }
 
 
-            int outputAmount = inventoryScript.itemDatas[0].Amount - splitAmount;
+            int amountLeft = inventoryScript.itemDatas[0].Amount - splitAmount;
             // Example: input 10 with splitAmount 3 leaves 7 in the input and puts 3 in the output.
             // A split that would empty the input is skipped.
-            if(outputAmount > 0) //splitamount is green so 1 item cannot run this
+            if(amountLeft > 0) //splitamount is green so 1 item cannot run this
             {
                 outputData.Amount = inventoryScript.itemDatas[0].Amount - splitAmount;
                 inventoryScript.itemDatas[0].Amount = outputData.Amount;

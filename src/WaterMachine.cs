@@ -280,10 +280,10 @@ public class WaterMachine : InputAndOutputMachine
 		if (this.itemToBeOutput == null)
 		{
 			this.itemToBeOutputAmount = -1;
-			ItemBase itemBase = RandomObjectSelector.instance.AlwaysGetRandomItemFromDropChances(this.recipe.altItems);
-			if (itemBase != null)
+			ItemBase randomItem = RandomObjectSelector.instance.AlwaysGetRandomItemFromDropChances(this.recipe.altItems);
+			if (randomItem != null)
 			{
-				this.itemToBeOutput = itemBase;
+				this.itemToBeOutput = randomItem;
 				this.itemToBeOutputAmount = 1;
 			}
 		}
