@@ -93,7 +93,7 @@ public class StackManager : MonoBehaviour
     {
         if (inventoryScript.items[0].itemID != -1 && inventoryScript.itemDatas[0].Amount > 1)
         {
-            ItemData outputData = inventoryScript.slots[0].transform.GetChild(0).GetComponent<ItemData>();
+            ItemData slotData = inventoryScript.slots[0].transform.GetChild(0).GetComponent<ItemData>();
 
             if (inventoryScript.items[2].itemID != -1)
             {
@@ -113,9 +113,9 @@ public class StackManager : MonoBehaviour
                     if(splitAmount > inventoryScript.itemDatas[2].Amount)
                     {
                         //take away from input
-                        outputData.Amount--;
-                        inventoryScript.itemDatas[0].Amount = outputData.Amount;
-                        outputData.transform.GetChild(0).GetComponent<Text>().text = outputData.Amount.ToString();
+                        slotData.Amount--;
+                        inventoryScript.itemDatas[0].Amount = slotData.Amount;
+                        slotData.transform.GetChild(0).GetComponent<Text>().text = slotData.Amount.ToString();
 
                         //add to output
                         inventoryScript.AddItem(inventoryScript.items[0].itemID, -1, inventoryScript.itemDatas[0].metaData);
@@ -124,15 +124,15 @@ public class StackManager : MonoBehaviour
                     else if (splitAmount < inventoryScript.itemDatas[2].Amount)
                     {
                         //take away from output
-                        outputData.Amount++;
-                        inventoryScript.itemDatas[0].Amount = outputData.Amount;
-                        outputData.transform.GetChild(0).GetComponent<Text>().text = outputData.Amount.ToString();
+                        slotData.Amount++;
+                        inventoryScript.itemDatas[0].Amount = slotData.Amount;
+                        slotData.transform.GetChild(0).GetComponent<Text>().text = slotData.Amount.ToString();
 
-                        outputData = inventoryScript.slots[2].transform.GetChild(0).GetComponent<ItemData>();
+                        slotData = inventoryScript.slots[2].transform.GetChild(0).GetComponent<ItemData>();
 
-                        outputData.Amount--;
-                        inventoryScript.itemDatas[2].Amount = outputData.Amount;
-                        outputData.transform.GetChild(0).GetComponent<Text>().text = outputData.Amount.ToString();
+                        slotData.Amount--;
+                        inventoryScript.itemDatas[2].Amount = slotData.Amount;
+                        slotData.transform.GetChild(0).GetComponent<Text>().text = slotData.Amount.ToString();
 
                         //add to input
                         //internally done through the outputslot.
@@ -154,9 +154,9 @@ public class StackManager : MonoBehaviour
             // A split that would empty the input is skipped.
             if(amountLeft > 0) //splitamount is green so 1 item cannot run this
             {
-                outputData.Amount = inventoryScript.itemDatas[0].Amount - splitAmount;
-                inventoryScript.itemDatas[0].Amount = outputData.Amount;
-                outputData.transform.GetChild(0).GetComponent<Text>().text = outputData.Amount.ToString();
+                slotData.Amount = inventoryScript.itemDatas[0].Amount - splitAmount;
+                inventoryScript.itemDatas[0].Amount = slotData.Amount;
+                slotData.transform.GetChild(0).GetComponent<Text>().text = slotData.Amount.ToString();
 
                 inventoryScript.AddMultipleItems(inventoryScript.items[0].itemID, 2, splitAmount);
 
@@ -199,19 +199,19 @@ public class StackManager : MonoBehaviour
     {
         if (inventoryScript.items[1].itemID != -1 && inventoryScript.itemDatas[1].Amount > 1)
         {
-            ItemData outputData = inventoryScript.slots[1].transform.GetChild(0).GetComponent<ItemData>();
+            ItemData slotData = inventoryScript.slots[1].transform.GetChild(0).GetComponent<ItemData>();
             // An odd stack gives its extra item to the output: 7 leaves 3 in the input and sends 4
             // to the output.
             int remainder = inventoryScript.itemDatas[1].Amount % 2;
 
-            outputData.Amount = inventoryScript.itemDatas[1].Amount / 2;
+            slotData.Amount = inventoryScript.itemDatas[1].Amount / 2;
             if (inventoryScript.items[2].itemID != -1)
             {
                 if (inventoryScript.items[1].itemID == inventoryScript.items[2].itemID)
                 {
-                    if (inventoryScript.itemDatas[2].Amount + outputData.Amount + remainder > inventoryScript.items[2].stackLimit)
+                    if (inventoryScript.itemDatas[2].Amount + slotData.Amount + remainder > inventoryScript.items[2].stackLimit)
                     {
-                        int removeAmount = (inventoryScript.itemDatas[2].Amount + outputData.Amount + remainder) - inventoryScript.items[2].stackLimit;
+                        int removeAmount = (inventoryScript.itemDatas[2].Amount + slotData.Amount + remainder) - inventoryScript.items[2].stackLimit;
                         emptyOutput(removeAmount);
                     }
                     
@@ -222,10 +222,10 @@ public class StackManager : MonoBehaviour
                 }
             }
 
-            inventoryScript.itemDatas[1].Amount = outputData.Amount;
-            outputData.transform.GetChild(0).GetComponent<Text>().text = outputData.Amount.ToString();
+            inventoryScript.itemDatas[1].Amount = slotData.Amount;
+            slotData.transform.GetChild(0).GetComponent<Text>().text = slotData.Amount.ToString();
 
-            inventoryScript.AddMultipleItems(inventoryScript.items[1].itemID, 2, outputData.Amount + remainder);
+            inventoryScript.AddMultipleItems(inventoryScript.items[1].itemID, 2, slotData.Amount + remainder);
 
             outputText.enabled = false;
         }
