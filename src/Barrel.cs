@@ -286,7 +286,7 @@ public class Barrel : MonoBehaviour, IInteractable
 
     private void EjectItem(ItemBase item,int amount)
     {
-        Vector2 dropLoc = new Vector2(gameObject.transform.position.x, gameObject.transform.position.y + 0f + 0.5f); 
+        Vector2 dropLoc = new Vector2(gameObject.transform.position.x, gameObject.transform.position.y + 0.5f); 
         WorldManager.instance.SpawnDropObject(item, -1, amount, dropLoc, gameObject.layer);
         if (item.itemName == "Dirt")
         {
