@@ -14,7 +14,7 @@ public class AutoCrafter : PoweredMachine
     public override void Init(MachineBase machineBase, PlayerController contRef)
     {
         base.Init(machineBase, contRef);
-        GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - 25][transform.position] = -1;
+        GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = -1;
     }
 
     public override void InitFromFile(MachineBase machineBase, PlayerController contRef)
@@ -23,7 +23,7 @@ public class AutoCrafter : PoweredMachine
 
 
         //init the recipe from the saved file
-        int recipeID = GameManager.instance.LoadGame().savableBlocks.intBlockDictionary[gameObject.layer - 25][transform.position];
+        int recipeID = GameManager.instance.LoadGame().savableBlocks.intBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         if (recipeID >= 0)
         {
             itemID = recipeID;
@@ -63,7 +63,7 @@ public class AutoCrafter : PoweredMachine
         {
             // Writes the choice straight into the save data so InitFromFile can rebuild it from
             // the item ID.
-            GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - 25][transform.position] = selectedRecipe.finalItem.item.itemID;
+            GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = selectedRecipe.finalItem.item.itemID;
             MachineRecipeBase machineRecipe = ConvertRecipeToMachineRecipe();
             itemID = selectedRecipe.finalItem.item.itemID;
             if (localMachineRecipies.Count > 1)
@@ -83,7 +83,7 @@ public class AutoCrafter : PoweredMachine
         else
         {
             itemID = -1;
-            GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - 25][transform.position] = itemID;
+            GameManager.instance.savedList.savableBlocks.intBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = itemID;
             if (!processComplete)
             {
                 recipe = null;

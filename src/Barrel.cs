@@ -47,7 +47,7 @@ public class Barrel : MonoBehaviour, IInteractable
         animator = gameObject.GetComponent<Animator>();
         // Layer minus 25 selects the save dictionary, so barrels are expected only on layers from
         // 25 up.
-        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25].Add(transform.position,new SavableBarrel(finishedComposting,compostAmount,waterAmount,compostingTime));
+        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK].Add(transform.position,new SavableBarrel(finishedComposting,compostAmount,waterAmount,compostingTime));
         checkIfRaining();
         SetupFillObject();
         EventManager.StartListening("SaveObjects", new UnityAction(GameSaved));
@@ -87,7 +87,7 @@ public class Barrel : MonoBehaviour, IInteractable
         this.playerController = playerController;
         this.originalBlock = originalBlock;
         animator = gameObject.GetComponent<Animator>();
-        var savedBarrel = GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position];
+        var savedBarrel = GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position];
         SetupFillObject();
         compostAmount = savedBarrel.compostAmount;
         finishedComposting = savedBarrel.finishedComposting;
@@ -166,7 +166,7 @@ public class Barrel : MonoBehaviour, IInteractable
             waterAmount++;
             var anim = (int) (100 * waterFillSpeed);
             animator.Play("BarrelWaterFilling",0,waterAmount/anim*100*waterTickUpRate);
-            GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].waterAmount = waterAmount;
+            GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].waterAmount = waterAmount;
             if (waterAmount >= waterFillSpeed)
             {
                 CancelInvoke("IncreaseWaterFill");
@@ -194,7 +194,7 @@ public class Barrel : MonoBehaviour, IInteractable
                 // rain check.
                 if (containsClay)
                 {
-                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].containsClay = false;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].containsClay = false;
                     EjectItem(DataManager.instance.GetItemByID(39),1);
                     containsClay = false;
                     checkIfRaining();
@@ -204,7 +204,7 @@ public class Barrel : MonoBehaviour, IInteractable
                 {
                     // A bucket fills an empty barrel straight to capacity in one step.
                     waterAmount = waterFillSpeed;
-                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].waterAmount = waterAmount;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].waterAmount = waterAmount;
                     var anim = (int) (100 * waterFillSpeed);
                     animator.Play("BarrelWaterFilling",0,waterAmount/anim*100*waterTickUpRate);
                     playerController.InventoryRef.UseItemInMainInventories(item.itemID);
@@ -243,9 +243,9 @@ public class Barrel : MonoBehaviour, IInteractable
                     // barrel.
                     EjectItem(recipes.finalItem.item,recipes.finalItem.amount);
                     compostAmount = 0;
-                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].compostAmount = compostAmount;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].compostAmount = compostAmount;
                     finishedComposting = false;
-                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].finishedComposting = finishedComposting;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].finishedComposting = finishedComposting;
                     return false;
                 }
             }
@@ -258,13 +258,13 @@ public class Barrel : MonoBehaviour, IInteractable
                     waterAmount = 0;
                     // Only the saved entry is marked as holding clay here. The field is set in
                     // ClayMade, which the animation event is expected to call.
-                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].containsClay = true;
-                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].waterAmount = waterAmount;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].containsClay = true;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].waterAmount = waterAmount;
                     return true;
                 }else if (item != null && (item.itemID == 37 || item.itemID == 97) && waterAmount >= waterFillSpeed)
                 {
                     waterAmount = 0;
-                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].waterAmount = waterAmount;
+                    GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].waterAmount = waterAmount;
                     animator.Play("EmptyBarrelAnim");
                     checkIfRaining();
                     playerController.InventoryRef.UseItemInMainInventories(item.itemID);
@@ -306,7 +306,7 @@ public class Barrel : MonoBehaviour, IInteractable
             Destroy(originalBlock);
         }
         LightController.instance.RemoveBlock(transform.position, layer: 30);
-        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK].Remove(transform.position);
         EventManager.StopListening("RainChanged", RainChanged);
         EventManager.StopListening("SaveObjects", GameSaved);
         Destroy(this);
@@ -329,7 +329,7 @@ public class Barrel : MonoBehaviour, IInteractable
             // The filling clip spans 0 to 100 compost, so 40 compost plays from 0.4.
             animator.Play("BarrelFilling",0,compostAmount/100f);
         }
-        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer - 25][transform.position].compostAmount = compostAmount;
+        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].compostAmount = compostAmount;
     }
 
     /// <summary>
@@ -341,7 +341,7 @@ public class Barrel : MonoBehaviour, IInteractable
         if(ps.isPlaying){
            ps.Stop();
         }
-        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].finishedComposting = finishedComposting;
+        GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].finishedComposting = finishedComposting;
     }
 
     /// <summary>
@@ -354,7 +354,7 @@ public class Barrel : MonoBehaviour, IInteractable
         {
             var stateInfo = animator.GetCurrentAnimatorStateInfo(0);
             var normTime = stateInfo.normalizedTime;
-            GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-25][transform.position].compostingTime = normTime;
+            GameManager.instance.savedList.savableBlocks.barrelDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].compostingTime = normTime;
         }
     }
 }

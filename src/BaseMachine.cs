@@ -68,7 +68,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         // Creates this machine's save entry. Layer minus 25 selects the per-layer dictionary, so
         // machines are expected on layer 25 or above; adding a second machine at the same position
         // on the same layer throws on the duplicate key.
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25].Add(transform.position, 
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, 
             new SavableBaseMachine(machineBase.inputsAmount));
 
         // Every slot starts as a placeholder item with ID -1 and amount -1 rather than null. The
@@ -87,7 +87,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
     {
         // Restores from the loaded save rather than the live savedList; the matching entry must
         // already exist at this position or the lookup throws.
-        savedMachine = GameManager.instance.LoadGame().savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position];
+        savedMachine = GameManager.instance.LoadGame().savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         playerController = contRef;
         this.machineBase = machineBase;
         processTime = machineBase.processTime;
@@ -144,9 +144,9 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 processStartTime = processStartTime - GameManager.instance.savedList.saveTime + Time.time;
                 pausedTime = pausedTime - GameManager.instance.savedList.saveTime + Time.time;
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position]
                     .pausedTime = pausedTime;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position]
                     .processStartTime = processStartTime;
             }
             else
@@ -164,7 +164,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 // already spent before saving; UpdateUI and UnPauseProcess both rely on this.
                 processStartTime = Time.time - (processLength - newProcessLength);
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position]
                     .processStartTime = processStartTime;
 
                 StartProcessing();
@@ -198,9 +198,9 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         pausedTime = Time.time;
         processPaused = true;
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             processPaused = processPaused;
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             pausedTime = pausedTime;
 
         // Cancels the pending finish so a paused process cannot complete while unpowered.
@@ -219,12 +219,12 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         // instead of counting the pause.
         processStartTime = Time.time - (processLength - timeLeft);
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             processStartTime = processStartTime;
 
         processPaused = false;
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             processPaused = processPaused;
 
         StartProcessing();
@@ -311,7 +311,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         processComplete = true;
         StopProcessing();
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processCompleted = true;
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = true;
         
         for (var i = 0; i < recipe.recipeItems.Count; i++)
         {
@@ -360,13 +360,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -409,13 +409,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -488,7 +488,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
             }
         }
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].
             Remove(transform.position);
     }
 
@@ -516,13 +516,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -570,7 +570,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
                 if (itemsHeld >= itemsNeeded)
                 {
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].recipeNum = x;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].recipeNum = x;
                     recipeNum = x;
                     return localMachineRecipies[x];
                 }
@@ -849,13 +849,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -931,13 +931,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 

@@ -32,7 +32,7 @@ public class BlockBreaker : PoweredMachine
         base.Init(machineBase, contRef);
         // Added before InitialFacingDirection, which overwrites this entry with the chosen
         // direction.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
         InitialFacingDirection();
     }
 
@@ -44,7 +44,7 @@ public class BlockBreaker : PoweredMachine
         spriteRenderer = GetComponent<SpriteRenderer>();
         // The direction is restored before base init so the break target is known when any saved
         // run resumes.
-        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position];
+        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
 
         SetFacingDirection();
         base.InitFromFile(machineBase, contRef);
@@ -146,7 +146,7 @@ public class BlockBreaker : PoweredMachine
         lastListenString = targetLayer.ToString() + targetPos + "Added";
 
         EventManager.StartListening(lastListenString, BlockAddedAtBreakLocation);
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
 
         breakPos = targetPos;
         breakLayer = targetLayer;
@@ -193,8 +193,8 @@ public class BlockBreaker : PoweredMachine
                     {
                         processing = false;
                         processComplete = false;
-                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processing = processing;
-                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processCompleted = processComplete;
+                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete;
                         CheckIfShouldProcess();
                     }
                 }
@@ -207,8 +207,8 @@ public class BlockBreaker : PoweredMachine
                         CancelInvoke("ProcessMachine");
                         processing = false;
                         processPaused = false;
-                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processing = processing;
-                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processCompleted = processComplete;
+                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+                        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete;
                     }
                     CheckPower();
                 }
@@ -241,16 +241,16 @@ public class BlockBreaker : PoweredMachine
                 powerAtStartOfprocess = powerStored;
                 powerStored -= powerUsedPerOperation;
 
-                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerAtStartOfprocess = powerAtStartOfprocess;
-                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerStored = powerStored;
+                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerAtStartOfprocess = powerAtStartOfprocess;
+                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerStored = powerStored;
 
                 processing = true;
 
                 StartProcessing();
 
                 processStartTime = Time.time;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processStartTime = processStartTime;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processing = true;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processStartTime = processStartTime;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processing = true;
 
                 if (machineBase.processTime == 0)
                 {
@@ -263,7 +263,7 @@ public class BlockBreaker : PoweredMachine
                     processLength = machineBase.processTime;
                 }
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processLength = processLength;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processLength = processLength;
             }
         }
         else if (processPaused)
@@ -304,8 +304,8 @@ public class BlockBreaker : PoweredMachine
         {
             processing = false;
             processComplete = false;
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processing = processing;
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processCompleted = processComplete;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete;
             return false;
         }
 
@@ -394,7 +394,7 @@ public class BlockBreaker : PoweredMachine
     override public void ProcessMachine()
     {
         processComplete = true;
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processCompleted = true;
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = true;
 
         // On success the next block is tried at once; on failure the run stays completed until
         // rotation retries it.
@@ -403,8 +403,8 @@ public class BlockBreaker : PoweredMachine
             processing = false;
             processComplete = false;
 
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processing = processing;
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processCompleted = processComplete;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete;
 
             CheckIfShouldProcess();
         }
@@ -421,6 +421,6 @@ public class BlockBreaker : PoweredMachine
     {
         base.onDeactivate();
         EventManager.StopListening(lastListenString, BlockAddedAtBreakLocation);
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 }

@@ -24,7 +24,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         // Save entries are keyed per layer as layer minus 25, so a block on a layer below 25 would
         // index before the first dictionary; the entry must exist before any later save write,
         // which all index it directly.
-        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25].Add(this.transform.position, new SavableContainer(containerBase.slotCount));
+        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(this.transform.position, new SavableContainer(containerBase.slotCount));
         for (int i = 0; i < containerBase.slotCount; i++)
         {
             // An empty slot is a fresh ItemBase with itemID -1 and amount and metaData -1; every
@@ -45,11 +45,11 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
        
         // Rebuilds slots from the loaded save, so the slot count comes from the file rather than
         // from containerBase.slotCount.
-        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items.Count; i++)
+        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items.Count; i++)
         {
-            if (GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID != -1)
+            if (GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID != -1)
             {
-                items.Add(new ItemAndAmount(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID), GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity, GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData));
+                items.Add(new ItemAndAmount(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID), GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity, GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData));
             }
             else
             {
@@ -78,7 +78,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                 WorldManager.instance.SpawnDropObject(items[i].item, items[i].metaData, items[i].amount, this.transform.position, this.gameObject.layer);
             }
         }
-        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25].Remove(this.transform.position);
+        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(this.transform.position);
     }
 
     #region Required
@@ -152,9 +152,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         for (int i = 0; i < items.Count; i++)
         {
             
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID= items[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID= items[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
         }
         
 
@@ -216,9 +216,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                     }
                     items[i].amount--;
                     HasSpace();
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
                     return true;
                 }
                 else
@@ -232,9 +232,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                     
                     HasSpace();
 
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
                     return true;
                 }
             }
@@ -357,9 +357,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         }
         for (int i = 0; i < items.Count; i++)
         {
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
 
         }
         if (uiOpen)
@@ -395,9 +395,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                     {
                         items[i].amount--;
                     }
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
                     break;
                 }
             }

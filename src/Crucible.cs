@@ -54,7 +54,7 @@ public class Crucible : MonoBehaviour, IInteractable
         ps = VFXManager.instance.AttachParticleSystem("CruciblePS", this.transform, new Vector2(transform.position.x, transform.position.y), this.gameObject.layer);
         // Save entries are keyed per layer as layer minus 25, with item ID -1 meaning nothing
         // added yet.
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25].Add(transform.position, new SavableCrucible(liquidAmount, itemsAdded, isConverting, -1, tempLiquidAmount, liquidCounter, predictedLiquidAmount));
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableCrucible(liquidAmount, itemsAdded, isConverting, -1, tempLiquidAmount, liquidCounter, predictedLiquidAmount));
         animator = this.gameObject.GetComponent<Animator>();
         childSpriteRenderers[0] = this.transform.GetChild(0).GetComponent<SpriteRenderer>();
         childSpriteRenderers[1] = this.transform.GetChild(1).GetComponent<SpriteRenderer>();
@@ -168,7 +168,7 @@ public class Crucible : MonoBehaviour, IInteractable
         EventManager.StartListening(this.gameObject.layer.ToString() + sourceLocation + "Added", SourceAdded);
         EventManager.StartListening(this.gameObject.layer.ToString() + sourceLocation + "Removed", SourceRemoved);
 
-        SavableCrucible savedCrucible= GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position];
+        SavableCrucible savedCrucible= GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         liquidAmount = savedCrucible.liquidAmount;
         itemsAdded= savedCrucible.itemsAdded;
         isConverting = savedCrucible.isConverting;
@@ -219,7 +219,7 @@ public class Crucible : MonoBehaviour, IInteractable
                     {
                         usedItem = item;
                         itemListNumber = i;
-                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemID = usedItem.itemID;
+                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemID = usedItem.itemID;
 
                     }
 
@@ -230,8 +230,8 @@ public class Crucible : MonoBehaviour, IInteractable
                         childSpriteRenderers[0].sprite = item.itemSprite;
                         predictedLiquidAmount += recipe.recipeItems[i].amount;
                         itemsAdded++;
-                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemsAdded = itemsAdded;
-                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].predictedLiquidAmount = predictedLiquidAmount;
+                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemsAdded = itemsAdded;
+                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].predictedLiquidAmount = predictedLiquidAmount;
                         animator.Play("CrucibleFill", 0, predictedLiquidAmount / maxLiquidAmount);
 
                         //if it's already working just increase the amount of liquid there is, else, convert below.
@@ -351,11 +351,11 @@ public class Crucible : MonoBehaviour, IInteractable
         }
 
 
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].isConverting = isConverting;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].liquidAmount = liquidAmount;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].liquidCounter = liquidCounter;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].tempLiquidAmount = tempLiquidAmount;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemsAdded = itemsAdded;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].isConverting = isConverting;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].liquidAmount = liquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].liquidCounter = liquidCounter;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].tempLiquidAmount = tempLiquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemsAdded = itemsAdded;
 
     }
 
@@ -364,13 +364,13 @@ public class Crucible : MonoBehaviour, IInteractable
     {
         
         liquidAmount -= liquidToTake;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].liquidAmount = liquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].liquidAmount = liquidAmount;
         // Emptying clears the prediction so new items can be added.
         predictedLiquidAmount = 0;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].predictedLiquidAmount = predictedLiquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].predictedLiquidAmount = predictedLiquidAmount;
         // The next item added picks the recipe item again.
         usedItem = null;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemID = -1;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemID = -1;
         animator.Play("CrucibleEmpty", 0);
     }
 
@@ -388,7 +388,7 @@ public class Crucible : MonoBehaviour, IInteractable
                 LightController.instance.RemoveBlock(this.transform.position, 30 + a);
             }
         }
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25].Remove(this.transform.position);
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(this.transform.position);
         EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Added", SourceAdded);
         EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Removed", SourceRemoved);
         EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Burning", SourceBurning);

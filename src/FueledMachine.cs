@@ -30,7 +30,7 @@ public class FueledMachine : InputAndOutputMachine {
         base.Init(machineBase, contRef);
         
         //Save data setup        
-        GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25].Add(transform.position, new SavableFueledMachine());        
+        GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableFueledMachine());        
     }    
 
     public bool isBurning(){
@@ -48,7 +48,7 @@ public class FueledMachine : InputAndOutputMachine {
         base.InitFromFile(machineBase, contRef);
         // Burn state is read from the loaded save, while later writes go to savedList, the live
         // save data.
-        savedFueledMachine = GameManager.instance.LoadGame().savableBlocks.fueledMachineDictionary[gameObject.layer-25][transform.position];
+        savedFueledMachine = GameManager.instance.LoadGame().savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position];
         fuelBurning = savedFueledMachine.fuelBurning;
         burnLength = savedFueledMachine.burnLength;
         burnStartTime = savedFueledMachine.burnStartTime;
@@ -63,7 +63,7 @@ public class FueledMachine : InputAndOutputMachine {
             // session; this can go negative early in a session, which UpdateUI offsets.
             burnStartTime = Time.time - (burnLength - remainingBurn);                                    
             // The backdated start is written back so a later save resumes from the right point.
-            GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25][transform.position].burnStartTime = burnStartTime;
+            GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].burnStartTime = burnStartTime;
             
             StartBurning();
         }        
@@ -94,7 +94,7 @@ public class FueledMachine : InputAndOutputMachine {
     /// </summary>
     private void FuelBurnedUp(){       
         fuelBurning = false;
-        GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25][transform.position].fuelBurning = fuelBurning;
+        GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].fuelBurning = fuelBurning;
         StopBurning();
         CheckPower();
     }    
@@ -110,7 +110,7 @@ public class FueledMachine : InputAndOutputMachine {
 
     protected override void onDeactivate(){
         base.onDeactivate();
-        GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 
     private void OnApplicationQuit(){
@@ -158,12 +158,12 @@ public class FueledMachine : InputAndOutputMachine {
                 burnLength = inputItems[machineBase.fuelSlot].item.burnTime;
                 UseItemInSlot(machineBase.fuelSlot);
                 burnStartTime = Time.time;
-                GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25][transform.position].burnStartTime = burnStartTime;
-                GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25][transform.position].burnLength = burnLength;
+                GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].burnStartTime = burnStartTime;
+                GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].burnLength = burnLength;
                 fuelBurning = true;
                 StartBurning();
 
-                GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-25][transform.position].fuelBurning = fuelBurning;
+                GameManager.instance.savedList.savableBlocks.fueledMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].fuelBurning = fuelBurning;
                 return true;                
             } else {              
                 EventManager.TriggerEvent(gameObject.layer.ToString() + transform.position + "StoppedBurning");
@@ -182,8 +182,8 @@ public class FueledMachine : InputAndOutputMachine {
                 if(fuelBurning || ProcessPower(0)){
                     processing = true;      
                     processStartTime = Time.time;      
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processStartTime = processStartTime;
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processing = true;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processStartTime = processStartTime;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processing = true;
 
                     // A processTime of 0 on the machine means baseProcessTime applies; either way
                     // the recipe's timeMultiplier scales it.
@@ -194,7 +194,7 @@ public class FueledMachine : InputAndOutputMachine {
                         Invoke("ProcessMachine", machineBase.processTime * recipe.timeMultiplier);                                 
                         processLength =  machineBase.processTime * recipe.timeMultiplier;
                     }
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processLength = processLength;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processLength = processLength;
                     
                 }
             }

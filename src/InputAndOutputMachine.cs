@@ -16,7 +16,7 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
         base.Init(machineBase, contRef);        
 
         // Save setup
-        GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25].Add(transform.position, new SavableInputAndOuputMachine(machineBase.outputAmount));
+        GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableInputAndOuputMachine(machineBase.outputAmount));
                 
         for(int i = 0; i < machineBase.outputAmount; i++){
             // Empty output slots hold a placeholder ItemBase with ID -1 and amount -1 instead of
@@ -31,10 +31,10 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
 
         // Output slots are rebuilt in saved order, so slot indices match the saved data and the
         // inventory UI.
-        for(int i = 0; i < GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems.Count; i++){
-            if(GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID != -1){
+        for(int i = 0; i < GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems.Count; i++){
+            if(GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].itemID != -1){
 
-                outputItems.Add(new ItemAndAmount(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID), GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].quantity, GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].metaData));
+                outputItems.Add(new ItemAndAmount(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].itemID), GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].quantity, GameManager.instance.LoadGame().savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].metaData));
 
             } else {          
                 outputItems.Add(new ItemAndAmount(ScriptableObject.CreateInstance<ItemBase>(), -1));                
@@ -52,8 +52,8 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
             if(OutputItems()){
                 processing = false;
                 processComplete = false;                
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processing = processing;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processCompleted = processComplete;                
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete;                
 
                 CheckIfShouldProcess();            
             }
@@ -74,9 +74,9 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
         }       
 
         for(int i = 0; i < outputItems.Count; i++){
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].quantity = outputItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].metaData = outputItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].quantity = outputItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].metaData = outputItems[i].metaData;
         }
 
         ItemAdded();
@@ -92,8 +92,8 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
             if(recipe != null){
                 processing = true;
                 processStartTime = Time.time;      
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processStartTime = processStartTime;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processing = processing;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processStartTime = processStartTime;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
                 StartProcessing();
 
                 if(machineBase.processTime == 0){                
@@ -104,7 +104,7 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
                     processLength =  machineBase.processTime * recipe.timeMultiplier;           
                 }     
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processLength = processLength;           
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processLength = processLength;           
             }
         }
     }
@@ -116,8 +116,8 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
         if(OutputItems()){
             processing = false;
             processComplete = false;
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processing = processing;
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processCompleted = processComplete;  
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete;  
             CheckIfShouldProcess();            
         }
     }
@@ -154,8 +154,8 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
                 if(OutputItems()){
                     processing = false;
                     processComplete = false;
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processing = processing;
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processCompleted = processComplete; 
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete; 
 
                     CheckIfShouldProcess();
                 }
@@ -180,8 +180,8 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
                     CancelInvoke("ProcessMachine");
                     processing = false;
                     processPaused = false;
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processing = processing;
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processPaused = processPaused;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processPaused = processPaused;
                     progressAnimator.Play("Progress", 0, 0);
                     StopProcessing();
                 }
@@ -193,15 +193,15 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
 
         //Save data
         for(int i = 0; i < inputItems.Count; i++){
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].inputItems[i].quantity = inputItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].inputItems[i].metaData = inputItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity = inputItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].metaData = inputItems[i].metaData;
         }
 
         for(int i = 0; i < outputItems.Count; i++){
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].quantity = outputItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].metaData = outputItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].quantity = outputItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].metaData = outputItems[i].metaData;
         }
 
         ItemAdded();
@@ -316,9 +316,9 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
             }            
         }
         for(int i = 0; i < outputItems.Count; i++){
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].quantity = outputItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].metaData = outputItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].quantity = outputItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].metaData = outputItems[i].metaData;
         }
          
         // The UI is only updated while open; otherwise it rebuilds its slots from the save data
@@ -343,7 +343,7 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
                 WorldManager.instance.SpawnDropObject(outputItems[i].item, outputItems[i].metaData, outputItems[i].amount,transform.position, gameObject.layer);
             }
         }
-        GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }    
 
     private void OnApplicationQuit(){
@@ -400,9 +400,9 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
                 if(outputItems[i].amount > 1){            
                     if(uiOpen) inventoryScript.UseItem(outputItems[i].item.itemID);                       
                     outputItems[i].amount--;
-                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].quantity = outputItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].metaData = outputItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].quantity = outputItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].metaData = outputItems[i].metaData;
                     // After the decrement, so a waiting recipe sees the freed unit.
                     AttemptOutput();    
                     return true;
@@ -411,9 +411,9 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
                     outputItems[i] = new ItemAndAmount(ScriptableObject.CreateInstance<ItemBase>(), -1);
                     outputItems[i].item.itemID = -1;
                     
-                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].quantity = outputItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-25][transform.position].outputItems[i].metaData = outputItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].itemID = outputItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].quantity = outputItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.inputAndOutputMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].outputItems[i].metaData = outputItems[i].metaData;
 
                     AttemptOutput();
                     return true;
@@ -428,8 +428,8 @@ public class InputAndOutputMachine : BaseMachine, IIntemOutput {
             if(OutputItems()){
                 processing = false;
                 processComplete = false;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processing = processing;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-25][transform.position].processCompleted = processComplete; 
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processing = processing;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = processComplete; 
 
                 CheckIfShouldProcess();
             }

@@ -42,7 +42,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
         powerStored += energyToReturn;
         // The save entry must already exist (added in Init or loaded from file); the layer minus
         // 25 picks the per-layer dictionary, so layer 25 maps to index 0.
-        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerStored = powerStored;
+        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerStored = powerStored;
 
         // New energy may be enough to start a run that was waiting for power.
         CheckIfShouldProcess();
@@ -85,7 +85,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
         base.Init(machineBase, contRef);
         maxPowerStorage = machineBase.maxPowerStorage;
         // Add throws if an entry already exists at this position on this layer.
-        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25].Add(transform.position, new SavablePoweredMachine());
+        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavablePoweredMachine());
         powerUsedPerOperation = machineBase.powerUsedPerOperation;
     }
 
@@ -100,7 +100,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
 
         // Reads from the loaded save rather than the live list, so energy resumes as it was
         // written.
-        SavablePoweredMachine savablePoweredMachine = GameManager.instance.LoadGame().savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position];
+        SavablePoweredMachine savablePoweredMachine = GameManager.instance.LoadGame().savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         powerAtStartOfprocess = savablePoweredMachine.powerAtStartOfprocess;
         powerStored = savablePoweredMachine.powerStored;
 
@@ -130,7 +130,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
         base.onDeactivate();
         // Removing the entry means a disabled machine is not saved; later writes to this position
         // would throw.
-        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 
     private void OnApplicationQuit()
@@ -208,16 +208,16 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
                 // multiplier.
                 powerStored -= powerUsedPerOperation * recipe.powerMultiplier;
 
-                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerAtStartOfprocess = powerAtStartOfprocess;
-                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerStored = powerStored;
+                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerAtStartOfprocess = powerAtStartOfprocess;
+                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerStored = powerStored;
 
                 processing = true;
 
                 StartProcessing();
 
                 processStartTime = Time.time;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processStartTime = processStartTime;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processing = true;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processStartTime = processStartTime;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processing = true;
 
                 // A process time of zero on the asset means the default time is used instead.
                 if (machineBase.processTime == 0)
@@ -231,7 +231,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
                     processLength = machineBase.processTime * recipe.timeMultiplier;
                 }
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processLength = processLength;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processLength = processLength;
             }
         }
         else if (processPaused)

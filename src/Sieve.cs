@@ -23,7 +23,7 @@ public class Sieve : MonoBehaviour, IInteractable
     {
         this.originalBlock = originalBlock;
         // Creates the save entry with item -1 and recipe 0 before any interaction writes to it.
-        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25].Add(transform.position, new SavableSieve(sieveAmount, isSieving, -1, 0));
+        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableSieve(sieveAmount, isSieving, -1, 0));
         animator = gameObject.GetComponent<Animator>();
         particleSystem = gameObject.GetComponent<ParticleSystem>();
         childSpriteRenderer = transform.GetChild(0).GetComponent<SpriteRenderer>();
@@ -40,7 +40,7 @@ public class Sieve : MonoBehaviour, IInteractable
         animator = gameObject.GetComponent<Animator>();
         particleSystem = gameObject.GetComponent<ParticleSystem>();
         childSpriteRenderer = transform.GetChild(0).GetComponent<SpriteRenderer>();
-        SavableSieve savedSieve = GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position];
+        SavableSieve savedSieve = GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         sieveAmount = savedSieve.sieveAmount;
         isSieving = savedSieve.isSieving;
         currentItem = DataManager.instance.GetItemByID(savedSieve.itemID);
@@ -92,8 +92,8 @@ public class Sieve : MonoBehaviour, IInteractable
                     {
                         currentItem = itemToSieve;
                         recipeNumberInUse = i;
-                        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position].currentRecipeNum = recipeNumberInUse;
-                        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position].itemID = currentItem.itemID;
+                        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].currentRecipeNum = recipeNumberInUse;
+                        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemID = currentItem.itemID;
                     }
                     if (sieveAmount < 100)
                     {
@@ -102,7 +102,7 @@ public class Sieve : MonoBehaviour, IInteractable
                         if (isSieving == false)
                         {
                             isSieving = true;
-                            GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position].isSieving = isSieving;
+                            GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].isSieving = isSieving;
                             childSpriteRenderer.sprite = currentItem.itemSprite;
                             particleSystem.GetComponent<ParticleSystemRenderer>().material.mainTexture = Utilities.SetTexture(currentItem.itemSprite);
                             animator.Play("SievingAnimation", 0, (sieveAmount / 100));
@@ -170,8 +170,8 @@ public class Sieve : MonoBehaviour, IInteractable
         isSieving = false;
         // The save keeps the fill amount from SieveIncreased, which records 0 after this reset.
         currentItem = null;
-        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position].itemID = -1;
-        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position].isSieving = isSieving;
+        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemID = -1;
+        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].isSieving = isSieving;
     }
 
     private void SieveIncreased()
@@ -185,7 +185,7 @@ public class Sieve : MonoBehaviour, IInteractable
         {
             EjectItem();
         }
-        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position].sieveAmount = sieveAmount;
+        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].sieveAmount = sieveAmount;
     }
 
     void OnDisable()
@@ -194,6 +194,6 @@ public class Sieve : MonoBehaviour, IInteractable
         if (originalBlock != null)
             Destroy(originalBlock);
         LightController.instance.RemoveBlock(transform.position, 30);
-        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 }

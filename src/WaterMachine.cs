@@ -36,7 +36,7 @@ public class WaterMachine : InputAndOutputMachine
 		this.maxWaterStorage = machine.maxWaterStorage;
 		// The dictionary index is the layer minus 25, so the machine must sit on layer 25 or
 		// above; Add throws if an entry already exists at this position.
-		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25].Add(base.transform.position, new SavableWateredMachine());
+		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(base.transform.position, new SavableWateredMachine());
 		this.waterUsedPerOperation = machine.waterUsedPerOperation;
 	}
 
@@ -49,7 +49,7 @@ public class WaterMachine : InputAndOutputMachine
 		this.waterUsedPerOperation = machine.waterUsedPerOperation;
 		// Restores water from the loaded save, so the entry for this layer and position must exist
 		// or the lookup throws.
-		SavableWateredMachine savableWateredMachine = GameManager.instance.LoadGame().savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position];
+		SavableWateredMachine savableWateredMachine = GameManager.instance.LoadGame().savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position];
 		this.waterAtStartOfprocess = savableWateredMachine.waterAtStartOfprocess;
 		this.waterStored = savableWateredMachine.waterStored;
 		// Base state is loaded after the water values so the sprite check below sees both
@@ -74,7 +74,7 @@ public class WaterMachine : InputAndOutputMachine
 	{
 		base.onDeactivate();
 		// Removing the entry drops this machine's water from the save once it is disabled.
-		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25].Remove(base.transform.position);
+		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(base.transform.position);
 	}
 
 	private void OnApplicationQuit()
@@ -128,7 +128,7 @@ public class WaterMachine : InputAndOutputMachine
 					// A single bucket adds 1000 and is not checked against the maximum storage, so
 					// the stored value can exceed it.
 					this.waterStored += 1000f;
-					GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+					GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 					return true;
 				}
 				return false;
@@ -143,7 +143,7 @@ public class WaterMachine : InputAndOutputMachine
 			if (this.CheckforWaterBucket())
 			{
 				this.waterStored += 1000f;
-				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 				return true;
 			}
 			return false;
@@ -155,7 +155,7 @@ public class WaterMachine : InputAndOutputMachine
 		if (this.CheckforWaterBucket())
 		{
 			this.waterStored += 1000f;
-			GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+			GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 		}
 	}
 
@@ -198,13 +198,13 @@ public class WaterMachine : InputAndOutputMachine
 				// drain during the run.
 				this.waterAtStartOfprocess = this.waterStored;
 				this.waterStored -= this.waterUsedPerOperation * this.recipe.powerMultiplier;
-				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterAtStartOfprocess = this.waterAtStartOfprocess;
-				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterAtStartOfprocess = this.waterAtStartOfprocess;
+				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 				this.processing = true;
 				this.StartProcessing();
 				this.processStartTime = Time.time;
-				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - 25][base.transform.position].processStartTime = this.processStartTime;
-				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - 25][base.transform.position].processing = true;
+				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].processStartTime = this.processStartTime;
+				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].processing = true;
 				// A process time of zero on the machine data means the base process time is used
 				// instead.
 				if (this.machineBase.processTime == 0f)
@@ -219,7 +219,7 @@ public class WaterMachine : InputAndOutputMachine
 					base.Invoke("ProcessMachine", this.machineBase.processTime * this.recipe.timeMultiplier);
 					this.processLength = this.machineBase.processTime * this.recipe.timeMultiplier;
 				}
-				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - 25][base.transform.position].processLength = this.processLength;
+				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].processLength = this.processLength;
 				return;
 			}
 		}
