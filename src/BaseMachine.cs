@@ -68,7 +68,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         // Creates this machine's save entry. Layer minus 25 selects the per-layer dictionary, so
         // machines are expected on layer 25 or above; adding a second machine at the same position
         // on the same layer throws on the duplicate key.
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25].Add(transform.position, 
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, 
             new SavableBaseMachine(machineBase.inputsAmount));
 
         // Every slot starts as a placeholder item with ID -1 and amount -1 rather than null. The
@@ -87,7 +87,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
     {
         // Restores from the loaded save rather than the live savedList; the matching entry must
         // already exist at this position or the lookup throws.
-        savedMachine = GameManager.instance.LoadGame().savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position];
+        savedMachine = GameManager.instance.LoadGame().savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         playerController = contRef;
         this.machineBase = machineBase;
         processTime = machineBase.processTime;
@@ -144,9 +144,9 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 processStartTime = processStartTime - GameManager.instance.savedList.saveTime + Time.time;
                 pausedTime = pausedTime - GameManager.instance.savedList.saveTime + Time.time;
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position]
                     .pausedTime = pausedTime;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position]
                     .processStartTime = processStartTime;
             }
             else
@@ -164,7 +164,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 // already spent before saving; UpdateUI and UnPauseProcess both rely on this.
                 processStartTime = Time.time - (processLength - newProcessLength);
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position]
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position]
                     .processStartTime = processStartTime;
 
                 StartProcessing();
@@ -198,9 +198,9 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         pausedTime = Time.time;
         processPaused = true;
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             processPaused = processPaused;
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             pausedTime = pausedTime;
 
         // Cancels the pending finish so a paused process cannot complete while unpowered.
@@ -210,21 +210,21 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
     protected virtual void UnPauseProcess()
     {
-        // Despite its name this is the time remaining. For example, length 30, start 10 and pause
-        // at 22 mean 12 s done, so ProcessMachine fires 18 s from now.
-        var newStartTime = processLength - (pausedTime - processStartTime);
-        Invoke(nameof(ProcessMachine), newStartTime);
+        // The time remaining. For example, length 30, start 10 and pause at 22 mean 12 s done, so
+        // ProcessMachine fires 18 s from now.
+        var timeLeft = processLength - (pausedTime - processStartTime);
+        Invoke(nameof(ProcessMachine), timeLeft);
 
         // Moves the start forward by the paused duration so elapsed time resumes where it stopped
         // instead of counting the pause.
-        processStartTime = Time.time - (processLength - newStartTime);
+        processStartTime = Time.time - (processLength - timeLeft);
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             processStartTime = processStartTime;
 
         processPaused = false;
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].
             processPaused = processPaused;
 
         StartProcessing();
@@ -311,7 +311,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         processComplete = true;
         StopProcessing();
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processCompleted = true;
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processCompleted = true;
         
         for (var i = 0; i < recipe.recipeItems.Count; i++)
         {
@@ -336,21 +336,21 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 inventoryScript.UseItem(itemNumber);
             }
 
-            foreach (var t in inputItems)
+            foreach (var slot in inputItems)
             {
-                if (t.item.itemID != itemNumber)
+                if (slot.item.itemID != itemNumber)
                 {
                     continue;
                 }
 
-                if (t.amount == 1)
+                if (slot.amount == 1)
                 {
-                    t.item = ScriptableObject.CreateInstance<ItemBase>();
-                    t.item.itemID = -1;
+                    slot.item = ScriptableObject.CreateInstance<ItemBase>();
+                    slot.item.itemID = -1;
                 }
                 else
                 {
-                    t.amount--;
+                    slot.amount--;
                 }
 
                 break;
@@ -360,13 +360,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -409,13 +409,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -488,7 +488,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
             }
         }
 
-        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25].
+        GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].
             Remove(transform.position);
     }
 
@@ -516,13 +516,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -570,7 +570,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
                 if (itemsHeld >= itemsNeeded)
                 {
-                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].recipeNum = x;
+                    GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].recipeNum = x;
                     recipeNum = x;
                     return localMachineRecipies[x];
                 }
@@ -608,68 +608,68 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
         itemsToReturn.Clear();
         var itemsGathered = 0;
-        var diff = 0;
+        var itemsNeeded = 0;
 
         var output = new Dictionary<ItemBase, int>();
         for (var i = 0; i < recipe.recipeItems.Count; i++)
         {
-            diff += recipe.recipeItems[i].amount;
+            itemsNeeded += recipe.recipeItems[i].amount;
 
             // Items are matched by reference, so two different ItemBase instances with the same ID
             // do not match.
-            var t = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
+            var index = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
 
-            if (t != -1)
+            if (index != -1)
             {
-                if (itemAmountsInInventory[t] >= recipe.recipeItems[i].amount)
+                if (itemAmountsInInventory[index] >= recipe.recipeItems[i].amount)
                 {
-                    output.Add(allItemsInInventory[t], recipe.recipeItems[i].amount);
+                    output.Add(allItemsInInventory[index], recipe.recipeItems[i].amount);
                     // A recipe listing the same item twice throws here, because Dictionary.Add
                     // rejects the duplicate key.
-                    itemsToReturn.Add(allItemsInInventory[t], recipe.recipeItems[i].amount);
+                    itemsToReturn.Add(allItemsInInventory[index], recipe.recipeItems[i].amount);
                     itemsGathered += recipe.recipeItems[i].amount;
                 }
                 else
                 {
-                    var x = 0;
+                    var tries = 0;
                     var itemsInChest = allItemsInInventory.Count;
                     // A single slot falls short, so matching slots are taken and removed one by
                     // one until the running total meets every recipe amount seen so far, at most
                     // once per slot.
                     do
                     {
-                        x++;
-                        t = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
+                        tries++;
+                        index = allItemsInInventory.FindIndex(f => f == recipe.recipeItems[i].item);
 
-                        if (t != -1)
+                        if (index != -1)
                         {
-                            if (!output.ContainsKey(allItemsInInventory[t]))
+                            if (!output.ContainsKey(allItemsInInventory[index]))
                             {
-                                output.Add(allItemsInInventory[t], itemAmountsInInventory[t]);
-                                itemsToReturn.Add(allItemsInInventory[t], itemAmountsInInventory[t]);
-                                itemsGathered += itemAmountsInInventory[t];
-                                allItemsInInventory.RemoveAt(t);
-                                itemAmountsInInventory.RemoveAt(t);
+                                output.Add(allItemsInInventory[index], itemAmountsInInventory[index]);
+                                itemsToReturn.Add(allItemsInInventory[index], itemAmountsInInventory[index]);
+                                itemsGathered += itemAmountsInInventory[index];
+                                allItemsInInventory.RemoveAt(index);
+                                itemAmountsInInventory.RemoveAt(index);
                                 
                             }
                             else
                             {                                
-                                var amount = itemAmountsInInventory[t];
+                                var amount = itemAmountsInInventory[index];
                                 // Capped at the recipe amount, as RecipeManager does: need 3, 1
                                 // counted, a stack of 4 adds 2.
-                                if (amount + output[allItemsInInventory[t]] > recipe.recipeItems[i].amount)
+                                if (amount + output[allItemsInInventory[index]] > recipe.recipeItems[i].amount)
                                 {
-                                    amount = recipe.recipeItems[i].amount - output[allItemsInInventory[t]];
+                                    amount = recipe.recipeItems[i].amount - output[allItemsInInventory[index]];
                                 }
-                                output[allItemsInInventory[t]] += amount;
-                                itemsToReturn[allItemsInInventory[t]] += amount;
+                                output[allItemsInInventory[index]] += amount;
+                                itemsToReturn[allItemsInInventory[index]] += amount;
                                 
                                 itemsGathered += amount;
-                                allItemsInInventory.RemoveAt(t);
-                                itemAmountsInInventory.RemoveAt(t);
+                                allItemsInInventory.RemoveAt(index);
+                                itemAmountsInInventory.RemoveAt(index);
                             }
                         }
-                    } while (itemsGathered < diff && x < itemsInChest);
+                    } while (itemsGathered < itemsNeeded && tries < itemsInChest);
                 }
             }
         }
@@ -770,8 +770,6 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
 
     public virtual bool AddItem(ItemBase item, FacingDirect facingDirect, bool usefuelSlot)
     {
-        var itemSend = item;
-
         var spotFound = false;
         var spot = -1;
 
@@ -803,7 +801,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         {
             if (inputItems[spot].item.itemID == -1)
             {
-                inputItems[spot].item = itemSend;
+                inputItems[spot].item = item;
                 inputItems[spot].amount = 1;
             }
             else if (inputItems[spot].item.itemID == item.itemID)
@@ -815,7 +813,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         {
             if (inputItems[machineBase.fuelSlot].item.itemID == -1)
             {
-                inputItems[machineBase.fuelSlot].item = itemSend;
+                inputItems[machineBase.fuelSlot].item = item;
                 inputItems[machineBase.fuelSlot].amount = 1;
                 spot = machineBase.fuelSlot;
             }
@@ -824,7 +822,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                 pushSpaceFound = false;
                 // The fuel slot holds another item, so this one drops at the machine. true is
                 // still returned and the UI is not updated.
-                WorldManager.instance.SpawnDropObject(itemSend, -1, 1, transform.position, gameObject.layer);
+                WorldManager.instance.SpawnDropObject(item, -1, 1, transform.position, gameObject.layer);
             }
         }
         else
@@ -840,7 +838,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                         continue;
                     }
 
-                    inputItems[i].item = itemSend;
+                    inputItems[i].item = item;
                     inputItems[i].amount = 1;
                     spot = i;
                     break;
@@ -851,13 +849,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 
@@ -878,8 +876,6 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
     /// </summary>
     public virtual bool AddItem(ItemBase item, FacingDirect facingDirect)
     {
-        var itemSend = item;
-
         var spotFound = false;
         var spot = -1;
 
@@ -905,7 +901,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         {
             if (inputItems[spot].item.itemID == -1)
             {
-                inputItems[spot].item = itemSend;
+                inputItems[spot].item = item;
                 inputItems[spot].amount = 1;
             }
             else if (inputItems[spot].item.itemID == item.itemID)
@@ -924,7 +920,7 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
                         continue;
                     }
 
-                    inputItems[i].item = itemSend;
+                    inputItems[i].item = item;
                     inputItems[i].amount = 1;
                     spot = i;
                     break;
@@ -935,13 +931,13 @@ public abstract class BaseMachine : MonoBehaviour, IInteractable, IAltUI, IItemI
         for (var i = 0; i < inputItems.Count; i++)
         {
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID =
                 inputItems[i].item.itemID;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity =
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity =
                 inputItems[i].amount;
             GameManager.instance.savedList.
-                savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].inputItems[i].
+                savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].
                 metaData = inputItems[i].metaData;
         }
 

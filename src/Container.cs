@@ -24,7 +24,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         // Save entries are keyed per layer as layer minus 25, so a block on a layer below 25 would
         // index before the first dictionary; the entry must exist before any later save write,
         // which all index it directly.
-        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25].Add(this.transform.position, new SavableContainer(containerBase.slotCount));
+        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(this.transform.position, new SavableContainer(containerBase.slotCount));
         for (int i = 0; i < containerBase.slotCount; i++)
         {
             // An empty slot is a fresh ItemBase with itemID -1 and amount and metaData -1; every
@@ -45,11 +45,11 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
        
         // Rebuilds slots from the loaded save, so the slot count comes from the file rather than
         // from containerBase.slotCount.
-        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items.Count; i++)
+        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items.Count; i++)
         {
-            if (GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID != -1)
+            if (GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID != -1)
             {
-                items.Add(new ItemAndAmount(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID), GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity, GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData));
+                items.Add(new ItemAndAmount(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID), GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity, GameManager.instance.LoadGame().savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData));
             }
             else
             {
@@ -78,7 +78,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                 WorldManager.instance.SpawnDropObject(items[i].item, items[i].metaData, items[i].amount, this.transform.position, this.gameObject.layer);
             }
         }
-        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25].Remove(this.transform.position);
+        GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(this.transform.position);
     }
 
     #region Required
@@ -152,9 +152,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         for (int i = 0; i < items.Count; i++)
         {
             
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID= items[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID= items[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
         }
         
 
@@ -216,9 +216,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                     }
                     items[i].amount--;
                     HasSpace();
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
                     return true;
                 }
                 else
@@ -232,9 +232,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                     
                     HasSpace();
 
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
                     return true;
                 }
             }
@@ -298,7 +298,6 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
     public virtual bool AddItem(ItemBase item, FacingDirect facingDirect)
     {
 
-        ItemBase tempItem = item;
         bool addNew = false;
         int stackSlot = -1;
 
@@ -330,7 +329,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         else if(stackSlot != -1){
             if (items[stackSlot].item.itemID == -1)
             {
-                items[stackSlot].item = tempItem;
+                items[stackSlot].item = item;
                 items[stackSlot].amount = 1;
             }
             else if (items[stackSlot].item.itemID == item.itemID)
@@ -346,7 +345,7 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
             {
                 if (items[i].item.itemID == -1)
                 {
-                    items[i].item = tempItem;
+                    items[i].item = item;
                     items[i].amount = 1;
                     stackSlot = i;
                     break;
@@ -358,9 +357,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         }
         for (int i = 0; i < items.Count; i++)
         {
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+            GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
 
         }
         if (uiOpen)
@@ -396,9 +395,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
                     {
                         items[i].amount--;
                     }
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].itemID = items[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].quantity = items[i].amount;
-                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - 25][transform.position].items[i].metaData = items[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].itemID = items[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].quantity = items[i].amount;
+                    GameManager.instance.savedList.savableBlocks.containerDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].items[i].metaData = items[i].metaData;
                     break;
                 }
             }
@@ -453,11 +452,11 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
     {
         // Every puller is told about each addition, keyed by the side it is linked on, and null
         // pullers are skipped.
-        foreach (KeyValuePair<FacingDirect, IItemPuller> i in itemPullers)
+        foreach (KeyValuePair<FacingDirect, IItemPuller> kvp in itemPullers)
         {
-            if (i.Value != null)
+            if (kvp.Value != null)
             {
-                i.Value.ItemAdded(i.Key);
+                kvp.Value.ItemAdded(kvp.Key);
             }
 
         }
@@ -469,9 +468,9 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
     public void HasSpace()
     {
         // Pushers are told of freed space even when nothing was removed.
-        foreach (IItemPusher i in itemPushers)
+        foreach (IItemPusher pusher in itemPushers)
         {
-            i.SpaceAdded();
+            pusher.SpaceAdded();
         }
     }
     /*
@@ -503,23 +502,23 @@ public class Container :MonoBehaviour, IInteractable, IAltUI,IIntemOutput,IItemI
         // Refreshes its own tile before the neighbours, then refreshes each tileable neighbour
         // once per matching tile type pair, so one neighbour can be updated more than once.
         UpdateSelf();
-        List <GameObject> neghbours = new List<GameObject>();
-       neghbours.AddRange( WorldManager.instance.GetNeighbourObjects(transform.position, this.gameObject.layer));
-        for (int i = 0; i < neghbours.Count; i++)
+        List <GameObject> neighbours = new List<GameObject>();
+       neighbours.AddRange( WorldManager.instance.GetNeighbourObjects(transform.position, this.gameObject.layer));
+        for (int i = 0; i < neighbours.Count; i++)
         {
-            ITile temp = neghbours[i].GetComponent<ITile>();
-           if(temp != null)
+            ITile tile = neighbours[i].GetComponent<ITile>();
+           if(tile != null)
             {
-                if(temp.IsTileable()){
+                if(tile.IsTileable()){
                     
                     
-                foreach (TileType tile in containerBase.tileTypes)
+                foreach (TileType type in containerBase.tileTypes)
                     {
-                        foreach(TileType tile2 in temp.GetTileType())
+                        foreach(TileType neighType in tile.GetTileType())
                         {
-                            if(tile == tile2)
+                            if(type == neighType)
                             {
-                                temp.UpdateSelf();
+                                tile.UpdateSelf();
                             }
                         }
                     }

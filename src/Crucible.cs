@@ -54,7 +54,7 @@ public class Crucible : MonoBehaviour, IInteractable
         ps = VFXManager.instance.AttachParticleSystem("CruciblePS", this.transform, new Vector2(transform.position.x, transform.position.y), this.gameObject.layer);
         // Save entries are keyed per layer as layer minus 25, with item ID -1 meaning nothing
         // added yet.
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25].Add(transform.position, new SavableCrucible(liquidAmount, itemsAdded, isConverting, -1, tempLiquidAmount, liquidCounter, predictedLiquidAmount));
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableCrucible(liquidAmount, itemsAdded, isConverting, -1, tempLiquidAmount, liquidCounter, predictedLiquidAmount));
         animator = this.gameObject.GetComponent<Animator>();
         childSpriteRenderers[0] = this.transform.GetChild(0).GetComponent<SpriteRenderer>();
         childSpriteRenderers[1] = this.transform.GetChild(1).GetComponent<SpriteRenderer>();
@@ -71,7 +71,7 @@ public class Crucible : MonoBehaviour, IInteractable
     {
         for (int a = 0; a < childSpriteRenderers.Length; a++)
         {
-            Vector3 tempPos = childSpriteRenderers[a].transform.position;
+            Vector3 savedPos = childSpriteRenderers[a].transform.position;
             // The child is briefly moved to the crucible position so the light is registered
             // there, then put back.
             childSpriteRenderers[a].transform.position = this.transform.position;
@@ -79,17 +79,17 @@ public class Crucible : MonoBehaviour, IInteractable
             childSpriteRenderers[a].sortingLayerName = this.gameObject.GetComponent<SpriteRenderer>().sortingLayerName;
             // Light IDs 30 and 31 stand for the two children, and OnDisable removes the same IDs.
             LightController.instance.AddBlock(childSpriteRenderers[a].gameObject, ScriptableObject.CreateInstance<BlockBase>(), false, 30 + a);
-            childSpriteRenderers[a].transform.position = tempPos;
+            childSpriteRenderers[a].transform.position = savedPos;
         }
     }
 
     private void CheckHeatSource()
     {
-        GameObject tempGameobject = WorldManager.instance.GetObjectFromPosition(sourceLocation, this.gameObject.layer);
-        if (tempGameobject != null)
+        GameObject sourceObject = WorldManager.instance.GetObjectFromPosition(sourceLocation, this.gameObject.layer);
+        if (sourceObject != null)
         {
 
-            ItemBase itemBase = DataManager.instance.GetItemByName(tempGameobject.name);
+            ItemBase itemBase = DataManager.instance.GetItemByName(sourceObject.name);
             
             // Item 53 heats at 1 second per tick; item 13 is a fueled machine at 0.5 seconds per
             // tick, but only while it burns, and its burning events are followed.
@@ -99,7 +99,7 @@ public class Crucible : MonoBehaviour, IInteractable
             }
             else if (itemBase.itemID == 13)
             {
-                if (tempGameobject.GetComponent<FueledMachine>().isBurning())
+                if (sourceObject.GetComponent<FueledMachine>().isBurning())
                 {
                     heatSourceModifier = .5f;
                 }
@@ -168,22 +168,22 @@ public class Crucible : MonoBehaviour, IInteractable
         EventManager.StartListening(this.gameObject.layer.ToString() + sourceLocation + "Added", SourceAdded);
         EventManager.StartListening(this.gameObject.layer.ToString() + sourceLocation + "Removed", SourceRemoved);
 
-        SavableCrucible temp= GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position];
-        liquidAmount = temp.liquidAmount;
-        itemsAdded= temp.itemsAdded;
-        isConverting = temp.isConverting;
-        usedItem = DataManager.instance.GetItemByID(temp.itemID);
+        SavableCrucible savedCrucible= GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
+        liquidAmount = savedCrucible.liquidAmount;
+        itemsAdded= savedCrucible.itemsAdded;
+        isConverting = savedCrucible.isConverting;
+        usedItem = DataManager.instance.GetItemByID(savedCrucible.itemID);
         itemListNumber = recipe.recipeItems.FindIndex(r => r.item == usedItem);
-        liquidCounter = temp.liquidCounter;
-        tempLiquidAmount = temp.tempLiquidAmount;
-        predictedLiquidAmount = temp.predictedLiquidAmount;
+        liquidCounter = savedCrucible.liquidCounter;
+        tempLiquidAmount = savedCrucible.tempLiquidAmount;
+        predictedLiquidAmount = savedCrucible.predictedLiquidAmount;
 
         // Checked now, so a resumed conversion ticks at the rate of a heat source already below;
         // one loaded later is found through its Added event.
         CheckHeatSource();
         animator.Play("CrucibleFill", 0, predictedLiquidAmount / maxLiquidAmount);
 
-        if (temp.itemID != -1)
+        if (savedCrucible.itemID != -1)
         {
             childSpriteRenderers[0].sprite = usedItem.itemSprite;
         }
@@ -219,7 +219,7 @@ public class Crucible : MonoBehaviour, IInteractable
                     {
                         usedItem = item;
                         itemListNumber = i;
-                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemID = usedItem.itemID;
+                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemID = usedItem.itemID;
 
                     }
 
@@ -230,8 +230,8 @@ public class Crucible : MonoBehaviour, IInteractable
                         childSpriteRenderers[0].sprite = item.itemSprite;
                         predictedLiquidAmount += recipe.recipeItems[i].amount;
                         itemsAdded++;
-                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemsAdded = itemsAdded;
-                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].predictedLiquidAmount = predictedLiquidAmount;
+                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemsAdded = itemsAdded;
+                        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].predictedLiquidAmount = predictedLiquidAmount;
                         animator.Play("CrucibleFill", 0, predictedLiquidAmount / maxLiquidAmount);
 
                         //if it's already working just increase the amount of liquid there is, else, convert below.
@@ -351,11 +351,11 @@ public class Crucible : MonoBehaviour, IInteractable
         }
 
 
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].isConverting = isConverting;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].liquidAmount = liquidAmount;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].liquidCounter = liquidCounter;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].tempLiquidAmount = tempLiquidAmount;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemsAdded = itemsAdded;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].isConverting = isConverting;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].liquidAmount = liquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].liquidCounter = liquidCounter;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].tempLiquidAmount = tempLiquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemsAdded = itemsAdded;
 
     }
 
@@ -364,13 +364,13 @@ public class Crucible : MonoBehaviour, IInteractable
     {
         
         liquidAmount -= liquidToTake;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].liquidAmount = liquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].liquidAmount = liquidAmount;
         // Emptying clears the prediction so new items can be added.
         predictedLiquidAmount = 0;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].predictedLiquidAmount = predictedLiquidAmount;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].predictedLiquidAmount = predictedLiquidAmount;
         // The next item added picks the recipe item again.
         usedItem = null;
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25][transform.position].itemID = -1;
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].itemID = -1;
         animator.Play("CrucibleEmpty", 0);
     }
 
@@ -388,7 +388,7 @@ public class Crucible : MonoBehaviour, IInteractable
                 LightController.instance.RemoveBlock(this.transform.position, 30 + a);
             }
         }
-        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - 25].Remove(this.transform.position);
+        GameManager.instance.savedList.savableBlocks.crucibleDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(this.transform.position);
         EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Added", SourceAdded);
         EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Removed", SourceRemoved);
         EventManager.StopListening(this.gameObject.layer.ToString() + sourceLocation + "Burning", SourceBurning);

@@ -42,7 +42,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
         powerStored += energyToReturn;
         // The save entry must already exist (added in Init or loaded from file); the layer minus
         // 25 picks the per-layer dictionary, so layer 25 maps to index 0.
-        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerStored = powerStored;
+        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerStored = powerStored;
 
         // New energy may be enough to start a run that was waiting for power.
         CheckIfShouldProcess();
@@ -77,30 +77,30 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
     override public void Init(MachineBase machineBase, PlayerController contRef)
     {
         //create a smoke effect
-        float temp = gameObject.GetComponent<Collider2D>().bounds.extents.y;
-        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + temp), gameObject.layer);
+        float halfHeight = gameObject.GetComponent<Collider2D>().bounds.extents.y;
+        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + halfHeight), gameObject.layer);
 
         // Base setup runs before the save entry is added here, and the subclass reads machineBase
         // fields after it.
         base.Init(machineBase, contRef);
         maxPowerStorage = machineBase.maxPowerStorage;
         // Add throws if an entry already exists at this position on this layer.
-        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25].Add(transform.position, new SavablePoweredMachine());
+        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavablePoweredMachine());
         powerUsedPerOperation = machineBase.powerUsedPerOperation;
     }
 
     override public void InitFromFile(MachineBase machineBase, PlayerController contRef)
     {
         //create a smoke effect
-        float temp = gameObject.GetComponent<Collider2D>().bounds.extents.y;
-        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + temp), gameObject.layer);
+        float halfHeight = gameObject.GetComponent<Collider2D>().bounds.extents.y;
+        ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", transform, new Vector2(transform.position.x, transform.position.y + halfHeight), gameObject.layer);
 
         maxPowerStorage = machineBase.maxPowerStorage;
         powerUsedPerOperation = machineBase.powerUsedPerOperation;
 
         // Reads from the loaded save rather than the live list, so energy resumes as it was
         // written.
-        SavablePoweredMachine savablePoweredMachine = GameManager.instance.LoadGame().savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position];
+        SavablePoweredMachine savablePoweredMachine = GameManager.instance.LoadGame().savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         powerAtStartOfprocess = savablePoweredMachine.powerAtStartOfprocess;
         powerStored = savablePoweredMachine.powerStored;
 
@@ -130,7 +130,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
         base.onDeactivate();
         // Removing the entry means a disabled machine is not saved; later writes to this position
         // would throw.
-        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 
     private void OnApplicationQuit()
@@ -143,23 +143,23 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
         base.UpdateUI();
         if (processing && !processComplete)
         {
-            float temp = Time.time;
+            float now = Time.time;
             // Rate of drain per second over the run: 30 energy spent over a 6 second run gives 5
             // per second, so the bar slides from the start value down to the stored value.
-            float tempNum = (powerAtStartOfprocess - powerStored) / processLength;
+            float drainRate = (powerAtStartOfprocess - powerStored) / processLength;
             // A negative start time is treated as shifted by 1000 seconds on both sides, so the
             // elapsed time stays the same.
             if(processStartTime < 0)
             {
-                float altprocessStartTime = processStartTime + 1000;
-                temp += 1000;
-                powerBar.value = powerAtStartOfprocess - ((temp - altprocessStartTime) * tempNum);
-                powerText.text = (powerAtStartOfprocess - ((temp - altprocessStartTime) * tempNum)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
+                float shiftedStartTime = processStartTime + 1000;
+                now += 1000;
+                powerBar.value = powerAtStartOfprocess - ((now - shiftedStartTime) * drainRate);
+                powerText.text = (powerAtStartOfprocess - ((now - shiftedStartTime) * drainRate)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
             }
             else
             {
-                powerBar.value = powerAtStartOfprocess - ((temp - processStartTime) * tempNum);
-                powerText.text = (powerAtStartOfprocess - ((temp - processStartTime) * tempNum)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
+                powerBar.value = powerAtStartOfprocess - ((now - processStartTime) * drainRate);
+                powerText.text = (powerAtStartOfprocess - ((now - processStartTime) * drainRate)).ToString("0") + "/" + maxPowerStorage.ToString() + "BF";
             }
         }
         else
@@ -208,16 +208,16 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
                 // multiplier.
                 powerStored -= powerUsedPerOperation * recipe.powerMultiplier;
 
-                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerAtStartOfprocess = powerAtStartOfprocess;
-                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - 25][transform.position].powerStored = powerStored;
+                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerAtStartOfprocess = powerAtStartOfprocess;
+                GameManager.instance.savedList.savableBlocks.poweredMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].powerStored = powerStored;
 
                 processing = true;
 
                 StartProcessing();
 
                 processStartTime = Time.time;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processStartTime = processStartTime;
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processing = true;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processStartTime = processStartTime;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processing = true;
 
                 // A process time of zero on the asset means the default time is used instead.
                 if (machineBase.processTime == 0)
@@ -231,7 +231,7 @@ public class PoweredMachine : InputAndOutputMachine, IElectrical
                     processLength = machineBase.processTime * recipe.timeMultiplier;
                 }
 
-                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - 25][transform.position].processLength = processLength;
+                GameManager.instance.savedList.savableBlocks.baseMachineDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].processLength = processLength;
             }
         }
         else if (processPaused)

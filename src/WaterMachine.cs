@@ -29,27 +29,27 @@ public class WaterMachine : InputAndOutputMachine
 	public override void Init(MachineBase machineBase, PlayerController contRef)
 	{
 		WaterMachineBase machine = machineBase as WaterMachineBase;
-		float y = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
-		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + y), base.gameObject.layer);
+		float halfHeight = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
+		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + halfHeight), base.gameObject.layer);
 		// The base Init runs before the save entry is added here.
 		base.Init(machineBase, contRef);
 		this.maxWaterStorage = machine.maxWaterStorage;
 		// The dictionary index is the layer minus 25, so the machine must sit on layer 25 or
 		// above; Add throws if an entry already exists at this position.
-		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25].Add(base.transform.position, new SavableWateredMachine());
+		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(base.transform.position, new SavableWateredMachine());
 		this.waterUsedPerOperation = machine.waterUsedPerOperation;
 	}
 
 	public override void InitFromFile(MachineBase machineBase, PlayerController contRef)
 	{
 		WaterMachineBase machine = machineBase as WaterMachineBase;
-		float y = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
-		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + y), base.gameObject.layer);
+		float halfHeight = base.gameObject.GetComponent<Collider2D>().bounds.extents.y;
+		this.ps = VFXManager.instance.AttachParticleSystem("MachineSmoke", base.transform, new Vector2(base.transform.position.x, base.transform.position.y + halfHeight), base.gameObject.layer);
 		this.maxWaterStorage = machine.maxWaterStorage;
 		this.waterUsedPerOperation = machine.waterUsedPerOperation;
 		// Restores water from the loaded save, so the entry for this layer and position must exist
 		// or the lookup throws.
-		SavableWateredMachine savableWateredMachine = GameManager.instance.LoadGame().savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position];
+		SavableWateredMachine savableWateredMachine = GameManager.instance.LoadGame().savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position];
 		this.waterAtStartOfprocess = savableWateredMachine.waterAtStartOfprocess;
 		this.waterStored = savableWateredMachine.waterStored;
 		// Base state is loaded after the water values so the sprite check below sees both
@@ -74,7 +74,7 @@ public class WaterMachine : InputAndOutputMachine
 	{
 		base.onDeactivate();
 		// Removing the entry drops this machine's water from the save once it is disabled.
-		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25].Remove(base.transform.position);
+		GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(base.transform.position);
 	}
 
 	private void OnApplicationQuit()
@@ -87,23 +87,23 @@ public class WaterMachine : InputAndOutputMachine
 		base.UpdateUI();
 		if (this.processing && !this.processComplete)
 		{
-			float num = Time.time;
+			float now = Time.time;
 			// Water drained per second, spread evenly over the run: 200 used over 10 seconds gives
 			// 20 per second.
-			float num2 = (this.waterAtStartOfprocess - this.waterStored) / this.processLength;
+			float drainRate = (this.waterAtStartOfprocess - this.waterStored) / this.processLength;
 			// A negative start time is shifted by 1000 seconds before the elapsed time is
 			// computed.
 			if (this.processStartTime < 0f)
 			{
-				float num3 = this.processStartTime + 1000f;
-				num += 1000f;
-				this.liquidBar.value = this.waterAtStartOfprocess - (num - num3) * num2;
-				this.liquidText.text = (this.waterAtStartOfprocess - (num - num3) * num2).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
+				float shiftedStartTime = this.processStartTime + 1000f;
+				now += 1000f;
+				this.liquidBar.value = this.waterAtStartOfprocess - (now - shiftedStartTime) * drainRate;
+				this.liquidText.text = (this.waterAtStartOfprocess - (now - shiftedStartTime) * drainRate).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
 				return;
 			}
 			// The bar falls from the water at start toward the stored value as the run progresses.
-			this.liquidBar.value = this.waterAtStartOfprocess - (num - this.processStartTime) * num2;
-			this.liquidText.text = (this.waterAtStartOfprocess - (num - this.processStartTime) * num2).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
+			this.liquidBar.value = this.waterAtStartOfprocess - (now - this.processStartTime) * drainRate;
+			this.liquidText.text = (this.waterAtStartOfprocess - (now - this.processStartTime) * drainRate).ToString("0") + "/" + this.maxWaterStorage.ToString() + "MB";
 			return;
 		}
 		else
@@ -128,7 +128,7 @@ public class WaterMachine : InputAndOutputMachine
 					// A single bucket adds 1000 and is not checked against the maximum storage, so
 					// the stored value can exceed it.
 					this.waterStored += 1000f;
-					GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+					GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 					return true;
 				}
 				return false;
@@ -143,7 +143,7 @@ public class WaterMachine : InputAndOutputMachine
 			if (this.CheckforWaterBucket())
 			{
 				this.waterStored += 1000f;
-				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 				return true;
 			}
 			return false;
@@ -155,7 +155,7 @@ public class WaterMachine : InputAndOutputMachine
 		if (this.CheckforWaterBucket())
 		{
 			this.waterStored += 1000f;
-			GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+			GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 		}
 	}
 
@@ -198,13 +198,13 @@ public class WaterMachine : InputAndOutputMachine
 				// drain during the run.
 				this.waterAtStartOfprocess = this.waterStored;
 				this.waterStored -= this.waterUsedPerOperation * this.recipe.powerMultiplier;
-				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterAtStartOfprocess = this.waterAtStartOfprocess;
-				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - 25][base.transform.position].waterStored = this.waterStored;
+				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterAtStartOfprocess = this.waterAtStartOfprocess;
+				GameManager.instance.savedList.savableBlocks.waterMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].waterStored = this.waterStored;
 				this.processing = true;
 				this.StartProcessing();
 				this.processStartTime = Time.time;
-				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - 25][base.transform.position].processStartTime = this.processStartTime;
-				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - 25][base.transform.position].processing = true;
+				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].processStartTime = this.processStartTime;
+				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].processing = true;
 				// A process time of zero on the machine data means the base process time is used
 				// instead.
 				if (this.machineBase.processTime == 0f)
@@ -219,7 +219,7 @@ public class WaterMachine : InputAndOutputMachine
 					base.Invoke("ProcessMachine", this.machineBase.processTime * this.recipe.timeMultiplier);
 					this.processLength = this.machineBase.processTime * this.recipe.timeMultiplier;
 				}
-				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - 25][base.transform.position].processLength = this.processLength;
+				GameManager.instance.savedList.savableBlocks.baseMachineDictionary[base.gameObject.layer - (int)LayerTypes.BACK_BLOCK][base.transform.position].processLength = this.processLength;
 				return;
 			}
 		}
@@ -280,10 +280,10 @@ public class WaterMachine : InputAndOutputMachine
 		if (this.itemToBeOutput == null)
 		{
 			this.itemToBeOutputAmount = -1;
-			ItemBase itemBase = RandomObjectSelector.instance.AlwaysGetRandomItemFromDropChances(this.recipe.altItems);
-			if (itemBase != null)
+			ItemBase randomItem = RandomObjectSelector.instance.AlwaysGetRandomItemFromDropChances(this.recipe.altItems);
+			if (randomItem != null)
 			{
-				this.itemToBeOutput = itemBase;
+				this.itemToBeOutput = randomItem;
 				this.itemToBeOutputAmount = 1;
 			}
 		}
