@@ -6,7 +6,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
 {
     IIntemOutput outputTest;
     Dictionary<FacingDirect, bool> isPullTicking = new Dictionary<FacingDirect, bool>();
-    int checkLayer = 26;
+    int checkLayer = (int)LayerTypes.FRONT_BLOCK;
 
     [SerializeField]
     FacingDirect facingDirect;

@@ -10,7 +10,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
 {
     private Vector2 checkPos;
     private Vector2 lastCheckPos;
-    private int checkLayer = 26;
+    private int checkLayer = (int)LayerTypes.FRONT_BLOCK;
     private int lastCheckLayer;
     private FacingDirect facingDirect;
 

@@ -23,7 +23,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
     /// Layer of the cell being fed. SetFacingDirection replaces it before any transfer, so this
     /// starting value is only what the field holds until then.
     /// </summary>
-    private int checkLayer = 26;
+    private int checkLayer = (int)LayerTypes.FRONT_BLOCK;
 
     /// <summary>
     /// Receiver this pipe is registered with as a pusher. It is kept so the registration can be

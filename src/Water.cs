@@ -11,7 +11,7 @@ public class Water : MonoBehaviour
         LiquidManagerDalletra.instance.AddWater(transform.position, gameObject,gameObject.layer);
 
         // Water on layer 26 draws on the Character sorting layer at order 15.
-        if (gameObject.layer == 26)
+        if (gameObject.layer == (int)LayerTypes.FRONT_BLOCK)
         {
             var spriteRend = GetComponent<SpriteRenderer>();
             spriteRend.sortingLayerName = "Character";
