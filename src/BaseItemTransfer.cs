@@ -619,7 +619,6 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
     /// </summary>
     public virtual bool AddItem(ItemBase item, FacingDirect sourceDirect)
     {
-        ItemBase itemToAdd = item;
         bool sameItem = false;
         int slot = -1;
 
@@ -645,7 +644,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         {
             if (storedItems[slot].item.itemID == -1)
             {
-                storedItems[slot].item = itemToAdd;
+                storedItems[slot].item = item;
                 storedItems[slot].amount = 1;
                 storedItems[slot].sourceDirection = sourceDirect;
             }
@@ -661,7 +660,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
             {
                 if (storedItems[i].item.itemID == -1)
                 {
-                    storedItems[i].item = itemToAdd;
+                    storedItems[i].item = item;
                     storedItems[i].amount = 1;
                     storedItems[i].sourceDirection = sourceDirect;
                     slot = i;

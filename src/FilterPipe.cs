@@ -59,8 +59,6 @@ public class FilterPipe : BaseItemTransfer, IInteractable
 
     public override void InitFromFile(ItemTransferBase itemTransferBase, PlayerController playerController)
     {
-        FilterPipeBase sivoBase = itemTransferBase as FilterPipeBase;
-
         for (int i = 0; i < 6; i++)
         {
             items.Add((FacingDirect)i, new List<ItemBase>());

@@ -383,7 +383,6 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
 
     public virtual bool AddItem(ItemBase item, FacingDirect facingDirect)
     {
-        ItemBase selectedItem = item;
         bool hasExistingItem = false;
         int stackPosition = -1;
         stackPosition = getStackSlot(item.itemID);
@@ -413,7 +412,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
             {
                 if (inputItems[stackPosition].item.itemID == -1)
                 {
-                    inputItems[stackPosition].item = selectedItem;
+                    inputItems[stackPosition].item = item;
                     inputItems[stackPosition].amount = 1;
                 }
                 else if (inputItems[stackPosition].item.itemID == item.itemID)
@@ -427,7 +426,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
                 {
                     if (inputItems[i].item.itemID == -1)
                     {
-                        inputItems[i].item = selectedItem;
+                        inputItems[i].item = item;
                         inputItems[i].amount = 1;
                         inputItems[i].metaData = -1;
                         stackPosition = i;
