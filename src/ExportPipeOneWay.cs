@@ -278,8 +278,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 1), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 1), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 1), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.UP] = outputTest;
@@ -297,8 +297,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, -1), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, -1), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, -1), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.DOWN] = outputTest;
@@ -316,8 +316,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(-1, 0), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1, 0), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1, 0), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.LEFT] = outputTest;
@@ -336,8 +336,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(1, 0), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1, 0), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1, 0), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.RIGHT] = outputTest;
@@ -355,8 +355,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer + 1))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer + 1);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer + 1);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.BACK] = outputTest;
@@ -374,8 +374,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer - 1))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer - 1);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer - 1);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.FRONT] = outputTest;
@@ -806,8 +806,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             input.RemovePusher(this);
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = cont.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
             if (input != null)
             {
                 input.AddPusher(this);

@@ -63,8 +63,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                 output.RemoveOutput(FacingDirect.NULL);
             }
 
-            GameObject gameObject = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 1f), this.gameObject.layer);
-            output = gameObject.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 1f), this.gameObject.layer);
+            output = blockAtPullLocation.GetComponent<IIntemOutput>();
 
             if (output != null)
             {
@@ -318,8 +318,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         bool didChange = false;
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject gameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            IItemInput input = gameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            IItemInput input = target.GetComponent<IItemInput>();
 
             if (input != null)
             {
@@ -515,8 +515,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
 
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject gameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = gameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
 
             if (input != null)
             {

@@ -74,8 +74,8 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
             if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
             {
 
-                IItemInput _input = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer).GetComponent<IItemInput>();
-                if (_input != null)
+                IItemInput receiver = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer).GetComponent<IItemInput>();
+                if (receiver != null)
                 {
                     int count = 0;
                     bool hasPassed = true;
@@ -90,11 +90,11 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                             // An itemID of -1 marks an empty slot, which is skipped.
                             if (storedItems[i].item.itemID != -1)
                             {
-                                if (!_input.IsFullWithItem(storedItems[i].item.itemID))
+                                if (!receiver.IsFullWithItem(storedItems[i].item.itemID))
                                 {
                                     // The receiver is given the inverse of this pipe's facing as
                                     // the side the item arrives from.
-                                    if (_input.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(facingDirect)))
+                                    if (receiver.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(facingDirect)))
                                     {
                                         hasPassed = true;
                                         hasComplete = true;
@@ -989,8 +989,8 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
         // and it is bound only if it has an IItemInput.
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject _obj = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = _obj.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
             if (input != null)
             {
                 input.AddPusher(this);

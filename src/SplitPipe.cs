@@ -253,8 +253,8 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         }
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject tempGameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = tempGameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
             if (input != null)
             {
                 input.AddPusher(this);
@@ -271,8 +271,8 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         }
         if (WorldManager.instance.CheckSpaceAvailable(checkPos2, checkLayer2))
         {
-            GameObject tempGameObject = WorldManager.instance.GetObjectFromPosition(checkPos2, checkLayer2);
-            input2 = tempGameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos2, checkLayer2);
+            input2 = target.GetComponent<IItemInput>();
             if (input2 != null)
             {
                 input2.AddPusher(this);
