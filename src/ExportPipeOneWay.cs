@@ -410,8 +410,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         // their defaults.
         EventManager.StopListening(lastCheckLayer + ((Vector3)lastCheckPos).ToString() + "Added", SetupInputs);
         SetupInputs();
-        string isSpaceTaken = checkLayer + ((Vector3)checkPos).ToString() + "Added";
-        EventManager.StartListening(isSpaceTaken, SetupInputs);
+        string eventKey = checkLayer + ((Vector3)checkPos).ToString() + "Added";
+        EventManager.StartListening(eventKey, SetupInputs);
         lastCheckPos = checkPos;
         lastCheckLayer = checkLayer;
     }

@@ -499,8 +499,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
 
         SetupInputs();
 
-        string s = checkLayer + ((Vector3)checkPos).ToString() + "Added";
-        EventManager.StartListening(s, SetupInputs);
+        string eventKey = checkLayer + ((Vector3)checkPos).ToString() + "Added";
+        EventManager.StartListening(eventKey, SetupInputs);
 
         lastCheckPos = checkPos;
         lastCheckLayer = checkLayer;
