@@ -180,7 +180,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
             return;
         }
 
-        bool destroyItems = false;
+        bool didChange = false;
         neighbourObjects.Clear();
         neighbourObjects.AddRange(WorldManager.instance.GetNeighbourObjects3DWithDirection(transform.position, gameObject.layer));
 
@@ -214,7 +214,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
                                 transfred = true;
                                 counter++;
                                 UseItem(storedItems[j].item.itemID);
-                                destroyItems = true;
+                                didChange = true;
                                 // Only one item goes out per pass; breaking both loops restarts
                                 // the neighbour scan, so the earlier neighbours in the list are
                                 // offered first on every pass.
@@ -242,7 +242,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
         // Writing the save copy only after the loop avoids rewriting every slot for each single
         // item moved.
-        if (destroyItems)
+        if (didChange)
         {
             for (int i = 0; i < storedItems.Count; i++)
             {

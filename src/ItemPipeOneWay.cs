@@ -66,7 +66,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
             return;
         }
 
-        bool hasComplete = false;
+        bool didChange = false;
 
       
             // The receiver is fetched again every tick rather than taken from input, so this uses
@@ -97,7 +97,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                                     if (receiver.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(facingDirect)))
                                     {
                                         hasPassed = true;
-                                        hasComplete = true;
+                                        didChange = true;
                                         count++;
                                         // The ID is read from the slot before UseItem consumes it.
                                         // The open inventory view is told about the same item
@@ -139,7 +139,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
         // The saved copy is rewritten only when something moved. Each stored slot's ID, quantity
         // and metadata is copied into the saved entry at this position, so that entry needs at
         // least storedItems.Count slots.
-        if (hasComplete)
+        if (didChange)
         {
             for (int i = 0; i < storedItems.Count; i++)
             {

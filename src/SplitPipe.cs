@@ -87,7 +87,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
             ticking = false;
             return;
         }
-        bool randomSent = false;
+        bool didChange = false;
         int transferred = 0;
         // The outer loop repeats only while some item moved in the last pass, so a pass that moves
         // nothing ends the tick even if transferRate is not reached.
@@ -116,7 +116,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     if (itemInput.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(inputDirection1)))
                                     {
                                         oneReset = true;
-                                        randomSent = true;
+                                        didChange = true;
                                         transferred++;
                                         usedOne++;
                                         Debug.Log("One Used: " + usedOne);
@@ -156,7 +156,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     if (itemInput2.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(inputDirection2)))
                                     {
                                         oneReset = true;
-                                        randomSent = true;
+                                        didChange = true;
                                         transferred++;
                                         usedTwo++;
                                         Debug.Log("Two Used: " + usedTwo);
@@ -188,7 +188,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         }
         // The saved slots are only rewritten after a transfer, keeping the save in step with
         // storedItems index by index; the save list must hold at least as many slots.
-        if (randomSent)
+        if (didChange)
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
