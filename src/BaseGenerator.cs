@@ -98,7 +98,7 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
         electricals.Clear();
         neighbourObjects.AddRange(WorldManager.instance.GetNeighbourObjects3D(transform.position,gameObject.layer));
  
-        float priority = 999999999;
+        float lowestScore = 999999999;
  
         for (int i = 0; i < neighbourObjects.Count; i++)
         {
@@ -109,10 +109,10 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
                 // energy. A candidate goes to the front only if its score beats the last one put
                 // there and is not full. Everything else is appended, so the order is only roughly
                 // highest priority, then least-charged, first.
-                if ((electricalTest.CurrentEnergy()+((electricalTest.GetPriority()*100000)*-1)) < priority && !electricalTest.IsFull())
+                if ((electricalTest.CurrentEnergy()+((electricalTest.GetPriority()*100000)*-1)) < lowestScore && !electricalTest.IsFull())
                 {
                     electricals.AddFirst(electricalTest);
-                    priority = electricalTest.CurrentEnergy()+((electricalTest.GetPriority()*100000)*-1);
+                    lowestScore = electricalTest.CurrentEnergy()+((electricalTest.GetPriority()*100000)*-1);
                     continue;
                 }
 
@@ -174,10 +174,10 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
         neighbourObjects.AddRange(WorldManager.instance.GetNeighbourObjects(transform.position,gameObject.layer));
         for (int i = 0; i < neighbourObjects.Count; i++)
         {
-            var temp = neighbourObjects[i].GetComponent<ITile>();
-            if(temp != null && temp.IsTileable())
+            var tile = neighbourObjects[i].GetComponent<ITile>();
+            if(tile != null && tile.IsTileable())
             {
-                temp.UpdateSelf();
+                tile.UpdateSelf();
             }
         }
     }
