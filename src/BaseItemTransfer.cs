@@ -142,13 +142,13 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
         for (int i = 0; i < neighbourObjects.Count; i++)
         {
-            IItemInput tempItemInput = neighbourObjects[i].gameObject.GetComponent<IItemInput>();
+            IItemInput itemInput = neighbourObjects[i].gameObject.GetComponent<IItemInput>();
             // Contains runs before the null check, so a null from GetComponent is looked up first
             // and then skipped.
-            if (!itemInputs.Contains(tempItemInput) && tempItemInput != null)
+            if (!itemInputs.Contains(itemInput) && itemInput != null)
             {
-                tempItemInput.AddPusher(this);
-                itemInputs.Add(tempItemInput);
+                itemInput.AddPusher(this);
+                itemInputs.Add(itemInput);
             }
         }
         if (itemInputs.Count > 0)
