@@ -90,17 +90,17 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
         if (fuelBurning)
         {
             float currentTime = Time.time;
-            float burnTime = burnStartTime;
+            float startTime = burnStartTime;
             // Example: a 5 second burn gives a multiplier of 500, so the animation time is elapsed
             // / 500 * 100 * uiTickTime.
             int multiplier = (int)(100f * burnLength);
             // A negative start comes from the rebase after loading; adding 1000 to both times
             // leaves their difference unchanged.
-            if (burnTime < 0)
+            if (startTime < 0)
             {
-                burnTime += 1000;
+                startTime += 1000;
                 currentTime += 1000;
-                burnAnimator.Play("FireBurn", 0, ((currentTime - burnTime) / multiplier) * 100 * uiTickTime);
+                burnAnimator.Play("FireBurn", 0, ((currentTime - startTime) / multiplier) * 100 * uiTickTime);
 
             }
             else
@@ -325,7 +325,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
     /// </summary>
     public int getStackSlot(int ItemID)
     {
-        int noEmptySpaced = -1;
+        int itemStackSlot = -1;
         bool hasEmpty = false;
         for (int i = 0; i < inputItems.Count; i++)
         {
@@ -341,13 +341,13 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
             {
                 if (inputItems[i].item.stackLimit > inputItems[i].amount)
                 {
-                    noEmptySpaced = i;
+                    itemStackSlot = i;
                 }
             }
         }
-        if (noEmptySpaced != -1)
+        if (itemStackSlot != -1)
         {
-            return noEmptySpaced;
+            return itemStackSlot;
         }
         if (hasEmpty)
         {
