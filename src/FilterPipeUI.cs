@@ -66,19 +66,19 @@ public class FilterPipeUI : MonoBehaviour
         filterPipe.items[facingDirect][slotNum] = ScriptableObject.CreateInstance<ItemBase>();
         filterPipe.items[facingDirect][slotNum].itemID = -1;
 
-        bool empty = false;
+        bool hasFilter = false;
         for (int i = 0; i < filterPipe.items[facingDirect].Count; ++i)
         {
             if (filterPipe.items[facingDirect][i].itemID != -1)
             {
-                empty = true;
+                hasFilter = true;
                 break;
             }
         }
 
         // The side is marked empty only when every slot has itemID -1; otherwise its flag is left
         // unchanged.
-        if (!empty)
+        if (!hasFilter)
         {
             filterPipe.emptyFilters[facingDirect] = true;
         }
