@@ -185,14 +185,14 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         float angle = 0f;
         Vector3 checkLoc = transform.position;
         int layer = gameObject.layer;
-        float spriteOffset = 0f;
+        float yRotation = 0f;
 
         switch (facingDirect)
         {
             case FacingDirect.LEFT:
                 // Left reuses the right sprite and is turned 180 degrees around Y instead.
                 spriteRend.sprite = itemTransferBase.altSprites[3];
-                spriteOffset = 180f;
+                yRotation = 180f;
                 checkLoc += new Vector3(-1f, 0f);
                 break;
             case FacingDirect.RIGHT:
@@ -229,7 +229,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                 break;
         }
 
-        transform.rotation = Quaternion.Euler(0f, spriteOffset, angle);
+        transform.rotation = Quaternion.Euler(0f, yRotation, angle);
         // Keeps the child unrotated whatever the parent's flip is.
         transform.GetChild(0).rotation = Quaternion.identity;
 
