@@ -696,10 +696,10 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         // Each source is told to forget this puller, so it stops notifying a block that no longer
         // exists.
-        foreach (var item in outputs)
+        foreach (var output in outputs)
         {
-            if (item.Value != null)
-                item.Value.RemoveOutput(item.Key);
+            if (output.Value != null)
+                output.Value.RemoveOutput(output.Key);
         }
         // Stops the listeners SetupPulls and Setup started, so a block placed next to this cell
         // later does not link to this pipe.
