@@ -1248,14 +1248,14 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     private void UpdateWaterSprite(Vector2 pos, int layer)
     {
-        int i = waterBlocks[layer][pos].liquidStrength;
+        int spriteIndex = waterBlocks[layer][pos].liquidStrength;
         bool isRight = true;
         GameObject waterObject = WorldManager.instance.GetObjectFromPosition(pos, layer + 25);
         // Lookups use the spawned object's transform position, converted to Vector2. This relies
         // on tiles being placed exactly on the integer grid keys used by the dictionaries.
         if (waterBlocks[layer].ContainsKey(waterObject.transform.position + new Vector3(0, 1, 0)))
         {
-            i = sourceBlockValue;          
+            spriteIndex = sourceBlockValue;          
         }
         else
         {
@@ -1287,7 +1287,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                             {
                                 if (waterBlocks[layer][waterObject.transform.position + new Vector3(1, 0, 0)].liquidStrength == sourceBlockValue)
                                 {
-                                    i = sourceBlockValue;
+                                    spriteIndex = sourceBlockValue;
                                     // Between two water sources, this cell becomes a source too,
                                     // with itself as origin. That lets a gap between sources fill
                                     // permanently instead of draining.
@@ -1299,7 +1299,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                                 }
                                 else
                                 {
-                                    i = waterBlocks[layer][pos].liquidStrength + 7;
+                                    spriteIndex = waterBlocks[layer][pos].liquidStrength + 7;
                                 }
                             }
 
@@ -1326,7 +1326,7 @@ public class LiquidManagerDalletra : MonoBehaviour
         {
             Destroy(col);
         }
-        waterObject.GetComponent<SpriteRenderer>().sprite = waterSprites[i];
+        waterObject.GetComponent<SpriteRenderer>().sprite = waterSprites[spriteIndex];
         waterObject.AddComponent<PolygonCollider2D>().isTrigger = true;
     }
 
@@ -1338,12 +1338,12 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     private GameObject SpawnWater(Vector2 pos, int layer)
     {
-        int i = waterBlocks[layer][pos].liquidStrength;
+        int spriteIndex = waterBlocks[layer][pos].liquidStrength;
         bool isRight = true;
         GameObject waterObject = WorldManager.instance.SpawnTileNonSaving(pos, waterItem, layer + 25, true);
         if (waterBlocks[layer].ContainsKey(waterObject.transform.position + new Vector3(0, 1, 0)))
         {
-            i = sourceBlockValue;
+            spriteIndex = sourceBlockValue;
         }
         else
         {
@@ -1367,7 +1367,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                             {
                                 if (waterBlocks[layer][waterObject.transform.position + new Vector3(1, 0, 0)].liquidStrength == sourceBlockValue)
                                 {
-                                    i = sourceBlockValue;
+                                    spriteIndex = sourceBlockValue;
                                     if (waterSourceBlocks[layer].Contains(waterObject.transform.position + new Vector3(1, 0, 0)) && waterSourceBlocks[layer].Contains(waterObject.transform.position + new Vector3(-1, 0, 0)))
                                     {
                                         waterSourceBlocks[layer].Add(pos);
@@ -1376,7 +1376,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                                 }
                                 else
                                 {
-                                    i = waterBlocks[layer][pos].liquidStrength + 7;
+                                    spriteIndex = waterBlocks[layer][pos].liquidStrength + 7;
                                 }
                             }
 
@@ -1401,7 +1401,7 @@ public class LiquidManagerDalletra : MonoBehaviour
             renderer.sortingLayerName = "Character";
             renderer.sortingOrder = 15;
         }
-        renderer.sprite = waterSprites[i];
+        renderer.sprite = waterSprites[spriteIndex];
         waterObject.AddComponent<PolygonCollider2D>().isTrigger = true;
         return waterObject;
     }
@@ -1412,12 +1412,12 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     private void UpdatelavaSprite(Vector2 pos, int layer)
     {
-        int i = lavaBlocks[layer][pos].liquidStrength;
+        int spriteIndex = lavaBlocks[layer][pos].liquidStrength;
         bool isRight = true;
         GameObject lavaObject = WorldManager.instance.GetObjectFromPosition(pos, layer + 25);
         if (lavaBlocks[layer].ContainsKey(lavaObject.transform.position + new Vector3(0, 1, 0)))
         {
-            i = sourceBlockValue;
+            spriteIndex = sourceBlockValue;
         }
         else
         {
@@ -1441,11 +1441,11 @@ public class LiquidManagerDalletra : MonoBehaviour
                             {
                                 if (lavaBlocks[layer][lavaObject.transform.position + new Vector3(1, 0, 0)].liquidStrength == sourceBlockValue)
                                 {
-                                    i = sourceBlockValue;
+                                    spriteIndex = sourceBlockValue;
                                 }
                                 else
                                 {
-                                    i = lavaBlocks[layer][pos].liquidStrength + 7;
+                                    spriteIndex = lavaBlocks[layer][pos].liquidStrength + 7;
                                 }
                             }
 
@@ -1468,7 +1468,7 @@ public class LiquidManagerDalletra : MonoBehaviour
         {
             Destroy(col);
         }
-        lavaObject.GetComponent<SpriteRenderer>().sprite = lavaSprites[i];
+        lavaObject.GetComponent<SpriteRenderer>().sprite = lavaSprites[spriteIndex];
         lavaObject.AddComponent<PolygonCollider2D>().isTrigger = true;
     }
 
@@ -1478,12 +1478,12 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     private GameObject Spawnlava(Vector2 pos, int layer)
     {
-        int i = lavaBlocks[layer][pos].liquidStrength;
+        int spriteIndex = lavaBlocks[layer][pos].liquidStrength;
         bool isRight = true;
         GameObject lavaObject = WorldManager.instance.SpawnTileNonSaving(pos, lavaItem, layer + 25, true);
         if (lavaBlocks[layer].ContainsKey(lavaObject.transform.position + new Vector3(0, 1, 0)))
         {
-            i = sourceBlockValue;
+            spriteIndex = sourceBlockValue;
         }
         else
         {
@@ -1507,11 +1507,11 @@ public class LiquidManagerDalletra : MonoBehaviour
                             {
                                 if (lavaBlocks[layer][lavaObject.transform.position + new Vector3(1, 0, 0)].liquidStrength == sourceBlockValue)
                                 {
-                                    i = sourceBlockValue;
+                                    spriteIndex = sourceBlockValue;
                                 }
                                 else
                                 {
-                                    i = lavaBlocks[layer][pos].liquidStrength + 7;
+                                    spriteIndex = lavaBlocks[layer][pos].liquidStrength + 7;
                                 }
                             }
 
@@ -1527,7 +1527,7 @@ public class LiquidManagerDalletra : MonoBehaviour
         }
         lavaBlockObjects[layer].Add(pos, lavaObject);
         SpriteRenderer renderer = lavaObject.GetComponent<SpriteRenderer>();
-        renderer.sprite = lavaSprites[i];
+        renderer.sprite = lavaSprites[spriteIndex];
         LightController.instance.AddLightSource(lavaObject.transform.position, 1, lavaObject, lavaBase, lavaObject.layer, true);
         if (layer == 1)
         {
