@@ -71,22 +71,22 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        bool check = false;
+        bool hasZones = false;
         for (int i = 0; i < waterZones.Length; i++)
         {
             if (waterZones[i].Count > 0)
             {
-                check = true;
+                hasZones = true;
             }
         }
         for (int i = 0; i < lavaZones.Length; i++)
         {
             if (lavaZones[i].Count > 0)
             {
-                check = true;
+                hasZones = true;
             }
         }
-        if (!check)
+        if (!hasZones)
         {
             SettingUp = false;
         }
@@ -378,18 +378,18 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     void Update()
     {
-        bool check = false;
+        bool hasZones = false;
         bool liquidFoundFirst = false;
         for (int i = 0; i < waterZones.Length; i++)
         {
             if (waterZones[i].Count > 0)
             {
-                check = true;
+                hasZones = true;
                 liquidFoundFirst = true;
             }
         }
 
-        if (check)
+        if (hasZones)
         {
             if (!processingWater)
             {
@@ -412,12 +412,12 @@ public class LiquidManagerDalletra : MonoBehaviour
             processingWater = false;
         }
 
-        check = false;
+        hasZones = false;
         for (int i = 0; i < lavaZones.Length; i++)
         {
             if (lavaZones[i].Count > 0)
             {
-                check = true;
+                hasZones = true;
                 liquidFoundFirst = true;
             }
         }
@@ -428,7 +428,7 @@ public class LiquidManagerDalletra : MonoBehaviour
             SettingUp = false;
         }
 
-        if (check)
+        if (hasZones)
         {
             if (!processingLava)
             {
