@@ -91,10 +91,10 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         int transferred = 0;
         // The outer loop repeats only while some item moved in the last pass, so a pass that moves
         // nothing ends the tick even if transferRate is not reached.
-        bool oneReset = true;
-        while (transferred < transferRate && oneReset)
+        bool foundItem = true;
+        while (transferred < transferRate && foundItem)
         {
-            oneReset = false;
+            foundItem = false;
             // Up to two goes per pass, and LastUsedWas1 flips after each, so both sides get a turn
             // even when one side accepts nothing; a pass ends once transferRate items have moved.
             for (int transferedFrom = 0; transferedFrom < 2 && transferred < transferRate; transferedFrom ++)
@@ -115,7 +115,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     // its own input direction.
                                     if (itemInput.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(inputDirection1)))
                                     {
-                                        oneReset = true;
+                                        foundItem = true;
                                         didChange = true;
                                         transferred++;
                                         usedOne++;
@@ -133,9 +133,9 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     }
                                 }
                             }
-                            // oneReset is shared by both sides, so this checks whether anything
+                            // foundItem is shared by both sides, so this checks whether anything
                             // moved in this pass so far, not just on this side.
-                            if (!oneReset)
+                            if (!foundItem)
                             {
                                 CancelInvoke("UpdateOnTick");
                                 ticking = false;
@@ -155,7 +155,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                 {
                                     if (itemInput2.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(inputDirection2)))
                                     {
-                                        oneReset = true;
+                                        foundItem = true;
                                         didChange = true;
                                         transferred++;
                                         usedTwo++;
@@ -169,7 +169,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     }
                                 }
                             }
-                            if (!oneReset)
+                            if (!foundItem)
                             {
                                 CancelInvoke("UpdateOnTick");
                                 ticking = false;
@@ -182,7 +182,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         }
         // A side that took nothing cancelled the tick even when the other side then took an item;
         // while the last pass moved something, the tick goes on.
-        if (oneReset)
+        if (foundItem)
         {
             StartTicking();
         }
