@@ -122,7 +122,7 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
        
         // Sort key is stored energy minus priority times 100000, so higher priority always wins
         // over fuller storage; the lowest key goes to the front.
-        float lowestEnergy = 1000000000f;
+        float lowestScore = 1000000000f;
 
         for (int i=0;i<neighbourObjects.Count;i++)
         {
@@ -134,10 +134,10 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
                 {
                     // The neighbour that was first last tick gets a 200 penalty so ties do not
                     // always feed the same block.
-                    if (((electricalTest.CurrentEnergy() + 200 + electricalTest.GetPriority() * 100000 * -1) <= lowestEnergy) && !electricalTest.IsFull())
+                    if (((electricalTest.CurrentEnergy() + 200 + electricalTest.GetPriority() * 100000 * -1) <= lowestScore) && !electricalTest.IsFull())
                     {
                         electricals.AddFirst(electricalTest);
-                        lowestEnergy = electricalTest.CurrentEnergy() + 200 + electricalTest.GetPriority() * 100000 * -1;
+                        lowestScore = electricalTest.CurrentEnergy() + 200 + electricalTest.GetPriority() * 100000 * -1;
                     }
                     else if (!electricalTest.IsFull())
                     {
@@ -148,10 +148,10 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
                 }
                 else
                 {
-                    if (((electricalTest.CurrentEnergy() + electricalTest.GetPriority() * 100000 * -1) <= lowestEnergy) && !electricalTest.IsFull())
+                    if (((electricalTest.CurrentEnergy() + electricalTest.GetPriority() * 100000 * -1) <= lowestScore) && !electricalTest.IsFull())
                     {
                         electricals.AddFirst(electricalTest);
-                        lowestEnergy = electricalTest.CurrentEnergy() + electricalTest.GetPriority() * 100000 * -1;
+                        lowestScore = electricalTest.CurrentEnergy() + electricalTest.GetPriority() * 100000 * -1;
                     }
                     else if (!electricalTest.IsFull())
                     {
