@@ -142,13 +142,13 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
         for (int i = 0; i < neighbourObjects.Count; i++)
         {
-            IItemInput tempItemInput = neighbourObjects[i].gameObject.GetComponent<IItemInput>();
+            IItemInput itemInput = neighbourObjects[i].gameObject.GetComponent<IItemInput>();
             // Contains runs before the null check, so a null from GetComponent is looked up first
             // and then skipped.
-            if (!itemInputs.Contains(tempItemInput) && tempItemInput != null)
+            if (!itemInputs.Contains(itemInput) && itemInput != null)
             {
-                tempItemInput.AddPusher(this);
-                itemInputs.Add(tempItemInput);
+                itemInput.AddPusher(this);
+                itemInputs.Add(itemInput);
             }
         }
         if (itemInputs.Count > 0)
@@ -180,7 +180,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
             return;
         }
 
-        bool destroyItems = false;
+        bool didChange = false;
         neighbourObjects.Clear();
         neighbourObjects.AddRange(WorldManager.instance.GetNeighbourObjects3DWithDirection(transform.position, gameObject.layer));
 
@@ -214,7 +214,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
                                 transfred = true;
                                 counter++;
                                 UseItem(storedItems[j].item.itemID);
-                                destroyItems = true;
+                                didChange = true;
                                 // Only one item goes out per pass; breaking both loops restarts
                                 // the neighbour scan, so the earlier neighbours in the list are
                                 // offered first on every pass.
@@ -242,7 +242,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
         // Writing the save copy only after the loop avoids rewriting every slot for each single
         // item moved.
-        if (destroyItems)
+        if (didChange)
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
@@ -619,7 +619,6 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
     /// </summary>
     public virtual bool AddItem(ItemBase item, FacingDirect sourceDirect)
     {
-        ItemBase itemToAdd = item;
         bool sameItem = false;
         int slot = -1;
 
@@ -645,7 +644,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         {
             if (storedItems[slot].item.itemID == -1)
             {
-                storedItems[slot].item = itemToAdd;
+                storedItems[slot].item = item;
                 storedItems[slot].amount = 1;
                 storedItems[slot].sourceDirection = sourceDirect;
             }
@@ -661,7 +660,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
             {
                 if (storedItems[i].item.itemID == -1)
                 {
-                    storedItems[i].item = itemToAdd;
+                    storedItems[i].item = item;
                     storedItems[i].amount = 1;
                     storedItems[i].sourceDirection = sourceDirect;
                     slot = i;

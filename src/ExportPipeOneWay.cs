@@ -6,7 +6,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
 {
     IIntemOutput outputTest;
     Dictionary<FacingDirect, bool> isPullTicking = new Dictionary<FacingDirect, bool>();
-    int checkLayer = 26;
+    int checkLayer = (int)LayerTypes.FRONT_BLOCK;
 
     [SerializeField]
     FacingDirect facingDirect;
@@ -278,8 +278,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 1), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 1), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 1), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.UP] = outputTest;
@@ -297,8 +297,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, -1), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, -1), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, -1), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.DOWN] = outputTest;
@@ -316,8 +316,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(-1, 0), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1, 0), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1, 0), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.LEFT] = outputTest;
@@ -336,8 +336,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(1, 0), gameObject.layer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1, 0), gameObject.layer);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1, 0), gameObject.layer);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.RIGHT] = outputTest;
@@ -355,8 +355,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer + 1))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer + 1);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer + 1);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.BACK] = outputTest;
@@ -374,8 +374,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer - 1))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer - 1);
-            outputTest = cont.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer - 1);
+            outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
             if (outputTest != null)
             {
                 outputs[FacingDirect.FRONT] = outputTest;
@@ -410,8 +410,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         // their defaults.
         EventManager.StopListening(lastCheckLayer + ((Vector3)lastCheckPos).ToString() + "Added", SetupInputs);
         SetupInputs();
-        string isSpaceTaken = checkLayer + ((Vector3)checkPos).ToString() + "Added";
-        EventManager.StartListening(isSpaceTaken, SetupInputs);
+        string eventKey = checkLayer + ((Vector3)checkPos).ToString() + "Added";
+        EventManager.StartListening(eventKey, SetupInputs);
         lastCheckPos = checkPos;
         lastCheckLayer = checkLayer;
     }
@@ -696,10 +696,10 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         }
         // Each source is told to forget this puller, so it stops notifying a block that no longer
         // exists.
-        foreach (var item in outputs)
+        foreach (var output in outputs)
         {
-            if (item.Value != null)
-                item.Value.RemoveOutput(item.Key);
+            if (output.Value != null)
+                output.Value.RemoveOutput(output.Key);
         }
         // Stops the listeners SetupPulls and Setup started, so a block placed next to this cell
         // later does not link to this pipe.
@@ -806,8 +806,8 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             input.RemovePusher(this);
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject cont = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = cont.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
             if (input != null)
             {
                 input.AddPusher(this);

@@ -10,7 +10,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
 {
     private Vector2 checkPos;
     private Vector2 lastCheckPos;
-    private int checkLayer = 26;
+    private int checkLayer = (int)LayerTypes.FRONT_BLOCK;
     private int lastCheckLayer;
     private FacingDirect facingDirect;
 
@@ -63,8 +63,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                 output.RemoveOutput(FacingDirect.NULL);
             }
 
-            GameObject gameObject = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 1f), this.gameObject.layer);
-            output = gameObject.GetComponent<IIntemOutput>();
+            GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 1f), this.gameObject.layer);
+            output = blockAtPullLocation.GetComponent<IIntemOutput>();
 
             if (output != null)
             {
@@ -185,14 +185,14 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         float angle = 0f;
         Vector3 checkLoc = transform.position;
         int layer = gameObject.layer;
-        float spriteOffset = 0f;
+        float yRotation = 0f;
 
         switch (facingDirect)
         {
             case FacingDirect.LEFT:
                 // Left reuses the right sprite and is turned 180 degrees around Y instead.
                 spriteRend.sprite = itemTransferBase.altSprites[3];
-                spriteOffset = 180f;
+                yRotation = 180f;
                 checkLoc += new Vector3(-1f, 0f);
                 break;
             case FacingDirect.RIGHT:
@@ -229,7 +229,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                 break;
         }
 
-        transform.rotation = Quaternion.Euler(0f, spriteOffset, angle);
+        transform.rotation = Quaternion.Euler(0f, yRotation, angle);
         // Keeps the child unrotated whatever the parent's flip is.
         transform.GetChild(0).rotation = Quaternion.identity;
 
@@ -318,8 +318,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         bool didChange = false;
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject gameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            IItemInput input = gameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            IItemInput input = target.GetComponent<IItemInput>();
 
             if (input != null)
             {
@@ -499,8 +499,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
 
         SetupInputs();
 
-        string s = checkLayer + ((Vector3)checkPos).ToString() + "Added";
-        EventManager.StartListening(s, SetupInputs);
+        string eventKey = checkLayer + ((Vector3)checkPos).ToString() + "Added";
+        EventManager.StartListening(eventKey, SetupInputs);
 
         lastCheckPos = checkPos;
         lastCheckLayer = checkLayer;
@@ -515,8 +515,8 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
 
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject gameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = gameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
 
             if (input != null)
             {

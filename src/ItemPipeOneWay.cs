@@ -23,7 +23,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
     /// Layer of the cell being fed. SetFacingDirection replaces it before any transfer, so this
     /// starting value is only what the field holds until then.
     /// </summary>
-    private int checkLayer = 26;
+    private int checkLayer = (int)LayerTypes.FRONT_BLOCK;
 
     /// <summary>
     /// Receiver this pipe is registered with as a pusher. It is kept so the registration can be
@@ -66,7 +66,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
             return;
         }
 
-        bool hasComplete = false;
+        bool didChange = false;
 
       
             // The receiver is fetched again every tick rather than taken from input, so this uses
@@ -74,8 +74,8 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
             if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
             {
 
-                IItemInput _input = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer).GetComponent<IItemInput>();
-                if (_input != null)
+                IItemInput receiver = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer).GetComponent<IItemInput>();
+                if (receiver != null)
                 {
                     int count = 0;
                     bool hasPassed = true;
@@ -90,14 +90,14 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                             // An itemID of -1 marks an empty slot, which is skipped.
                             if (storedItems[i].item.itemID != -1)
                             {
-                                if (!_input.IsFullWithItem(storedItems[i].item.itemID))
+                                if (!receiver.IsFullWithItem(storedItems[i].item.itemID))
                                 {
                                     // The receiver is given the inverse of this pipe's facing as
                                     // the side the item arrives from.
-                                    if (_input.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(facingDirect)))
+                                    if (receiver.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(facingDirect)))
                                     {
                                         hasPassed = true;
-                                        hasComplete = true;
+                                        didChange = true;
                                         count++;
                                         // The ID is read from the slot before UseItem consumes it.
                                         // The open inventory view is told about the same item
@@ -139,7 +139,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
         // The saved copy is rewritten only when something moved. Each stored slot's ID, quantity
         // and metadata is copied into the saved entry at this position, so that entry needs at
         // least storedItems.Count slots.
-        if (hasComplete)
+        if (didChange)
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
@@ -989,8 +989,8 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
         // and it is bound only if it has an IItemInput.
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject _obj = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = _obj.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
             if (input != null)
             {
                 input.AddPusher(this);

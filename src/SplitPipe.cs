@@ -87,14 +87,14 @@ public class SplitPipe : BaseItemTransfer, IInteractable
             ticking = false;
             return;
         }
-        bool randomSent = false;
+        bool didChange = false;
         int transferred = 0;
         // The outer loop repeats only while some item moved in the last pass, so a pass that moves
         // nothing ends the tick even if transferRate is not reached.
-        bool oneReset = true;
-        while (transferred < transferRate && oneReset)
+        bool foundItem = true;
+        while (transferred < transferRate && foundItem)
         {
-            oneReset = false;
+            foundItem = false;
             // Up to two goes per pass, and LastUsedWas1 flips after each, so both sides get a turn
             // even when one side accepts nothing; a pass ends once transferRate items have moved.
             for (int transferedFrom = 0; transferedFrom < 2 && transferred < transferRate; transferedFrom ++)
@@ -115,8 +115,8 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     // its own input direction.
                                     if (itemInput.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(inputDirection1)))
                                     {
-                                        oneReset = true;
-                                        randomSent = true;
+                                        foundItem = true;
+                                        didChange = true;
                                         transferred++;
                                         usedOne++;
                                         Debug.Log("One Used: " + usedOne);
@@ -133,9 +133,9 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     }
                                 }
                             }
-                            // oneReset is shared by both sides, so this checks whether anything
+                            // foundItem is shared by both sides, so this checks whether anything
                             // moved in this pass so far, not just on this side.
-                            if (!oneReset)
+                            if (!foundItem)
                             {
                                 CancelInvoke("UpdateOnTick");
                                 ticking = false;
@@ -155,8 +155,8 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                 {
                                     if (itemInput2.AddItem(storedItems[i].item, Utilities.InverseFacingDirection(inputDirection2)))
                                     {
-                                        oneReset = true;
-                                        randomSent = true;
+                                        foundItem = true;
+                                        didChange = true;
                                         transferred++;
                                         usedTwo++;
                                         Debug.Log("Two Used: " + usedTwo);
@@ -169,7 +169,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                                     }
                                 }
                             }
-                            if (!oneReset)
+                            if (!foundItem)
                             {
                                 CancelInvoke("UpdateOnTick");
                                 ticking = false;
@@ -182,13 +182,13 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         }
         // A side that took nothing cancelled the tick even when the other side then took an item;
         // while the last pass moved something, the tick goes on.
-        if (oneReset)
+        if (foundItem)
         {
             StartTicking();
         }
         // The saved slots are only rewritten after a transfer, keeping the save in step with
         // storedItems index by index; the save list must hold at least as many slots.
-        if (randomSent)
+        if (didChange)
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
@@ -253,8 +253,8 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         }
         if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
         {
-            GameObject tempGameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
-            input = tempGameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
+            input = target.GetComponent<IItemInput>();
             if (input != null)
             {
                 input.AddPusher(this);
@@ -271,8 +271,8 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         }
         if (WorldManager.instance.CheckSpaceAvailable(checkPos2, checkLayer2))
         {
-            GameObject tempGameObject = WorldManager.instance.GetObjectFromPosition(checkPos2, checkLayer2);
-            input2 = tempGameObject.GetComponent<IItemInput>();
+            GameObject target = WorldManager.instance.GetObjectFromPosition(checkPos2, checkLayer2);
+            input2 = target.GetComponent<IItemInput>();
             if (input2 != null)
             {
                 input2.AddPusher(this);
