@@ -120,11 +120,11 @@ public class BlockBreaker : PoweredMachine
                 spriteRenderer.sprite = machineBase.altSprites[1];
                 // Back and front target the same position on a neighbouring layer, limited to
                 // layers 25 to 29.
-                if(gameObject.layer < 29) targetLayer++;
+                if(gameObject.layer < (int)LayerTypes.BACK_GROUND) targetLayer++;
                 break;
             case FacingDirect.FRONT:
                 spriteRenderer.sprite = machineBase.itemSprite;
-                if (gameObject.layer > 25) targetLayer--;
+                if (gameObject.layer > (int)LayerTypes.BACK_BLOCK) targetLayer--;
                 break;
             default:
                 spriteRenderer.sprite = machineBase.itemSprite;
