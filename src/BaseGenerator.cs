@@ -34,7 +34,7 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
         transferRate = generatorBase.transferRate;
         maxPowerStorage = generatorBase.maxPowerStorage;
         StartTicking();
-        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer-25]
+        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK]
             .Add(transform.position, new SavableBaseElectrical());
         spriteRenderer = GetComponent<SpriteRenderer>();
         UpdateNeighbours();
@@ -48,7 +48,7 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
         maxPowerStorage = generatorBase.maxPowerStorage;
         // Power comes from the loaded save file, not from the in-memory list that UpdateOnTick
         // writes to.
-        powerStored = GameManager.instance.LoadGame().savableBlocks.baseElectricalDictionary[gameObject.layer-25][transform.position].totalPower;
+        powerStored = GameManager.instance.LoadGame().savableBlocks.baseElectricalDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].totalPower;
         StartTicking();
         spriteRenderer = GetComponent<SpriteRenderer>();
         UpdateNeighbours();
@@ -133,7 +133,7 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
 
         // Power that was not delivered goes back into storage, so none is lost.
         powerStored += currentBuffer;
-        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer-25][transform.position].totalPower = powerStored;
+        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK][transform.position].totalPower = powerStored;
     }
 
     protected virtual void StartTicking()
@@ -205,7 +205,7 @@ public abstract class BaseGenerator : MonoBehaviour, ITile, IAltUI, IInteractabl
 
     protected virtual void onDeactivate()
     {
-        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer-25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer-(int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 
     private void OnDisable()

@@ -54,7 +54,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         tickRate = UnityEngine.Random.Range(minTickTime, maxTickTime);
         // The save dictionary is indexed by layer - 25, so this block must sit on layer 25 or
         // above; adding a second entry at the same position throws on the duplicate key.
-        GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25].Add(transform.position, new SavableItemTransfer(itemTransferBase.storageSlots));
+        GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableItemTransfer(itemTransferBase.storageSlots));
 
         spriteRend = gameObject.GetComponent<SpriteRenderer>();
 
@@ -92,11 +92,11 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         UpdateNeighbours();
         // The slot count comes from the saved entry, not from storageSlots, so a save written with
         // a different slot count restores that many slots.
-        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems.Count; i++)
+        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems.Count; i++)
         {
-            if (GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID != -1)
+            if (GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID != -1)
             {
-                storedItems.Add(new ItemAmountDirection(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID), GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity, GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData, GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].facingDirect));
+                storedItems.Add(new ItemAmountDirection(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID), GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity, GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData, GameManager.instance.LoadGame().savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].facingDirect));
             }
             else
             {
@@ -122,11 +122,11 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         EventManager.StartListening(gameObject.layer.ToString() + (transform.position + new Vector3(1, 0)) + "Added", SetupInputs);
 
         // The layers in front and behind are watched too, where they exist (layers 25 to 29).
-        if (gameObject.layer > 25)
+        if (gameObject.layer > (int)LayerTypes.BACK_BLOCK)
         {
             EventManager.StartListening((gameObject.layer - 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupInputs);
         }
-        if (gameObject.layer < 29)
+        if (gameObject.layer < (int)LayerTypes.BACK_GROUND)
         {
             EventManager.StartListening((gameObject.layer + 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupInputs);
         }
@@ -246,9 +246,9 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
             }
         }
     }
@@ -553,7 +553,7 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
         }
 
-        GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
 
         foreach (IItemInput itemInput in itemInputs)
         {
@@ -671,10 +671,10 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
         for (int i = 0; i < storedItems.Count; i++)
         {
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].facingDirect = storedItems[i].sourceDirection;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].facingDirect = storedItems[i].sourceDirection;
         }
         if (uiOpen)
         {
@@ -726,10 +726,10 @@ public class BaseItemTransfer : MonoBehaviour, IItemInput, ITile, IAltUI, IItemP
 
         for (int i = 0; i < storedItems.Count; i++)
         {
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
-            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].facingDirect = storedItems[i].sourceDirection;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].facingDirect = storedItems[i].sourceDirection;
         }
         StartTicking();
     }

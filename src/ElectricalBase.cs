@@ -45,7 +45,7 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
         outputRate = electricBase.outputRate;
         maxPowerStorage = electricBase.maxPowerStorage;
         StartTicking();
-        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - 25].Add(transform.position, new SavableBaseElectrical());
+        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableBaseElectrical());
         spriteRend = gameObject.GetComponent<SpriteRenderer>();
         UpdateNeighbours();
     }
@@ -56,7 +56,7 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
         inputRate = electricBase.inputRate;
         outputRate = electricBase.outputRate;
         maxPowerStorage = electricBase.maxPowerStorage;
-        powerStored = GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - 25][transform.position].totalPower;
+        powerStored = GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].totalPower;
         StartTicking();
         spriteRend = gameObject.GetComponent<SpriteRenderer>();
         UpdateNeighbours();
@@ -180,7 +180,7 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
         }
         // Energy no neighbour took returns to storage.
         powerStored += currentBuffer;
-        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - 25][transform.position].totalPower = powerStored;
+        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].totalPower = powerStored;
     }
 
     /// <summary>
@@ -214,7 +214,7 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
         }
         powerStored += energyTaken;
         this.energyTaken += energyTaken;
-        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - 25][transform.position].totalPower = powerStored;
+        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].totalPower = powerStored;
         if(hadNoPower)
         {
             UpdateSprite();
@@ -229,7 +229,7 @@ public class ElectricalBase : MonoBehaviour,IElectrical,ITile
     }
     protected virtual void onDeactivate()
     {
-        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.baseElectricalDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 
     /// <summary>

@@ -49,7 +49,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
 
         // Block layers run from 25 to 29. A block on 29 has no layer behind and one on 25 has none
         // in front. For example, a pipe on layer 27 links both ways, to layers 28 and 26.
-        if (gameObject.layer < 29)
+        if (gameObject.layer < (int)LayerTypes.BACK_GROUND)
         {
             SetupBlockAtPullLocationBack();
             // The event name is the layer followed by the position and "Added". It must match the
@@ -57,7 +57,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
             // is never made. The zero offset leaves the position unchanged.
             EventManager.StartListening((gameObject.layer + 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupBlockAtPullLocationBack);
         }
-        if (gameObject.layer > 25)
+        if (gameObject.layer > (int)LayerTypes.BACK_BLOCK)
         {
             SetupBlockAtPullLocationFront();
             EventManager.StartListening((gameObject.layer - 1).ToString() + (transform.position + new Vector3(0, 0)) + "Added", SetupBlockAtPullLocationFront);
@@ -515,9 +515,9 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
                     // The save table is indexed by layer minus 25, then by position, then by the
                     // same slot index as storedItems. The save entry for slot i must already
                     // exist, or this line throws.
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
                 }
                 else
                 {
@@ -530,9 +530,9 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
                     // the -1 id.
                     storedItems[i] = new ItemAmountDirection(ScriptableObject.CreateInstance<ItemBase>(), -1, -1, FacingDirect.NULL);
                     storedItems[i].item.itemID = -1;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
                 }
                 return (true);
             }

@@ -25,7 +25,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         // The save dictionaries are indexed by layer minus 25, so this block only works on layers
         // 25 to 29, giving indexes 0 to 4. The facing stored here is provisional;
         // InitialFacingDirection overwrites the same key straight after.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
         InitialFacingDirection();
     }
 
@@ -47,7 +47,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         SetupBlockAtPullLocationRight();
         // BACK is one layer up and FRONT one layer down. Those sides are only wired when that
         // layer exists within 25 to 29.
-        if (gameObject.layer < 29)
+        if (gameObject.layer < (int)LayerTypes.BACK_GROUND)
         {
             SetupBlockAtPullLocationBack();
             // Event keys are the layer number, then Vector3.ToString of the cell, then "Added".
@@ -55,7 +55,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             // there. Otherwise the neighbour is never re-checked.
             EventManager.StartListening((gameObject.layer + 1) + (transform.position + new Vector3(0, 0)).ToString() + "Added", SetupBlockAtPullLocationBack);
         }
-        if (gameObject.layer > 25)
+        if (gameObject.layer > (int)LayerTypes.BACK_BLOCK)
         {
             SetupBlockAtPullLocationFront();
             EventManager.StartListening((gameObject.layer - 1) + (transform.position + new Vector3(0, 0)).ToString() + "Added", SetupBlockAtPullLocationFront);
@@ -75,7 +75,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         SetupPulls();
         // SetupPulls runs before the saved facing is read. SetFacingDirection then sets the push
         // target and stops the pull on the side faced.
-        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position];
+        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         SetFacingDirection();
     }
 
@@ -141,9 +141,9 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             // assumes the saved list has at least as many slots as storedItems.
             for (int i = 0; i < storedItems.Count; i++)
             {
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
             }
 
         }
@@ -228,14 +228,14 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
                 spriteRend.sprite = itemTransferBase.itemSprite;
                 // On layer 29, BACK keeps the same layer and position, so the target cell is this
                 // pipe's own cell. FRONT on layer 25 behaves the same way.
-                if (gameObject.layer < 29)
+                if (gameObject.layer < (int)LayerTypes.BACK_GROUND)
                 {
                     layer += 1;
                 }
                 break;
             case FacingDirect.FRONT:
                 spriteRend.sprite = itemTransferBase.altSprites[1];
-                if (gameObject.layer > 25)
+                if (gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                 {
                     layer -= 1;
                 }
@@ -251,7 +251,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         // The first child is reset to world rotation so it stays upright whatever way the pipe
         // faces.
         transform.GetChild(0).rotation = Quaternion.identity;
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
 
         checkPos = position;
         checkLayer = layer;
@@ -689,7 +689,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
         base.onDeactivate();
         // The facing entry is removed so a later block placed in this cell does not hit a
         // duplicate key in Add.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
         if (input != null)
         {
             input.RemovePusher(this);
@@ -728,9 +728,9 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
                         inventoryScript.UseItem(storedItems[i].item.itemID);
                     storedItems[i].amount--;
 
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
                     return true;
                 }
                 else
@@ -741,9 +741,9 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
                     // Every loop skips slots with ID -1.
                     storedItems[i] = new ItemAmountDirection(ScriptableObject.CreateInstance<ItemBase>(), -1, -1, FacingDirect.NULL);
                     storedItems[i].item.itemID = -1;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
                     return true;
                 }
             }

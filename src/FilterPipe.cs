@@ -39,7 +39,7 @@ public class FilterPipe : BaseItemTransfer, IInteractable
 
         // Save slot index is the layer minus 25, so a layer of 25 maps to index 0; this registers
         // the block under its position, and adding twice at one position would throw.
-        GameManager.instance.savedList.savableBlocks.filterPipeDictionary[gameObject.layer - 25].Add(transform.position, saveItems);
+        GameManager.instance.savedList.savableBlocks.filterPipeDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, saveItems);
 
         base.Init(itemTransferBase, playerController);
     }
@@ -52,7 +52,7 @@ public class FilterPipe : BaseItemTransfer, IInteractable
         {
             for (int j = 0; j < items[(FacingDirect)i].Count; j++)
             {
-                GameManager.instance.savedList.savableBlocks.filterPipeDictionary[gameObject.layer - 25][transform.position][(FacingDirect)i][j] = items[(FacingDirect)i][j].itemID;
+                GameManager.instance.savedList.savableBlocks.filterPipeDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position][(FacingDirect)i][j] = items[(FacingDirect)i][j].itemID;
             }
         }
     }
@@ -67,11 +67,11 @@ public class FilterPipe : BaseItemTransfer, IInteractable
 
         // The outer count is the number of sides saved, and each entry is read back as
         // (FacingDirect)i, so the saved map must hold keys 0 up to that count minus one.
-        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - 25][transform.position].Count; i++)
+        for (int i = 0; i < GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].Count; i++)
         {
-            for (int j = 0; j < GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - 25][transform.position][(FacingDirect)i].Count; j++)
+            for (int j = 0; j < GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position][(FacingDirect)i].Count; j++)
             {
-                if (GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - 25][transform.position][(FacingDirect)i][j] == -1)
+                if (GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position][(FacingDirect)i][j] == -1)
                 {
                     // A saved -1 becomes a fresh placeholder instead of a lookup, since no real
                     // item has that id.
@@ -80,7 +80,7 @@ public class FilterPipe : BaseItemTransfer, IInteractable
                 }
                 else
                 {
-                    items[(FacingDirect)i].Add(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - 25][transform.position][(FacingDirect)i][j]));
+                    items[(FacingDirect)i].Add(DataManager.instance.GetItemByID(GameManager.instance.LoadGame().savableBlocks.filterPipeDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position][(FacingDirect)i][j]));
                 }
             }
         }
@@ -252,9 +252,9 @@ public class FilterPipe : BaseItemTransfer, IInteractable
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
             }
         }
     }
@@ -272,6 +272,6 @@ public class FilterPipe : BaseItemTransfer, IInteractable
     {
         base.onDeactivate();
 
-        GameManager.instance.savedList.savableBlocks.filterPipeDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.filterPipeDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 }

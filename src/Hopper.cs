@@ -30,7 +30,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         base.Init(itemTransferBase, playerController);
         // Registers the rotation entry before InitialFacingDirection, because SetFacingDirection
         // writes to that key through the indexer.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
 
         InitialFacingDirection();
 
@@ -42,7 +42,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
     public override void InitFromFile(ItemTransferBase itemTransferBase, PlayerController playerController)
     {
         base.InitFromFile(itemTransferBase, playerController);
-        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position];
+        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         SetFacingDirection();
 
         SetupBlockAtPullLocation();
@@ -211,14 +211,14 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                 spriteRend.sprite = itemTransferBase.altSprites[0];
                 // BACK and FRONT move one layer while staying in the same place, clamped to layers
                 // 25 to 29.
-                if (gameObject.layer < 29)
+                if (gameObject.layer < (int)LayerTypes.BACK_GROUND)
                 {
                     layer++;
                 }
                 break;
             case FacingDirect.FRONT:
                 spriteRend.sprite = itemTransferBase.altSprites[2];
-                if (gameObject.layer > 25)
+                if (gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                 {
                     layer--;
                 }
@@ -235,7 +235,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
 
         // Needs the entry added in Init or loaded from file; otherwise the indexer has no matching
         // key to overwrite.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
 
         checkPos = checkLoc;
         checkLayer = layer;
@@ -367,9 +367,9 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
             }
         }
     }
@@ -385,7 +385,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
     {
         base.onDeactivate();
 
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
 
         if (output != null)
         {
@@ -418,9 +418,9 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                     }
                     storedItems[i].amount--;
 
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
                     return true;
                 }
                 else
@@ -433,9 +433,9 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
                     // amount -1.
                     storedItems[i] = new ItemAmountDirection(ScriptableObject.CreateInstance<ItemBase>(), -1, -1f, FacingDirect.NULL);
                     storedItems[i].item.itemID = -1;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].quantity = storedItems[i].amount;
-                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - 25][transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].quantity = storedItems[i].amount;
+                    GameManager.instance.savedList.savableBlocks.itemTransferDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].storedItems[i].metaData = storedItems[i].metaData;
                     return true;
                 }
             }

@@ -40,7 +40,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
     /// </summary>
     public override void Init(ItemTransferBase itemTransferBase, PlayerController playerController)
     {
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[this.gameObject.layer - 25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
         base.Init(itemTransferBase, playerController);
         InitialFacingDirection();
     }
@@ -49,7 +49,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
     {
         // The facing is read from the saved game before the base call, so the base initialisation
         // runs with the saved facing already in place.
-        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[this.gameObject.layer - 25][this.transform.position];
+        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][this.transform.position];
         base.InitFromFile(itemTransferBase, playerController);
     }
 
@@ -143,9 +143,9 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
         {
             for (int i = 0; i < storedItems.Count; i++)
             {
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[this.gameObject.layer - 25][this.transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[this.gameObject.layer - 25][this.transform.position].storedItems[i].quantity = storedItems[i].amount;
-                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[this.gameObject.layer - 25][this.transform.position].storedItems[i].metaData = storedItems[i].metaData;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][this.transform.position].storedItems[i].itemID = storedItems[i].item.itemID;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][this.transform.position].storedItems[i].quantity = storedItems[i].amount;
+                GameManager.instance.savedList.savableBlocks.itemTransferDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][this.transform.position].storedItems[i].metaData = storedItems[i].metaData;
             }
         }
     }
@@ -197,7 +197,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     // is left unchanged.
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[1];
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -206,7 +206,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     // 27 checks layer 26.
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[0];
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -244,14 +244,14 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                         break;
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[6];
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
                         break;
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[7];
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -288,7 +288,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[6];
                         rotZ = 180;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -296,7 +296,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[7];
                         rotZ = 180;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -331,7 +331,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[6];
                         rotZ = 90;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -339,7 +339,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[7];
                         rotZ = 90;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -374,7 +374,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[6];
                         rotZ = -90;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -382,7 +382,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[7];
                         rotZ = -90;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -417,14 +417,14 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                         break;
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[9];
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
                         break;
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[10];
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -459,7 +459,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[9];
                         rotZ = -90;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -467,7 +467,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[10];
                         rotZ = -90;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -502,14 +502,14 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                         break;
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[12];
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
                         break;
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[13];
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -543,7 +543,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[12];
                         rotZ = -90;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -551,7 +551,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[13];
                         rotZ = -90;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -587,7 +587,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[12];
                         rotZ = +90;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -595,7 +595,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[13];
                         rotZ = +90;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -631,7 +631,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[12];
                         rotZ = 180;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -639,7 +639,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[13];
                         rotZ = 180;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -671,14 +671,14 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                         break;
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[15];
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
                         break;
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[16];
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -714,7 +714,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[15];
                         rotZ = 90;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -722,7 +722,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[16];
                         rotZ = 90;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -758,7 +758,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[15];
                         rotZ = -90;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -766,7 +766,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[16];
                         rotZ = -90;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -801,7 +801,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[15];
                         rotZ = 180;
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
@@ -809,7 +809,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[16];
                         rotZ = 180;
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -843,14 +843,14 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
                         break;
                     case FacingDirect.BACK:
                         spriteRend.sprite = itemTransferBase.altSprites[18];
-                        if (this.gameObject.layer < 29)
+                        if (this.gameObject.layer < (int)LayerTypes.BACK_GROUND)
                         {
                             layer += 1;
                         }
                         break;
                     case FacingDirect.FRONT:
                         spriteRend.sprite = itemTransferBase.altSprites[19];
-                        if (this.gameObject.layer > 25)
+                        if (this.gameObject.layer > (int)LayerTypes.BACK_BLOCK)
                         {
                             layer -= 1;
                         }
@@ -869,7 +869,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
 
         // Uses the indexer, so a later rotation overwrites the entry at this position rather than
         // adding a second one.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[this.gameObject.layer - 25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
 
         // The target must be stored before Setup, which subscribes to and binds the receiver at
         // checkPos and checkLayer.
@@ -944,7 +944,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
     {
         base.onDeactivate();
 
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[this.gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[this.gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
 
         if (input != null)
         {

@@ -98,7 +98,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     public int IsSourceBlock(Vector2 pos, int layer)
     {
-        layer -= 25;
+        layer -= (int)LayerTypes.BACK_BLOCK;
         if (waterSourceBlocks[layer].Contains(pos))
         {
             return 1;
@@ -116,7 +116,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     public int IsLiquidBlock(Vector2 pos, int layer)
     {
-        layer -= 25;
+        layer -= (int)LayerTypes.BACK_BLOCK;
         if (waterBlocks[layer].ContainsKey(pos))
         {
             return 1;
@@ -140,7 +140,7 @@ public class LiquidManagerDalletra : MonoBehaviour
         // already offset, and any value below 20 is used as is.
         if(layer >= 20)
         {
-            layer -= 25;  
+            layer -= (int)LayerTypes.BACK_BLOCK;  
         }
 
         //Y DOWN
@@ -457,7 +457,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     public void AddWater(Vector2 pos, GameObject waterSourceObject, int layer)
     {
-        layer -= 25;
+        layer -= (int)LayerTypes.BACK_BLOCK;
         waterBlocks[layer].Add(pos, new LiquidData(sourceBlockValue, pos));
         waterBlockObjects[layer].Add(pos, waterSourceObject);
         waterZones[layer].Add(pos, new LiquidZonesQueue());
@@ -467,7 +467,7 @@ public class LiquidManagerDalletra : MonoBehaviour
 
     public void AddLava(Vector2 pos, GameObject lavaSourceObject, int layer)
     {
-        layer -= 25;
+        layer -= (int)LayerTypes.BACK_BLOCK;
         lavaBlocks[layer].Add(pos, new LiquidData(sourceBlockValue, pos));
         lavaBlockObjects[layer].Add(pos, lavaSourceObject);
         lavaZones[layer].Add(pos, new LiquidZonesQueue());
@@ -481,7 +481,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     /// </summary>
     public void RemoveFluid(Vector2 pos, int layer)
     {
-        layer -= 25;
+        layer -= (int)LayerTypes.BACK_BLOCK;
         waterBlocks[layer].Remove(pos);
         waterZones[layer].Remove(pos);
         waterBlockObjects[layer].Remove(pos);
@@ -503,7 +503,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     {
         //Remove from dictionaries
         waterBlocks[layer].Remove(pos);
-        WorldManager.instance.RemoveTile(pos, layer + 25);
+        WorldManager.instance.RemoveTile(pos, layer + (int)LayerTypes.BACK_BLOCK);
         waterSourceBlocks[layer].Remove(pos);
         // Destroy has to run before the object map entry is removed, because the map is the only
         // place here that holds the object.
@@ -545,7 +545,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     {
         //Remove from dictionaries
         lavaBlocks[layer].Remove(pos);
-        WorldManager.instance.RemoveTile(pos, layer + 25);
+        WorldManager.instance.RemoveTile(pos, layer + (int)LayerTypes.BACK_BLOCK);
         lavaSourceBlocks[layer].Remove(pos);
         Destroy(lavaBlockObjects[layer][pos]);
         lavaBlockObjects[layer].Remove(pos);
@@ -729,11 +729,11 @@ public class LiquidManagerDalletra : MonoBehaviour
                 // counted for tracking.
                 if (entry.Value == true)
                 {
-                    WorldManager.instance.SpawnTile(entry.Key, DataManager.instance.GetItemByID(114), layer + 25); 
+                    WorldManager.instance.SpawnTile(entry.Key, DataManager.instance.GetItemByID(114), layer + (int)LayerTypes.BACK_BLOCK); 
                 }
                 else
                 {
-                    WorldManager.instance.SpawnTile(entry.Key, DataManager.instance.GetItemByID(0), layer + 25);
+                    WorldManager.instance.SpawnTile(entry.Key, DataManager.instance.GetItemByID(0), layer + (int)LayerTypes.BACK_BLOCK);
                     EventManager.TriggerEventWithStringFloat("Tracking", "Cobble Generated", 1);
                 }
             }
@@ -856,7 +856,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 testPos.y = pos.y;
                 // The check skips the queue's own origin cell so that a zone never rewrites the
                 // source it grew from.
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock" && testPos != sourcePos)
                 {
                     if (waterBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -875,7 +875,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 }
                 testPos.x = pos.x + 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock" && testPos != sourcePos)
                 {
                     if (waterBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -893,7 +893,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     }
                 }
             }
-            else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
+            else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock")
             {
                 sideCheck = false;
                 if (testPos != sourcePos)
@@ -909,7 +909,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     }
                 }
             }
-            else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
+            else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock")
             {
                 sideCheck = false;
                 lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
@@ -943,7 +943,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     waterBlocks[layer].Add(testPos, new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos));
                     SpawnWater(testPos, layer);
                 }
-                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
+                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock" && testPos != sourcePos)
                 {
                     if (waterBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -960,7 +960,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         UpdateWaterSprite(testPos, layer);
                     }
                 }
-                else if(WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
+                else if(WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock")
                 {                 
                     lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
                     if (!processingLava)
@@ -979,7 +979,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     SpawnWater(testPos, layer);
 
                 }
-                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
+                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock" && testPos != sourcePos)
                 {
                     if (waterBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -992,7 +992,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         zonesQueue.liquidZones.AddLast(new LiquidZone(waterBlocks[layer][pos], pos));
                     }
                 }
-                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
+                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock")
                 {
                     lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
                     if (!processingLava)
@@ -1089,7 +1089,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 Spawnlava(testPos, layer);
                 testPos.x = pos.x - 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock" && testPos != sourcePos)
                 {
                     if (lavaBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -1108,7 +1108,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 }
                 testPos.x = pos.x + 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock" && testPos != sourcePos)
                 {
                     if (lavaBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -1126,7 +1126,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     }
                 }
             }
-            else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
+            else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock")
             {
                 sideCheck = false;
                 if (testPos != sourcePos)
@@ -1142,7 +1142,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     }
                 }
             }
-            else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
+            else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock")
             {
                 // Lava resting on water turns to stone in place. Returning here also skips the
                 // sprite refresh for a cell about to be replaced.
@@ -1168,7 +1168,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     Spawnlava(testPos, layer);
 
                 }
-                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
+                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock" && testPos != sourcePos)
                 {
                     if (lavaBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -1187,7 +1187,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         UpdatelavaSprite(testPos, layer);
                     }
                 }
-                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
+                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock")
                 {
                     // The ContainsKey guard stops a cell that touches water on both sides from
                     // being added twice in one tick.
@@ -1209,7 +1209,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     Spawnlava(testPos, layer);
 
                 }
-                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
+                else if (WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "LavaBlock" && testPos != sourcePos)
                 {
                     if (lavaBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -1226,7 +1226,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         UpdatelavaSprite(testPos, layer);
                     }
                 }
-                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
+                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + (int)LayerTypes.BACK_BLOCK).name == "WaterBlock")
                 {
                     if (!lavaBlocksToReplace[layer].ContainsKey(pos))
                     {
@@ -1250,7 +1250,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     {
         int spriteIndex = waterBlocks[layer][pos].liquidStrength;
         bool isRight = true;
-        GameObject waterObject = WorldManager.instance.GetObjectFromPosition(pos, layer + 25);
+        GameObject waterObject = WorldManager.instance.GetObjectFromPosition(pos, layer + (int)LayerTypes.BACK_BLOCK);
         // Lookups use the spawned object's transform position, converted to Vector2. This relies
         // on tiles being placed exactly on the integer grid keys used by the dictionaries.
         if (waterBlocks[layer].ContainsKey(waterObject.transform.position + new Vector3(0, 1, 0)))
@@ -1340,7 +1340,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     {
         int spriteIndex = waterBlocks[layer][pos].liquidStrength;
         bool isRight = true;
-        GameObject waterObject = WorldManager.instance.SpawnTileNonSaving(pos, waterItem, layer + 25, true);
+        GameObject waterObject = WorldManager.instance.SpawnTileNonSaving(pos, waterItem, layer + (int)LayerTypes.BACK_BLOCK, true);
         if (waterBlocks[layer].ContainsKey(waterObject.transform.position + new Vector3(0, 1, 0)))
         {
             spriteIndex = sourceBlockValue;
@@ -1414,7 +1414,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     {
         int spriteIndex = lavaBlocks[layer][pos].liquidStrength;
         bool isRight = true;
-        GameObject lavaObject = WorldManager.instance.GetObjectFromPosition(pos, layer + 25);
+        GameObject lavaObject = WorldManager.instance.GetObjectFromPosition(pos, layer + (int)LayerTypes.BACK_BLOCK);
         if (lavaBlocks[layer].ContainsKey(lavaObject.transform.position + new Vector3(0, 1, 0)))
         {
             spriteIndex = sourceBlockValue;
@@ -1480,7 +1480,7 @@ public class LiquidManagerDalletra : MonoBehaviour
     {
         int spriteIndex = lavaBlocks[layer][pos].liquidStrength;
         bool isRight = true;
-        GameObject lavaObject = WorldManager.instance.SpawnTileNonSaving(pos, lavaItem, layer + 25, true);
+        GameObject lavaObject = WorldManager.instance.SpawnTileNonSaving(pos, lavaItem, layer + (int)LayerTypes.BACK_BLOCK, true);
         if (lavaBlocks[layer].ContainsKey(lavaObject.transform.position + new Vector3(0, 1, 0)))
         {
             spriteIndex = sourceBlockValue;

@@ -56,7 +56,7 @@ public class SolarPanel : BaseGenerator
                 LightController.LightingData data;
                 // The light table index is the layer minus 25, so this assumes the panel sits on
                 // layer 25 or above.
-                if (LightController.instance.lvs[gameObject.layer - 25].TryGetValue((Vector2)hits[i].transform.position, out data) == true)
+                if (LightController.instance.lvs[gameObject.layer - (int)LayerTypes.BACK_BLOCK].TryGetValue((Vector2)hits[i].transform.position, out data) == true)
                 {
                     // Only fully opaque blocks count as blockers; any block with transparency
                     // above zero lets light through.

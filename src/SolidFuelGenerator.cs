@@ -33,7 +33,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
         base.Init(generatorBase, contRef);
         // The save entry must exist before any slot change, since ItemsUpdated, UseItem and
         // AddItem write into it by index.
-        GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25].Add(transform.position, new SavableSolidFuelGen(generatorBase.inputsAmount));
+        GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavableSolidFuelGen(generatorBase.inputsAmount));
         for (int i = 0; i < generatorBase.inputsAmount; i++)
         {
             // An empty slot is a blank item with itemID -1 and amount -1; later checks test the
@@ -51,7 +51,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
     public override void InitFromFile(GeneratorBase generatorBase, PlayerController contRef)
     {
         base.InitFromFile(generatorBase, contRef);
-        savableSolidFuelGen = GameManager.instance.LoadGame().savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position];
+        savableSolidFuelGen = GameManager.instance.LoadGame().savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         fuelBurning = savableSolidFuelGen.fuelBurning;
         burnLength = savableSolidFuelGen.burnLength;
         burnStartTime = savableSolidFuelGen.burnStartTime;
@@ -80,7 +80,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
             // Rebases the start so the remaining time stays consistent in this session's
             // Time.time.
             burnStartTime = Time.time - (burnLength - newBurnLength);
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].burnStartTime = burnStartTime;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].burnStartTime = burnStartTime;
             StartBurning();
         }
     }
@@ -180,9 +180,9 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
         }
         for (int i = 0; i < inputItems.Count; i++)
         {
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity = inputItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].metaData = inputItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity = inputItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].metaData = inputItems[i].metaData;
         }
         CheckIfShouldProcess();
         HasSpace();
@@ -203,12 +203,12 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
             burnLength = inputItems[0].item.burnTime;
             UseItem(inputItems[0].item.itemID);            
             burnStartTime = Time.time;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].burnStartTime = burnStartTime;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].burnLength = burnLength;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].burnStartTime = burnStartTime;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].burnLength = burnLength;
             fuelBurning = true;
             StartBurning();
             StartTicking();
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].fuelBurning = fuelBurning;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].fuelBurning = fuelBurning;
         }
         else
         {
@@ -221,7 +221,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
     void FuelBurnedUp()
     {
         fuelBurning = false;
-        GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].fuelBurning = fuelBurning;
+        GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].fuelBurning = fuelBurning;
         StopBurning();
         // Chains straight into the next fuel item, if any, so burning carries on without waiting
         // for an inventory change.
@@ -258,9 +258,9 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
         }
         for (int i = 0; i < inputItems.Count; i++)
         {
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity = inputItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].metaData = inputItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity = inputItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].metaData = inputItems[i].metaData;
         }
         HasSpace();
     }
@@ -277,7 +277,7 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
                 WorldManager.instance.SpawnDropObject(inputItems[i].item, inputItems[i].metaData, inputItems[i].amount, transform.position, gameObject.layer);
             }
         }
-        GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 
     void OnDisable()
@@ -438,9 +438,9 @@ public class SolidFuelGenerator : BaseGenerator, IItemInput
 
         for (int i = 0; i < inputItems.Count; i++)
         {
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].quantity = inputItems[i].amount;
-            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - 25][transform.position].inputItems[i].metaData = inputItems[i].metaData;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].itemID = inputItems[i].item.itemID;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].quantity = inputItems[i].amount;
+            GameManager.instance.savedList.savableBlocks.saveableSolidFuelGenDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].inputItems[i].metaData = inputItems[i].metaData;
         }
 
         if (uiOpen)
