@@ -34,9 +34,9 @@ public class Hatch : MonoBehaviour, IInteractable
 
         // Layers start at 25, so layer minus 25 picks the save slot; Add throws if this position
         // is already registered.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
         // The entry must exist before Interact writes to it with the indexer.
-        GameManager.instance.savedList.savableBlocks.toggleBlockDictionary[gameObject.layer-25].Add(transform.position, hatchOpen);
+        GameManager.instance.savedList.savableBlocks.toggleBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, hatchOpen);
 
         InitialFacingDirection(playerController);
 
@@ -57,10 +57,10 @@ public class Hatch : MonoBehaviour, IInteractable
         
         // Throws if no facing entry was saved for this position; the open state below is optional
         // and defaults to closed.
-        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position];
-        if (GameManager.instance.LoadGame().savableBlocks.toggleBlockDictionary[gameObject.layer-25].ContainsKey(transform.position))
+        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
+        if (GameManager.instance.LoadGame().savableBlocks.toggleBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].ContainsKey(transform.position))
         {
-            hatchOpen = GameManager.instance.LoadGame().savableBlocks.toggleBlockDictionary[gameObject.layer-25][transform.position];
+            hatchOpen = GameManager.instance.LoadGame().savableBlocks.toggleBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
             if (hatchOpen)
             {
                 hatchCollider.enabled = false;
@@ -133,7 +133,7 @@ public class Hatch : MonoBehaviour, IInteractable
             LightController.instance.AddBlock(this.gameObject, decoBase, false, gameObject.layer);
         }
 
-        GameManager.instance.savedList.savableBlocks.toggleBlockDictionary[gameObject.layer-25][transform.position] = hatchOpen;
+        GameManager.instance.savedList.savableBlocks.toggleBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = hatchOpen;
         // Called again so the sprite follows the new open state.
         SetFacingDirection();
         return false;
@@ -164,7 +164,7 @@ public class Hatch : MonoBehaviour, IInteractable
             spriteRend.sprite = decoBase.sprites[0];
         }
         transform.rotation = Quaternion.Euler(0, yRotation, 0);
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
     }
     //End of setting the visuals
 
@@ -179,8 +179,8 @@ public class Hatch : MonoBehaviour, IInteractable
         // On quit the save entries are kept; only a real removal during play drops them.
         if (!shutdown)
         {
-            GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Remove(transform.position);
-            GameManager.instance.savedList.savableBlocks.toggleBlockDictionary[gameObject.layer-25].Remove(transform.position);
+            GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
+            GameManager.instance.savedList.savableBlocks.toggleBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
         }
     }
     //End of destroy-related methods

@@ -178,8 +178,8 @@ public class LightController : MonoBehaviour
     /// </summary>
     public void AddBlock(GameObject go, BlockBase blockBase, bool fromFile, int layer)
     {
-        lvs[layer - 25][go.transform.position] = new LightingData(go.GetComponent<Renderer>(), 0, blockBase.transparency, false);
-        lightSources[layer - 25].Remove(go.transform.position);
+        lvs[layer - (int)LayerTypes.BACK_BLOCK][go.transform.position] = new LightingData(go.GetComponent<Renderer>(), 0, blockBase.transparency, false);
+        lightSources[layer - (int)LayerTypes.BACK_BLOCK].Remove(go.transform.position);
         if (!fromFile)
         {
             CallUpdate();
@@ -188,8 +188,8 @@ public class LightController : MonoBehaviour
 
     public void RemoveBlock(Vector2 pos, int layer)
     {
-        lvs[layer - 25].Remove(pos);
-        lightSources[layer - 25].Remove(pos);
+        lvs[layer - (int)LayerTypes.BACK_BLOCK].Remove(pos);
+        lightSources[layer - (int)LayerTypes.BACK_BLOCK].Remove(pos);
         CallUpdate();
     }
 
@@ -199,7 +199,7 @@ public class LightController : MonoBehaviour
     public void AddLightSource(Vector2 pos, float lightLevel, GameObject go, BlockBase blockBase, int layer, bool fromFile)
     {
         AddBlock(go, blockBase, true, layer);
-        lightSources[layer - 25][pos] = lightLevel;
+        lightSources[layer - (int)LayerTypes.BACK_BLOCK][pos] = lightLevel;
         if (!fromFile)
         {
             CallUpdate();

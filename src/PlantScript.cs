@@ -59,9 +59,9 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
 
         nextStageTime = totalLength / 4;
         // Layers from 25 up map to dictionary slots, so the plant's layer must be at least 25.
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25].Add(transform.position, new SavablePlant());
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, new SavablePlant());
         stageStartTime = Time.time; 
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stageStartTime = stageStartTime;
         Invoke("NextStage", nextStageTime);
         EventManager.StartListening("SunSet", PauseProcess);
         EventManager.StartListening("SunRise", UnPauseProcess);
@@ -99,7 +99,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         totalLength *= 60;
 
         nextStageTime = totalLength / 4;
-        plant = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position];
+        plant = GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         stageStartTime = plant.stageStartTime;
         stage = plant.stage;
         rend.sprite = basePlant.altSprites[stage];
@@ -138,7 +138,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             // Rebases the start onto the current session's clock so that elapsed time stays
             // consistent after reload.
             wateredStartTime = Time.time - (wateredTotalLength - wateredTime);
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].wateredStartTime = wateredStartTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].wateredStartTime = wateredStartTime;
             Invoke("EndWatered", wateredTime);
             
         }
@@ -152,7 +152,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             // stage time before dividing by the multiplier.
             float stageTime = (stageStartTime + nextStageTime - (stageStartTime + (GameManager.instance.savedList.saveTime - stageStartTime)));
             stageStartTime = Time.time - (nextStageTime - stageTime);
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stageStartTime = stageStartTime;
             stageTime /= timeMultiplier;
             Invoke("NextStage", stageTime);
         }
@@ -162,7 +162,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             // Shifts the saved pause moment by the same offset as the clock change, keeping
             // pausedTime minus stageStartTime as the progress already made.
             pausedTime = pausedTime - GameManager.instance.savedList.saveTime + Time.time;
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].pausedTime = pausedTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].pausedTime = pausedTime;
         }
         else if(stage==3)
         {
@@ -177,7 +177,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
     protected virtual void EndWatered()
     {
         watered = false;
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].watered = watered;
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].watered = watered;
         timeMultiplier = 1;
         anchorRend.sprite = WorldManager.instance.dirtSprites[0];
         // Any pending stage timer was scheduled at the watered speed, so it is rescheduled at
@@ -189,7 +189,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             float stageTime = ((nextStageTime) - (Time.time - stageStartTime));
             stageStartTime = Time.time - (nextStageTime - stageTime);
             stageTime /= timeMultiplier;
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stageStartTime = stageStartTime;
             Invoke("NextStage", stageTime);
         }
 
@@ -201,7 +201,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
     protected virtual void NextStage()
     {
         stage++;
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stage = stage;
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stage = stage;
         rend.sprite = basePlant.altSprites[stage];
         // Clears a duplicate timer, e.g. when bone meal forces a stage while one is pending.
         CancelInvoke("NextStage");
@@ -209,7 +209,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         {
             Invoke("NextStage", nextStageTime/timeMultiplier);
             stageStartTime = Time.time;
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stageStartTime = stageStartTime;
         }
         else if(stage==3)
         {
@@ -250,7 +250,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             if(blockingBlocks[i].collider != null && !blockingBlocks[i].collider.isTrigger && blockingBlocks[i].collider.tag != "BaseDropObject")
             {
                 LightController.LightingData lightingData;
-                if(LightController.instance.lvs[gameObject.layer - 25].TryGetValue(blockingBlocks[i].transform.position,out lightingData))
+                if(LightController.instance.lvs[gameObject.layer - (int)LayerTypes.BACK_BLOCK].TryGetValue(blockingBlocks[i].transform.position,out lightingData))
                 {
                     if(lightingData.transparency==0)
                     {
@@ -281,9 +281,9 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             stageStartTime = Time.time - (nextStageTime-stageTime);
             stageTime /= timeMultiplier;
             Invoke("NextStage", stageTime);
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stageStartTime = stageStartTime;
             growthPaused = false;
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].growthPaused = growthPaused;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].growthPaused = growthPaused;
         }
 
         raining = WeatherManager.instance.raining;
@@ -303,8 +303,8 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         {
             pausedTime = Time.time;
             growthPaused = true;
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].growthPaused = growthPaused;
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].pausedTime= pausedTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].growthPaused = growthPaused;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].pausedTime= pausedTime;
             CancelInvoke("NextStage");
         }
     }
@@ -321,9 +321,9 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
             stageStartTime = Time.time - (nextStageTime-stageTime);
             stageTime /= timeMultiplier;
             Invoke("NextStage", stageTime);
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stageStartTime = stageStartTime;
             growthPaused = false;
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].growthPaused = growthPaused;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].growthPaused = growthPaused;
         }
         
     }
@@ -353,13 +353,13 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         CancelInvoke("EndWatered");
         watered = true;
         anchorRend.sprite = WorldManager.instance.dirtSprites[1];
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].watered = watered;
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].watered = watered;
         waterStartTime = Time.time;
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].wateredStartTime = waterStartTime;
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].wateredStartTime = waterStartTime;
         // Watering lasts for the rain length plus a fixed 600 s after it.
         wateredTotalLength = waterLength + wateredTimeLength;
         Invoke("EndWatered", wateredTotalLength);
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].wateredLength = wateredTotalLength;
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].wateredLength = wateredTotalLength;
         // Doubles growth speed: stage times are divided by this multiplier.
         timeMultiplier = waterTimeMultiplier;
         CancelInvoke("NextStage");
@@ -367,7 +367,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         {
             float stageTime = ((nextStageTime) - (Time.time - stageStartTime));
             stageStartTime = Time.time - (nextStageTime - stageTime);
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].stageStartTime = stageStartTime;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].stageStartTime = stageStartTime;
             stageTime /= timeMultiplier;
             Invoke("NextStage", stageTime);
         }
@@ -392,11 +392,11 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
         if (anchor != null)
         {
             anchor.name = WorldManager.instance.dirtItems[2].itemName;
-            WorldManager.instance.basicBlockArray[anchor.layer-25][anchor.transform.position] = anchor.name;
+            WorldManager.instance.basicBlockArray[anchor.layer - (int)LayerTypes.BACK_BLOCK][anchor.transform.position] = anchor.name;
             anchor.GetComponent<SpriteRenderer>().sprite = WorldManager.instance.dirtSprites[2];
         }
 
-        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
 
     /// <summary>
@@ -435,7 +435,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
                 NextStage();
                 boneMealUsed = 0;
             }
-            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - 25][transform.position].bonemeaalUsed = boneMealUsed;
+            GameManager.instance.savedList.savableBlocks.savablePlantDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position].bonemeaalUsed = boneMealUsed;
             return true;
         }
         else

@@ -16,13 +16,13 @@ public class Stairs : MonoBehaviour, IInteractable
     {
         // Registers a placeholder first so the later indexer write only replaces an existing
         // entry.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
         InitialFacingDirection(playerController);
     }
 
     public void InitFromFile(BlockBase blockBase)
     {
-        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position];
+        facingDirect = GameManager.instance.LoadGame().savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
         SetFacingDirection();
     }
     //Initialization of facing direction
@@ -92,7 +92,7 @@ public class Stairs : MonoBehaviour, IInteractable
         transform.rotation = Quaternion.Euler(0, yRotation, zRotation);
         // Keeps the child upright whatever rotation the parent gets.
         transform.GetChild(0).rotation = Quaternion.identity;
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
     }
     //End of setting the new facing direction
 
@@ -114,7 +114,7 @@ public class Stairs : MonoBehaviour, IInteractable
 
     private void onDeactivate()
     {
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
     }
     //End of destroy related methods
 

@@ -32,7 +32,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             ps = VFXManager.instance.AttachParticleSystem("TorchPS", transform, new Vector2(transform.position.x, transform.position.y + 0.2f), gameObject.layer);
         }
 
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
         LightController.instance.AddLightSource(transform.position, baseDeco.lightLevel, this.gameObject, baseDeco, gameObject.layer, false);
         // Anchoring waits until the next frame, likely so neighbouring blocks placed in the same
         // frame exist to be found.
@@ -51,9 +51,9 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
         }
 
         // A torch with no saved facing searches for a fresh anchor instead of reusing one.
-        if (GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].ContainsKey(transform.position))
+        if (GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].ContainsKey(transform.position))
         {
-            facingDirect = GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position];
+            facingDirect = GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
             Invoke("InvokeInitFromFile", 0f);
         }
         else
@@ -180,7 +180,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
         transform.rotation = Quaternion.Euler(0, yRotation, zOffset);
         transform.GetChild(0).rotation = Quaternion.identity;
 
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
         return newPosition;
     }
 
@@ -360,7 +360,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
     {
         // Unlike the other blocks this runs on quit too, so the torch's save entry is removed on
         // shutdown.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
         destroyed = true;
     }
     //End of torch destroy methods

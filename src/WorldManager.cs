@@ -46,7 +46,7 @@ public class WorldManager : MonoBehaviour
         {
             foreach (KeyValuePair<Vector3, string> tile in new List<KeyValuePair<Vector3, string>>(basicBlockArray[i]))
             {
-                SpawnTile(tile.Key, DataManager.instance.GetItemByName(tile.Value), i + 25, true);
+                SpawnTile(tile.Key, DataManager.instance.GetItemByName(tile.Value), i + (int)LayerTypes.BACK_BLOCK, true);
             }
         }
         Dictionary<int, SavableTree> trees = GameManager.instance.savedList.savableBlocks.treeDictionary;
@@ -77,7 +77,7 @@ public class WorldManager : MonoBehaviour
     public GameObject GetObjectFromPosition(Vector2 pos, int layer)
     {
         GameObject tile;
-        tiles[layer - 25].TryGetValue(pos, out tile);
+        tiles[layer - (int)LayerTypes.BACK_BLOCK].TryGetValue(pos, out tile);
         return tile;
     }
 
@@ -91,7 +91,7 @@ public class WorldManager : MonoBehaviour
 
     public bool CheckSpaceAvailableArray(Vector2 pos, int layerIndex)
     {
-        return CheckSpaceAvailable(pos, layerIndex + 25);
+        return CheckSpaceAvailable(pos, layerIndex + (int)LayerTypes.BACK_BLOCK);
     }
 
     public List<GameObject> GetNeighbourObjects(Vector3 pos, int layer)
@@ -164,7 +164,7 @@ public class WorldManager : MonoBehaviour
         foreach (GameObject largeBlock in largeBlocksToFill)
         {
             Vector2 fillerPos = largeBlock.transform.GetChild(0).position;
-            tiles[largeBlock.layer - 25][fillerPos] = largeBlock;
+            tiles[largeBlock.layer - (int)LayerTypes.BACK_BLOCK][fillerPos] = largeBlock;
             TileAdded(fillerPos, largeBlock.layer);
         }
         largeBlocksToFill.Clear();
@@ -189,8 +189,8 @@ public class WorldManager : MonoBehaviour
     /// </summary>
     public void AddTile(Vector2 pos, BlockBase blockBase, GameObject go, int layer)
     {
-        tiles[layer - 25][pos] = go;
-        basicBlockArray[layer - 25][pos] = blockBase.itemName;
+        tiles[layer - (int)LayerTypes.BACK_BLOCK][pos] = go;
+        basicBlockArray[layer - (int)LayerTypes.BACK_BLOCK][pos] = blockBase.itemName;
         TileAdded(pos, layer);
         if (go.GetComponent<IInteractableInit>() != null)
         {
@@ -208,17 +208,17 @@ public class WorldManager : MonoBehaviour
     /// </summary>
     public void RemoveTile(Vector2 pos, int layer)
     {
-        if (!tiles[layer - 25].Remove(pos))
+        if (!tiles[layer - (int)LayerTypes.BACK_BLOCK].Remove(pos))
         {
             return;
         }
-        basicBlockArray[layer - 25].Remove(pos);
-        RendererArray[layer - 25].Remove(pos);
-        if (VFXManager.instance.LayerDispRendererArray[layer - 25].TryGetValue(pos, out SpriteRenderer marker))
+        basicBlockArray[layer - (int)LayerTypes.BACK_BLOCK].Remove(pos);
+        RendererArray[layer - (int)LayerTypes.BACK_BLOCK].Remove(pos);
+        if (VFXManager.instance.LayerDispRendererArray[layer - (int)LayerTypes.BACK_BLOCK].TryGetValue(pos, out SpriteRenderer marker))
         {
             Destroy(marker.gameObject);
         }
-        VFXManager.instance.RemoveRendFromDict(layer - 25, pos);
+        VFXManager.instance.RemoveRendFromDict(layer - (int)LayerTypes.BACK_BLOCK, pos);
         LightController.instance.RemoveBlock(pos, layer);
         EventManager.TriggerEvent(layer.ToString() + new Vector3(pos.x, pos.y, 0) + "Removed");
         EventManager.TriggerEventWithParameter("TileRemoved", pos, layer);
@@ -253,18 +253,18 @@ public class WorldManager : MonoBehaviour
         {
             rend.sprite = item.itemSprite;
             rend.sortingOrder = layer * -1;
-            RendererArray[layer - 25][pos] = new RenderFloat(rend, blockBase.transparency);
+            RendererArray[layer - (int)LayerTypes.BACK_BLOCK][pos] = new RenderFloat(rend, blockBase.transparency);
         }
         // The cell's marker for the layer display, hidden until the display shows its layer.
         SpriteRenderer layerMarker = new GameObject("LayerDisplay").AddComponent<SpriteRenderer>();
         layerMarker.transform.position = tile.transform.position;
         layerMarker.enabled = false;
-        VFXManager.instance.SetupLayerDisplay(layerMarker, layer - 25, pos);
+        VFXManager.instance.SetupLayerDisplay(layerMarker, layer - (int)LayerTypes.BACK_BLOCK, pos);
         if (blockBase.colliderType != ColliderType.None && tile.GetComponent<Collider2D>() == null)
         {
             tile.AddComponent<PolygonCollider2D>().isTrigger = blockBase.isTrigger;
         }
-        tiles[layer - 25][pos] = tile;
+        tiles[layer - (int)LayerTypes.BACK_BLOCK][pos] = tile;
         LightController.instance.AddBlock(tile, blockBase, fromFile, layer);
         return tile;
     }
