@@ -15,7 +15,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
 
     [SerializeField]
     private FacingDirect facingDirect = FacingDirect.NULL;
-    private int checkingLayer = 26;
+    private int checkingLayer = (int)LayerTypes.FRONT_BLOCK;
 
     private int startInt;
 
@@ -264,7 +264,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
         }
         // FRONT is only checked above layer 25 and BACK only below 29, so the neighbouring layer
         // stays within 25 to 29.
-        if (temp == FacingDirect.FRONT && gameObject.layer > 25)
+        if (temp == FacingDirect.FRONT && gameObject.layer > (int)LayerTypes.BACK_BLOCK)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 0f), gameObject.layer - 1);
             if (check != null)
@@ -282,7 +282,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 }
             }
         }
-        if (temp == FacingDirect.BACK && gameObject.layer < 29)
+        if (temp == FacingDirect.BACK && gameObject.layer < (int)LayerTypes.BACK_GROUND)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 0f), gameObject.layer + 1);
             if (check != null)

@@ -18,7 +18,7 @@ public class TreeManager : MonoBehaviour
     /// A large default so nothing grows before Init or InitFromFile sets the real time.
     /// </summary>
     private float growthTime = 9999f;
-    private int layer = 26;
+    private int layer = (int)LayerTypes.FRONT_BLOCK;
     List<GameObject> leaves = new List<GameObject>();
     List<GameObject> logs = new List<GameObject>();
     List<Leaf> leafScripts = new List<Leaf>();

@@ -127,11 +127,11 @@ public class WorldManager : MonoBehaviour
         AddNeighbour(neighbours, pos + new Vector3(0, -1), layer, FacingDirect.DOWN);
         AddNeighbour(neighbours, pos + new Vector3(-1, 0), layer, FacingDirect.LEFT);
         AddNeighbour(neighbours, pos + new Vector3(1, 0), layer, FacingDirect.RIGHT);
-        if (layer < 29)
+        if (layer < (int)LayerTypes.BACK_GROUND)
         {
             AddNeighbour(neighbours, pos, layer + 1, FacingDirect.BACK);
         }
-        if (layer > 25)
+        if (layer > (int)LayerTypes.BACK_BLOCK)
         {
             AddNeighbour(neighbours, pos, layer - 1, FacingDirect.FRONT);
         }
@@ -224,7 +224,7 @@ public class WorldManager : MonoBehaviour
         EventManager.TriggerEventWithParameter("TileRemoved", pos, layer);
     }
 
-    public void SpawnDropObject(ItemBase item, float metaData, int amount, Vector2 pos, int layer = 26)
+    public void SpawnDropObject(ItemBase item, float metaData, int amount, Vector2 pos, int layer = (int)LayerTypes.FRONT_BLOCK)
     {
         GameObject drop = Instantiate(dropObject, new Vector3(pos.x, pos.y, 0), Quaternion.identity);
         SetLayer(drop, layer);
