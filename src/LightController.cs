@@ -158,7 +158,7 @@ public class LightController : MonoBehaviour
                             // A new air entry is created but not enqueued, so light does not
                             // spread onwards through newly created air.
                             if (!lightLevels.ContainsKey(new Vector2(propedX, propedY)))
-                                lightLevels.Add(new Vector2(propedX, propedY), new LightingData(null, (int)(lightLevel - 1), 1f, true));
+                                lightLevels.Add(new Vector2(propedX, propedY), new LightingData(null, lightLevel - 1, 1f, true));
                             else
                             {
                                 lightLevels[new Vector2(propedX, propedY)].lightLevel = lightLevels[cen].lightLevel - 1;

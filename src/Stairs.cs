@@ -129,7 +129,7 @@ public class Stairs : MonoBehaviour, IInteractable
             }
             else
             {
-                facingDirect = (FacingDirect)(int)(facingDirect + 1);
+                facingDirect = facingDirect + 1;
             }
             SetFacingDirection();
             return false;
