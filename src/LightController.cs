@@ -96,10 +96,10 @@ public class LightController : MonoBehaviour
     public void UpdateLight(float lightLevel)
     {
         // Every level is cleared first so that light from a previous call does not linger.
-        foreach (LightingData val in lightLevels.Values) //reset lighting levels
+        foreach (LightingData data in lightLevels.Values) //reset lighting levels
         {
-            val.lightLevel = 0;
-            val.lightSet = false;
+            data.lightLevel = 0;
+            data.lightSet = false;
         }
 
         foreach (KeyValuePair<float, float> kv in highestBlocks) //update lighting levels
@@ -108,13 +108,13 @@ public class LightController : MonoBehaviour
         }
 
         // Air entries have no renderer, so they are skipped when pushing shading.
-        foreach(LightingData val in lightLevels.Values) //update propblocks
+        foreach(LightingData data in lightLevels.Values) //update propblocks
         {
-            if (!val.airBlock)
+            if (!data.airBlock)
             {
-                val.renderer.GetPropertyBlock(_propBlock);
-                _propBlock.SetFloat("_SelfIllum", val.lightLevel / numLightLevels);
-                val.renderer.SetPropertyBlock(_propBlock);
+                data.renderer.GetPropertyBlock(_propBlock);
+                _propBlock.SetFloat("_SelfIllum", data.lightLevel / numLightLevels);
+                data.renderer.SetPropertyBlock(_propBlock);
             }
         }
     }

@@ -74,10 +74,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 continue;
             }
-            FacingDirect temp = ChangeDirection((FacingDirect)i);
-            if (temp != FacingDirect.NULL)
+            FacingDirect supported = ChangeDirection((FacingDirect)i);
+            if (supported != FacingDirect.NULL)
             {
-                facingDirect = temp;
+                facingDirect = supported;
                 if (anchor != null)
                 {
                     // Only one anchor is kept; the old one is disabled before it is destroyed.
@@ -108,10 +108,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 continue;
             }
-            FacingDirect temp = ChangeDirection((FacingDirect)i);
-            if (temp != FacingDirect.NULL)
+            FacingDirect supported = ChangeDirection((FacingDirect)i);
+            if (supported != FacingDirect.NULL)
             {
-                facingDirect = temp;
+                facingDirect = supported;
                 if (anchor != null)
                 {
                     anchor.DisableAnchor();
@@ -185,10 +185,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
     }
 
     //Changes the anchored direction
-    private FacingDirect ChangeDirection(FacingDirect temp)
+    private FacingDirect ChangeDirection(FacingDirect direction)
     {
         //Checks if there's a block under the torch
-        if (temp == FacingDirect.DOWN)
+        if (direction == FacingDirect.DOWN)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, -1f), gameObject.layer);
             if (check != null)
@@ -208,7 +208,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             }
         }
 
-        if (temp == FacingDirect.RIGHT)
+        if (direction == FacingDirect.RIGHT)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1f, 0f), gameObject.layer);
             if (check != null)
@@ -226,7 +226,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 }
             }
         }
-        if (temp == FacingDirect.LEFT)
+        if (direction == FacingDirect.LEFT)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1f, 0f), gameObject.layer);
             if (check != null)
@@ -244,7 +244,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 }
             }
         }
-        if (temp == FacingDirect.UP)
+        if (direction == FacingDirect.UP)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 1f), gameObject.layer);
             if (check != null)
@@ -264,7 +264,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
         }
         // FRONT is only checked above layer 25 and BACK only below 29, so the neighbouring layer
         // stays within 25 to 29.
-        if (temp == FacingDirect.FRONT && gameObject.layer > (int)LayerTypes.BACK_BLOCK)
+        if (direction == FacingDirect.FRONT && gameObject.layer > (int)LayerTypes.BACK_BLOCK)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 0f), gameObject.layer - 1);
             if (check != null)
@@ -282,7 +282,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 }
             }
         }
-        if (temp == FacingDirect.BACK && gameObject.layer < (int)LayerTypes.BACK_GROUND)
+        if (direction == FacingDirect.BACK && gameObject.layer < (int)LayerTypes.BACK_GROUND)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 0f), gameObject.layer + 1);
             if (check != null)
