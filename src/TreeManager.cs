@@ -265,7 +265,7 @@ public class TreeManager : MonoBehaviour
         Destroy(Sapling);
         EventManager.TriggerEventWithStringFloat("Tracking", "Trees Grown", 1);
 
-        List<Vector2Save> leafs = new List<Vector2Save>();
+        List<Vector2Save> leafPositions = new List<Vector2Save>();
         for (int y = 0; y <= treeHeight; y++)
         {
             // Two in three rows change width: one in twenty of those rerolls it, the rest shift it
@@ -302,9 +302,8 @@ public class TreeManager : MonoBehaviour
                 {
                     if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
                     {
-                        GameObject tempLog = WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.log, layer, false);
-                        rootLog = tempLog;
-                        tempLog.AddComponent<Log>().Init(this);
+                        rootLog = WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.log, layer, false);
+                        rootLog.AddComponent<Log>().Init(this);
                     }
                 }
                 else if (x == 0)
@@ -330,27 +329,27 @@ public class TreeManager : MonoBehaviour
         }
 
         // Each leaf rolls fruit first, then sapling; a chance value of c gives odds of about 1/c.
-        foreach (GameObject gb in leaves)
+        foreach (GameObject leaf in leaves)
         {
             infectedLeaves.Add(false);
             if (UnityEngine.Random.Range(0f, tree.fruitChance) <= 1f)
             {
-                leafScripts.Add(gb.AddComponent<Leaf>().Init(this, tree.fruitDrop, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
+                leafScripts.Add(leaf.AddComponent<Leaf>().Init(this, tree.fruitDrop, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
             }
             else if (UnityEngine.Random.Range(0f, tree.saplingChance) <= 1f)
             {
-                leafScripts.Add(gb.AddComponent<Leaf>().Init(this, tree.sapling, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
+                leafScripts.Add(leaf.AddComponent<Leaf>().Init(this, tree.sapling, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
             }
             else
             {
-                leafScripts.Add(gb.AddComponent<Leaf>().Init(this, null, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
+                leafScripts.Add(leaf.AddComponent<Leaf>().Init(this, null, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
             }
-            leafs.Add(new Vector2Save(gb.transform.position.x, gb.transform.position.y));
+            leafPositions.Add(new Vector2Save(leaf.transform.position.x, leaf.transform.position.y));
         }
 
         // Saved after the tree is built so leaf positions, root log and infection flags line up by
         // index.
-        GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].leafPositions = leafs;
+        GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].leafPositions = leafPositions;
         GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].rootLogPos = rootLog.transform.position;
         GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].infectedLeaves = infectedLeaves;
     }
