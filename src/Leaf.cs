@@ -148,9 +148,8 @@ public class Leaf : MonoBehaviour, IInteractable
         // With the defaults (speed 25, rate 1), time is 2500, so after 25 ticks the flash amount
         // is 25 / 2500 * 100 = 1.
         _propBlock.SetFloat("_FlashAmount", infectionAmount / time * 100 * infectionTickUpRate);
-        float temp;
-        temp = infectionAmount/time*75*infectionTickUpRate;
-        _propBlock.SetColor("_TintColor", new Color(temp, temp, temp,1));
+        float tint = infectionAmount/time*75*infectionTickUpRate;
+        _propBlock.SetColor("_TintColor", new Color(tint, tint, tint,1));
         spriteRend.SetPropertyBlock(_propBlock);
 
         if (infectionAmount >= infectionSpreadSpeed)

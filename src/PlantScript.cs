@@ -414,8 +414,7 @@ public class PlantScript : MonoBehaviour,IAnchored,IInteractable
     {
         WorldManager.instance.RemoveTile(transform.position, gameObject.layer);
         // A broken anchor drops the plant item half of the time.
-        float random = Random.Range(0f,1f);
-        if(random<=0.5f)
+        if(Random.Range(0f,1f)<=0.5f)
         {
             WorldManager.instance.SpawnDropObject(basePlant, -1, 1, transform.position, gameObject.layer);
         }
