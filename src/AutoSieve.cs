@@ -85,7 +85,7 @@ public class AutoSieve : PoweredMachine
     protected override void StartProcessing()
     {
         // Particles take the sprite of the first recipe input as their texture.
-        ps.GetComponent<ParticleSystemRenderer>().material.mainTexture = Utilities.SetTexture(recipe.recipeItems[0].item.itemSprite);
+        ps.GetComponent<ParticleSystemRenderer>().material.mainTexture = Utilities.GetTexture(recipe.recipeItems[0].item.itemSprite);
         ps.Play();
     }
 

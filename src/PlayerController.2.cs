@@ -285,7 +285,7 @@ public class PlayerController : MonoBehaviour
                         {
                             FoodBase currentFood = currentItem as FoodBase;
 
-                            var currentSpriteTex = Utilities.SetTexture(currentFood.itemSprite);
+                            var currentSpriteTex = Utilities.GetTexture(currentFood.itemSprite);
                             Color32 currentSpriteColour = Utilities.GetAverageColour(currentSpriteTex);
 
 

@@ -50,7 +50,7 @@ public class Sieve : MonoBehaviour, IInteractable
         if (savedSieve.itemID != -1)
         {
             childSpriteRenderer.sprite = currentItem.itemSprite;
-            particleSystem.GetComponent<ParticleSystemRenderer>().material.mainTexture = Utilities.SetTexture(currentItem.itemSprite);
+            particleSystem.GetComponent<ParticleSystemRenderer>().material.mainTexture = Utilities.GetTexture(currentItem.itemSprite);
         }
         if (sieveAmount > 0)
         {
@@ -104,7 +104,7 @@ public class Sieve : MonoBehaviour, IInteractable
                             isSieving = true;
                             GameManager.instance.savedList.savableBlocks.sieveDictionary[gameObject.layer - 25][transform.position].isSieving = isSieving;
                             childSpriteRenderer.sprite = currentItem.itemSprite;
-                            particleSystem.GetComponent<ParticleSystemRenderer>().material.mainTexture = Utilities.SetTexture(currentItem.itemSprite);
+                            particleSystem.GetComponent<ParticleSystemRenderer>().material.mainTexture = Utilities.GetTexture(currentItem.itemSprite);
                             animator.Play("SievingAnimation", 0, (sieveAmount / 100));
                             return true;
                         }

@@ -23,7 +23,7 @@ public static class Utilities
         return FacingDirect.NULL;
     }
 
-    public static Texture2D SetTexture(Sprite sprite)
+    public static Texture2D GetTexture(Sprite sprite)
     {
         return sprite.texture;
     }
