@@ -160,9 +160,9 @@ public class Bed : MonoBehaviour, IInteractableInit, IInteractable
         foreach (Vector2 pos in blockPos)
         {
             Vector2 checkLocation = new Vector2(pos.x, pos.y + 1f);
-            // Per the name, the tile above each half is taken as blocking when CheckSpaceAvailable
+            // Per the name, the tile above each half is taken as blocking when CheckSpaceOccupied
             // returns true there.
-            if (WorldManager.instance.CheckSpaceAvailable(checkLocation, gameObject.layer))
+            if (WorldManager.instance.CheckSpaceOccupied(checkLocation, gameObject.layer))
             {
                 return true;
             }

@@ -279,7 +279,7 @@ public class BlockBreaker : PoweredMachine
     private bool HasBlockToBreak()
     {
         // A liquid counts as nothing to break.
-        if (WorldManager.instance.CheckSpaceAvailable(breakPos, breakLayer) && WorldManager.instance.GetObjectFromPosition(breakPos, breakLayer).tag != "LIQUID")
+        if (WorldManager.instance.CheckSpaceOccupied(breakPos, breakLayer) && WorldManager.instance.GetObjectFromPosition(breakPos, breakLayer).tag != "LIQUID")
         {
             return true;
         }

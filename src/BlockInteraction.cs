@@ -153,7 +153,7 @@ public class BlockInteraction : MonoBehaviour
             {
                 for (int y = 0; y < size.y; y++)
                 {
-                    if (WorldManager.instance.CheckSpaceAvailable(cell + new Vector2(x * facing, y), layer)) return false;
+                    if (WorldManager.instance.CheckSpaceOccupied(cell + new Vector2(x * facing, y), layer)) return false;
                 }
             }
         }

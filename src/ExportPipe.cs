@@ -78,7 +78,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
 
     private void SetupBlockAtPullLocationUp()
     {
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 1), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, 1), gameObject.layer))
         {
             GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 1), gameObject.layer);
             // outputTest is shared by all setup methods and only holds the latest lookup. Read it
@@ -97,7 +97,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
     }
     private void SetupBlockAtPullLocationDown()
     {
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, -1), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, -1), gameObject.layer))
         {
             GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, -1), gameObject.layer);
             outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
@@ -111,7 +111,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
     }
     private void SetupBlockAtPullLocationLeft()
     {
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(-1, 0), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(-1, 0), gameObject.layer))
         {
             GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1, 0), gameObject.layer);
             outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
@@ -125,7 +125,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
     }
     private void SetupBlockAtPullLocationRight()
     {
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(1, 0), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(1, 0), gameObject.layer))
         {
             GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1, 0), gameObject.layer);
             outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
@@ -139,7 +139,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
     }
     private void SetupBlockAtPullLocationBack()
     {
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer + 1))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, 0), gameObject.layer + 1))
         {
             GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer + 1);
             outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();
@@ -155,7 +155,7 @@ public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
 
     private void SetupBlockAtPullLocationFront()
     {
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer - 1))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, 0), gameObject.layer - 1))
         {
             GameObject blockAtPullLocation = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer - 1);
             outputTest = blockAtPullLocation.GetComponent<IIntemOutput>();

@@ -93,7 +93,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             return;
         }
         bool isOutDirty = false;
-        if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+        if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
         {
             IItemInput inputTest = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer).GetComponent<IItemInput>();
             if (inputTest != null)
@@ -276,7 +276,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             outputs[FacingDirect.UP].RemoveOutput(FacingDirect.UP);
 
         }
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 1), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, 1), gameObject.layer))
         {
             GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 1), gameObject.layer);
             outputTest = cont.GetComponent<IIntemOutput>();
@@ -295,7 +295,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             outputs[FacingDirect.DOWN].RemoveOutput(FacingDirect.DOWN);
 
         }
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, -1), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, -1), gameObject.layer))
         {
             GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, -1), gameObject.layer);
             outputTest = cont.GetComponent<IIntemOutput>();
@@ -314,7 +314,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             outputs[FacingDirect.LEFT].RemoveOutput(FacingDirect.LEFT);
 
         }
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(-1, 0), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(-1, 0), gameObject.layer))
         {
             GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1, 0), gameObject.layer);
             outputTest = cont.GetComponent<IIntemOutput>();
@@ -334,7 +334,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             outputs[FacingDirect.RIGHT].RemoveOutput(FacingDirect.RIGHT);
 
         }
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(1, 0), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(1, 0), gameObject.layer))
         {
             GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1, 0), gameObject.layer);
             outputTest = cont.GetComponent<IIntemOutput>();
@@ -353,7 +353,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             outputs[FacingDirect.BACK].RemoveOutput(FacingDirect.BACK);
 
         }
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer + 1))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, 0), gameObject.layer + 1))
         {
             GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer + 1);
             outputTest = cont.GetComponent<IIntemOutput>();
@@ -372,7 +372,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
             outputs[FacingDirect.FRONT].RemoveOutput(FacingDirect.FRONT);
 
         }
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0, 0), gameObject.layer - 1))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0, 0), gameObject.layer - 1))
         {
             GameObject cont = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0, 0), gameObject.layer - 1);
             outputTest = cont.GetComponent<IIntemOutput>();
@@ -804,7 +804,7 @@ public class ExportPipeOneWay : BaseItemTransfer,IItemPuller,IIntemOutput, IInte
     {
         if (input != null)
             input.RemovePusher(this);
-        if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+        if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
         {
             GameObject cont = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
             input = cont.GetComponent<IItemInput>();

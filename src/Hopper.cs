@@ -54,7 +54,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
     {
         // Only acts when something occupies the space above; if it is empty, a previous output
         // link is left in place.
-        if (WorldManager.instance.CheckSpaceAvailable(transform.position + new Vector3(0f, 1f), gameObject.layer))
+        if (WorldManager.instance.CheckSpaceOccupied(transform.position + new Vector3(0f, 1f), gameObject.layer))
         {
             if (output != null)
             {
@@ -316,7 +316,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
         }
 
         bool didChange = false;
-        if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+        if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
         {
             GameObject gameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
             IItemInput input = gameObject.GetComponent<IItemInput>();
@@ -513,7 +513,7 @@ public class Hopper : BaseItemTransfer, IInteractable, IItemPuller, IIntemOutput
             input.RemovePusher(this);
         }
 
-        if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+        if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
         {
             GameObject gameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
             input = gameObject.GetComponent<IItemInput>();

@@ -71,7 +71,7 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
       
             // The receiver is fetched again every tick rather than taken from input, so this uses
             // whatever currently occupies checkPos on checkLayer.
-            if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+            if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
             {
 
                 IItemInput _input = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer).GetComponent<IItemInput>();
@@ -985,9 +985,9 @@ public class ItemPipeOneWay : BaseItemTransfer, IInteractable
             input.RemovePusher(this);
         }
 
-        // When CheckSpaceAvailable reports true, the object at checkPos on checkLayer is fetched,
+        // When CheckSpaceOccupied reports true, the object at checkPos on checkLayer is fetched,
         // and it is bound only if it has an IItemInput.
-        if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+        if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
         {
             GameObject _obj = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
             input = _obj.GetComponent<IItemInput>();

@@ -797,7 +797,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     // A side neighbour feeds this cell only if it is at least as strong and is
                     // resting on something solid that is not water. If it is itself falling, it
                     // feeds downward instead. Example: a resting neighbour of 4 gives this cell 3.
-                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceAvailableArray(testPos + new Vector2(0, -1), layer) && !waterBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
+                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceOccupiedArray(testPos + new Vector2(0, -1), layer) && !waterBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
                     {
                         updateLiquidData = new LiquidData(blockLiquidData.liquidStrength - 1, blockLiquidData.sourcePos);
                     }
@@ -812,7 +812,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 LiquidData secondaryliquidData;
                 if (waterBlocks[layer].TryGetValue(waterBlocks[layer][testPos].sourcePos, out secondaryliquidData))
                 {
-                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceAvailableArray(testPos + new Vector2(0, -1), layer) && !waterBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
+                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceOccupiedArray(testPos + new Vector2(0, -1), layer) && !waterBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
                     {
                         updateLiquidData = new LiquidData(blockLiquidData.liquidStrength - 1, blockLiquidData.sourcePos);
                     }
@@ -839,10 +839,10 @@ public class LiquidManagerDalletra : MonoBehaviour
         // happens, and only the sprite is refreshed.
         if (testPos.y >= LightController.instance.bottomMaxPub)
         {
-            // CheckSpaceAvailableArray returning false is treated as an empty cell here. Falling
+            // CheckSpaceOccupiedArray returning false is treated as an empty cell here. Falling
             // water is given full source strength, so a column keeps strength 6 all the way down
             // and spreads fully again where it lands.
-            if (!WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && !waterBlocks[layer].ContainsKey(testPos))
+            if (!WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && !waterBlocks[layer].ContainsKey(testPos))
             {
                 sideCheck = false;
                 zonesQueue.liquidZones.AddLast(new LiquidZone(new LiquidData(sourceBlockValue, currentBlockliquidData.sourcePos), testPos));
@@ -856,7 +856,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 testPos.y = pos.y;
                 // The check skips the queue's own origin cell so that a zone never rewrites the
                 // source it grew from.
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
                 {
                     if (waterBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -875,7 +875,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 }
                 testPos.x = pos.x + 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock" && testPos != sourcePos)
                 {
                     if (waterBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -909,7 +909,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     }
                 }
             }
-            else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
+            else if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
             {
                 sideCheck = false;
                 lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
@@ -937,7 +937,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 testPos.y = pos.y;
                 // Same empty-cell rule as the fall: false means free space, which is filled with
                 // one less than this cell's strength and queued on this zone.
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) == false)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) == false)
                 {
                     zonesQueue.liquidZones.AddLast(new LiquidZone(new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos), testPos));
                     waterBlocks[layer].Add(testPos, new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos));
@@ -960,7 +960,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         UpdateWaterSprite(testPos, layer);
                     }
                 }
-                else if(WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
+                else if(WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
                 {                 
                     lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
                     if (!processingLava)
@@ -972,7 +972,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 //If X+1 has space and isnt a water block, fill and create water object 
                 testPos.x = pos.x + 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) == false)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) == false)
                 {
                     zonesQueue.liquidZones.AddLast(new LiquidZone(new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos), testPos));
                     waterBlocks[layer].Add(testPos, new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos));
@@ -992,7 +992,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         zonesQueue.liquidZones.AddLast(new LiquidZone(waterBlocks[layer][pos], pos));
                     }
                 }
-                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
+                else if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock")
                 {
                     lavaBlocksToReplace[layer][testPos] = lavaSourceBlocks[layer].Contains(testPos);
                     if (!processingLava)
@@ -1041,7 +1041,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 LiquidData secondaryliquidData;
                 if (lavaBlocks[layer].TryGetValue(lavaBlocks[layer][testPos].sourcePos, out secondaryliquidData))
                 {
-                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceAvailableArray(testPos + new Vector2(0, -1), layer) && !lavaBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
+                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceOccupiedArray(testPos + new Vector2(0, -1), layer) && !lavaBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
                     {
                         updateLiquidData = new LiquidData(blockLiquidData.liquidStrength - 1, blockLiquidData.sourcePos);
                     }
@@ -1055,7 +1055,7 @@ public class LiquidManagerDalletra : MonoBehaviour
 
                 if (lavaBlocks[layer].TryGetValue(lavaBlocks[layer][testPos].sourcePos, out secondaryliquidData))
                 {
-                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceAvailableArray(testPos + new Vector2(0, -1), layer) && !lavaBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
+                    if ((blockLiquidData.liquidStrength >= currentBlockliquidData.liquidStrength) && WorldManager.instance.CheckSpaceOccupiedArray(testPos + new Vector2(0, -1), layer) && !lavaBlocks[layer].ContainsKey(testPos + new Vector2(0, -1)))
                     {
                         updateLiquidData = new LiquidData(blockLiquidData.liquidStrength - 1, blockLiquidData.sourcePos);
                     }
@@ -1081,7 +1081,7 @@ public class LiquidManagerDalletra : MonoBehaviour
         testPos.y = pos.y + -1;
         if (testPos.y >= LightController.instance.bottomMaxPub)
         {
-            if (!WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && !lavaBlocks[layer].ContainsKey(testPos))
+            if (!WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && !lavaBlocks[layer].ContainsKey(testPos))
             {
                 sideCheck = false;
                 zonesQueue.liquidZones.AddLast(new LiquidZone(new LiquidData(sourceBlockValue, currentBlockliquidData.sourcePos), testPos));
@@ -1089,7 +1089,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 Spawnlava(testPos, layer);
                 testPos.x = pos.x - 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
                 {
                     if (lavaBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -1108,7 +1108,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 }
                 testPos.x = pos.x + 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "LavaBlock" && testPos != sourcePos)
                 {
                     if (lavaBlocks[layer][testPos].liquidStrength + 1 < currentBlockliquidData.liquidStrength)
                     {
@@ -1142,7 +1142,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                     }
                 }
             }
-            else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
+            else if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
             {
                 // Lava resting on water turns to stone in place. Returning here also skips the
                 // sprite refresh for a cell about to be replaced.
@@ -1161,7 +1161,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 //If X-1 has space and isnt a lava block, fill and create lava object 
                 testPos.x = pos.x - 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) == false)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) == false)
                 {
                     zonesQueue.liquidZones.AddLast(new LiquidZone(new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos), testPos));
                     lavaBlocks[layer].Add(testPos, new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos));
@@ -1187,7 +1187,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         UpdatelavaSprite(testPos, layer);
                     }
                 }
-                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
+                else if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
                 {
                     // The ContainsKey guard stops a cell that touches water on both sides from
                     // being added twice in one tick.
@@ -1202,7 +1202,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                 //If X+1 has space and isnt a lava block, fill and create lava object 
                 testPos.x = pos.x + 1;
                 testPos.y = pos.y;
-                if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) == false)
+                if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) == false)
                 {
                     zonesQueue.liquidZones.AddLast(new LiquidZone(new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos), testPos));
                     lavaBlocks[layer].Add(testPos, new LiquidData(currentBlockliquidData.liquidStrength - 1, currentBlockliquidData.sourcePos));
@@ -1226,7 +1226,7 @@ public class LiquidManagerDalletra : MonoBehaviour
                         UpdatelavaSprite(testPos, layer);
                     }
                 }
-                else if (WorldManager.instance.CheckSpaceAvailableArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
+                else if (WorldManager.instance.CheckSpaceOccupiedArray(testPos, layer) && WorldManager.instance.GetObjectFromPosition(testPos, layer + 25).name == "WaterBlock")
                 {
                     if (!lavaBlocksToReplace[layer].ContainsKey(pos))
                     {

@@ -101,7 +101,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
             {
                 if (!LastUsedWas1)
                 {
-                    if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+                    if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
                     {
                         IItemInput itemInput = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer).GetComponent<IItemInput>();
                         if (itemInput != null)
@@ -144,7 +144,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
                     }
                 } else
                 {
-                    if (WorldManager.instance.CheckSpaceAvailable(checkPos2, checkLayer2))
+                    if (WorldManager.instance.CheckSpaceOccupied(checkPos2, checkLayer2))
                     {
                         IItemInput itemInput2 = WorldManager.instance.GetObjectFromPosition(checkPos2, checkLayer2).GetComponent<IItemInput>();
                         if (itemInput2 != null)
@@ -251,7 +251,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         {
             input.RemovePusher(this);
         }
-        if (WorldManager.instance.CheckSpaceAvailable(checkPos, checkLayer))
+        if (WorldManager.instance.CheckSpaceOccupied(checkPos, checkLayer))
         {
             GameObject tempGameObject = WorldManager.instance.GetObjectFromPosition(checkPos, checkLayer);
             input = tempGameObject.GetComponent<IItemInput>();
@@ -269,7 +269,7 @@ public class SplitPipe : BaseItemTransfer, IInteractable
         {
             input2.RemovePusher(this);
         }
-        if (WorldManager.instance.CheckSpaceAvailable(checkPos2, checkLayer2))
+        if (WorldManager.instance.CheckSpaceOccupied(checkPos2, checkLayer2))
         {
             GameObject tempGameObject = WorldManager.instance.GetObjectFromPosition(checkPos2, checkLayer2);
             input2 = tempGameObject.GetComponent<IItemInput>();

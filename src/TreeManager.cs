@@ -293,14 +293,14 @@ public class TreeManager : MonoBehaviour
                 // The top tile and the two rows beneath it are leaves across the full width.
                 if ((x == 0 && y == treeHeight) || (y == treeHeight - 1 || y == treeHeight - 2))
                 {
-                    if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                    if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                     {
                         leaves.Add(WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.leaf, layer, false));
                     }
                 }
                 else if (x == 0 && y == treeHeight - 3)
                 {
-                    if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                    if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                     {
                         rootLog = WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.log, layer, false);
                         rootLog.AddComponent<Log>().Init(this);
@@ -308,7 +308,7 @@ public class TreeManager : MonoBehaviour
                 }
                 else if (x == 0)
                 {
-                    if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                    if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                     {
                         logs.Add(WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.log, layer, false));
                     }
@@ -319,7 +319,7 @@ public class TreeManager : MonoBehaviour
                     // from row 4.
                     if (y > treeHeight / 3)
                     {
-                        if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                        if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                         {
                             leaves.Add(WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.leaf, layer, false));
                         }
@@ -450,7 +450,7 @@ public class TreeManager : MonoBehaviour
     {
         for (int y = 1; y <= height; y++)
         {
-            if (WorldManager.instance.CheckSpaceAvailable(
+            if (WorldManager.instance.CheckSpaceOccupied(
                 new Vector2(Sapling.transform.position.x, Sapling.transform.position.y + y),layer))
             {
                 return false;

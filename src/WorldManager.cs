@@ -84,14 +84,14 @@ public class WorldManager : MonoBehaviour
     /// <summary>
     /// True when the cell is occupied.
     /// </summary>
-    public bool CheckSpaceAvailable(Vector2 pos, int layer)
+    public bool CheckSpaceOccupied(Vector2 pos, int layer)
     {
         return GetObjectFromPosition(pos, layer) != null;
     }
 
-    public bool CheckSpaceAvailableArray(Vector2 pos, int layerIndex)
+    public bool CheckSpaceOccupiedArray(Vector2 pos, int layerIndex)
     {
-        return CheckSpaceAvailable(pos, layerIndex + (int)LayerTypes.BACK_BLOCK);
+        return CheckSpaceOccupied(pos, layerIndex + (int)LayerTypes.BACK_BLOCK);
     }
 
     public List<GameObject> GetNeighbourObjects(Vector3 pos, int layer)

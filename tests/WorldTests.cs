@@ -14,7 +14,7 @@ public class WorldTests : GameTest
 
         Break(new Vector2(3, 0));
         Engine.Frame();
-        Assert.False(WorldManager.instance.CheckSpaceAvailable(new Vector2(3, 0), 26));
+        Assert.False(WorldManager.instance.CheckSpaceOccupied(new Vector2(3, 0), 26));
         Assert.False(GameManager.instance.savedList.savableBlocks.containerDictionary[1].ContainsKey(new Vector3(3, 0, 0)));
 
         // A new game starts with three torches in the bag's first slot; the dropped one joins them.
