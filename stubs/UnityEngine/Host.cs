@@ -364,17 +364,17 @@ namespace UnityEngine
             {
                 Component c = src.m_Components[i];
                 if (c.m_Destroyed) continue;
-                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
-                cc.m_GameObject = go;
-                go.m_Components.Add(cc);
-                map[c] = cc;
+                var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                copy.m_GameObject = go;
+                go.m_Components.Add(copy);
+                map[c] = copy;
             }
             foreach (Transform child in src.transform.m_Children)
             {
                 if (child.m_GameObject.m_Destroyed) continue;
-                GameObject cg = CloneTree(child.m_GameObject, map);
-                cg.transform.m_Parent = go.transform;
-                go.transform.m_Children.Add(cg.transform);
+                GameObject childCopy = CloneTree(child.m_GameObject, map);
+                childCopy.transform.m_Parent = go.transform;
+                go.transform.m_Children.Add(childCopy.transform);
             }
             return go;
         }
