@@ -17,7 +17,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
     private FacingDirect facingDirect = FacingDirect.NULL;
     private int checkingLayer = (int)LayerTypes.FRONT_BLOCK;
 
-    private int startInt;
+    private int searchStart;
 
     private ParticleSystem ps;
 
@@ -68,7 +68,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
     private void SetupSpriteAndAnchor()
     {
         //Starts the iteration at the next direction and then iterates through all possible directions
-        for (int i = startInt; i <= 5; i++)
+        for (int i = searchStart; i <= 5; i++)
         {
             if (i == (int)facingDirect)
             {
@@ -91,10 +91,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
 
 
                 // The next search starts at the direction just chosen, and 5 wraps to 0.
-                startInt = (int)facingDirect;
-                if (startInt == 5)
+                searchStart = (int)facingDirect;
+                if (searchStart == 5)
                 {
-                    startInt = 0;
+                    searchStart = 0;
                 }
 
                 return;
@@ -120,10 +120,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 anchor = WorldManager.instance.GetObjectFromPosition(ChangeSprite(), checkingLayer).AddComponent<Anchor>();
                 anchor.Init(this);
 
-                startInt = (int)facingDirect;
-                if (startInt == 5)
+                searchStart = (int)facingDirect;
+                if (searchStart == 5)
                 {
-                    startInt = 0;
+                    searchStart = 0;
                 }
                 break;
             }
@@ -196,10 +196,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 //if the object isn't another torch, check if it's not a trigger
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.DOWN;
                         }
@@ -215,10 +215,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.RIGHT;
                         }
@@ -233,10 +233,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.LEFT;
                         }
@@ -251,10 +251,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.UP;
                         }
@@ -271,10 +271,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.FRONT;
                         }
@@ -289,10 +289,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.BACK;
                         }
