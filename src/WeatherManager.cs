@@ -265,14 +265,14 @@ public class WeatherManager : MonoBehaviour
 
     private void CalculateTime()
     {
-        string am = string.Empty; //setting up an empty value
+        string amPm = string.Empty; //setting up an empty value
 
         float mins = Mathf.Floor((currentTime - Mathf.Floor(currentTime)) * 60);
         float hour;
 
         if (currentTime <= 12)
         {
-            am = "AM";
+            amPm = "AM";
             hour = Mathf.Floor(currentTime);
             
         }
@@ -280,7 +280,7 @@ public class WeatherManager : MonoBehaviour
         {
             
             hour = Mathf.Floor(currentTime - 12);
-            am = "PM";
+            amPm = "PM";
         }
 
         // Hour 0 and hour 12 of the afternoon both read as 12.
@@ -290,7 +290,7 @@ public class WeatherManager : MonoBehaviour
         }
 
         //build the time string
-        timeString = hour.ToString("0") + " : " + mins.ToString("00") + " " + am;
+        timeString = hour.ToString("0") + " : " + mins.ToString("00") + " " + amPm;
     }
 
     public void SetTime(int time)
