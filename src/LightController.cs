@@ -96,10 +96,10 @@ public class LightController : MonoBehaviour
     public void UpdateLight(float lightLevel)
     {
         // Every level is cleared first so that light from a previous call does not linger.
-        foreach (LightingData val in lightLevels.Values) //reset lighting levels
+        foreach (LightingData data in lightLevels.Values) //reset lighting levels
         {
-            val.lightLevel = 0;
-            val.lightSet = false;
+            data.lightLevel = 0;
+            data.lightSet = false;
         }
 
         foreach (KeyValuePair<float, float> kv in highestBlocks) //update lighting levels
@@ -108,13 +108,13 @@ public class LightController : MonoBehaviour
         }
 
         // Air entries have no renderer, so they are skipped when pushing shading.
-        foreach(LightingData val in lightLevels.Values) //update propblocks
+        foreach(LightingData data in lightLevels.Values) //update propblocks
         {
-            if (!val.airBlock)
+            if (!data.airBlock)
             {
-                val.renderer.GetPropertyBlock(_propBlock);
-                _propBlock.SetFloat("_SelfIllum", val.lightLevel / numLightLevels);
-                val.renderer.SetPropertyBlock(_propBlock);
+                data.renderer.GetPropertyBlock(_propBlock);
+                _propBlock.SetFloat("_SelfIllum", data.lightLevel / numLightLevels);
+                data.renderer.SetPropertyBlock(_propBlock);
             }
         }
     }
@@ -158,7 +158,7 @@ public class LightController : MonoBehaviour
                             // A new air entry is created but not enqueued, so light does not
                             // spread onwards through newly created air.
                             if (!lightLevels.ContainsKey(new Vector2(propedX, propedY)))
-                                lightLevels.Add(new Vector2(propedX, propedY), new LightingData(null, (int)(lightLevel - 1), 1f, true));
+                                lightLevels.Add(new Vector2(propedX, propedY), new LightingData(null, lightLevel - 1, 1f, true));
                             else
                             {
                                 lightLevels[new Vector2(propedX, propedY)].lightLevel = lightLevels[cen].lightLevel - 1;
@@ -178,8 +178,8 @@ public class LightController : MonoBehaviour
     /// </summary>
     public void AddBlock(GameObject go, BlockBase blockBase, bool fromFile, int layer)
     {
-        lvs[layer - 25][go.transform.position] = new LightingData(go.GetComponent<Renderer>(), 0, blockBase.transparency, false);
-        lightSources[layer - 25].Remove(go.transform.position);
+        lvs[layer - (int)LayerTypes.BACK_BLOCK][go.transform.position] = new LightingData(go.GetComponent<Renderer>(), 0, blockBase.transparency, false);
+        lightSources[layer - (int)LayerTypes.BACK_BLOCK].Remove(go.transform.position);
         if (!fromFile)
         {
             CallUpdate();
@@ -188,8 +188,8 @@ public class LightController : MonoBehaviour
 
     public void RemoveBlock(Vector2 pos, int layer)
     {
-        lvs[layer - 25].Remove(pos);
-        lightSources[layer - 25].Remove(pos);
+        lvs[layer - (int)LayerTypes.BACK_BLOCK].Remove(pos);
+        lightSources[layer - (int)LayerTypes.BACK_BLOCK].Remove(pos);
         CallUpdate();
     }
 
@@ -199,7 +199,7 @@ public class LightController : MonoBehaviour
     public void AddLightSource(Vector2 pos, float lightLevel, GameObject go, BlockBase blockBase, int layer, bool fromFile)
     {
         AddBlock(go, blockBase, true, layer);
-        lightSources[layer - 25][pos] = lightLevel;
+        lightSources[layer - (int)LayerTypes.BACK_BLOCK][pos] = lightLevel;
         if (!fromFile)
         {
             CallUpdate();

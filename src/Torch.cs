@@ -15,9 +15,9 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
 
     [SerializeField]
     private FacingDirect facingDirect = FacingDirect.NULL;
-    private int checkingLayer = 26;
+    private int checkingLayer = (int)LayerTypes.FRONT_BLOCK;
 
-    private int startInt;
+    private int searchStart;
 
     private ParticleSystem ps;
 
@@ -32,7 +32,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             ps = VFXManager.instance.AttachParticleSystem("TorchPS", transform, new Vector2(transform.position.x, transform.position.y + 0.2f), gameObject.layer);
         }
 
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Add(transform.position, facingDirect);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Add(transform.position, facingDirect);
         LightController.instance.AddLightSource(transform.position, baseDeco.lightLevel, this.gameObject, baseDeco, gameObject.layer, false);
         // Anchoring waits until the next frame, likely so neighbouring blocks placed in the same
         // frame exist to be found.
@@ -51,9 +51,9 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
         }
 
         // A torch with no saved facing searches for a fresh anchor instead of reusing one.
-        if (GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].ContainsKey(transform.position))
+        if (GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].ContainsKey(transform.position))
         {
-            facingDirect = GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position];
+            facingDirect = GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position];
             Invoke("InvokeInitFromFile", 0f);
         }
         else
@@ -68,16 +68,16 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
     private void SetupSpriteAndAnchor()
     {
         //Starts the iteration at the next direction and then iterates through all possible directions
-        for (int i = startInt; i <= 5; i++)
+        for (int i = searchStart; i <= 5; i++)
         {
             if (i == (int)facingDirect)
             {
                 continue;
             }
-            FacingDirect temp = ChangeDirection((FacingDirect)i);
-            if (temp != FacingDirect.NULL)
+            FacingDirect supported = ChangeDirection((FacingDirect)i);
+            if (supported != FacingDirect.NULL)
             {
-                facingDirect = temp;
+                facingDirect = supported;
                 if (anchor != null)
                 {
                     // Only one anchor is kept; the old one is disabled before it is destroyed.
@@ -91,10 +91,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
 
 
                 // The next search starts at the direction just chosen, and 5 wraps to 0.
-                startInt = (int)facingDirect;
-                if (startInt == 5)
+                searchStart = (int)facingDirect;
+                if (searchStart == 5)
                 {
-                    startInt = 0;
+                    searchStart = 0;
                 }
 
                 return;
@@ -108,10 +108,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             {
                 continue;
             }
-            FacingDirect temp = ChangeDirection((FacingDirect)i);
-            if (temp != FacingDirect.NULL)
+            FacingDirect supported = ChangeDirection((FacingDirect)i);
+            if (supported != FacingDirect.NULL)
             {
-                facingDirect = temp;
+                facingDirect = supported;
                 if (anchor != null)
                 {
                     anchor.DisableAnchor();
@@ -120,10 +120,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 anchor = WorldManager.instance.GetObjectFromPosition(ChangeSprite(), checkingLayer).AddComponent<Anchor>();
                 anchor.Init(this);
 
-                startInt = (int)facingDirect;
-                if (startInt == 5)
+                searchStart = (int)facingDirect;
+                if (searchStart == 5)
                 {
-                    startInt = 0;
+                    searchStart = 0;
                 }
                 break;
             }
@@ -180,15 +180,15 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
         transform.rotation = Quaternion.Euler(0, yRotation, zOffset);
         transform.GetChild(0).rotation = Quaternion.identity;
 
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25][transform.position] = facingDirect;
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK][transform.position] = facingDirect;
         return newPosition;
     }
 
     //Changes the anchored direction
-    private FacingDirect ChangeDirection(FacingDirect temp)
+    private FacingDirect ChangeDirection(FacingDirect direction)
     {
         //Checks if there's a block under the torch
-        if (temp == FacingDirect.DOWN)
+        if (direction == FacingDirect.DOWN)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, -1f), gameObject.layer);
             if (check != null)
@@ -196,10 +196,10 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 //if the object isn't another torch, check if it's not a trigger
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.DOWN;
                         }
@@ -208,17 +208,17 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
             }
         }
 
-        if (temp == FacingDirect.RIGHT)
+        if (direction == FacingDirect.RIGHT)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(1f, 0f), gameObject.layer);
             if (check != null)
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.RIGHT;
                         }
@@ -226,17 +226,17 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 }
             }
         }
-        if (temp == FacingDirect.LEFT)
+        if (direction == FacingDirect.LEFT)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(-1f, 0f), gameObject.layer);
             if (check != null)
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.LEFT;
                         }
@@ -244,17 +244,17 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 }
             }
         }
-        if (temp == FacingDirect.UP)
+        if (direction == FacingDirect.UP)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 1f), gameObject.layer);
             if (check != null)
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.UP;
                         }
@@ -264,17 +264,17 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
         }
         // FRONT is only checked above layer 25 and BACK only below 29, so the neighbouring layer
         // stays within 25 to 29.
-        if (temp == FacingDirect.FRONT && gameObject.layer > 25)
+        if (direction == FacingDirect.FRONT && gameObject.layer > (int)LayerTypes.BACK_BLOCK)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 0f), gameObject.layer - 1);
             if (check != null)
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.FRONT;
                         }
@@ -282,17 +282,17 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
                 }
             }
         }
-        if (temp == FacingDirect.BACK && gameObject.layer < 29)
+        if (direction == FacingDirect.BACK && gameObject.layer < (int)LayerTypes.BACK_GROUND)
         {
             GameObject check = WorldManager.instance.GetObjectFromPosition(transform.position + new Vector3(0f, 0f), gameObject.layer + 1);
             if (check != null)
             {
                 if (check.name != "Torch")
                 {
-                    Collider2D[] replacementTiles = check.GetComponents<Collider2D>();
-                    for (int i = 0; i < replacementTiles.Length; i++)
+                    Collider2D[] colliders = check.GetComponents<Collider2D>();
+                    for (int i = 0; i < colliders.Length; i++)
                     {
-                        if (replacementTiles[i].isTrigger == false)
+                        if (colliders[i].isTrigger == false)
                         {
                             return FacingDirect.BACK;
                         }
@@ -360,7 +360,7 @@ public class Torch : MonoBehaviour, IAnchored, IInteractable
     {
         // Unlike the other blocks this runs on quit too, so the torch's save entry is removed on
         // shutdown.
-        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer-25].Remove(transform.position);
+        GameManager.instance.savedList.savableBlocks.rotatableBlockDictionary[gameObject.layer - (int)LayerTypes.BACK_BLOCK].Remove(transform.position);
         destroyed = true;
     }
     //End of torch destroy methods

@@ -18,7 +18,7 @@ public class TreeManager : MonoBehaviour
     /// A large default so nothing grows before Init or InitFromFile sets the real time.
     /// </summary>
     private float growthTime = 9999f;
-    private int layer = 26;
+    private int layer = (int)LayerTypes.FRONT_BLOCK;
     List<GameObject> leaves = new List<GameObject>();
     List<GameObject> logs = new List<GameObject>();
     List<Leaf> leafScripts = new List<Leaf>();
@@ -265,7 +265,7 @@ public class TreeManager : MonoBehaviour
         Destroy(Sapling);
         EventManager.TriggerEventWithStringFloat("Tracking", "Trees Grown", 1);
 
-        List<Vector2Save> leafs = new List<Vector2Save>();
+        List<Vector2Save> leafPositions = new List<Vector2Save>();
         for (int y = 0; y <= treeHeight; y++)
         {
             // Two in three rows change width: one in twenty of those rerolls it, the rest shift it
@@ -293,23 +293,22 @@ public class TreeManager : MonoBehaviour
                 // The top tile and the two rows beneath it are leaves across the full width.
                 if ((x == 0 && y == treeHeight) || (y == treeHeight - 1 || y == treeHeight - 2))
                 {
-                    if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                    if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                     {
                         leaves.Add(WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.leaf, layer, false));
                     }
                 }
                 else if (x == 0 && y == treeHeight - 3)
                 {
-                    if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                    if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                     {
-                        GameObject tempLog = WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.log, layer, false);
-                        rootLog = tempLog;
-                        tempLog.AddComponent<Log>().Init(this);
+                        rootLog = WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.log, layer, false);
+                        rootLog.AddComponent<Log>().Init(this);
                     }
                 }
                 else if (x == 0)
                 {
-                    if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                    if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                     {
                         logs.Add(WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.log, layer, false));
                     }
@@ -320,7 +319,7 @@ public class TreeManager : MonoBehaviour
                     // from row 4.
                     if (y > treeHeight / 3)
                     {
-                        if (!WorldManager.instance.CheckSpaceAvailable(new Vector2(position.x + x, position.y + y), layer))
+                        if (!WorldManager.instance.CheckSpaceOccupied(new Vector2(position.x + x, position.y + y), layer))
                         {
                             leaves.Add(WorldManager.instance.SpawnTile(new Vector2(position.x + x, position.y + y), tree.leaf, layer, false));
                         }
@@ -330,27 +329,27 @@ public class TreeManager : MonoBehaviour
         }
 
         // Each leaf rolls fruit first, then sapling; a chance value of c gives odds of about 1/c.
-        foreach (GameObject gb in leaves)
+        foreach (GameObject leaf in leaves)
         {
             infectedLeaves.Add(false);
             if (UnityEngine.Random.Range(0f, tree.fruitChance) <= 1f)
             {
-                leafScripts.Add(gb.AddComponent<Leaf>().Init(this, tree.fruitDrop, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
+                leafScripts.Add(leaf.AddComponent<Leaf>().Init(this, tree.fruitDrop, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
             }
             else if (UnityEngine.Random.Range(0f, tree.saplingChance) <= 1f)
             {
-                leafScripts.Add(gb.AddComponent<Leaf>().Init(this, tree.sapling, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
+                leafScripts.Add(leaf.AddComponent<Leaf>().Init(this, tree.sapling, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
             }
             else
             {
-                leafScripts.Add(gb.AddComponent<Leaf>().Init(this, null, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
+                leafScripts.Add(leaf.AddComponent<Leaf>().Init(this, null, tree.minLeafDeacyTime, tree.maxLeafDecayTime, false));
             }
-            leafs.Add(new Vector2Save(gb.transform.position.x, gb.transform.position.y));
+            leafPositions.Add(new Vector2Save(leaf.transform.position.x, leaf.transform.position.y));
         }
 
         // Saved after the tree is built so leaf positions, root log and infection flags line up by
         // index.
-        GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].leafPositions = leafs;
+        GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].leafPositions = leafPositions;
         GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].rootLogPos = rootLog.transform.position;
         GameManager.instance.savedList.savableBlocks.treeDictionary[treeID].infectedLeaves = infectedLeaves;
     }
@@ -451,7 +450,7 @@ public class TreeManager : MonoBehaviour
     {
         for (int y = 1; y <= height; y++)
         {
-            if (WorldManager.instance.CheckSpaceAvailable(
+            if (WorldManager.instance.CheckSpaceOccupied(
                 new Vector2(Sapling.transform.position.x, Sapling.transform.position.y + y),layer))
             {
                 return false;
