@@ -8,8 +8,6 @@ using UnityEngine.UI;
 /// </summary>
 public class BlockBreaker : PoweredMachine
 {
-    public BlockBreaker() { }
-
     //vector and layer representing the location of the block this machine will break
     protected Vector2 breakPos;
     protected int breakLayer;

@@ -8,8 +8,6 @@ using UnityEngine.UI;
 /// </summary>
 public class PoweredMachine : InputAndOutputMachine, IElectrical
 {
-    public PoweredMachine() { }
-
     protected float maxPowerStorage;
     protected float powerStored;
     protected float powerUsedPerOperation;

@@ -8,10 +8,6 @@ using UnityEngine.UI;
 /// </summary>
 public class WaterMachine : InputAndOutputMachine
 {
-	public WaterMachine() : base()
-	{
-	}
-
 	private bool HasWater()
 	{
 		if (waterStored > 0f)

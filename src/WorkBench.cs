@@ -1,12 +1,7 @@
 using UnityEngine;
 
-// WorkBench
 public class WorkBench : MonoBehaviour, IInteractable
 {
-	public WorkBench()
-	{
-	}
-
 	public void Init(PlayerController controller)
 	{
 		this.controllerRef = controller;
