@@ -10,11 +10,6 @@ using UnityEngine.UI;
 /// </summary>
 public class ExportPipe : BaseItemTransfer, IItemPuller, IIntemOutput
 {
-    public ExportPipe()
-    {
-
-    }
-
     private Dictionary<FacingDirect, bool> isPullTicking = new Dictionary<FacingDirect, bool>();
 
     private Dictionary<FacingDirect, IIntemOutput> outputs = new Dictionary<FacingDirect, IIntemOutput>();
